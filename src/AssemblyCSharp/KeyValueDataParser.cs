@@ -1,0 +1,12 @@
+namespace AssemblyCSharp
+{
+	/// <summary>
+	/// This class has no members.
+	/// </summary>
+	public class KeyValueDataParser
+	{
+		public KeyValueDataParser()
+		{
+		}
+	}
+}

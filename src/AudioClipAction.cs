@@ -1,0 +1,37 @@
+/// <summary>
+/// Null is last; members added before it change its number and every later one.
+/// </summary>
+public enum AudioClipAction
+{
+    Tap,
+    Attack,
+    Attack2,
+    Plant,
+    Hurt,
+    Die,
+    Place,
+    Train,
+    Move,
+    Upgrade,
+    Finish,
+    Invalid,
+    Activate,
+    SmallPulse,
+    LargePulse,
+    ThrowSpear,
+    ShootGun,
+    Work,
+    Clear,
+    GatherGold,
+    GatherFood,
+    GatherOil,
+    Celebrate,
+    WonderStage1,
+    WonderStage2,
+    WonderStage3,
+    WonderStage4,
+    WonderStage5,
+    Heal,
+    OnFire,
+    Null,
+}

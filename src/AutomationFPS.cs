@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so adding it to an object changes nothing.
+/// </summary>
+public class AutomationFPS : MonoBehaviour {
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty MonoBehaviour; it has no fields, methods or Unity callbacks.
+/// </summary>
+public class DebugLaunchControl : MonoBehaviour
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to DebugQAWinController; it exists only as a distinct type.
+/// </summary>
+public class DebugQATasksWin : DebugQAWinController
+{
+}

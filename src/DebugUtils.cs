@@ -1,0 +1,10 @@
+using System.IO.Compression;
+using UnityEngine;
+
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+
+public class DebugUtils
+{
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Stored as short, not int; Hidden sits between None and Low.
+/// </summary>
+public enum EAdvisorPriority : short
+{
+	None,
+	Hidden,
+	Low,
+	Normal,
+	High
+}

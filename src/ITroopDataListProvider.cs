@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public interface ITroopDataListProvider 
+{
+	IEnumerable<TroopData> GetTroopDataList();
+}

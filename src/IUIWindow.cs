@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IUIWindow
+{
+	void Show();
+	GameObject GetGameObject();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IUpgradeWinSource 
+{
+	void OnEntityUpgradeStateChanged(TagEnum upgradedType);
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Holds no fields or members, so it carries no settings of its own.
+/// </summary>
+public class SupplyDropSpawnerHelperConfig
+{
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty settings marker; it reads nothing from the configuration.
+/// </summary>
+public class TownHallHelperConfig
+{
+	public TownHallHelperConfig()
+	{
+	}
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Empty settings marker; it reads nothing from the configuration.
+/// </summary>
+public class TradeGoodContainerHelperConfig
+{
+	public TradeGoodContainerHelperConfig()
+	{
+	}
+}

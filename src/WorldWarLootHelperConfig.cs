@@ -1,0 +1,6 @@
+/// <summary>
+/// Carries no settings, and building it reads nothing from XML.
+/// </summary>
+public class WorldWarLootHelperConfig
+{
+}
