@@ -626,7 +626,7 @@ public class AllianceViewController : MonoBehaviour {
 	private void TryAlliancePerksFtue() {
 		// Fires at most once. It requires the stat to be below 1 and no rail to be running. The
 		// stat is raised and saved before the rail could be shown again.
-		if (Main.GetInstance().pm.GetTotalStat(global::TagEnum.STAT_FTUE_ALLIANCE_PERKS) < 1 && RailsMgr.Instance.RailId == null) {
+		if (Main.GetInstance().pm.GetTotalStat(TagEnum.STAT_FTUE_ALLIANCE_PERKS) < 1 && RailsMgr.Instance.RailId == null) {
 			if (allianceTrue.activeInHierarchy) {
 				Main.GetInstance().pm.SimAdd(TagEnum.STAT_FTUE_ALLIANCE_PERKS, 1);
 				RailsMgr.Instance.Go("alliance_perks", true);

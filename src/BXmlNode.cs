@@ -33,6 +33,32 @@ public struct BXmlNode
 	public BXmlAttribute     FindAttribute   (string name) { return IsValid ? owner.FindNodeAttribute(id, name) : BXmlAttribute.NullAttribute; }
 	public BXmlNode          AppendChild     (string nodeName, bool isTextNode) { return IsValid ? owner.AppendNodeChild(id, nodeName, isTextNode) : BXmlNode.NullNode; }
 	public void              AppendAttribute (string attributeName, string attributeValue) { if (IsValid) owner.AppendNodeAttribute(id, attributeName, attributeValue); }
+
+	// typed attribute reads: an absent or unreadable attribute gives the default
+	public string            BXmlString      (string name, string defaultValue) { BXmlAttribute a = FindAttribute(name); return a.IsValid ? a.Value : defaultValue; }
+	public int               BXmlInt         (string name, int defaultValue) { int v; return int.TryParse(BXmlString(name, null), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : defaultValue; }
+	public float             BXmlFloat       (string name, float defaultValue) { float v; return float.TryParse(BXmlString(name, null), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : defaultValue; }
+	public double            BXmlDouble      (string name, double defaultValue) { double v; return double.TryParse(BXmlString(name, null), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : defaultValue; }
+	public bool              BXmlBool        (string name, bool defaultValue)
+	{
+		string v = BXmlString(name, null);
+		if (string.IsNullOrEmpty(v)) return defaultValue;
+		if (v == "1" || string.Equals(v, "true", System.StringComparison.OrdinalIgnoreCase) || string.Equals(v, "yes", System.StringComparison.OrdinalIgnoreCase)) return true;
+		if (v == "0" || string.Equals(v, "false", System.StringComparison.OrdinalIgnoreCase) || string.Equals(v, "no", System.StringComparison.OrdinalIgnoreCase)) return false;
+		return defaultValue;
+	}
+	// "MAX_X" names the cap of tag X (the reader marks it as a max change apart)
+	public TagEnum           BXmlTagEnum     (string name, TagEnum defaultValue)
+	{
+		TagEnum v;
+		string s = BXmlString(name, null);
+		if (string.IsNullOrEmpty(s)) return defaultValue;
+		s = s.Trim();
+		if (s.StartsWith("MAX_", System.StringComparison.Ordinal) && !System.Enum.IsDefined(typeof(TagEnum), s)) s = s.Substring(4);
+		return System.Enum.TryParse<TagEnum>(s, out v) && System.Enum.IsDefined(typeof(TagEnum), v) ? v : defaultValue;
+	}
+	// the tag named by an attribute that the data must give; absent gives TagEnum.NULL
+	public TagEnum           BXmlTagEnumNoEdit(string name) { return BXmlTagEnum(name, TagEnum.NULL); }
 	
 	public override string ToString() { return IsNull ? "null" : Name; }
 }

@@ -1,7 +1,7 @@
 /// <summary>
 /// iterates the children of a node, optionally only those with a given name
 /// </summary>
-public struct BXmlNodeIterator
+public struct BXmlNodeIterator : System.Collections.Generic.IEnumerator<BXmlNode>
 {
 	/// <summary>
 	/// Default value has a null owner, so MoveNext returns false and Count returns 0 on it.
@@ -37,6 +37,23 @@ public struct BXmlNodeIterator
 	public BXmlNode Current
 	{
 		get { return owner.GetNode( currentID ); }
+	}
+
+
+	object System.Collections.IEnumerator.Current
+	{
+		get { return Current; }
+	}
+
+
+	public void Dispose()
+	{
+	}
+
+
+	public void Reset()
+	{
+		throw new System.NotSupportedException();
 	}
 
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Te;
 
 /// <summary>
 /// Records what one battle used and looted. Call Reset before reuse so every map exists and is

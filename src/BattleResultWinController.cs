@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using Analytics;
 
 public class BattleResultWinController : UnityEngine.MonoBehaviour
 {

@@ -35,7 +35,7 @@ public static class BundleUpgrader
 			// Sorting first makes BuildBundle receive the objects in name-and-extension order
 			// rather than load order.
 			Object[] sortedObjs = OriginalFilenameSort( objs );
-			LANRATRABundleBuilder.BuildBundle( model.LocalPath, sortedObjs );
+			LANRATRAAssetBuilder.BuildBundle( model.LocalPath, sortedObjs );
 		}
 		catch ( System.Exception e )
 		{
@@ -68,7 +68,7 @@ public static class BundleUpgrader
 			string name = model.Name.Substring( model.Name.LastIndexOf( "/" ) + 1 );
 			string atlasName = "atlas_" + name;
 			textureNames.Add( atlasName );
-			if ( ScalabilityMgr.GetAssetQuality() == AssetQuality.SD )
+			if ( ScalabilityMgr.GetAssetQuality() == BundleUtil.Quality.SD )
 			{
 				textureNames.Add( atlasName + "_SD" );
 			}
@@ -82,7 +82,7 @@ public static class BundleUpgrader
 				// With no '/', LastIndexOf returns -1 and the whole asset string is used.
 				string textureName = asset.Substring( asset.LastIndexOf( "/" ) + 1 );
 				textureNames.Add( textureName );
-				if ( ScalabilityMgr.GetAssetQuality() == AssetQuality.SD )
+				if ( ScalabilityMgr.GetAssetQuality() == BundleUtil.Quality.SD )
 				{
 					textureNames.Add( textureName + "_SD" );
 				}
@@ -98,7 +98,7 @@ public static class BundleUpgrader
 				if ( !textureNames.Contains( textureName ) )
 				{
 					textureNames.Add( textureName );
-					if ( ScalabilityMgr.GetAssetQuality() == AssetQuality.SD )
+					if ( ScalabilityMgr.GetAssetQuality() == BundleUtil.Quality.SD )
 					{
 						textureNames.Add( textureName + "_SD" );
 					}

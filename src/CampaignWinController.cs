@@ -25,6 +25,7 @@ public class CampaignWinController : MonoBehaviour
     List<CampaignDotController> m_campaignDotControllers;
     GameObject campaignDotPrefab;
     public static bool firstCrash = false;
+    bool m_isInitializing = false;
 	
 	//---------------------------------------------------------------------------
 	public CampaignWinController()
@@ -152,6 +153,7 @@ public class CampaignWinController : MonoBehaviour
     {
         try
         {
+            m_isInitializing = true;
             _Init();
         }
         catch (System.Exception ex)
@@ -164,6 +166,10 @@ public class CampaignWinController : MonoBehaviour
                 Main.GetInstance().SoftReset();
             }
             DBG.Log(ex.Message, DBG.LogSeverity.ERROR);
+        }
+        finally
+        {
+            m_isInitializing = false;
         }
     }
 
@@ -192,6 +198,18 @@ public class CampaignWinController : MonoBehaviour
 	}
 
 	//---------------------------------------------------------------------------
+	public bool IsInitializing()
+	{
+		return m_isInitializing;
+	}
+
+	//---------------------------------------------------------------------------
+	public void Hide()
+	{
+		WinMgr.GetInstance().SetActiveAnimated(gameObject, false);
+	}
+
+	//---------------------------------------------------------------------------
 	// UpdateUI
 	//---------------------------------------------------------------------------
 	public void UpdateUI(bool showAttackWin = true, bool onClick = true)
@@ -215,7 +233,7 @@ public class CampaignWinController : MonoBehaviour
         }
 
         string currCampaignMap = CampaignMgr.GetMapID(m_campaignMgr.GetCurrentCampaign(), dot.id);
-        if (dot.descriptionID != eLocID.invalid)
+        if (dot.descriptionID != LocID.EMPTY)
         {
             descriptionLabel.text = LocMgr.instance.Get(dot.descriptionID);
         }

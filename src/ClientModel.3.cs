@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FastSerializer;
 using UnityEngine;
 
 public partial class ClientModel {
@@ -752,6 +751,414 @@ public partial class ClientModel {
 		}
 
 		return replayData;
+	}
+
+	private static Dictionary<string, int> FuzzedToSave(Dictionary<TagEnum, FuzzedInt> values, ref FuzzingCoefficients coefficients) {
+		Dictionary<string, int> data = new Dictionary<string, int>();
+		foreach (KeyValuePair<TagEnum, FuzzedInt> kvp in values)
+			data[kvp.Key.ToString()] = kvp.Value.Get(ref coefficients);
+		return data;
+	}
+
+	private static void LoadFuzzed(Dictionary<TagEnum, FuzzedInt> values, object obj, ref FuzzingCoefficients coefficients) {
+		System.Collections.IDictionary data = obj as System.Collections.IDictionary;
+		if (data == null)
+			return;
+		values.Clear();
+		foreach (System.Collections.DictionaryEntry entry in data)
+			values[Tag.GetTagFromString(Convert.ToString(entry.Key))] = FuzzedInt.Create(ref coefficients, Convert.ToInt32(entry.Value));
+	}
+
+	private static List<TagEnum> LoadTagList(object obj) {
+		List<TagEnum> list = new List<TagEnum>();
+		System.Collections.IEnumerable items = obj as System.Collections.IEnumerable;
+		if (items != null && !(obj is string)) {
+			foreach (object item in items)
+				list.Add(Tag.GetTagFromString(Convert.ToString(item)));
+		}
+		return list;
+	}
+
+	private static List<string> LoadStringList(object obj) {
+		List<string> list = new List<string>();
+		System.Collections.IEnumerable items = obj as System.Collections.IEnumerable;
+		if (items != null && !(obj is string)) {
+			foreach (object item in items)
+				list.Add(Convert.ToString(item));
+		}
+		return list;
+	}
+
+	private static List<string> TagsToSave(List<TagEnum> tags) {
+		return tags == null ? new List<string>() : tags.ConvertAll(t => t.ToString());
+	}
+
+	/// <summary>
+	/// The player's client data as the server keeps it; keys shared with GetReplaySaveData have the
+	/// same names, so LoadData reads both.
+	/// </summary>
+	public Dictionary<string, object> GetSaveData(bool savePlayerId = true, bool isWorldWar = false) {
+		Dictionary<string, object> data = new Dictionary<string, object>();
+		if (savePlayerId) {
+			data["id"] = id.id;
+			data["name64"] = Util.Base64Encode(id.name ?? string.Empty);
+		}
+		data["stats"] = m_stats.GetSaveObject();
+		data["lifetimeQuestStats"] = m_lifetimeQuestStats.GetSaveObject();
+		Dictionary<string, int> resetPoints = new Dictionary<string, int>();
+		foreach (KeyValuePair<TagEnum, int> kvp in m_lifetimeQuestStatResetPoints)
+			resetPoints[kvp.Key.ToString()] = kvp.Value;
+		data["lifetimeQuestStatResetPoints"] = resetPoints;
+		data["ftueStats"] = m_ftueStats.GetSaveObject();
+		data["attribs"] = attribs.GetSaveData();
+		Dictionary<string, object> stash = new Dictionary<string, object>();
+		foreach (KeyValuePair<string, Dictionary<int, int>> kvp in m_stash) {
+			Dictionary<string, int> levels = new Dictionary<string, int>();
+			foreach (KeyValuePair<int, int> level in kvp.Value)
+				levels[level.Key.ToString()] = level.Value;
+			stash[kvp.Key] = levels;
+		}
+		data["stash"] = stash;
+		data["m_league"] = m_league.GetSaveObject();
+		data["m_attackBlessings"] = TagsToSave(m_attackBlessings);
+		data["m_spoilsOfWarTechs"] = m_spoilsOfWarTechs ?? new List<string>();
+		data["m_currentBaseLayout"] = m_currentBaseLayout;
+		data["m_currentWorldWarLayout"] = m_currentWorldWarLayout;
+		data["m_playerLevel"] = m_playerLevel;
+		data["m_boostInventory"] = FuzzedToSave(m_boostInventory, ref BoostHelper.boostInventoryCoefficients);
+		data["m_spellLevels"] = FuzzedToSave(m_spellLevels, ref spellLevelCoefficients);
+		data["m_spellInventory"] = FuzzedToSave(m_spellInventory, ref spellCountCoefficients);
+		data["m_nation"] = m_nation.ToString();
+		data["m_desiredNation"] = m_desiredNation.ToString();
+		data["m_allianceRank"] = (int)m_allianceRank;
+		data["m_warPreference"] = m_warPreference;
+		data["m_currentAllianceLevel"] = m_currentAllianceLevel;
+		if (m_tollCollectTime != null)
+			data["m_tollCollectTime"] = GetTollCollectTime();
+		data["m_leagueBoatLastSpawnTime"] = m_leagueBoatLastSpawnTime;
+		data["m_lastTroopRequestTime"] = m_lastTroopRequestTime;
+		data["m_lastMessageSeenTime"] = m_lastMessageSeenTime;
+		data["m_lastMailSeenTime"] = m_lastMailSeenTime;
+		data["m_objectBlobVersion"] = m_objectBlobVersion;
+		List<object> bookmarks = new List<object>();
+		foreach (AllianceBookmarkData bookmark in allianceBookmarks)
+			bookmarks.Add(bookmark.GetSaveData());
+		data["allianceBookmarks"] = bookmarks;
+		data["m_promoInfos"] = PopupInfo.GetSaveObject(m_promoInfos);
+		data["m_saleInfos"] = PopupInfo.GetSaveObject(m_saleInfos);
+		data["m_conditionalInfos"] = ConditionalInfo.GetSaveObject(m_conditionalInfos);
+		data["saleIds"] = saleIds.ConvertAll(sale => sale.Get(ref amountCoefficients));
+		data["m_treasurePassIdsSeen"] = m_treasurePassIdsSeen;
+		data["m_currentSpecialDealIndex"] = m_currentSpecialDealIndex;
+		data["m_currentSpecialDealExpireTime"] = m_currentSpecialDealExpireTime;
+		Dictionary<string, double> dealCooldowns = new Dictionary<string, double>();
+		foreach (KeyValuePair<int, double> kvp in m_specialDealCooldownTimes)
+			dealCooldowns[kvp.Key.ToString()] = kvp.Value;
+		data["m_specialDealCooldownTimes"] = dealCooldowns;
+		data["m_lastSeenSpecialDeal"] = m_lastSeenSpecialDeal ?? string.Empty;
+		data["m_seenSpecialDealLength"] = m_seenSpecialDealLength;
+		data["m_lastPurchasedAgeUpDeal"] = m_lastPurchasedAgeUpDeal ?? string.Empty;
+		data["m_seenAgeUpDealLength"] = m_seenAgeUpDealLength;
+		data["m_lastSeenTravelingMerchantPopup"] = m_lastSeenTravelingMerchantPopup ?? string.Empty;
+		data["m_lastTravelingMerchantHashSeen"] = m_lastTravelingMerchantHashSeen ?? string.Empty;
+		data["starBonusResetTime"] = starBonusResetTime;
+		data["starProgress"] = starProgress;
+		data["m_lastDailyVideosWatchedResetTime"] = m_lastDailyVideosWatchedResetTime;
+		data["m_dailyVideosWatchedResetTime"] = m_dailyVideosWatchedResetTime;
+		data["m_dailyVideosCompleted"] = m_dailyVideosCompleted;
+		data["m_dailyVideosWatched"] = m_dailyVideosWatched;
+		data["m_retrainVideoResetTime"] = m_retrainVideoResetTime;
+		data["m_retrainVideosWatched"] = m_retrainVideosWatched;
+		data["m_speedupVideoResetTime"] = m_speedupVideoResetTime;
+		data["m_speedupVideosWatched"] = m_speedupVideosWatched;
+		data["m_artifactVideoResetTime"] = m_artifactVideoResetTime;
+		data["m_artifactVideosWatched"] = m_artifactVideosWatched;
+		data["travelingMerchantLoginResetTime"] = travelingMerchantLoginResetTime;
+		data["travelingMerchantNumLogins"] = travelingMerchantNumLogins;
+		data["m_timedQuestTimestamp"] = m_timedQuestTimestamp;
+		data["m_retrainArmy"] = FuzzedToSave(m_retrainArmy, ref amountCoefficients);
+		data["m_retrainSpells"] = FuzzedToSave(m_retrainSpells, ref amountCoefficients);
+		data["m_retrainMercenaries"] = FuzzedToSave(m_retrainMercenaries, ref amountCoefficients);
+		data["m_retrainGenerals"] = TagsToSave(m_retrainGenerals);
+		data["m_notification_preference"] = m_notification_preference;
+		data["m_notification_settings"] = TagsToSave(m_notification_settings);
+		data["m_replayShareTime"] = m_replayShareTime;
+		data["m_challengeRequestTime"] = m_challengeRequestTime;
+		data["m_mapEditTimes"] = m_mapEditTimes;
+		data["m_challengesAttacked"] = m_challengesAttacked;
+		data["challengeMessage"] = challengeMessage;
+		data["challengeString"] = challengeString;
+		List<object> donated = new List<object>();
+		foreach (TroopModel troop in (isWorldWar && m_donatedWorldWarDefenders != null) ? m_donatedWorldWarDefenders : m_donatedTroops2)
+			donated.Add(troop.GetSaveObject());
+		data["m_donatedTroops2"] = donated;
+		if (isWorldWar && m_donatedWorldWarTroopSpells != null)
+			data["m_donatedWorldWarTroopSpells"] = SpellBucket.GetSaveObject(m_donatedWorldWarTroopSpells);
+		data["m_troopTacticsUsed"] = TagsToSave(m_troopTacticsUsed);
+		data["m_researchedTechs"] = new List<string>(m_researchedTechs);
+		data["battleConsumptionHistory"] = battleConsumptionHistory.GetSaveObject();
+		return data;
+	}
+
+	/// <summary>
+	/// Loads what GetSaveData (or GetReplaySaveData) wrote; keys that are absent keep their values.
+	/// </summary>
+	public void LoadData(object objData) {
+		Dictionary<string, object> data = objData as Dictionary<string, object>;
+		if (data == null)
+			return;
+		object value;
+		if (data.TryGetValue("id", out value) && id.id == 0)
+			id.id = Convert.ToInt32(value);
+		if (data.TryGetValue("name64", out value))
+			id.name = Util.Base64Decode(Convert.ToString(value));
+		if (data.TryGetValue("stats", out value))
+			m_stats.LoadObject(value);
+		if (data.TryGetValue("lifetimeQuestStats", out value))
+			m_lifetimeQuestStats.LoadObject(value);
+		if (data.TryGetValue("lifetimeQuestStatResetPoints", out value) && value is Dictionary<string, object>) {
+			m_lifetimeQuestStatResetPoints.Clear();
+			foreach (KeyValuePair<string, object> kvp in (Dictionary<string, object>)value)
+				m_lifetimeQuestStatResetPoints[Tag.GetTagFromString(kvp.Key)] = Convert.ToInt32(kvp.Value);
+		}
+		if (data.TryGetValue("ftueStats", out value))
+			m_ftueStats.LoadObject(value);
+		if (data.TryGetValue("attribs", out value) && value is Dictionary<string, object>) {
+			foreach (KeyValuePair<string, object> kvp in (Dictionary<string, object>)value)
+				attribs.attribs[kvp.Key] = kvp.Value == null ? null : Convert.ToString(kvp.Value);
+		}
+		if (data.TryGetValue("stash", out value) && value is Dictionary<string, object>) {
+			m_stash.Clear();
+			foreach (KeyValuePair<string, object> kvp in (Dictionary<string, object>)value) {
+				Dictionary<int, int> levels = new Dictionary<int, int>();
+				Dictionary<string, object> levelData = kvp.Value as Dictionary<string, object>;
+				if (levelData != null) {
+					foreach (KeyValuePair<string, object> level in levelData)
+						levels[int.Parse(level.Key)] = Convert.ToInt32(level.Value);
+				}
+				m_stash[kvp.Key] = levels;
+			}
+		}
+		Dictionary<string, object> league = data.TryGetValue("m_league", out value) ? value as Dictionary<string, object> : null;
+		if (league != null) {
+			if (league.TryGetValue("id", out value))
+				m_league.id = Convert.ToInt32(value);
+			if (league.TryGetValue("division", out value))
+				m_league.division = Convert.ToInt32(value);
+			if (league.TryGetValue("season", out value))
+				m_league.season = Convert.ToInt32(value);
+		}
+		if (data.TryGetValue("m_attackBlessings", out value))
+			m_attackBlessings = LoadTagList(value);
+		if (data.TryGetValue("m_spoilsOfWarTechs", out value))
+			m_spoilsOfWarTechs = LoadStringList(value);
+		if (data.TryGetValue("m_currentBaseLayout", out value))
+			m_currentBaseLayout = Convert.ToInt32(value);
+		if (data.TryGetValue("m_currentWorldWarLayout", out value))
+			m_currentWorldWarLayout = Convert.ToInt32(value);
+		if (data.TryGetValue("m_playerLevel", out value))
+			m_playerLevel = Convert.ToInt32(value);
+		if (data.TryGetValue("m_boostInventory", out value))
+			LoadFuzzed(m_boostInventory, value, ref BoostHelper.boostInventoryCoefficients);
+		if (data.TryGetValue("m_spellLevels", out value))
+			LoadFuzzed(m_spellLevels, value, ref spellLevelCoefficients);
+		if (data.TryGetValue("m_spellInventory", out value))
+			LoadFuzzed(m_spellInventory, value, ref spellCountCoefficients);
+		if (data.TryGetValue("m_offensiveCoalitionData", out value) && value is System.Collections.IDictionary) {
+			m_offensiveCoalitionData.Clear();
+			foreach (System.Collections.DictionaryEntry entry in (System.Collections.IDictionary)value)
+				m_offensiveCoalitionData[Tag.GetTagFromString(Convert.ToString(entry.Key))] = Convert.ToInt32(entry.Value);
+		}
+		if (data.TryGetValue("m_nation", out value))
+			m_nation = Tag.GetTagFromString(Convert.ToString(value));
+		if (data.TryGetValue("m_desiredNation", out value))
+			m_desiredNation = Tag.GetTagFromString(Convert.ToString(value));
+		if (data.TryGetValue("m_allianceRank", out value))
+			m_allianceRank = (AllianceRank)Convert.ToInt32(value);
+		if (data.TryGetValue("m_warPreference", out value))
+			m_warPreference = Convert.ToBoolean(value);
+		if (data.TryGetValue("m_currentAllianceLevel", out value))
+			m_currentAllianceLevel = Convert.ToInt32(value);
+		if (data.TryGetValue("m_tollCollectTime", out value))
+			SetTollCollectTime(Convert.ToDouble(value));
+		if (data.TryGetValue("m_leagueBoatLastSpawnTime", out value))
+			m_leagueBoatLastSpawnTime = Convert.ToDouble(value);
+		if (data.TryGetValue("m_lastTroopRequestTime", out value))
+			m_lastTroopRequestTime = Convert.ToDouble(value);
+		if (data.TryGetValue("m_lastMessageSeenTime", out value))
+			m_lastMessageSeenTime = Convert.ToDouble(value);
+		if (data.TryGetValue("m_lastMailSeenTime", out value))
+			m_lastMailSeenTime = Convert.ToDouble(value);
+		if (data.TryGetValue("m_objectBlobVersion", out value))
+			m_objectBlobVersion = Convert.ToInt32(value);
+		if (data.TryGetValue("allianceBookmarks", out value) && value is object[]) {
+			allianceBookmarks.Clear();
+			foreach (object item in (object[])value) {
+				if (item is Dictionary<string, object>) {
+					AllianceBookmarkData bookmark = new AllianceBookmarkData();
+					bookmark.LoadData((Dictionary<string, object>)item);
+					allianceBookmarks.Add(bookmark);
+				}
+			}
+		}
+		if (data.TryGetValue("m_promoInfos", out value) && value is object[])
+			PopupInfo.LoadObject(m_promoInfos, (object[])value);
+		if (data.TryGetValue("m_saleInfos", out value) && value is object[])
+			PopupInfo.LoadObject(m_saleInfos, (object[])value);
+		if (data.TryGetValue("m_conditionalInfos", out value) && value is object[])
+			ConditionalInfo.LoadObject(m_conditionalInfos, (object[])value);
+		if (data.TryGetValue("saleIds", out value) && value is object[]) {
+			saleIds.Clear();
+			foreach (object item in (object[])value)
+				saleIds.Add(FuzzedInt.Create(ref amountCoefficients, Convert.ToInt32(item)));
+		}
+		if (data.TryGetValue("m_treasurePassIdsSeen", out value))
+			m_treasurePassIdsSeen = LoadStringList(value);
+		if (data.TryGetValue("m_currentSpecialDealIndex", out value))
+			m_currentSpecialDealIndex = Convert.ToInt32(value);
+		if (data.TryGetValue("m_currentSpecialDealExpireTime", out value))
+			m_currentSpecialDealExpireTime = Convert.ToDouble(value);
+		if (data.TryGetValue("m_specialDealCooldownTimes", out value) && value is Dictionary<string, object>) {
+			m_specialDealCooldownTimes.Clear();
+			foreach (KeyValuePair<string, object> kvp in (Dictionary<string, object>)value)
+				m_specialDealCooldownTimes[int.Parse(kvp.Key)] = Convert.ToDouble(kvp.Value);
+		}
+		if (data.TryGetValue("m_lastSeenSpecialDeal", out value))
+			m_lastSeenSpecialDeal = Convert.ToString(value);
+		if (data.TryGetValue("m_seenSpecialDealLength", out value))
+			m_seenSpecialDealLength = Convert.ToDouble(value);
+		if (data.TryGetValue("m_lastPurchasedAgeUpDeal", out value))
+			m_lastPurchasedAgeUpDeal = Convert.ToString(value);
+		if (data.TryGetValue("m_seenAgeUpDealLength", out value))
+			m_seenAgeUpDealLength = Convert.ToDouble(value);
+		if (data.TryGetValue("m_lastSeenTravelingMerchantPopup", out value))
+			m_lastSeenTravelingMerchantPopup = Convert.ToString(value);
+		if (data.TryGetValue("m_lastTravelingMerchantHashSeen", out value))
+			m_lastTravelingMerchantHashSeen = Convert.ToString(value);
+		if (data.TryGetValue("starBonusResetTime", out value))
+			starBonusResetTime = Convert.ToDouble(value);
+		if (data.TryGetValue("starProgress", out value))
+			starProgress = Convert.ToInt32(value);
+		if (data.TryGetValue("m_lastDailyVideosWatchedResetTime", out value))
+			m_lastDailyVideosWatchedResetTime = Convert.ToInt64(value);
+		if (data.TryGetValue("m_dailyVideosWatchedResetTime", out value))
+			m_dailyVideosWatchedResetTime = Convert.ToInt64(value);
+		if (data.TryGetValue("m_dailyVideosCompleted", out value))
+			m_dailyVideosCompleted = Convert.ToInt32(value);
+		if (data.TryGetValue("m_dailyVideosWatched", out value))
+			m_dailyVideosWatched = Convert.ToInt32(value);
+		if (data.TryGetValue("m_retrainVideoResetTime", out value))
+			m_retrainVideoResetTime = Convert.ToDouble(value);
+		if (data.TryGetValue("m_retrainVideosWatched", out value))
+			m_retrainVideosWatched = Convert.ToInt32(value);
+		if (data.TryGetValue("m_speedupVideoResetTime", out value))
+			m_speedupVideoResetTime = Convert.ToDouble(value);
+		if (data.TryGetValue("m_speedupVideosWatched", out value))
+			m_speedupVideosWatched = Convert.ToInt32(value);
+		if (data.TryGetValue("m_artifactVideoResetTime", out value))
+			m_artifactVideoResetTime = Convert.ToDouble(value);
+		if (data.TryGetValue("m_artifactVideosWatched", out value))
+			m_artifactVideosWatched = Convert.ToInt32(value);
+		if (data.TryGetValue("travelingMerchantLoginResetTime", out value))
+			travelingMerchantLoginResetTime = Convert.ToDouble(value);
+		if (data.TryGetValue("travelingMerchantNumLogins", out value))
+			travelingMerchantNumLogins = Convert.ToInt32(value);
+		if (data.TryGetValue("m_timedQuestTimestamp", out value))
+			m_timedQuestTimestamp = Convert.ToDouble(value);
+		if (data.TryGetValue("m_retrainArmy", out value))
+			LoadFuzzed(m_retrainArmy, value, ref amountCoefficients);
+		if (data.TryGetValue("m_retrainSpells", out value))
+			LoadFuzzed(m_retrainSpells, value, ref amountCoefficients);
+		if (data.TryGetValue("m_retrainMercenaries", out value))
+			LoadFuzzed(m_retrainMercenaries, value, ref amountCoefficients);
+		if (data.TryGetValue("m_retrainGenerals", out value))
+			m_retrainGenerals = LoadTagList(value);
+		if (data.TryGetValue("m_notification_preference", out value))
+			m_notification_preference = Convert.ToBoolean(value);
+		if (data.TryGetValue("m_notification_settings", out value))
+			m_notification_settings = LoadTagList(value);
+		if (data.TryGetValue("m_replayShareTime", out value))
+			m_replayShareTime = Convert.ToDouble(value);
+		if (data.TryGetValue("m_challengeRequestTime", out value))
+			m_challengeRequestTime = Convert.ToDouble(value);
+		if (data.TryGetValue("m_mapEditTimes", out value) && value is object[]) {
+			object[] times = (object[])value;
+			for (int i = 0; i < times.Length && i < m_mapEditTimes.Length; ++i)
+				m_mapEditTimes[i] = Convert.ToDouble(times[i]);
+		}
+		if (data.TryGetValue("m_challengesAttacked", out value))
+			m_challengesAttacked = LoadStringList(value);
+		if (data.TryGetValue("challengeMessage", out value))
+			challengeMessage = Convert.ToString(value);
+		if (data.TryGetValue("challengeString", out value))
+			challengeString = Convert.ToString(value);
+		if (data.TryGetValue("m_donatedTroops2", out value) && value is object[]) {
+			m_donatedTroops2.Clear();
+			foreach (object item in (object[])value) {
+				if (item is Dictionary<string, object>) {
+					TroopModel troop = new TroopModel();
+					troop.LoadObject((Dictionary<string, object>)item);
+					m_donatedTroops2.Add(troop);
+				}
+			}
+		}
+		if (data.TryGetValue("m_donatedWorldWarTroopSpells", out value)) {
+			m_donatedWorldWarTroopSpells = new List<SpellBucket>();
+			SpellBucket.LoadObject(m_donatedWorldWarTroopSpells, value);
+		}
+		if (data.TryGetValue("m_troopTacticsUsed", out value))
+			m_troopTacticsUsed = LoadTagList(value);
+		if (data.TryGetValue("m_researchedTechs", out value))
+			m_researchedTechs = new HashSet<string>(LoadStringList(value));
+		if (data.TryGetValue("battleConsumptionHistory", out value) && value != null)
+			battleConsumptionHistory.LoadObject(value);
+		m_cachedTroopLevels.Clear();
+		m_spellDataLoaded = data.ContainsKey("m_spellInventory") || data.ContainsKey("m_spellLevels");
+		m_loadComplete = true;
+	}
+
+	/// <summary>
+	/// Spell counts and levels, keyed by spell name, as GetSaveData writes them.
+	/// </summary>
+	public void LoadSpellData(object data) {
+		Dictionary<string, object> dict = data as Dictionary<string, object>;
+		if (dict == null)
+			return;
+		object value;
+		if (dict.TryGetValue("m_spellInventory", out value))
+			LoadFuzzed(m_spellInventory, value, ref spellCountCoefficients);
+		if (dict.TryGetValue("m_spellLevels", out value))
+			LoadFuzzed(m_spellLevels, value, ref spellLevelCoefficients);
+		m_spellDataLoaded = true;
+	}
+
+	/// <summary>
+	/// The ids of the sales bought, as a list or under "saleIds".
+	/// </summary>
+	public void LoadPurchaseData(object objData) {
+		Dictionary<string, object> dict = objData as Dictionary<string, object>;
+		object value = objData;
+		if (dict != null && !dict.TryGetValue("saleIds", out value))
+			return;
+		object[] ids = value as object[];
+		if (ids == null)
+			return;
+		foreach (object saleId in ids)
+			AddPurchasedSale(Convert.ToInt32(saleId));
+	}
+
+	/// <summary>
+	/// Inventory of the old format: item name to count, all at level 1, goes to the stash.
+	/// </summary>
+	public void LoadLegacyInventory(object obj) {
+		Dictionary<string, object> dict = obj as Dictionary<string, object>;
+		if (dict == null)
+			return;
+		foreach (KeyValuePair<string, object> kvp in dict) {
+			int count = Convert.ToInt32(kvp.Value);
+			for (int i = 0; i < count; ++i)
+				AddToStash(kvp.Key, 1, false);
+		}
 	}
 
 	/// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using UAPersistence;
 
 /// <summary>
 /// Drives the dock through ready, cooldown, ship-arriving and server-wait states and keeps the pick

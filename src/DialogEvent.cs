@@ -26,7 +26,7 @@ public class DialogEvent : AnalyticsEvent
         Send(false, true);
     }
 
-    public void View(string messageName, string objectName, int objectLevel)
+    public void View(string messageName, string objectName, int objectLevel = 0)
     {
         Call["action"]       = "view";
         Call["name"]         = messageName;

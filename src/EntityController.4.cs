@@ -1134,4 +1134,666 @@ public partial class EntityController : MonoBehaviour
 			return m_harvest.GetFillPercent();
 		return 0;
 	}
+
+	// forwarded to the helper that owns the behaviour
+	public void ActivateTroopSpell(TagEnum spellType, Action OnComplete, bool fromServer = false) { if (m_troopSpellContainer != null) m_troopSpellContainer.ActivateTroopSpell(spellType, OnComplete, fromServer); }
+	public void AddTend() { if (m_tend != null) m_tend.AddTend(); }
+	public void AddTroop(TagEnum type) { if (m_troopContainer != null) m_troopContainer.AddTroop(type); }
+	public void AddTroopToCamp(EntityController troop) { if (m_troopCamp != null) m_troopCamp.AddTroopToCamp(troop); }
+	public bool AtMaxUpgrades() { if (m_upgrade != null) return m_upgrade.AtMaxUpgrades(); return false; }
+	public bool CanActivateTroopSpells() { if (m_troopSpellContainer != null) return m_troopSpellContainer.CanActivateTroopSpells(); return false; }
+	public bool CanActivateUnavailableExpedition() { if (m_port != null) return m_port.CanActivateUnavailableExpedition(); return false; }
+	public bool CanBuyThroughAll() { if (m_university != null) return m_university.CanBuyThroughAll(); return false; }
+	public bool CanClear() { if (m_expansion != null) return m_expansion.CanClear(); return false; }
+	public bool CanCreateRecipe(string recipeName) { if (m_trade != null) return m_trade.CanCreateRecipe(recipeName); return false; }
+	public bool CanPlaceSelection() { if (m_expandSelection != null) return m_expandSelection.CanPlaceSelection(); return false; }
+	public bool CanResearchWithoutCheckingResource(MasterySkillConfig config) { if (m_university != null) return m_university.CanResearchWithoutCheckingResource(config); return false; }
+	public bool CanStartLibraryResearch(string tech) { if (m_library != null) return m_library.CanStartLibraryResearch(tech); return false; }
+	public bool CanUseConsumable(TagEnum id, int level) { if (m_archiveHelper != null) return m_archiveHelper.CanUseConsumable(id, level); return false; }
+	public void CancelCurrentSpeedUpRequest() { if (m_tend != null) m_tend.CancelCurrentSpeedUpRequest(); }
+	public void CancelPurchase()
+	{
+		if (m_gate != null) m_gate.CancelPurchase();
+		if (m_draggablePurchase != null) m_draggablePurchase.CancelPurchase();
+	}
+	public TagEnum CapStat() { if (m_troopFactory != null) return m_troopFactory.CapStat(); return TagEnum.NULL; }
+	public void ChargeBattleUse() { if (m_activation != null) m_activation.ChargeBattleUse(); }
+	public void ChargeUse() { if (m_activation != null) m_activation.ChargeUse(); }
+	public bool CheckMasterySkillRequirement(MasterySkillConfig skill) { if (m_university != null) return m_university.CheckMasterySkillRequirement(skill); return false; }
+	public void ClaimExpedition(int idx, bool instantFinish) { if (m_port != null) m_port.ClaimExpedition(idx, instantFinish); }
+	public void DeactivateTroopSpell(TagEnum spellType, Action OnComplete, bool fromServer = false) { if (m_troopSpellContainer != null) m_troopSpellContainer.DeactivateTroopSpell(spellType, OnComplete, fromServer); }
+	public void DismissGuitarPick() { if (m_port != null) m_port.DismissGuitarPick(); }
+	public void DoBuySecondLibrarySlot() { if (m_library != null) m_library.DoBuySecondLibrarySlot(); }
+	public void DoBuyThroughAll() { if (m_university != null) m_university.DoBuyThroughAll(); }
+	public void DoDoubleTapAction()
+	{
+		if (m_university != null) m_university.DoDoubleTapAction();
+		if (m_museum != null) m_museum.DoDoubleTapAction();
+		if (m_troopSpellContainer != null) m_troopSpellContainer.DoDoubleTapAction();
+		if (m_port != null) m_port.DoDoubleTapAction();
+		if (m_allianceGate != null) m_allianceGate.DoDoubleTapAction();
+		if (m_travelingMerchant != null) m_travelingMerchant.DoDoubleTapAction();
+		if (m_travelingMerchantDebris != null) m_travelingMerchantDebris.DoDoubleTapAction();
+		if (m_supplyDrop != null) m_supplyDrop.DoDoubleTapAction();
+		if (m_crownDock != null) m_crownDock.DoDoubleTapAction();
+	}
+	public void DoFreeBuyThrough()
+	{
+		if (m_expansion != null) m_expansion.DoFreeBuyThrough();
+		if (m_goodyHut != null) m_goodyHut.DoFreeBuyThrough();
+	}
+	public bool DoesSneakThroughGates() { if (m_troop != null) return m_troop.DoesSneakThroughGates(); return false; }
+	public void EndRoadBuffMode()
+	{
+		if (m_building != null) m_building.EndRoadBuffMode();
+		if (m_draggablePlacement != null) m_draggablePlacement.EndRoadBuffMode();
+	}
+	public void EnqueueSpell(TagEnum spell) { if (m_spellFactory != null) m_spellFactory.EnqueueSpell(spell); }
+	public void Fill() { if (m_activation != null) m_activation.Fill(); }
+	public void FillHealth() { if (m_building != null) m_building.FillHealth(); }
+	public void FinishRegenerating() { if (m_eventFillableBuilding != null) m_eventFillableBuilding.FinishRegenerating(); }
+	public void ForceToBeReady()
+	{
+		if (m_eventSpellFactory != null) m_eventSpellFactory.ForceToBeReady();
+		if (m_crownDock != null) m_crownDock.ForceToBeReady();
+	}
+	public void FreeFill() { if (m_activation != null) m_activation.FreeFill(); }
+	public Dictionary<TagEnum, int> GetActiveCoalitionsAndLevels() { if (m_embassy != null) return m_embassy.GetActiveCoalitionsAndLevels(); return new Dictionary<TagEnum, int>(); }
+	public int GetActiveTroopSpellCount() { if (m_troopSpellContainer != null) return m_troopSpellContainer.GetActiveTroopSpellCount(); return 0; }
+	public List<SpellBucket> GetActiveTroopSpells() { if (m_troopSpellContainer != null) return m_troopSpellContainer.GetActiveTroopSpells(); return new List<SpellBucket>(); }
+	public int GetAgeLimit(int age) { if (m_expansion != null) return m_expansion.GetAgeLimit(age); return 0; }
+	public double GetArmoryResearchTimeLeft(bool firstSlot) { if (m_armory != null) return m_armory.GetArmoryResearchTimeLeft(firstSlot); return 0d; }
+	public float GetAttackRadius() { if (m_troop != null) return m_troop.GetAttackRadius(); return 0f; }
+	public int GetAvailableCountByTroopSpell(TagEnum spellType) { if (m_troopSpellContainer != null) return m_troopSpellContainer.GetAvailableCountByTroopSpell(spellType); return 0; }
+	public float GetBattleFill() { if (m_activation != null) return m_activation.GetBattleFill(); return 0f; }
+	public int GetContributionAmount() { if (m_wonder != null) return m_wonder.GetContributionAmount(); return 0; }
+	public List<int> GetCurrentSkillsBeingResearched() { if (m_university != null) return m_university.GetCurrentSkillsBeingResearched(); return new List<int>(); }
+	public int GetEnqueuedSpellCount() { if (m_spellFactory != null) return m_spellFactory.GetEnqueuedSpellCount(); return 0; }
+	public int GetEnqueuedTroopPopulation() { if (m_troopFactory != null) return m_troopFactory.GetEnqueuedTroopPopulation(); return 0; }
+	public Color GetEntityColor() { if (m_entityColor != null) return m_entityColor.GetEntityColor(); return Color.white; }
+	public double GetExpeditionTime(int idx) { if (m_port != null) return m_port.GetExpeditionTime(idx); return 0d; }
+	public LocalNotif GetFarmCapNotification() { if (m_harvest != null) return m_harvest.GetFarmCapNotification(); return null; }
+	public int GetFillCost() { if (m_activation != null) return m_activation.GetFillCost(); return 0; }
+	public float GetFillLevel() { if (m_activation != null) return m_activation.GetFillLevel(); return 0f; }
+	public TagEnum GetFillResource() { if (m_activation != null) return m_activation.GetFillResource(); return TagEnum.NULL; }
+	public List<EntityController> GetFlags() { if (m_embassy != null) return m_embassy.GetFlags(); return new List<EntityController>(); }
+	public int GetForceCycleCost(int idx) { if (m_port != null) return m_port.GetForceCycleCost(idx); return 0; }
+	public LocalNotif GetFragmentCapNotification() { if (m_serverHarvest != null) return m_serverHarvest.GetFragmentCapNotification(); return null; }
+	public LocalNotif GetGoldCapNotification() { if (m_harvest != null) return m_harvest.GetGoldCapNotification(); return null; }
+	public List<EntityController> GetGroupObjects() { if (m_group != null) return m_group.GetGroupObjects(); return new List<EntityController>(); }
+	public List<InfoBarData> GetInfoBarDataList(bool includeBonuses=false, bool simple=false) { if (m_selectedInfo != null) return m_selectedInfo.GetInfoBarDataList(includeBonuses, simple); return new List<InfoBarData>(); }
+	public double GetLibraryResearchTimeLeft(bool firstSlot) { if (m_library != null) return m_library.GetLibraryResearchTimeLeft(firstSlot); return 0d; }
+	public void GetMasterySkillRequirementDataList(MasterySkillConfig skill, List<InfoBarData> infoBarDataList) { if (m_university != null) m_university.GetMasterySkillRequirementDataList(skill, infoBarDataList); }
+	public TagEnum GetMercenaryName(string recipeName) { if (m_trade != null) return m_trade.GetMercenaryName(recipeName); return TagEnum.NULL; }
+	public double GetNextClearTime() { if (m_expansion != null) return m_expansion.GetNextClearTime(); return 0d; }
+	public int GetNumActiveCoalitions() { if (m_embassy != null) return m_embassy.GetNumActiveCoalitions(); return 0; }
+	public int GetNumExpansionsBeingCleared() { if (m_expansion != null) return m_expansion.GetNumExpansionsBeingCleared(); return 0; }
+	public LocalNotif GetOilWellCapNotification() { if (m_harvest != null) return m_harvest.GetOilWellCapNotification(); return null; }
+	public int GetQueueCapacity() { if (m_spellFactory != null) return m_spellFactory.GetQueueCapacity(); return 0; }
+	public double GetQueueTime()
+	{
+		if (m_troopFactory != null) return m_troopFactory.GetQueueTime();
+		if (m_spellFactory != null) return m_spellFactory.GetQueueTime();
+		return 0d;
+	}
+	public int GetRampingCostAmount() { if (m_expansion != null) return m_expansion.GetRampingCostAmount(); return 0; }
+	public TagEnum GetRampingCostType() { if (m_expansion != null) return m_expansion.GetRampingCostType(); return TagEnum.NULL; }
+	public TagEnum GetRecipeOutput(string recipeName) { if (m_trade != null) return m_trade.GetRecipeOutput(recipeName); return TagEnum.NULL; }
+	public TagEnum GetRecipeType(string recipeName) { if (m_trade != null) return m_trade.GetRecipeType(recipeName); return TagEnum.NULL; }
+	public int GetRemainingPopCap() { if (m_troop != null) return m_troop.GetRemainingPopCap(); return 0; }
+	public double GetRemainingTimeInQueue()
+	{
+		if (m_troopFactory != null) return m_troopFactory.GetRemainingTimeInQueue();
+		if (m_spellFactory != null) return m_spellFactory.GetRemainingTimeInQueue();
+		if (m_trade != null) return m_trade.GetRemainingTimeInQueue();
+		return 0d;
+	}
+	public double GetRemainingTimeInQueues() { if (m_troopFactory != null) return m_troopFactory.GetRemainingTimeInQueues(); return 0d; }
+	public int GetResearchedMasterySkillLevel(MasterySkillConfig config) { if (m_university != null) return m_university.GetResearchedMasterySkillLevel(config); return 0; }
+	public int GetSecondLibrarySlotCost() { if (m_library != null) return m_library.GetSecondLibrarySlotCost(); return 0; }
+	public TagEnum GetSecondLibrarySlotCostType() { if (m_library != null) return m_library.GetSecondLibrarySlotCostType(); return TagEnum.NULL; }
+	public string GetShipmentName() { if (m_emissary != null) return m_emissary.GetShipmentName(); return string.Empty; }
+	public MasterySkillConfig GetShortestResearchSkill() { if (m_university != null) return m_university.GetShortestResearchSkill(); return null; }
+	public List<SpellBucket> GetSpellBuckets() { if (m_spellFactory != null) return m_spellFactory.GetSpellBuckets(); return new List<SpellBucket>(); }
+	public List<TagEnum> GetSpellTypes() { if (m_spellFactory != null) return m_spellFactory.GetSpellTypes(); return new List<TagEnum>(); }
+	public List<TroopBucket> GetTroopBuckets() { if (m_troopFactory != null) return m_troopFactory.GetTroopBuckets(); return new List<TroopBucket>(); }
+	public int GetTroopPopulation() { if (m_troopContainer != null) return m_troopContainer.GetTroopPopulation(); return 0; }
+	public int GetTroopSpellCapacity() { if (m_troopSpellContainer != null) return m_troopSpellContainer.GetTroopSpellCapacity(); return 0; }
+	public List<TagEnum> GetTroopTypes() { if (m_troopFactory != null) return m_troopFactory.GetTroopTypes(); return new List<TagEnum>(); }
+	public List<TagEnum> GetTroopsByTagEnum() { if (m_troopContainer != null) return m_troopContainer.GetTroopsByTagEnum(); return new List<TagEnum>(); }
+	public int GetUnavailableExpeditionCost() { if (m_port != null) return m_port.GetUnavailableExpeditionCost(); return 0; }
+	public double GetUnavailableExpeditionTime() { if (m_port != null) return m_port.GetUnavailableExpeditionTime(); return 0d; }
+	public UnitNodeCostData GetUnitNodeCostData() { if (m_troop != null) return m_troop.GetUnitNodeCostData(); return default(UnitNodeCostData); }
+	public int GetUpgradeAmount(bool alternate = false) { if (m_upgrade != null) return m_upgrade.GetUpgradeAmount(alternate); return 0; }
+	public double GetUpgradeTime() { if (m_upgrade != null) return m_upgrade.GetUpgradeTime(); return 0d; }
+	public TagEnum GetUpgradeType(bool alternate = false) { if (m_upgrade != null) return m_upgrade.GetUpgradeType(alternate); return TagEnum.NULL; }
+	public EntityController GetUpgradingRoad() { if (m_roadUpgrade != null) return m_roadUpgrade.GetUpgradingRoad(); return null; }
+	public int GetWonderHarvestBonus() { if (m_wonder != null) return m_wonder.GetWonderHarvestBonus(); return 0; }
+	public bool HasOpenResearchSlot()
+	{
+		if (m_library != null) return m_library.HasOpenResearchSlot();
+		if (m_spellResearch != null) return m_spellResearch.HasOpenResearchSlot();
+		return false;
+	}
+	public bool HasResearchedTech(string tech) { if (m_library != null) return m_library.HasResearchedTech(tech); return false; }
+	public bool HasSecondArmorySlotUnlocked() { if (m_armory != null) return m_armory.HasSecondArmorySlotUnlocked(); return false; }
+	public bool HasSecondLibrarySlotUnlocked() { if (m_library != null) return m_library.HasSecondLibrarySlotUnlocked(); return false; }
+	public bool HasTroop(TagEnum type) { if (m_troopContainer != null) return m_troopContainer.HasTroop(type); return false; }
+	public bool HasUsedBatteringRamSkill() { if (m_troop != null) return m_troop.HasUsedBatteringRamSkill(); return false; }
+	public void HideGroupObjects(string groupId) { if (m_group != null) m_group.HideGroupObjects(groupId); }
+	public bool IgnoresLibraryTechs() { if (m_troop != null) return m_troop.IgnoresLibraryTechs(); return false; }
+	public void InstantResearch(MasterySkillConfig config) { if (m_university != null) m_university.InstantResearch(config); }
+	public bool IsAirHoverUnit() { if (m_troop != null) return m_troop.IsAirHoverUnit(); return false; }
+	public bool IsArmoryResearching(bool firstSlot) { if (m_armory != null) return m_armory.IsArmoryResearching(firstSlot); return false; }
+	public bool IsAtSpellCapacity() { if (m_spellFactory != null) return m_spellFactory.IsAtSpellCapacity(); return false; }
+	public bool IsBeingCleared() { if (m_expansion != null) return m_expansion.IsBeingCleared(); return false; }
+	public bool IsConstructed() { if (m_wonder != null) return m_wonder.IsConstructed(); return false; }
+	public bool IsDecoy() { if (m_troop != null) return m_troop.IsDecoy(); return false; }
+	public bool IsDragging() { if (m_draggablePurchase != null) return m_draggablePurchase.IsDragging(); return false; }
+	public bool IsGateOpen() { if (m_gate != null) return m_gate.IsGateOpen(); return false; }
+	public bool IsGeneral() { if (m_troop != null) return m_troop.IsGeneral(); return false; }
+	public bool IsGlobalExpiration()
+	{
+		if (m_boost != null) return m_boost.IsGlobalExpiration();
+		if (m_eventBuilding != null) return m_eventBuilding.IsGlobalExpiration();
+		return false;
+	}
+	public bool IsLibraryResearching(bool firstSlot) { if (m_library != null) return m_library.IsLibraryResearching(firstSlot); return false; }
+	public bool IsOnExpedition() { if (m_port != null) return m_port.IsOnExpedition(); return false; }
+	public bool IsPurchaseMode() { if (m_draggablePurchase != null) return m_draggablePurchase.IsPurchaseMode(); return false; }
+	public bool IsResearchingUniversityMaster(int masterId) { if (m_university != null) return m_university.IsResearchingUniversityMaster(masterId); return false; }
+	public bool IsRoadNetworkUpgrading() { if (m_roadUpgrade != null) return m_roadUpgrade.IsRoadNetworkUpgrading(); return false; }
+	public int MaxAnimals() { if (m_huntableSpawner != null) return m_huntableSpawner.MaxAnimals(); return 0; }
+	public void ModifyRemainingPopCap(int delta) { if (m_troop != null) m_troop.ModifyRemainingPopCap(delta); }
+	public void MoveSelection(Vector3 anchor, Vector3 newPos) { if (m_expandSelection != null) m_expandSelection.MoveSelection(anchor, newPos); }
+	public void MoveSelectionBack() { if (m_expandSelection != null) m_expandSelection.MoveSelectionBack(); }
+	public int NumCitizensConsumed()
+	{
+		if (m_expansion != null) return m_expansion.NumCitizensConsumed();
+		if (m_goodyHut != null) return m_goodyHut.NumCitizensConsumed();
+		if (m_goodyCamp != null) return m_goodyCamp.NumCitizensConsumed();
+		if (m_huntable != null) return m_huntable.NumCitizensConsumed();
+		if (m_wonder != null) return m_wonder.NumCitizensConsumed();
+		if (m_gatherable != null) return m_gatherable.NumCitizensConsumed();
+		return 0;
+	}
+	public int NumStagesComplete() { if (m_wonder != null) return m_wonder.NumStagesComplete(); return 0; }
+	public void OnCompletePurchase() { if (m_specialDeal != null) m_specialDeal.OnCompletePurchase(); }
+	public void OnMoving(Vector3 endPosition)
+	{
+		if (m_draggablePurchase != null) m_draggablePurchase.OnMoving(endPosition);
+		if (m_draggablePlacement != null) m_draggablePlacement.OnMoving(endPosition);
+	}
+	public void OnTerrainTap(Vector3 isoPoint) { if (m_fauna != null) m_fauna.OnTerrainTap(isoPoint); }
+	public void OpenGate(bool onOff) { if (m_gate != null) m_gate.OpenGate(onOff); }
+	public void PerformSpellAttack(SpellConfig spell, int spellLevel, Vector3 targetLocation) { if (m_turtleShip != null) m_turtleShip.PerformSpellAttack(spell, spellLevel, targetLocation); }
+	public void ProcessWonderPower(WonderHelper.IncomingData id) { if (m_wonder != null) m_wonder.ProcessWonderPower(id); }
+	public void RecalculateRearmCost() { if (m_trap != null) m_trap.RecalculateRearmCost(); }
+	public void ReleaseGroupChildren() { if (m_group != null) m_group.ReleaseGroupChildren(); }
+	public void ResetTends() { if (m_tend != null) m_tend.ResetTends(); }
+	public void SetAttackMode(bool onOff) { if (m_troop != null) m_troop.SetAttackMode(onOff); }
+	public void SetCancelAction(Action action) { if (m_draggablePurchase != null) m_draggablePurchase.SetCancelAction(action); }
+	public void SetConfirmationAction(Action action) { if (m_draggablePurchase != null) m_draggablePurchase.SetConfirmationAction(action); }
+	public void SetContributedResources(int amount) { if (m_wonder != null) m_wonder.SetContributedResources(amount); }
+	public void SetEntityColor(Color color) { if (m_entityColor != null) m_entityColor.SetEntityColor(color); }
+	public void SetNonPersistentItemStats(int level) { if (m_upgrade != null) m_upgrade.SetNonPersistentItemStats(level); }
+	public void SetSelectedInfoWin(SelectedInfoWinController controller) { if (m_draggablePurchase != null) m_draggablePurchase.SetSelectedInfoWin(controller); }
+	public bool ShouldSnapToCamp() { if (m_troop != null) return m_troop.ShouldSnapToCamp(); return false; }
+	public void ShowGroupObjects(string groupId) { if (m_group != null) m_group.ShowGroupObjects(groupId); }
+	public EntityController SpawnAnimal(TagEnum animal) { if (m_huntableSpawner != null) return m_huntableSpawner.SpawnAnimal(animal); return null; }
+	public void StartChange() { if (m_wonder != null) m_wonder.StartChange(); }
+	public void StartClear(bool instantOverride = false) { if (m_expansion != null) m_expansion.StartClear(instantOverride); }
+	public void StartInstantClear() { if (m_expansion != null) m_expansion.StartInstantClear(); }
+	public void StartLibraryResearch(string tech) { if (m_library != null) m_library.StartLibraryResearch(tech); }
+	public void StartMasterySkillResearch(MasterySkillConfig config, bool instant = false) { if (m_university != null) m_university.StartMasterySkillResearch(config, instant); }
+	public void StartPurchaseMode()
+	{
+		if (m_gate != null) m_gate.StartPurchaseMode();
+		if (m_draggablePurchase != null) m_draggablePurchase.StartPurchaseMode();
+	}
+	public void StartReplace() { if (m_wonder != null) m_wonder.StartReplace(); }
+	public void StartRoadBuffMode(float time) { if (m_building != null) m_building.StartRoadBuffMode(time); }
+	public void UpdateGroupPositions() { if (m_group != null) m_group.UpdateGroupPositions(); }
+	public void UpdateSecondaryDisplay()
+	{
+		if (m_troopSpellContainer != null) m_troopSpellContainer.UpdateSecondaryDisplay();
+		if (m_powerPlant != null) m_powerPlant.UpdateSecondaryDisplay();
+		if (m_threat != null) m_threat.UpdateSecondaryDisplay();
+	}
+	public void UpdateSelectedWorldLocations(Vector3 boxDimension) { if (m_expandSelection != null) m_expandSelection.UpdateSelectedWorldLocations(boxDimension); }
+
+	// entity state: level, age, names, tags
+	public bool HasTag(TagEnum tag) { return m_tag != null && m_tag.HasTag(tag); }
+
+	public int GetLevel()
+	{
+		if (m_upgrade != null) return m_upgrade.GetLevel();
+		if (m_troop != null) return m_troop.level;
+		if (m_expeditionBoat != null) return m_expeditionBoat.GetLevel();
+		if (m_crownPassBoat != null) return m_crownPassBoat.GetLevel();
+
+		return 0;
+	}
+
+	public void SetLevel(int level)
+	{
+		if (m_upgrade != null) m_upgrade.SetLevel(level);
+		if (m_troop != null) m_troop.level = level;
+		if (m_expeditionBoat != null) m_expeditionBoat.SetLevel(level);
+		if (m_crownPassBoat != null) m_crownPassBoat.SetLevel(level);
+		InvalidateCachedArtset();
+	}
+
+	/// <summary>
+	/// The age of the entity's owner; an entity without one is counted in the first age.
+	/// </summary>
+	public int GetAge() { return pm != null ? pm.GetAge() : 1; }
+
+	public int GetMaxLevel() { return GetMaxUpgradeLevel(); }
+
+	public TagEnum GetNation() { return m_isNationOverriden ? m_nationOverride : (pm != null ? pm.GetNation() : TagEnum.DEFAULT); }
+
+	/// <summary>
+	/// Makes this entity draw and fight as the given nation, whatever its owner's nation.
+	/// </summary>
+	public void OverrideNation(TagEnum nation)
+	{
+		m_isNationOverriden = true;
+		m_nationOverride = nation;
+		InvalidateCachedArtset();
+	}
+
+	public void InvalidateCachedArtset() { m_cachedArtset = TagEnum.NULL; }
+
+	/// <summary>
+	/// Rereads the flags that depend on the entity type only.
+	/// </summary>
+	public void InvalidateCaches()
+	{
+		m_isAirUnit = Util.IsAirUnit(entityId);
+		m_isAirFighterUnit = Util.IsAirFighterUnit(entityId);
+		m_isBomberUnit = Util.IsAirBomberUnit(entityId);
+		m_isTransportUnit = Util.IsTransportType(entityId);
+		m_isParatrooperUnit = Util.IsParatrooperUnit(entityId);
+		m_isHiddenInAttackHistory = Util.IsHiddenInAttackHistory(entityId);
+		m_cachedArtset = TagEnum.NULL;
+	}
+
+	public bool IsAirUnit() { return m_isAirUnit; }
+	public bool IsParatrooper() { return m_isParatrooperUnit; }
+	public bool IsFallingParatrooper() { return m_isParatrooperUnit && isobody != null && isobody.position.z > 0f; }
+	public bool IsWall() { return HasTag(TagEnum.wall); }
+	public bool IsGate() { return m_gate != null; }
+	public bool IsBastion() { return m_bastion != null; }
+	public bool IsBatteringRam() { return HasTag(TagEnum.batteringram); }
+	public bool IsMultiDrop() { return m_multidrop != null; }
+	public bool IsDraggablePurchase() { return m_draggablePurchase != null; }
+	public bool HasActivation() { return m_activation != null; }
+	public bool IsUpgradable() { if (m_defenderFactory != null) return m_defenderFactory.IsUpgradable(); return m_upgrade != null && !AtMaxUpgrades() && !IsUpgrading(); }
+
+	/// <summary>
+	/// Troops and fauna walk about; buildings stay where they are built.
+	/// </summary>
+	public bool Moves() { return m_troop != null || m_fauna != null; }
+
+	public bool IsUpgrading()
+	{
+		if (m_upgrade != null) return m_upgrade.IsUpgrading();
+		if (m_wonder != null) return m_wonder.IsUpgrading();
+
+		return false;
+	}
+
+	public string GetDisplayName()
+	{
+		if (m_troop != null && m_description == null) return TroopConfig.GetDisplayName(entityId);
+
+		return c.GetDisplayName(this);
+	}
+
+	public string GetDescription()
+	{
+		return c.GetDescription(this);
+	}
+
+	public void SetCreatingFactory(EntityController factory) { m_creatingFactory = factory; }
+	public EntityController GetCreatingFactory() { return m_creatingFactory; }
+	public TroopHelper GetTroopHelper() { return m_troop; }
+	public TroopFactoryHelper GetTroopFactoryHelper() { return m_troopFactory; }
+
+	public int GetFootprintSize() { return isobody != null ? (int)(isobody.box.x * isobody.box.y) : 0; }
+	public Bounds GetBounds() { return isobody.GetBounds(); }
+
+	/// <summary>
+	/// The area attackers aim at: the footprint, less the grass border of large buildings.
+	/// </summary>
+	public Bounds GetAttackBounds() { return isobody.GetBaseBounds(); }
+
+	// health
+	public float GetHealth()
+	{
+		if (m_building != null) return m_building.GetHealth();
+		if (m_goodyHut != null) return m_goodyHut.GetHealth();
+		if (m_troop != null) return m_troop.GetHealth();
+
+		return 0f;
+	}
+
+	public float GetMaxHealth()
+	{
+		if (m_building != null) return m_building.GetMaxHealth();
+		if (m_goodyHut != null) return m_goodyHut.GetMaxHealth();
+		if (m_troop != null) return m_troop.GetMaxHealth();
+
+		return 0f;
+	}
+
+	public float GetClampedHealth() { return Mathf.Clamp(GetHealth(), 0f, GetMaxHealth()); }
+
+	public void UpdateHealth(float delta, bool fireEffects = true)
+	{
+		if (m_building != null) m_building.UpdateHealth(delta, fireEffects);
+		else if (m_goodyHut != null) m_goodyHut.UpdateHealth(delta);
+		else if (m_troop != null) m_troop.UpdateHealth(delta);
+
+		if (m_healthBar != null) m_healthBar.UpdateHealth();
+	}
+
+	/// <summary>
+	/// Damage from a spell or a power plant: the attacker's damage bonuses do not apply.
+	/// </summary>
+	public void ApplyAttackDamage(float damage, PlayerModel attacker)
+	{
+		if (!CanBeAttacked() || IsDead()) return;
+
+		UpdateHealth(-damage);
+	}
+
+	public void SetStartingDamagePercent(float percent)
+	{
+		if (m_troop != null) m_troop.SetStartingDamagePercent(percent);
+		if (m_building != null) m_building.UpdateHealth(-GetMaxHealth() * percent, false);
+	}
+
+	public bool IsRegenerating() { return m_buildingRegenerating; }
+
+	/// <summary>
+	/// A destroyed event building comes back: it is marked regenerating and filled again.
+	/// </summary>
+	public void RegenerateHealth()
+	{
+		m_buildingRegenerating = true;
+		if (m_building != null) m_building.FillHealth();
+		if (m_eventFillableBuilding != null) m_eventFillableBuilding.FinishRegenerating();
+		m_buildingRegenerating = false;
+	}
+
+	public string GetDestroyedState() { return "destroyed"; }
+
+	// display
+	public void ChangeDisplayState(TagEnum action, TagEnum secondary = TagEnum.NULL)
+	{
+		currentDisplayAction = action;
+		if (display != null) display.changeState(Tag.GetStringFromTag(action));
+	}
+
+	public TagEnum GetLastDisplayStateAction() { return currentDisplayAction; }
+
+	private const float INTERRUPT_ANIMATION_TIME = 1f;
+
+	public void DoInteruptingAnimation(TagEnum action)
+	{
+		TagEnum previous = currentDisplayAction;
+		isInAnimationInterrupt = true;
+		currentDisplayAction = action;
+		display.DoInteruptingAnimation(action, INTERRUPT_ANIMATION_TIME);
+		Util.WaitSeconds(this, INTERRUPT_ANIMATION_TIME, (Action)delegate()
+		{
+			isInAnimationInterrupt = false;
+			if (currentDisplayAction == action) ChangeDisplayState(previous);
+		});
+	}
+
+	/// <summary>
+	/// Like DoInteruptingAnimation, but the last frame stays until the next state change.
+	/// </summary>
+	public void DoInteruptingAnimation_FreezeAtEnd(TagEnum action)
+	{
+		isInAnimationInterrupt = true;
+		currentDisplayAction = action;
+		display.DoInteruptingAnimation(action, INTERRUPT_ANIMATION_TIME);
+		Util.WaitSeconds(this, INTERRUPT_ANIMATION_TIME, (Action)delegate()
+		{
+			isInAnimationInterrupt = false;
+			display.StopAnimations();
+		});
+	}
+
+	public void UpdateDisplay(bool force = false)
+	{
+		if (m_wall != null) m_wall.UpdateDisplay();
+		if (m_gate != null) m_gate.UpdateDisplay();
+		if (m_wonder != null) m_wonder.UpdateDisplay();
+		if (m_museum != null) m_museum.UpdateDisplay();
+		if (m_leagueDock != null) m_leagueDock.UpdateDisplay();
+		if (m_allianceGate != null) m_allianceGate.UpdateDisplay();
+		if (m_embassy != null) m_embassy.UpdateDisplay();
+		if (m_eventFillableBuilding != null) m_eventFillableBuilding.UpdateDisplay();
+		if (m_travelingMerchant != null) m_travelingMerchant.UpdateDisplay();
+		if (m_travelingMerchantDebris != null) m_travelingMerchantDebris.UpdateDisplay();
+		if (m_supplyDrop != null) m_supplyDrop.UpdateDisplay();
+		if (m_crownDock != null) m_crownDock.UpdateDisplay();
+		if (force && display != null) display.InvalidateDisplay();
+	}
+
+	public void ChangeGateDisplaysToOpen() { if (display != null) display.changeState("open"); }
+	public void ChangeGateDisplaysToClose() { if (display != null) display.changeState("closed"); }
+
+	/// <summary>
+	/// After an expansion is cleared the border of the playable area moves: the others redraw.
+	/// </summary>
+	public void HideOuterLayer() { UpdateDisplay(true); }
+
+	public void AddBubbleText(string text)
+	{
+		m_bubbleTextMessage = text;
+		BubbleText.Fire(text, this);
+	}
+
+	// particles played on the entity
+	public void PlayParticle(TagEnum particle)
+	{
+		if (particle == TagEnum.NULL || m_particleEffectsTracking.Contains(particle)) return;
+
+		m_particleEffectsTracking.Add(particle);
+		ParticleEffectsMgr.instance.PlayBuffParticle(particle, this);
+	}
+
+	/// <summary>
+	/// TagEnum.NULL stops every particle the entity plays.
+	/// </summary>
+	public void StopParticle(TagEnum particle = TagEnum.NULL)
+	{
+		if (m_particleEffectsTracking == null) return;
+
+		for (int i = m_particleEffectsTracking.Count - 1; i >= 0; i--)
+		{
+			TagEnum playing = m_particleEffectsTracking[i];
+			if (particle == TagEnum.NULL || playing == particle)
+			{
+				ParticleEffectsMgr.instance.StopLoopedParticle(playing, this);
+				m_particleEffectsTracking.RemoveAt(i);
+			}
+		}
+	}
+
+	public void FireParticleInForward(TagEnum particle, float heightOffset, float offsetX, float offsetY)
+	{
+		Vector3 position = isobody.position + isobody.direction.normalized * offsetX + new Vector3(0f, offsetY, heightOffset);
+		ParticleEffectsMgr.instance.Play(particle, IsoTransform.iso2Screen(position), 1, 0, this, 0);
+	}
+
+	/// <summary>
+	/// Keeps a particle on the target that this entity aims at, until StopTargetedParticle.
+	/// </summary>
+	public void TargetWithParticle(EntityController target, TagEnum particle)
+	{
+		StopTargetedParticle();
+		if (target == null) return;
+
+		ParticleEffectsMgr.instance.PlayBuffParticle(particle, target);
+		m_targetedParticleTag = particle;
+		m_targetedParticleTarget = target;
+	}
+
+	private TagEnum m_targetedParticleTag = TagEnum.NULL;
+	private EntityController m_targetedParticleTarget;
+
+	public void StopTargetedParticle()
+	{
+		if (m_targetedParticleTarget != null) ParticleEffectsMgr.instance.StopLoopedParticle(m_targetedParticleTag, m_targetedParticleTarget);
+		m_targetedParticleTarget = null;
+		m_targetedParticleTag = TagEnum.NULL;
+	}
+
+	public void ShowRangeRadiusGraphic()
+	{
+		float scale = GetRange() * 2f;
+		if (m_rangeRadiusGraphic != null) { m_rangeRadiusGraphic.transform.localScale = new Vector3(scale, scale, 1f); m_rangeRadiusGraphic.SetActive(true); }
+		if (m_minRangeRadiusGraphic != null) { m_minRangeRadiusGraphic.transform.localScale = new Vector3(GetMinRange() * 2f, GetMinRange() * 2f, 1f); m_minRangeRadiusGraphic.SetActive(true); }
+		if (m_damageRangeRadiusGraphic != null) m_damageRangeRadiusGraphic.SetActive(true);
+	}
+
+	public void HideRangeRadiusGraphic()
+	{
+		if (m_rangeRadiusGraphic != null) m_rangeRadiusGraphic.SetActive(false);
+		if (m_minRangeRadiusGraphic != null) m_minRangeRadiusGraphic.SetActive(false);
+		if (m_damageRangeRadiusGraphic != null) m_damageRangeRadiusGraphic.SetActive(false);
+	}
+
+	// selection, moving and tapping
+	public bool CanBeSelected()
+	{
+		if (m_building != null) return m_building.CanBeSelected();
+		if (m_goodyHut != null) return m_goodyHut.CanBeSelected();
+		if (m_troop != null) return m_troop.CanBeSelected();
+		if (m_doDamageAoE != null) return m_doDamageAoE.CanBeSelected();
+		if (m_crownPassBoat != null) return m_crownPassBoat.CanBeSelected();
+		if (m_crownDock != null) return m_crownDock.CanBeSelected();
+
+		return HasTag(TagEnum.selectable);
+	}
+
+	public bool IsSelected() { return m_selectedInfo != null && m_selectedInfo.IsSelected(); }
+
+	public void Select(bool reselect = false)
+	{
+		m_selectedInfo.Select();
+		if (m_goodyHut != null) m_goodyHut.Select();
+		if (m_wonder != null) m_wonder.Select();
+		if (m_troop != null) m_troop.Select();
+		if (m_fauna != null) m_fauna.Select();
+		if (m_troopCamp != null) m_troopCamp.Select();
+		if (m_draggablePurchase != null) m_draggablePurchase.Select();
+		if (m_leagueDock != null) m_leagueDock.Select();
+		if (m_boost != null) m_boost.Select();
+		if (m_powerPlant != null) m_powerPlant.Select();
+		if (m_allianceGate != null) m_allianceGate.Select();
+		if (m_heal != null) m_heal.Select();
+		if (m_treaty != null) m_treaty.Select();
+		if (m_ninjaCamp != null) m_ninjaCamp.Select();
+		if (m_eventGeneralBuilding != null) m_eventGeneralBuilding.Select();
+		if (m_eventPresentWorkshop != null) m_eventPresentWorkshop.Select();
+		if (m_eventPresentWorkshopV2 != null) m_eventPresentWorkshopV2.Select();
+		if (m_eventSpellFactory != null) m_eventSpellFactory.Select();
+		if (m_eventHarvest != null) m_eventHarvest.Select();
+		if (m_travelingMerchantDebris != null) m_travelingMerchantDebris.Select();
+		if (m_supplyDrop != null) m_supplyDrop.Select();
+		if (m_crownDock != null) m_crownDock.Select();
+		if (!reselect) ShowRangeRadiusGraphic();
+	}
+
+	public void Unselect(bool reselect = false)
+	{
+		m_selectedInfo.Unselect();
+		if (m_goodyHut != null) m_goodyHut.Unselect();
+		if (m_wonder != null) m_wonder.Unselect();
+		if (m_troop != null) m_troop.Unselect();
+		if (m_fauna != null) m_fauna.Unselect();
+		if (m_leagueDock != null) m_leagueDock.Unselect();
+		if (m_boost != null) m_boost.Unselect();
+		if (m_powerPlant != null) m_powerPlant.Unselect();
+		if (m_heal != null) m_heal.Unselect();
+		if (m_treaty != null) m_treaty.Unselect();
+		if (m_ninjaCamp != null) m_ninjaCamp.Unselect();
+		if (m_eventGeneralBuilding != null) m_eventGeneralBuilding.Unselect();
+		if (m_eventPresentWorkshop != null) m_eventPresentWorkshop.Unselect();
+		if (m_eventPresentWorkshopV2 != null) m_eventPresentWorkshopV2.Unselect();
+		if (m_eventSpellFactory != null) m_eventSpellFactory.Unselect();
+		if (m_crownDock != null) m_crownDock.Unselect();
+		if (!reselect) HideRangeRadiusGraphic();
+	}
+
+	public bool IsSelectionExpanded() { return m_expandSelection != null && m_expandSelection.GetAllSelected().Count > 0; }
+	public bool IsInExpandedSelection(EntityController other) { return m_expandSelection != null && m_expandSelection.IsInSelection(other); }
+
+	public void OnMoveStart(bool showArrows = false)
+	{
+		if (m_building != null) m_building.OnMoveStart();
+		if (m_goodyHut != null) m_goodyHut.OnMoveStart();
+		if (m_gate != null) m_gate.OnMoveStart();
+		if (m_troopCamp != null) m_troopCamp.OnMoveStart();
+		if (m_garrisonedDefender != null) m_garrisonedDefender.OnMoveStart();
+		if (m_draggablePurchase != null) m_draggablePurchase.OnMoveStart();
+		if (m_eventGeneralBuilding != null) m_eventGeneralBuilding.OnMoveStart();
+		if (m_bastion != null) m_bastion.OnMoveStart();
+		if (showArrows) MovableArrows.ShowArrows(this);
+	}
+
+	/// <summary>
+	/// The move has ended where the entity stands now; saveEntity writes the new spot.
+	/// </summary>
+	public void OnMoveComplete(bool saveEntity = true, bool showMessages = true, bool updateGroup = true, bool moveTroops = true, TroopCampHelper.MethodToFormation method = TroopCampHelper.MethodToFormation.MOVE)
+	{
+		MovableArrows.HideArrows(this);
+		if (updateGroup) UpdateGroupPositions();
+		if (m_building != null) m_building.OnMoveComplete(saveEntity, showMessages);
+		if (m_goodyHut != null) m_goodyHut.OnMoveComplete(saveEntity);
+		if (m_wonder != null) m_wonder.OnMoveComplete(saveEntity);
+		if (m_gate != null) m_gate.OnMoveComplete(saveEntity);
+		if (m_troopCamp != null && moveTroops) m_troopCamp.OnMoveComplete(method);
+		if (m_garrisonedDefender != null) m_garrisonedDefender.OnMoveComplete();
+		if (m_boost != null) m_boost.OnMoveComplete(saveEntity);
+		if (m_eventGeneralBuilding != null) m_eventGeneralBuilding.OnMoveComplete();
+		if (m_supplyDrop != null) m_supplyDrop.OnMoveComplete(saveEntity);
+		if (m_bastion != null) m_bastion.OnMoveComplete();
+	}
+
+	/// <summary>
+	/// A second entity of a multi-drop purchase is placed: this one moves to its spot.
+	/// </summary>
+	public void MovePurchase(EntityController other)
+	{
+		if (m_draggablePurchase != null) m_draggablePurchase.OnMoving(other.isobody.position);
+	}
+
+	public void OnObjectTap(EntityController tapped)
+	{
+		if (m_fauna != null && tapped != this) m_fauna.OnTerrainTap(tapped.isobody.position);
+	}
+
+	public Dictionary<EntityController, Vector3> GetGroupPositions()
+	{
+		Dictionary<EntityController, Vector3> offsets = new Dictionary<EntityController, Vector3>();
+		if (m_group == null) return offsets;
+
+		List<EntityController> children = m_group.GetGroupObjects();
+		List<Vector3> positions = m_group.GetGroupPositions();
+		for (int i = 0; i < children.Count; i++)
+		{
+			offsets[children[i]] = positions[i] - isobody.position;
+		}
+
+		return offsets;
+	}
 }

@@ -19,7 +19,7 @@ public class FtueBundles
 				Directory.CreateDirectory (bundleFolder);
 			}
 			
-			string bundleList = (BundleMgr.GetDeviceVariant().Quality == BundleQuality.HD) ? "ftue_bundles_hd" : "ftue_bundles_sd";
+			string bundleList = (BundleMgr.GetDeviceVariant().Quality == BundleUtil.Quality.HD) ? "ftue_bundles_hd" : "ftue_bundles_sd";
 			
 			TextAsset list = Resources.Load<TextAsset> (bundleList);
 			if (list != null)

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml;
 using UnityEngine;
 
 public class ExpansionsConfig
@@ -938,3 +940,448 @@ public class TradeHelperConfig{public List<RecipeConfig> recipes;public TradeHel
 public class IsoBodyConfig{public Vector3 box;public float speed;public float fallSpeed;public float touchExtraPadding;public float touchExtraCornerRadius;public float touchUpOffset;public IsoBodyConfig(BXmlNode config){box=Util.ClampV3(new Vector3(Util.BXmlFloat(config,"x"),Util.BXmlFloat(config,"y"),Util.BXmlFloat(config,"z")),0.5f);speed=Util.BXmlFloat(config,"speed");fallSpeed=Util.BXmlFloat(config,"fallSpeed");touchExtraPadding=Util.BXmlFloat(config,"touchExtraPadding");touchExtraCornerRadius=Util.BXmlFloat(config,"touchExtraCornerRadius");touchUpOffset=Util.BXmlFloat(config,"touchUpOffset");}}
 public class TroopHelperConfig{public bool nationSpecific;public int nationLevel;public int attackAnimations;public TagEnum ai;public TroopHelperConfig(BXmlNode config){nationSpecific=Util.BXmlBool(config,"nationSpecific");nationLevel=Util.BXmlInt(config,"nationLevel");attackAnimations=Util.BXmlInt(config,"attackAnimations");ai=Util.BXmlTagEnumNoEdit(config,"ai");}}
 public class TestHelperConfig{public TestHelperConfig(BXmlNode config){}}
+
+/// <summary>
+/// The whole game config, held in Main.gameConfig. Load reads every *.xml file of the config folder; each
+/// child of a file's root element is one section, named as the field it fills.
+/// </summary>
+public class GameConfig
+{
+	public Dictionary<TagEnum, EntityConfig> entities = new Dictionary<TagEnum, EntityConfig>(TagEnumComparer.Instance);
+	public Dictionary<TagEnum, TroopConfig> troops = new Dictionary<TagEnum, TroopConfig>(TagEnumComparer.Instance);
+	public Dictionary<TagEnum, SpellConfig> spells = new Dictionary<TagEnum, SpellConfig>(TagEnumComparer.Instance);
+	public Dictionary<TagEnum, Dictionary<int, int>> troopAges = new Dictionary<TagEnum, Dictionary<int, int>>(TagEnumComparer.Instance);
+	public Dictionary<string, TechConfig> techs = new Dictionary<string, TechConfig>();
+	public Dictionary<int, MasterConfig> masters = new Dictionary<int, MasterConfig>();
+	public Dictionary<int, MasterySkillConfig> masterySkills = new Dictionary<int, MasterySkillConfig>();
+	public Dictionary<int, List<MasterySkillGrowthConfig>> masterySkillGrowths = new Dictionary<int, List<MasterySkillGrowthConfig>>();
+	public List<NationConfig> nations = new List<NationConfig>();
+	public List<AchievementConfig> achievements = new List<AchievementConfig>();
+	public Dictionary<TagEnum, AdvisorConfig> advisorConfigs = new Dictionary<TagEnum, AdvisorConfig>(TagEnumComparer.Instance);
+	public List<AdvisorConfig> advisorConfigsExplicit = new List<AdvisorConfig>();
+	public List<TagEnum> advisorOffMarketItems = new List<TagEnum>();
+	public List<CollectibleConfig> collectibles = new List<CollectibleConfig>();
+	public List<ExpeditionConfig> expeditions = new List<ExpeditionConfig>();
+	public Dictionary<string, ImageConfig> images = new Dictionary<string, ImageConfig>();
+	public Dictionary<string, UIImageConfig> uiImages = new Dictionary<string, UIImageConfig>();
+	public Dictionary<string, UIAssetConfig> uiBundles = new Dictionary<string, UIAssetConfig>();
+	public List<LeagueConfig> leagues = new List<LeagueConfig>();
+	public List<LoadingTipConfig> loadingTips = new List<LoadingTipConfig>();
+	public List<MarketItemConfig> marketItems = new List<MarketItemConfig>();
+	public Dictionary<TagEnum, PeaceTreatyConfig> peaceTreaties = new Dictionary<TagEnum, PeaceTreatyConfig>(TagEnumComparer.Instance);
+	public Dictionary<string, PromoConfig> saleConfigs = new Dictionary<string, PromoConfig>();
+	public Dictionary<string, PromoConfig> conditionalSaleConfigs = new Dictionary<string, PromoConfig>();
+	public List<SpecialDealConfig> specialDeals = new List<SpecialDealConfig>();
+	public WorldWarConfig worldWarConfig = new WorldWarConfig();
+	public WorldWarChestLootConfig worldWarChestLootConfig = new WorldWarChestLootConfig();
+	public ExpansionsConfig expansions;
+	public List<RailConfig> rails = new List<RailConfig>();
+	public List<CampaignConfig> campaigns = new List<CampaignConfig>();
+	public List<CampaignLevelConfig> campaignLevels = new List<CampaignLevelConfig>();
+	public List<CTWEventConfig> ctwEvents = new List<CTWEventConfig>();
+	public List<CTWEventLevelConfig> ctwEventLevels = new List<CTWEventLevelConfig>();
+	public AudioConfig audioConfig;
+	public CoalitionConfig coalitionConfig = new CoalitionConfig();
+	public List<ConsumableConfig> consumables = new List<ConsumableConfig>();
+	public List<ConfigEventConfig> configEventConfigs = new List<ConfigEventConfig>();
+	public List<AllianceGiftConfig> allianceGifts = new List<AllianceGiftConfig>();
+	public AllianceLevelsConfig allianceLevelsConfig = new AllianceLevelsConfig();
+	public AlliancePerksConfig alliancePerksConfig = new AlliancePerksConfig();
+	public List<AnalyticsFilterConfig> analyticsFilterConfigs = new List<AnalyticsFilterConfig>();
+	public ArtifactCraftingConfig artifactCraftingConfig;
+	public List<ArtifactDailyCurrencyConfig> artifactDailyCurrencyConfigs = new List<ArtifactDailyCurrencyConfig>();
+	public ArtifactDisplayConfig artifactDisplayConfig;
+	public ArtifactLevelingConfig artifactLevelingConfig;
+	public Dictionary<int, ArtifactModifierConfig> artifactModifierConfigs = new Dictionary<int, ArtifactModifierConfig>();
+	public Dictionary<ArtifactQuality, ArtifactUpgradingConfig> artifactUpgradingConfig = new Dictionary<ArtifactQuality, ArtifactUpgradingConfig>();
+	public MuseumExhibitionsConfig museumExhibitionsConfig;
+	public LibraryTreeConfig libraryTreeConfig;
+	public EncyclopediaConfig encyclopediaConfig;
+	public NotificationConfig notifConfig;
+	public Modifiers.ModifierManager modifiersManager;
+	public Dictionary<string, TreasurePassEventConfig> treasurePassEventConfigs = new Dictionary<string, TreasurePassEventConfig>();
+	// Set from the server's data while playing; null until then (callers check for null).
+	public SupplyDropEventConfig supplyDropEventConfig;
+	public EventConfig eventConfig;
+	public TravelingMerchantConfig travelingMerchantConfig;
+	public CrownSaleInfoConfig crownSaleInfoConfig;
+	public AgeUpDealConfig ageUpDealConfig;
+	public List<object> videoRewardConfigs;
+	public Dictionary<string, FlavorTextConfig> flavorTexts = new Dictionary<string, FlavorTextConfig>();
+
+	/// <summary>
+	/// The data folder shipped with the game: data/config, looked for from the working directory and
+	/// from the program's folder upward.
+	/// </summary>
+	public static string DefaultFolder
+	{
+		get
+		{
+			foreach (string start in new string[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+			{
+				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+				{
+					string folder = Path.Combine(dir.FullName, "data", "config");
+					if (Directory.Exists(folder))
+					{
+						return folder;
+					}
+				}
+			}
+			return Path.Combine("data", "config");
+		}
+	}
+
+	public static GameConfig Load(string folder)
+	{
+		GameConfig config = new GameConfig();
+		// Readers look up sections read before them (an entity's display finds its images), so
+		// the config is current while it loads; files load in name order.
+		Main.gameConfig = config;
+		string[] files = Directory.GetFiles(folder, "*.xml");
+		Array.Sort(files, StringComparer.Ordinal);
+		foreach (string file in files)
+		{
+			config.LoadSections(LoadDocument(file).Root);
+		}
+		if (config.expansions == null)
+		{
+			config.expansions = ExpansionsConfig.GetByXml(BXmlNode.NullNode);
+		}
+		// A section the data leaves out is read as empty, so its screens show nothing instead of failing.
+		if (config.modifiersManager == null)
+		{
+			config.modifiersManager = ModifierDataConfig.GetByXml(BXmlNode.NullNode);
+		}
+		if (config.artifactCraftingConfig == null)
+		{
+			config.artifactCraftingConfig = ArtifactCraftingConfig.GetByXml(BXmlNode.NullNode);
+		}
+		if (config.artifactDisplayConfig == null)
+		{
+			config.artifactDisplayConfig = ArtifactDisplayConfig.GetByXml(BXmlNode.NullNode);
+		}
+		if (config.artifactLevelingConfig == null)
+		{
+			config.artifactLevelingConfig = ArtifactLevelingConfig.GetByXml(BXmlNode.NullNode);
+		}
+		if (config.museumExhibitionsConfig == null)
+		{
+			config.museumExhibitionsConfig = MuseumExhibitionsConfig.GetByXml(BXmlNode.NullNode);
+		}
+		if (config.libraryTreeConfig == null)
+		{
+			config.libraryTreeConfig = LibraryTreeConfig.GetByXml(BXmlNode.NullNode);
+		}
+		if (config.encyclopediaConfig == null)
+		{
+			config.encyclopediaConfig = new EncyclopediaConfig(BXmlNode.NullNode);
+		}
+		if (config.notifConfig == null)
+		{
+			config.notifConfig = NotificationConfig.GetByXml(BXmlNode.NullNode);
+		}
+		if (config.audioConfig == null)
+		{
+			config.audioConfig = AudioConfig.GetByXml(BXmlNode.NullNode);
+		}
+		return config;
+	}
+
+	/// <summary>
+	/// XML text to BXml; what stands before the root element (declaration, comments) is dropped, since
+	/// BXmlDocument.Load takes the first child as the root.
+	/// </summary>
+	public static BXmlDocument LoadDocument(string path)
+	{
+		XmlDocument xmlDocument = new XmlDocument();
+		xmlDocument.Load(path);
+		while (xmlDocument.FirstChild != null && xmlDocument.FirstChild.NodeType != XmlNodeType.Element)
+		{
+			xmlDocument.RemoveChild(xmlDocument.FirstChild);
+		}
+		BXmlDocument bXmlDocument = new BXmlDocument();
+		bXmlDocument.Load(xmlDocument);
+		return bXmlDocument;
+	}
+
+	public void LoadSections(BXmlNode root)
+	{
+		foreach (BXmlNode section in root.Children)
+		{
+			if (section.IsTextNode)
+			{
+				continue;
+			}
+			LoadSection(section);
+		}
+	}
+
+	private void LoadSection(BXmlNode section)
+	{
+		switch (section.Name)
+		{
+		case "entities":
+			foreach (BXmlNode node in section.FindChildren("entity"))
+			{
+				EntityConfig entity = EntityConfig.GetByXml(node);
+				entities[entity.entityId] = entity;
+			}
+			break;
+		case "troops":
+			foreach (BXmlNode node in section.FindChildren("troop"))
+			{
+				TroopConfig troop = TroopConfig.GetByXml(node);
+				troops[troop.entityId] = troop;
+			}
+			break;
+		case "spells":
+			foreach (BXmlNode node in section.FindChildren("spell"))
+			{
+				SpellConfig spell = SpellConfig.GetByXml(node);
+				spells[spell.name] = spell;
+			}
+			break;
+		case "troopAges":
+			foreach (BXmlNode node in section.FindChildren("troop"))
+			{
+				Dictionary<int, int> upgrades = new Dictionary<int, int>();
+				foreach (BXmlNode age in node.FindChildren("age"))
+				{
+					upgrades[age.BXmlInt("age", 0)] = age.BXmlInt("level", 0);
+				}
+				troopAges[node.BXmlTagEnumNoEdit("type")] = upgrades;
+			}
+			break;
+		case "techs":
+			foreach (BXmlNode node in section.FindChildren("tech"))
+			{
+				TechConfig tech = TechConfig.GetByXml(node);
+				techs[tech.id] = tech;
+			}
+			break;
+		case "masters":
+			foreach (BXmlNode node in section.FindChildren("master"))
+			{
+				MasterConfig master = MasterConfig.GetByXml(node);
+				masters[master.id] = master;
+			}
+			break;
+		case "masterySkills":
+			foreach (BXmlNode node in section.FindChildren("skill"))
+			{
+				MasterySkillConfig skill = MasterySkillConfig.GetByXml(node);
+				masterySkills[skill.id] = skill;
+			}
+			break;
+		case "masterySkillGrowths":
+			masterySkillGrowths = MasterySkillGrowthConfig.GetManyManyByXml(section.FindChildren("growth"));
+			break;
+		case "nations":
+			foreach (BXmlNode node in section.FindChildren("nation"))
+			{
+				nations.Add(NationConfig.GetByXml(node));
+			}
+			break;
+		case "achievements":
+			foreach (BXmlNode node in section.FindChildren("achievement"))
+			{
+				achievements.Add(AchievementConfig.GetByXml(node));
+			}
+			break;
+		case "advisors":
+			foreach (BXmlNode node in section.FindChildren("advisor"))
+			{
+				AdvisorConfig advisor = AdvisorConfig.GetByXml(node);
+				// An explicit advisor item is offered on its own; the others only set priorities.
+				if (node.BXmlBool("explicit", false))
+				{
+					advisorConfigsExplicit.Add(advisor);
+				}
+				else
+				{
+					advisorConfigs[advisor.m_tag] = advisor;
+				}
+			}
+			foreach (BXmlNode node in section.FindChildren("offMarket"))
+			{
+				advisorOffMarketItems.Add(node.BXmlTagEnumNoEdit("name"));
+			}
+			break;
+		case "collectibles":
+			foreach (BXmlNode node in section.FindChildren("collectible"))
+			{
+				collectibles.Add(CollectibleConfig.GetByXml(node));
+			}
+			break;
+		case "expeditions":
+			foreach (BXmlNode node in section.FindChildren("expedition"))
+			{
+				expeditions.Add(ExpeditionConfig.GetByXml(node));
+			}
+			break;
+		case "images":
+			foreach (BXmlNode node in section.FindChildren("image"))
+			{
+				ImageConfig image = ImageConfig.GetByXml(node);
+				images[image.id] = image;
+			}
+			break;
+		case "uiImages":
+			foreach (BXmlNode node in section.FindChildren("image"))
+			{
+				UIImageConfig image = UIImageConfig.GetByXml(node);
+				uiImages[image.id] = image;
+			}
+			break;
+		case "uiBundles":
+			foreach (KeyValuePair<string, UIAssetConfig> pair in UIAssetConfig.GetManyByXml(section.FindChildren("asset")))
+			{
+				uiBundles[pair.Key] = pair.Value;
+			}
+			break;
+		case "leagues":
+			foreach (BXmlNode node in section.FindChildren("league"))
+			{
+				leagues.Add(LeagueConfig.GetByXml(node));
+			}
+			break;
+		case "loadingTips":
+			foreach (BXmlNode node in section.FindChildren("tip"))
+			{
+				loadingTips.Add(LoadingTipConfig.GetByXml(node));
+			}
+			break;
+		case "marketItems":
+			foreach (BXmlNode node in section.FindChildren("item"))
+			{
+				marketItems.Add(MarketItemConfig.GetByXml(node));
+			}
+			break;
+		case "peaceTreaties":
+			foreach (BXmlNode node in section.FindChildren("treaty"))
+			{
+				PeaceTreatyConfig treaty = PeaceTreatyConfig.GetByXml(node);
+				peaceTreaties[treaty.tag] = treaty;
+			}
+			break;
+		case "saleConfigs":
+			foreach (BXmlNode node in section.FindChildren("sale"))
+			{
+				PromoConfig promo = PromoConfig.GetByXml(node);
+				saleConfigs[promo.id] = promo;
+			}
+			break;
+		case "conditionalSaleConfigs":
+			foreach (BXmlNode node in section.FindChildren("sale"))
+			{
+				PromoConfig promo = PromoConfig.GetByXml(node);
+				conditionalSaleConfigs[promo.id] = promo;
+			}
+			break;
+		case "specialDeals":
+			foreach (BXmlNode node in section.FindChildren("deal"))
+			{
+				specialDeals.Add(SpecialDealConfig.GetByXml(node));
+			}
+			break;
+		case "worldWarConfig":
+			worldWarConfig = WorldWarConfig.GetByXml(section);
+			break;
+		case "worldWarChestLootConfig":
+			worldWarChestLootConfig = WorldWarChestLootConfig.GetByXml(section);
+			break;
+		case "expansions":
+			expansions = ExpansionsConfig.GetByXml(section);
+			break;
+		case "rails":
+			rails.AddRange(RailConfig.GetManyByXml(section.FindChildren("rail")));
+			break;
+		case "campaigns":
+			campaigns.AddRange(CampaignConfig.GetManyByXml(section.FindChildren("campaign")));
+			break;
+		case "campaignLevels":
+			campaignLevels.AddRange(CampaignLevelConfig.GetManyByXml(section.FindChildren("level")));
+			break;
+		case "ctwEvents":
+			ctwEvents.AddRange(CTWEventConfig.GetManyByXml(section.FindChildren("event")));
+			break;
+		case "ctwEventLevels":
+			ctwEventLevels.AddRange(CTWEventLevelConfig.GetManyByXml(section.FindChildren("level")));
+			break;
+		case "audio":
+			audioConfig = AudioConfig.GetByXml(section);
+			break;
+		case "consumables":
+			consumables.AddRange(ConsumableConfig.GetManyByXml(section));
+			break;
+		case "configEvents":
+			configEventConfigs.AddRange(ConfigEventConfig.GetManyByXml(section));
+			break;
+		case "allianceGifts":
+			allianceGifts.AddRange(AllianceGiftConfig.GetManyByXml(section.FindChildren("gift")));
+			break;
+		case "allianceLevels":
+			allianceLevelsConfig = AllianceLevelsConfig.GetByXml(section);
+			break;
+		case "alliancePerks":
+			alliancePerksConfig = AlliancePerksConfig.GetByXml(section);
+			break;
+		case "analyticsFilters":
+			analyticsFilterConfigs.AddRange(AnalyticsFilterConfig.GetManyByXml(section.FindChildren("filter")));
+			break;
+		case "artifactCrafting":
+			artifactCraftingConfig = ArtifactCraftingConfig.GetByXml(section);
+			break;
+		case "artifactDailyCurrencies":
+			artifactDailyCurrencyConfigs.AddRange(ArtifactDailyCurrencyConfig.GetManyByXml(section.FindChildren("day")));
+			break;
+		case "artifactDisplay":
+			artifactDisplayConfig = ArtifactDisplayConfig.GetByXml(section);
+			break;
+		case "artifactLeveling":
+			artifactLevelingConfig = ArtifactLevelingConfig.GetByXml(section);
+			break;
+		case "artifactModifiers":
+			foreach (KeyValuePair<int, ArtifactModifierConfig> pair in ArtifactModifierConfig.GetManyByXml(section.FindChildren("modifier")))
+			{
+				artifactModifierConfigs[pair.Key] = pair.Value;
+			}
+			break;
+		case "artifactUpgrading":
+			foreach (KeyValuePair<ArtifactQuality, ArtifactUpgradingConfig> pair in ArtifactUpgradingConfig.GetManyByXml(section.FindChildren("quality")))
+			{
+				artifactUpgradingConfig[pair.Key] = pair.Value;
+			}
+			break;
+		case "museumExhibitions":
+			museumExhibitionsConfig = MuseumExhibitionsConfig.GetByXml(section);
+			break;
+		case "libraryTree":
+			libraryTreeConfig = LibraryTreeConfig.GetByXml(section);
+			break;
+		case "encyclopedia":
+			encyclopediaConfig = new EncyclopediaConfig(section);
+			break;
+		case "notifications":
+			notifConfig = NotificationConfig.GetByXml(section);
+			break;
+		case "globalVars":
+			GlobalVars.Load(section);
+			break;
+		case "modifiers":
+			modifiersManager = ModifierDataConfig.GetByXml(section);
+			break;
+		case "flavorTexts":
+			foreach (BXmlNode node in section.FindChildren("text"))
+			{
+				FlavorTextConfig text = FlavorTextConfig.GetByXml(node);
+				flavorTexts[text.id] = text;
+			}
+			break;
+		default:
+			Debug.LogWarning("GameConfig: unknown section " + section.Name);
+			break;
+		}
+	}
+}

@@ -284,6 +284,14 @@ public static class ScalabilityMgr
 		return m_compressionType;
 	}
 	
+	/// <summary>
+	/// Low-end devices get the SD bundles, the rest HD.
+	/// </summary>
+	public static BundleUtil.Quality GetAssetQuality()
+	{
+		return m_lowEndDevice ? BundleUtil.Quality.SD : BundleUtil.Quality.HD;
+	}
+	
 	public static bool IsKindle() { return m_isKindle; }
 	public static bool IsTegra() { return m_isTegra; }
 

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Prime31;
-using TELRILIOPurchasing;
 using System;
 using MiniJSON;
-using TOYSDK;
 
 public class IAPPurchaseMgr  {
     public static bool 	storeUnavailable                = false;
@@ -445,6 +443,21 @@ public class IAPPurchaseMgr  {
         {
             ReinitPurchaseSystem();
         }
+    }
+
+    /// <summary>
+    /// Purchases need the store's sign-in: this asks for it and sets purchasing up again once it
+    /// is given.
+    /// </summary>
+    public void TryToConnectToSocialSystem()
+    {
+        SocialNetworkMgr.instance.ConnectTo(SocialNetwork.GOOGLEPLAY, delegate(bool success, NPA.NPErrorCode errorCode)
+        {
+            if (success)
+            {
+                ReinitPurchaseSystem();
+            }
+        });
     }
 
     /// <summary>

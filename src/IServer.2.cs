@@ -10,6 +10,7 @@ public struct InventoryInfo
 
 public enum LocID
 {
+	EMPTY = -1,
 	NONE = 0,
 }
 

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Wellezo.Core.Util;
 using System.Collections.Generic;
 using SimpleJSON;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Data; 
-using Metric;
 
 public partial class MuseumData
 {

@@ -1,6 +1,4 @@
 using System;
-using P31RestKit;
-using Xft;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Text;

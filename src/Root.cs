@@ -1,9 +1,4 @@
 using UnityEngine;
-using FixedPoint;
-using BattleBitBaseNS.UI;
-using ClientAPILibrary;
-using SmartPoolNS;
-using DarkTonic.MasterAudio;
 
 /// <summary>
 /// Links this scene object to its game entity; the link is set by whoever assigns the public field.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FixedPoint;
 
 public class SelectedUnitCircle : MonoBehaviour
 {

@@ -2,8 +2,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Cyletix.Chat;
-using HutongGames.PlayMaker;
-using TOYSDK;
 using System;
 
 
@@ -303,7 +301,7 @@ public partial class ServerNXMREST
 	{
 		// Troop requests are never deleted from chat here, but OnComplete still runs on both
 		// paths.
-		if (message.GetMessage().type != Message.Type.TROOP_REQUEST)
+		if (message.GetMessage().type != CoreMessage.Type.TROOP_REQUEST)
 		{
 			CTChat.DeleteMessage(message.GetMessage().roomId.ToString(), message.GetMessage().type.ToString(), message.GetMessage().time.ToString(), delegate (bool success) {
 				OnComplete();
@@ -634,7 +632,7 @@ public partial class ServerNXMREST
 		case 507:
 			return false;
 		case 508:
-			PurchaseMgr.storeUnavailable = true;
+			IAPPurchaseMgr.storeUnavailable = true;
 			return false;
 		case 1000:
 			return false;

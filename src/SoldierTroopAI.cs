@@ -3,13 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-using FlatBuffers;
 
-using Simulation;
 
 using UnityEngine;
 
-using fbg = FlatBuffersGenerated;
 
 public class SoldierTroopAI : TroopAI
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using UnityEngine;
-using Game.Events;
 
 /// <summary>
 /// Indexes entities by tag, but only for tags in whiteListTagsHashSet. Each listed tag maps to one

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
 using Variables = System.Collections.Generic.Dictionary<string, object>;
-using TrackingPools;
 
 /// <summary>
 /// Pooled result of a target search. Get instances from GetOne and hand them back with Release or

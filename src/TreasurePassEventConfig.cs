@@ -1,4 +1,3 @@
-using SwrveUnityAgentCommon;
 using System;
 using System.Collections.Generic;
 

@@ -4,12 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System;
 using System.IO;
-using App.Shared;
-using App.Shared.Components.Troop;
 using Core.Enums;
-using Core.Combat;
-using Core.Utils;
-using Game.Entity;
 public class TroopMgr
 {
 		public TroopMgr ()

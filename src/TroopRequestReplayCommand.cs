@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TNetSdk;
 
 /// <summary>
 /// Replay command that redeploys one recorded troop at a saved position when the battle replay

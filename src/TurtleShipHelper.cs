@@ -1,6 +1,4 @@
 using UnityEngine;
-using TELROLIA;
-using TELROLIA.Audio;
 
 /// <summary>
 /// Per-entity behaviour for the turtle ship; it lives only while the event admiral is alive.

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Valteren.Util;
 
 /// <summary>
 /// Static helpers that build NGUI inline markup: colour tags, sprite icon tags, localized resource

@@ -315,7 +315,7 @@ public class UpgradeWinHelperExpansion
             }
             else
             {
-                Analytics.GetEvent<Analytics.DialogEvent>().View("worker_finish_popup", ec.name, ec.GetLevel());
+                Analytics.GetEvent<DialogEvent>().View("worker_finish_popup", ec.name, ec.GetLevel());
                 WinMgr.GetInstance().ShowWorkerFinishPopup(citizenMax, citizensConsumed);
             }
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -948,5 +949,508 @@ public static partial class Util
             }
         }
         return config;
+    }
+
+    // ======================================================================
+    // World cells and geometry
+    private static World TheWorld()
+    {
+        return Main.GetInstance().GetWorld();
+    }
+
+    public static Vector3 GetWorldCoordinatesOfPosition(Vector3 position)
+    {
+        World world = TheWorld();
+        return new Vector3(world.GamePosToWorldPosX(position), world.GamePosToWorldPosY(position), 0f);
+    }
+
+    public static Vector3 GetWorldCoordinatesOfEntity(EntityController ec)
+    {
+        return GetWorldCoordinatesOfPosition(ec.isobody.position);
+    }
+
+    public static Vector3 GetGameCoordinatesOfPosition(Vector3 worldCell)
+    {
+        return TheWorld().WorldPosToGamePos(worldCell);
+    }
+
+    public static Vector3 WorldToGame(int worldX, int worldY)
+    {
+        return GetGameCoordinatesOfPosition(new Vector3(worldX, worldY, 0f));
+    }
+
+    /// <summary>
+    /// A partly blocked cell is stood in on its open side: half a cell away from the blocked side.
+    /// </summary>
+    public static void GetPositionOffset(int worldX, int worldY, out float offsetX, out float offsetY)
+    {
+        offsetX = 0f;
+        offsetY = 0f;
+        World world = TheWorld();
+        if (!world.IsValid(worldX, worldY))
+            return;
+        if (world.HasCode(worldX, worldY, World.GridCode.PartialPosX)) offsetX -= 0.5f;
+        if (world.HasCode(worldX, worldY, World.GridCode.PartialNegX)) offsetX += 0.5f;
+        if (world.HasCode(worldX, worldY, World.GridCode.PartialPosY)) offsetY -= 0.5f;
+        if (world.HasCode(worldX, worldY, World.GridCode.PartialNegY)) offsetY += 0.5f;
+    }
+
+    public static Vector3 V2D(Vector3 v)
+    {
+        return new Vector3(v.x, v.y, 0f);
+    }
+
+    /// <summary>
+    /// Snaps each component to the nearest multiple of step.
+    /// </summary>
+    public static Vector3 ClampV3(Vector3 v, float step = 0.5f)
+    {
+        if (step <= 0f)
+            return v;
+        return new Vector3(Mathf.Round(v.x / step) * step, Mathf.Round(v.y / step) * step, Mathf.Round(v.z / step) * step);
+    }
+
+    /// <summary>
+    /// Puts an entity on the grid: odd sizes centre on a cell, even sizes on a cell corner; and
+    /// inside the map.
+    /// </summary>
+    public static Vector3 EntityClamp(EntityController ec, Vector3 position)
+    {
+        Vector3 box = ec.isobody.box;
+        float half = TheWorld().GetHalfGameMapSize();
+        float x = ((int)box.x % 2 == 1) ? Mathf.Floor(position.x) + 0.5f : Mathf.Round(position.x);
+        float y = ((int)box.y % 2 == 1) ? Mathf.Floor(position.y) + 0.5f : Mathf.Round(position.y);
+        x = Mathf.Clamp(x, -half + box.x * 0.5f, half - box.x * 0.5f);
+        y = Mathf.Clamp(y, -half + box.y * 0.5f, half - box.y * 0.5f);
+        return new Vector3(x, y, position.z);
+    }
+
+    /// <summary>
+    /// The angle in radians at center between the directions to a and to b (in the ground plane).
+    /// </summary>
+    public static float AngleBetweenPoints(Vector3 center, Vector3 a, Vector3 b)
+    {
+        Vector2 da = new Vector2(a.x - center.x, a.y - center.y);
+        Vector2 db = new Vector2(b.x - center.x, b.y - center.y);
+        if (da.sqrMagnitude < 1e-8f || db.sqrMagnitude < 1e-8f)
+            return 0f;
+        float cos = Mathf.Clamp(Vector2.Dot(da.normalized, db.normalized), -1f, 1f);
+        return Mathf.Acos(cos);
+    }
+
+    public static float GetDistanceFromObjectBoundry(EntityController target, Vector3 point)
+    {
+        Bounds bounds = target.isobody.GetBounds();
+        float dx = Mathf.Max(0f, Mathf.Max(bounds.min.x - point.x, point.x - bounds.max.x));
+        float dy = Mathf.Max(0f, Mathf.Max(bounds.min.y - point.y, point.y - bounds.max.y));
+        return Mathf.Sqrt(dx * dx + dy * dy);
+    }
+
+    public static float GetDistanceFromObjectBoundry(EntityController target, EntityController from)
+    {
+        return GetDistanceFromObjectBoundry(target, from.isobody.position);
+    }
+
+    public static bool RangeCheck(float range, Vector3 position, EntityController target)
+    {
+        return target != null && GetDistanceFromObjectBoundry(target, position) <= range;
+    }
+
+    public static bool AttackerRangeCheck(EntityController target, EntityController attacker, float range)
+    {
+        if (target == null || attacker == null)
+            return false;
+        float distance = GetDistanceFromObjectBoundry(target, attacker.isobody.position);
+        float dz = target.isobody.position.z - attacker.isobody.position.z;
+        return Mathf.Sqrt(distance * distance + dz * dz) <= range;
+    }
+
+    public static bool AttackerRangeCheck2D(EntityController target, EntityController attacker, float range)
+    {
+        return target != null && attacker != null && GetDistanceFromObjectBoundry(target, attacker.isobody.position) <= range;
+    }
+
+    public static bool AttackerRangeCheckCenter(EntityController target, EntityController attacker, float range)
+    {
+        return target != null && attacker != null && Vector2.Distance(V2D(target.isobody.position), V2D(attacker.isobody.position)) <= range;
+    }
+
+    /// <summary>
+    /// No wall cell lies on the straight line between the two points.
+    /// </summary>
+    public static bool HasLineOfSight(Vector3 from, Vector3 to)
+    {
+        World world = TheWorld();
+        float distance = Vector2.Distance(V2D(from), V2D(to));
+        int steps = Mathf.Max(1, Mathf.CeilToInt(distance * 2f));
+        for (int i = 1; i < steps; ++i)
+        {
+            Vector3 p = Vector3.Lerp(from, to, (float)i / steps);
+            int x = world.GamePosToWorldPosX(p);
+            int y = world.GamePosToWorldPosY(p);
+            if (world.IsValid(x, y) && world.IsWall(x, y))
+                return false;
+        }
+        return true;
+    }
+
+    public static bool HasLineOfSight(Vector3 from, EntityController target)
+    {
+        return HasLineOfSight(from, target.isobody.position);
+    }
+
+    public static bool IsCompletelyOpenGridSquare(Vector3 position)
+    {
+        World world = TheWorld();
+        int x = world.GamePosToWorldPosX(position);
+        int y = world.GamePosToWorldPosY(position);
+        return world.IsValid(x, y) && world.IsCompletelyOpenGridSquare(x, y);
+    }
+
+    public static bool CheckIfAreaIsBlocked(Vector3 center, int size)
+    {
+        World world = TheWorld();
+        int sx, ex, sy, ey;
+        world.GetEntityExtents(center, new Vector3(size, size, 0f), out sx, out ex, out sy, out ey);
+        for (int x = sx; x <= ex; ++x)
+        {
+            for (int y = sy; y <= ey; ++y)
+            {
+                if (!world.IsValid(x, y) || !world.IsCompletelyOpenGridSquare(x, y))
+                    return true;
+            }
+        }
+        return false;
+    }
+
+    private static bool IsAreaFree(Vector3 center, Vector3 box, List<TagEnum> avoidTags)
+    {
+        World world = TheWorld();
+        int sx, ex, sy, ey;
+        world.GetEntityExtents(center, box, out sx, out ex, out sy, out ey);
+        for (int x = sx; x <= ex; ++x)
+        {
+            for (int y = sy; y <= ey; ++y)
+            {
+                if (!world.IsValid(x, y) || !world.IsCompletelyOpenGridSquare(x, y) || world.HasCode(x, y, World.GridCode.Unplayable))
+                    return false;
+                if (avoidTags != null)
+                {
+                    foreach (TagEnum tag in avoidTags)
+                    {
+                        EntityController found;
+                        if (world.TryGetOneOfType(out found, x, y, tag))
+                            return false;
+                    }
+                }
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Walks rings of growing size around start and gives the first place where the entity fits.
+    /// </summary>
+    public static bool FindCanPlaceSpot(EntityController ec, out Vector3 spot, Vector3 start, int radius = 20)
+    {
+        Vector3 box = ec.isobody.box;
+        for (int r = 0; r <= radius; ++r)
+        {
+            for (int dx = -r; dx <= r; ++dx)
+            {
+                for (int dy = -r; dy <= r; ++dy)
+                {
+                    if (Math.Abs(dx) != r && Math.Abs(dy) != r)
+                        continue;
+                    Vector3 candidate = EntityClamp(ec, start + new Vector3(dx, dy, 0f));
+                    if (IsAreaFree(candidate, box, null))
+                    {
+                        spot = candidate;
+                        return true;
+                    }
+                }
+            }
+        }
+        spot = start;
+        return false;
+    }
+
+    /// <summary>
+    /// Special items go next to the building that makes them when there is room, else nowhere.
+    /// </summary>
+    public static bool FindCanPlaceSpotSpecial(EntityController ec, out Vector3 spot)
+    {
+        EntityController home = Main.GetInstance().tagQuery.GetOne(TagEnum.town_hall);
+        return FindCanPlaceSpot(ec, out spot, home != null ? home.isobody.position : Vector3.zero, 6);
+    }
+
+    /// <summary>
+    /// A free cell near the entity with no entity of the avoided kinds on it.
+    /// </summary>
+    public static bool FindSpotAround(EntityController ec, out Vector3 position, List<TagEnum> avoidTags, List<TagEnum> requiredTags, int radius = 10)
+    {
+        return FindSpotNear(ec.isobody.position, out position, avoidTags, radius, false);
+    }
+
+    public static bool FindNSpotsAroundForBattle(Vector3 center, out Vector3 position, List<TagEnum> avoidTags, List<TagEnum> requiredTags, int radius)
+    {
+        return FindSpotNear(center, out position, avoidTags, radius, true);
+    }
+
+    private static bool FindSpotNear(Vector3 center, out Vector3 position, List<TagEnum> avoidTags, int radius, bool forBattle)
+    {
+        List<Vector3> spots = new List<Vector3>();
+        for (int dx = -radius; dx <= radius; ++dx)
+        {
+            for (int dy = -radius; dy <= radius; ++dy)
+            {
+                Vector3 candidate = new Vector3(Mathf.Floor(center.x + dx) + 0.5f, Mathf.Floor(center.y + dy) + 0.5f, 0f);
+                if (IsAreaFree(candidate, Vector3.one, avoidTags))
+                    spots.Add(candidate);
+            }
+        }
+        if (spots.Count == 0)
+        {
+            position = center;
+            return false;
+        }
+        position = spots[forBattle ? RandomRangeForBattle(0, spots.Count) : RandomRange(0, spots.Count)];
+        return true;
+    }
+
+    public static Vector3 FindClosestNonDiagonalGridSquare(EntityController ec, Vector3 worldPosition)
+    {
+        Vector3 own = GetWorldCoordinatesOfEntity(ec);
+        float dx = worldPosition.x - own.x;
+        float dy = worldPosition.y - own.y;
+        if (Mathf.Abs(dx) >= Mathf.Abs(dy))
+            return new Vector3(worldPosition.x, own.y, worldPosition.z);
+        return new Vector3(own.x, worldPosition.y, worldPosition.z);
+    }
+
+    public static ReleasableList<EntityController> GetBuildsByTagByLocation(TagEnum tag, Vector3 position)
+    {
+        World world = TheWorld();
+        return world.GetBuildsOfType(world.GamePosToWorldPosX(position), world.GamePosToWorldPosY(position), tag);
+    }
+
+    public static EntityController GetFirstBuildingByTagByLocation(TagEnum tag, Vector3 position)
+    {
+        World world = TheWorld();
+        int x = world.GamePosToWorldPosX(position);
+        int y = world.GamePosToWorldPosY(position);
+        return world.IsValid(x, y) ? world.GetFirstBuildingOfType(x, y, tag) : null;
+    }
+
+    public static ReleasableList<EntityController> GetUnitsByTagByLocation(TagEnum tag, Vector3 position, float radius)
+    {
+        World world = TheWorld();
+        return world.GetUnitsInAreaOfType(world.GamePosToWorldPosX(position), world.GamePosToWorldPosY(position), Mathf.CeilToInt(radius), tag);
+    }
+
+    public static ReleasableList<EntityController> GetEntitiesInIsoAreaOfType(Vector3 position, float radius, TagEnum tag)
+    {
+        World world = TheWorld();
+        return world.GetAllInAreaOfType(world.GamePosToWorldPosX(position), world.GamePosToWorldPosY(position), Mathf.CeilToInt(radius), tag);
+    }
+
+    public static Vector2 GetAdjacentPoint(int dx, int dy, EntityController ec)
+    {
+        Vector3 cell = GetWorldCoordinatesOfEntity(ec);
+        return new Vector2(cell.x + dx, cell.y + dy);
+    }
+
+    /// <summary>
+    /// The wall next to the entity in direction (dx, dy); with includeGates a gate counts too.
+    /// </summary>
+    public static EntityController GetAdjacentWall(EntityController ec, int dx, int dy, bool includeGates)
+    {
+        Vector2 cell = GetAdjacentPoint(dx, dy, ec);
+        World world = TheWorld();
+        if (!world.IsValid((int)cell.x, (int)cell.y))
+            return null;
+        EntityController wall = world.GetWallAt((int)cell.x, (int)cell.y);
+        if (wall == null && includeGates)
+            wall = world.GetEntityWithTag((int)cell.x, (int)cell.y, Tag.GetTagFromString("gate"));
+        return wall;
+    }
+
+    public static EntityController GetWallOrGateOnly(EntityController ec, int dx, int dy)
+    {
+        return GetAdjacentWall(ec, dx, dy, true);
+    }
+
+    public static Vector3 GetRandomInBounds(Bounds bounds)
+    {
+        return new Vector3(RandomFloatBetween(bounds.min.x, bounds.max.x), RandomFloatBetween(bounds.min.y, bounds.max.y), 0f);
+    }
+
+    /// <summary>
+    /// A point on the edge of the bounds, drawn from the battle's own random numbers.
+    /// </summary>
+    public static Vector3 GetRandomOnBoundsEdgeForBattle(Bounds bounds, bool outside = true)
+    {
+        float pad = outside ? 0.5f : 0f;
+        float minX = bounds.min.x - pad, maxX = bounds.max.x + pad, minY = bounds.min.y - pad, maxY = bounds.max.y + pad;
+        switch (RandomRangeForBattle(0, 4))
+        {
+            case 0: return new Vector3(RandomFloatBetweenForBattle(minX, maxX), minY, 0f);
+            case 1: return new Vector3(RandomFloatBetweenForBattle(minX, maxX), maxY, 0f);
+            case 2: return new Vector3(minX, RandomFloatBetweenForBattle(minY, maxY), 0f);
+            default: return new Vector3(maxX, RandomFloatBetweenForBattle(minY, maxY), 0f);
+        }
+    }
+
+    public static Vector3 RandomSpotCloseToForBattle(Vector3 position)
+    {
+        return new Vector3(position.x + RandomFloatBetweenForBattle(-0.5f, 0.5f), position.y + RandomFloatBetweenForBattle(-0.5f, 0.5f), position.z);
+    }
+
+    public static Vector3 GetRandomPointInExpansionArea()
+    {
+        float half = TheWorld().GetHalfGameMapSize();
+        for (int i = 0; i < 50; ++i)
+        {
+            Vector3 p = new Vector3(Mathf.Floor(RandomFloatBetween(-half, half)) + 0.5f, Mathf.Floor(RandomFloatBetween(-half, half)) + 0.5f, 0f);
+            if (IsCompletelyOpenGridSquare(p))
+                return p;
+        }
+        return Vector3.zero;
+    }
+
+    public static Vector3 GetRandomPointOnPlayableEdge()
+    {
+        float half = TheWorld().GetHalfGameMapSize() - 1f;
+        return GetRandomOnBoundsEdgeForBattle(new Bounds(Vector3.zero, new Vector3(half * 2f, half * 2f, 0f)), false);
+    }
+
+    /// <summary>
+    /// A random open cell for a wandering animal.
+    /// </summary>
+    public static bool TryToGetDestination(out Vector3 destination)
+    {
+        destination = GetRandomPointInExpansionArea();
+        return IsCompletelyOpenGridSquare(destination);
+    }
+
+    public static bool TryToGetDestinationArea(out Vector3 destination, int size)
+    {
+        for (int i = 0; i < 50; ++i)
+        {
+            destination = GetRandomPointInExpansionArea();
+            if (!CheckIfAreaIsBlocked(destination, size))
+                return true;
+        }
+        destination = Vector3.zero;
+        return false;
+    }
+
+    // ======================================================================
+    // The player's buildings
+    private static EntityController BuiltOne(TagEnum tag)
+    {
+        foreach (EntityController ec in Main.GetInstance().tagQuery.Get(tag))
+        {
+            if (ec.GetLevel() > 0)
+                return ec;
+        }
+        return null;
+    }
+
+    public static bool HasActiveArchive()
+    {
+        return BuiltOne(TagEnum.archive) != null;
+    }
+
+    public static bool HasActiveEmbassy()
+    {
+        return BuiltOne(TagEnum.embassy) != null;
+    }
+
+    public static bool HasActiveMuseum()
+    {
+        return BuiltOne(TagEnum.museum) != null;
+    }
+
+    public static bool HasActiveVilla()
+    {
+        return BuiltOne(Tag.GetTagFromString("villa")) != null;
+    }
+
+    public static bool HasRepairedAllianceGate()
+    {
+        return BuiltOne(TagEnum.alliance_gate) != null;
+    }
+
+    public static EntityController GetCurrentWorldTownHall()
+    {
+        return Main.GetInstance().tagQuery.GetOne(TagEnum.town_hall);
+    }
+
+    public static bool PlayerHasConstructedBuilding(TagEnum entityId)
+    {
+        foreach (EntityController ec in Main.GetInstance().tagQuery.GetByEntityId(entityId))
+        {
+            if (ec.GetLevel() > 0)
+                return true;
+        }
+        return false;
+    }
+
+    public static int GetMaxLevelBuilding(TagEnum entityId)
+    {
+        int level = 0;
+        foreach (EntityController ec in Main.GetInstance().tagQuery.GetByEntityId(entityId))
+            level = Math.Max(level, ec.GetLevel());
+        return level;
+    }
+
+    public static List<EntityController> GetUpgradingEntities()
+    {
+        List<EntityController> upgrading = new List<EntityController>();
+        foreach (EntityController ec in Main.GetInstance().GetObjectsInSimulation())
+        {
+            if (ec.IsUpgrading())
+                upgrading.Add(ec);
+        }
+        return upgrading;
+    }
+
+    private static int HighestLevelWithTag(TagEnum tag)
+    {
+        int level = 0;
+        foreach (EntityController ec in Main.GetInstance().tagQuery.Get(tag))
+            level = Math.Max(level, ec.GetLevel());
+        return level;
+    }
+
+    public static int GetHighestForestDefenderLevel()
+    {
+        return HighestLevelWithTag(Tag.GetTagFromString("forest_defender"));
+    }
+
+    public static int GetHighestGarrisonDefenderLevel()
+    {
+        return HighestLevelWithTag(Tag.GetTagFromString("garrison"));
+    }
+
+    public static int GetHighestHeavyTankDefenderLevel()
+    {
+        return HighestLevelWithTag(Tag.GetTagFromString("heavy_tank"));
+    }
+
+    public static int GetHighestMercIndustrialHeavyTankDefenderLevel()
+    {
+        return HighestLevelWithTag(TagEnum.mercenary_camp);
+    }
+
+    public static int GetHighestUniqueUnitDefenderLevel()
+    {
+        return HighestLevelWithTag(Tag.GetTagFromString("unique_defender"));
+    }
+
+    public static bool HasTankDefenders(PlayerModel pm)
+    {
+        return GetHighestHeavyTankDefenderLevel() > 0;
     }
 }

@@ -171,7 +171,7 @@ public partial class WinMgr : MonoBehaviour
 		}
 	}
 
-	public CombatSelectWinController combatSelectWin
+	public CampaignWinController combatSelectWin
 	{
 		get
 		{
@@ -180,7 +180,7 @@ public partial class WinMgr : MonoBehaviour
 				if (m_combatSelectWin == null)
 				{
 					GameObject newWin = GetOneFromPrefab("CampaignWin");
-					m_combatSelectWin = newWin.GetComponent<CombatSelectWinController>();
+					m_combatSelectWin = newWin.GetComponent<CampaignWinController>();
 					m_registeredControllers.Add(m_combatSelectWin);
 					// The campaign is loaded after the controller is registered but before its
 					// Init, so Init can rely on campaign data being present. This happens only on

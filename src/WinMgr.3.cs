@@ -4,7 +4,6 @@
  */
 
 using UnityEngine;
-using StatsLogging;
 
 /// <summary>
 /// This class manages all the windows used by the player and programmer

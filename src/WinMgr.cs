@@ -43,6 +43,169 @@ public partial class WinMgr : MonoBehaviour
     /// </summary>
     private Queue<Action> onShowMainHudHandlers = new Queue<Action>();
 
+    private static WinMgr s_instance = null;
+
+    /// <summary>
+    /// The WinMgr on the UI root; set when it wakes.
+    /// </summary>
+    public static WinMgr GetInstance()
+    {
+        return s_instance;
+    }
+
+    private void Awake()
+    {
+        s_instance = this;
+        if (UIRoot == null)
+        {
+            UIRoot = gameObject;
+        }
+        if (SafeUIRoot == null)
+        {
+            SafeUIRoot = UIRoot;
+        }
+    }
+
+    public UIPrefabFactory uiPrefabs
+    {
+        get
+        {
+            if (m_uiPrefabs == null)
+            {
+                m_uiPrefabs = GetOneFromPrefab("UIPrefabFactory").GetComponent<UIPrefabFactory>();
+                WhitelistNewlyCreatedWindow(m_uiPrefabs.gameObject);
+            }
+            return m_uiPrefabs;
+        }
+    }
+
+    public static UIPrefabFactory uiPrefabFactory
+    {
+        get
+        {
+            return GetInstance().uiPrefabs;
+        }
+    }
+
+    /// <summary>
+    /// Window templates whose controller is not named after the template.
+    /// </summary>
+    private static readonly Dictionary<string, string> s_templateControllers = new Dictionary<string, string>()
+    {
+        { "GeneralSelectWin", "AddGeneralOnDefenseWinController" },
+        { "AttackLoginWin", "AttackHistoryLoginWinController" },
+        { "TrainMercWin", "MercWinController" },
+        { "FriendListWin", "FacebookFriendListController" },
+        { "TradeItemInfoWin", "InfoWinTradeItemController" },
+        { "AgeComingSoonWin", "ComingSoonAgeWinController" },
+    };
+
+    private static Type GetTemplateController(string templateName)
+    {
+        string controllerName;
+        if (s_templateControllers.TryGetValue(templateName, out controllerName))
+        {
+            return FindComponentType(controllerName);
+        }
+        // The popups share one controller; a few other templates drop the "Win" of their name.
+        if (templateName.StartsWith("Ok") || templateName.EndsWith("PopupWin") || templateName.EndsWith("InputWin") || templateName == "BanWin")
+        {
+            return typeof(PopupWinController);
+        }
+        Type type = FindComponentType(templateName.Replace("_", "") + "Controller");
+        if (type == null && templateName.EndsWith("Win"))
+        {
+            type = FindComponentType(templateName.Substring(0, templateName.Length - 3) + "Controller");
+        }
+        return type;
+    }
+
+    private static Type FindComponentType(string name)
+    {
+        foreach (Type type in typeof(WinMgr).Assembly.GetTypes())
+        {
+            if (typeof(Component).IsAssignableFrom(type) && string.Equals(type.Name, name, StringComparison.OrdinalIgnoreCase))
+            {
+                return type;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Makes a window from its template in Resources/UI, under the UI root (the safe-area root when
+    /// asked). A template that is not there gives an empty object; either way the window gets the
+    /// controller its template carries.
+    /// </summary>
+    public GameObject GetOneFromPrefab(string templateName, bool useSafeArea = false)
+    {
+        GameObject prefab = Resources.Load<GameObject>("UI/" + templateName);
+        GameObject go = prefab != null ? (GameObject)Instantiate(prefab) : new GameObject(templateName);
+        go.name = templateName;
+        Type controller = GetTemplateController(templateName);
+        if (controller != null && go.GetComponent(controller) == null)
+        {
+            go.AddComponent(controller);
+        }
+        GameObject parent = useSafeArea ? SafeUIRoot : UIRoot;
+        if (parent != null)
+        {
+            go.transform.parent = parent.transform;
+        }
+        m_newlyCreatedWindows.Add(go);
+        return go;
+    }
+
+    /// <summary>
+    /// A window made outside the registered lists stays out of the newly created ones.
+    /// </summary>
+    public void WhitelistNewlyCreatedWindow(GameObject window)
+    {
+        m_newlyCreatedWindows.Remove(window);
+    }
+
+    public void SetActiveAnimated(GameObject window, bool active)
+    {
+        window.SetActive(active);
+    }
+
+    /// <summary>
+    /// A modal window catches every touch over the screen so nothing behind it is tapped.
+    /// </summary>
+    public static void BlockInput(GameObject window)
+    {
+        if (window.GetComponent<BoxCollider>() == null)
+        {
+            BoxCollider blocker = window.AddComponent<BoxCollider>();
+            blocker.size = new Vector3(Screen.width * 2, Screen.height * 2, 1f);
+        }
+    }
+
+    /// <summary>
+    /// Blocks input behind a modal window and lets its close button hide it.
+    /// </summary>
+    public static void ModalInitHelper(GameObject window, GameObject closeButton)
+    {
+        BlockInput(window);
+        if (closeButton != null)
+        {
+            UIEventListener.Get(closeButton).onClick = delegate(GameObject go)
+            {
+                GetInstance().SetActiveAnimated(window, false);
+            };
+        }
+    }
+
+    public bool IsLoadingWinActive()
+    {
+        return m_loadingWin != null && m_loadingWin.gameObject.activeSelf;
+    }
+
+    public bool IsLoadingGlobeWinActive()
+    {
+        return m_loadingGlobeWin != null && m_loadingGlobeWin.gameObject.activeSelf;
+    }
+
     #region AllianceWin
     private AllianceWinController m_allianceWin = null;
     public AllianceWinController AllianceWin
@@ -709,7 +872,7 @@ public partial class WinMgr : MonoBehaviour
     private BattleWinController m_battleWin = null;
     private ReplayHudController m_replayHud = null;
     private ReplayResultWinController m_replayResultWin = null;
-    private CombatSelectWinController m_combatSelectWin = null;
+    private CampaignWinController m_combatSelectWin = null;
     private CollectionsWinController m_collectionsWin = null;
     private MercWinController m_mercWin = null;
     private CombatTestWinController m_combatTestWin = null;

@@ -213,7 +213,8 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsLiteral) continue;
+					// Like the engine, a clone keeps its own non-serialized and delegate fields (no handlers carried over).
+					if (f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
 					list.Add(f);
 				}
 			}

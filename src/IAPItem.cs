@@ -1,0 +1,6 @@
+/// <summary>
+/// A product as the app store lists it.
+/// </summary>
+public interface IAPItem
+{
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Which way a wall or gate segment runs on the iso grid.
+/// </summary>
+public enum WallType
+{
+	NW,
+	NE
+}
