@@ -107,6 +107,17 @@ public class AllianceGiftData : IEquatable<AllianceGiftData>
     }
 
     /// <summary>
+    /// The size tiers GetSize gives.
+    /// </summary>
+    public enum GiftSize
+    {
+        SMALL = 0,
+        MEDIUM = 1,
+        LARGE = 2,
+        EXTRA_LARGE = 3
+    }
+
+    /// <summary>
     /// Maps cost to a size tier: 500 to 999 is 0, 1000 to 1999 is 1, 2000 to 4999 is 2, 5000 and up
     /// is 3; below 500 gives -1.
     /// </summary>

@@ -258,7 +258,7 @@ public class AllianceSlotController : MonoBehaviour
 			// A MEMBER is never offered demotion, so the demote collider is switched off for that
 			// rank. Every other rank gets it re-enabled, because the flag persists between
 			// openings.
-			if (this.clanMemberRank == AllianceRank.MEMBER)
+			if (this.clanMemberRank == AllianceRank.ALLY)
 			{
 				this.leaderDemoteButton.GetComponent<Collider>().enabled = false;
 			}

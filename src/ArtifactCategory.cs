@@ -20,5 +20,11 @@ public enum ArtifactCategory
 	/// </summary>
 	ALL,
 	ALL_MULTI,
-	FRAGMENT
+	FRAGMENT,
+	/// <summary>
+	/// The crafts of the museum tutorial: a plain artifact, and one for the laboratory's upgrade
+	/// step. They come last so the numbers above stay as they are.
+	/// </summary>
+	STANDARD,
+	LABORATORY
 }

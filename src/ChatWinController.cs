@@ -89,9 +89,16 @@ public class ChatWinController : MonoBehaviour
 
 	public void AddMessages(List<IMessage> messages)
 	{
+		// A message that is already listed is replaced by its newer copy.
 		foreach (IMessage message in messages)
 		{
-			if (!m_messages.Contains(message))
+			int index = m_messages.IndexOf(message);
+			if (index >= 0)
+			{
+				Unbind(m_messages[index]);
+				m_messages[index] = message;
+			}
+			else
 			{
 				m_messages.Add(message);
 			}

@@ -784,6 +784,8 @@ public partial class ClientModel
         m_stash.Clear();
         m_marbleBags.Clear();
         m_playerLevel = 0;
+        m_troopLevels.Clear();
+        m_alliancePerksApplied.Clear();
         UnlockTroop(TagEnum.soldier);
         m_boostInventory.Clear();
         m_loadComplete = false;

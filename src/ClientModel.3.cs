@@ -894,6 +894,11 @@ public partial class ClientModel {
 		data["m_donatedTroops2"] = donated;
 		if (isWorldWar && m_donatedWorldWarTroopSpells != null)
 			data["m_donatedWorldWarTroopSpells"] = SpellBucket.GetSaveObject(m_donatedWorldWarTroopSpells);
+		data["m_troopLevels"] = FuzzedToSave(m_troopLevels, ref amountCoefficients);
+		Dictionary<string, int> coalitionLevels = new Dictionary<string, int>();
+		foreach (KeyValuePair<TagEnum, int> kvp in m_cachedCoalitionLevels)
+			coalitionLevels[kvp.Key.ToString()] = kvp.Value;
+		data["m_coalitionLevels"] = coalitionLevels;
 		data["m_troopTacticsUsed"] = TagsToSave(m_troopTacticsUsed);
 		data["m_researchedTechs"] = new List<string>(m_researchedTechs);
 		data["battleConsumptionHistory"] = battleConsumptionHistory.GetSaveObject();
@@ -1105,6 +1110,13 @@ public partial class ClientModel {
 		if (data.TryGetValue("m_donatedWorldWarTroopSpells", out value)) {
 			m_donatedWorldWarTroopSpells = new List<SpellBucket>();
 			SpellBucket.LoadObject(m_donatedWorldWarTroopSpells, value);
+		}
+		if (data.TryGetValue("m_troopLevels", out value))
+			LoadFuzzed(m_troopLevels, value, ref amountCoefficients);
+		if (data.TryGetValue("m_coalitionLevels", out value) && value is System.Collections.IDictionary) {
+			m_cachedCoalitionLevels.Clear();
+			foreach (System.Collections.DictionaryEntry entry in (System.Collections.IDictionary)value)
+				m_cachedCoalitionLevels[Tag.GetTagFromString(Convert.ToString(entry.Key))] = Convert.ToInt32(entry.Value);
 		}
 		if (data.TryGetValue("m_troopTacticsUsed", out value))
 			m_troopTacticsUsed = LoadTagList(value);

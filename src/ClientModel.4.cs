@@ -186,10 +186,10 @@ public partial class ClientModel {
 
 	public int GetAge() {
 		string age;
-		int result;
-		if (attribs.attribs.TryGetValue("AGE", out age) && int.TryParse(age, out result))
-			return result;
-		return 1;
+		int result = 1;
+		if (attribs.attribs.TryGetValue("AGE", out age))
+			int.TryParse(age, out result);
+		return result;
 	}
 
 	public int GetMaxResourceQuantity(TagEnum key) {
@@ -651,51 +651,57 @@ public partial class ClientModel {
 
 	// ======================================================================
 	// Troop, coalition and spell levels
-	private static TagEnum LevelTag(TagEnum type) {
-		return Tag.GetTagFromString("LEVEL_" + Tag.GetStringFromTag(type).ToUpper());
+	// Researched troop levels; a troop without an entry is locked.
+	private Dictionary<TagEnum, FuzzedInt> m_troopLevels = new Dictionary<TagEnum, FuzzedInt>(TagEnumComparer.Instance);
+
+	private int StoredTroopLevel(TagEnum troopType) {
+		FuzzedInt level;
+		return m_troopLevels.TryGetValue(troopType, out level) ? level.Get(ref amountCoefficients) : 0;
+	}
+
+	private void StoreTroopLevel(TagEnum troopType, int level) {
+		m_cachedTroopLevels.Remove(troopType);
+		m_troopLevels[troopType] = FuzzedInt.Create(ref amountCoefficients, level);
 	}
 
 	public void UpgradeTroopLevel(TagEnum troopType) {
-		m_cachedTroopLevels.Remove(troopType);
-		SimAdd(LevelTag(troopType), 1);
+		StoreTroopLevel(troopType, Math.Max(1, StoredTroopLevel(troopType)) + 1);
 	}
 
 	public void RemoveTroopLevel(TagEnum troopType) {
 		m_cachedTroopLevels.Remove(troopType);
-		m_stats.Set(LevelTag(troopType), 0);
+		m_troopLevels.Remove(troopType);
 	}
 
 	public int GetTroopLevel(TagEnum troopType) {
 		int level;
 		if (!m_cachedTroopLevels.TryGetValue(troopType, out level)) {
-			level = Math.Max(1, GetTotalStat(LevelTag(troopType)));
+			level = Math.Max(1, StoredTroopLevel(troopType));
 			m_cachedTroopLevels[troopType] = level;
 		}
 		return level;
 	}
 
 	public void ResetEventTroopLevel(TagEnum troopType) {
-		m_cachedTroopLevels.Remove(troopType);
-		m_stats.Set(LevelTag(troopType), 1);
+		StoreTroopLevel(troopType, 1);
 	}
 
 	public void UnlockTroop(TagEnum troopType) {
-		if (m_stats.Get(LevelTag(troopType)) < 1) {
-			m_cachedTroopLevels.Remove(troopType);
-			m_stats.Set(LevelTag(troopType), 1);
-		}
+		if (StoredTroopLevel(troopType) < 1)
+			StoreTroopLevel(troopType, 1);
 	}
 
 	public bool IsTroopUnlocked(TagEnum troopType) {
-		return GetTotalStat(LevelTag(troopType)) > 0;
+		return StoredTroopLevel(troopType) > 0;
 	}
 
 	public void UpgradeCoalitionLevel(TagEnum coalition) {
-		SimAdd(LevelTag(coalition), 1);
+		m_cachedCoalitionLevels[coalition] = GetCoalitionLevel(coalition) + 1;
 	}
 
 	public int GetCoalitionLevel(TagEnum coalition) {
-		return GetCoalitionLevelAllowed(coalition);
+		int level;
+		return m_cachedCoalitionLevels.TryGetValue(coalition, out level) ? level : 0;
 	}
 
 	public Dictionary<TagEnum, int> GetOffensiveCoalitionTypeAndLevels() {

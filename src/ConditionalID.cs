@@ -1,5 +1,6 @@
 /// <summary>
-/// None is last here, not 0, so an unset field reads as SalePurchased.
+/// None is not 0, so an unset field reads as SalePurchased. The ids are saved as numbers, so the
+/// ones added after None keep every earlier number.
 /// </summary>
 public enum ConditionalID
 {
@@ -18,5 +19,8 @@ public enum ConditionalID
 	MinCrownThreshold,
 	BuildingUpgradeLength,
 	ResearchUpgradeLength,
-	None
+	None,
+	AmountPurchased,
+	AmountMultiPackagePurchased,
+	DollarsMultiPackagePurchased
 }

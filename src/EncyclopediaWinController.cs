@@ -164,7 +164,7 @@ public class EncyclopediaWinController : MonoBehaviour
     /// </summary>
     public bool SetupWindow(EncyclopediaConfig.Topic encyclopediaTopic, string initialEntryId = "")
     {
-        if (encyclopediaTopic == EncyclopediaConfig.Topic.INVALID)
+        if (encyclopediaTopic == EncyclopediaConfig.Topic.UNKNOWN)
         {
             Debug.LogError("Attempted to setup Encyclopedia window with an unknown topic.");
             return false;

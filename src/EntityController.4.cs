@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -334,7 +335,7 @@ public partial class EntityController : MonoBehaviour
 
 			// Only the particle matching the bIsBlitzkrieg flag of this call is stopped when the
 			// timer ends; a later call with the other flag schedules its own stop.
-			Util.WaitSeconds(this, (float)duration, delegate()
+			Util.WaitSeconds((float)duration, delegate()
 			{
 				// The callback is scheduled even when onoff is false, so turning lockdown off
 				// still stops the matching particle after the given duration; a zero duration
@@ -1547,7 +1548,7 @@ public partial class EntityController : MonoBehaviour
 		isInAnimationInterrupt = true;
 		currentDisplayAction = action;
 		display.DoInteruptingAnimation(action, INTERRUPT_ANIMATION_TIME);
-		Util.WaitSeconds(this, INTERRUPT_ANIMATION_TIME, (Action)delegate()
+		Util.WaitSeconds(INTERRUPT_ANIMATION_TIME, delegate()
 		{
 			isInAnimationInterrupt = false;
 			if (currentDisplayAction == action) ChangeDisplayState(previous);
@@ -1562,7 +1563,7 @@ public partial class EntityController : MonoBehaviour
 		isInAnimationInterrupt = true;
 		currentDisplayAction = action;
 		display.DoInteruptingAnimation(action, INTERRUPT_ANIMATION_TIME);
-		Util.WaitSeconds(this, INTERRUPT_ANIMATION_TIME, (Action)delegate()
+		Util.WaitSeconds(INTERRUPT_ANIMATION_TIME, delegate()
 		{
 			isInAnimationInterrupt = false;
 			display.StopAnimations();
@@ -1796,4 +1797,1046 @@ public partial class EntityController : MonoBehaviour
 
 		return offsets;
 	}
+
+	// upgrades, jobs and their costs
+	public int GetAlternateUpgradeAmount() { return GetUpgradeAmount(true); }
+	public TagEnum GetAlternateUpgradeType() { return GetUpgradeType(true); }
+
+	/// <summary>
+	/// The level's cost before discounts (the config's own amount).
+	/// </summary>
+	public int GetOriginalCostAmount()
+	{
+		if (m_expansion != null) return m_expansion.GetOriginalRampingCostAmount();
+		if (m_upgrade == null) return c.GetOriginalMarketCostAmount();
+
+		return UpgradeConfigAt(GetLevel() + 1, 0);
+	}
+
+	public int GetOriginalAlternateUpgradeAmount() { return UpgradeConfigAt(GetLevel() + 1, 1); }
+
+	private int UpgradeConfigAt(int level, int index)
+	{
+		List<UpgradeConfig> configs = c.upgradeHelperConfig.upgradeConfigs;
+		if (configs.Count == 0) return 0;
+
+		UpgradeConfig next = configs[Mathf.Min(level, configs.Count - 1)];
+		return next.persistentCostDeltas.Count > index ? next.persistentCostDeltas[index].GetAmount() : 0;
+	}
+
+	public int GetOriginalNumCitizens()
+	{
+		if (m_expansion != null) return m_expansion.GetOriginalCitizenAmount();
+
+		return Util.GetOriginalNumCitizens(entityId, GetLevel());
+	}
+
+	public int GetPercentDiscount() { return m_expansion != null ? m_expansion.GetRampingCostPercentDiscount() : 0; }
+
+	public TagEnum GetCostType()
+	{
+		if (m_purchasedResource != null) return m_purchasedResource.GetCostType();
+		if (m_purchasedCollectible != null) return m_purchasedCollectible.GetCostType();
+
+		return c.GetCostType();
+	}
+
+	public int GetCostAmount()
+	{
+		if (m_purchasedResource != null) return m_purchasedResource.GetCostAmount();
+		if (m_purchasedCollectible != null) return m_purchasedCollectible.GetCostAmount();
+
+		return c.GetMarketCostAmount();
+	}
+
+	/// <summary>
+	/// A stat of the entity at its current level, as its upgrade table adds it up.
+	/// </summary>
+	public int GetCurrentLevelAmount(TagEnum stat) { return m_upgrade != null ? UpgradeHelper.GetItemStatAtLevel(c.upgradeHelperConfig, stat, false, GetLevel()) : m_stats.Get(stat); }
+
+	/// <summary>
+	/// How much the stat grows with the next level.
+	/// </summary>
+	public int GetNextLevelAmount(TagEnum stat)
+	{
+		if (m_upgrade == null || AtMaxUpgrades()) return 0;
+
+		return UpgradeHelper.GetItemStatAtLevel(c.upgradeHelperConfig, stat, false, GetLevel() + 1) - GetCurrentLevelAmount(stat);
+	}
+
+	public int GetMaxLevelAmount(TagEnum stat) { return m_upgrade != null ? UpgradeHelper.GetItemStatAtLevel(c.upgradeHelperConfig, stat, false, GetMaxUpgradeLevel()) : m_maxStats.Get(stat); }
+
+	/// <summary>
+	/// Pays the next level's cost (the alternate resource when asked), then starts the upgrade.
+	/// </summary>
+	public void StartUpgrade_WithPay(bool instant = false, bool useAlternateResource = false)
+	{
+		TagEnum costType = GetUpgradeType(useAlternateResource);
+		int cost = GetUpgradeAmount(useAlternateResource);
+		if (costType != TagEnum.NULL && cost > 0)
+		{
+			Analytics.Platform.SpendEvent("start", "upgrade", string.Empty, costType, cost, Tag.GetStringFromTag(entityId), GetLevel() + 1, 1, pm.GetTotalStat(costType), pm.GetTotalMaxStat(costType));
+			pm.SimSubtract(costType, cost);
+		}
+
+		StartUpgrade(instant, useAlternateResource);
+	}
+
+	public void StartUpgrade(bool instant = false, bool useAlternateResource = false)
+	{
+		if (m_upgrade == null) return;
+
+		m_upgrade.StartUpgrade();
+		if (m_harvest != null) m_harvest.StartUpgrade();
+		if (m_serverHarvest != null) m_serverHarvest.StartUpgrade();
+		if (m_garrisonedDefender != null) m_garrisonedDefender.StartUpgrade();
+		if (instant) m_upgrade.SpeedUp(m_upgrade.GetJobTimeLeft());
+		Main.GetInstance().UpdateEntity(this);
+	}
+
+	/// <summary>
+	/// The level goes up by one and every helper that depends on the level follows.
+	/// </summary>
+	public void LevelUp(bool save = true, bool showMessage = true, bool instant = false, bool rebate = false, bool updateDisplay = true)
+	{
+		if (m_upgrade != null) m_upgrade.LevelUp();
+		if (m_gate != null) m_gate.LevelUp();
+		if (m_embassy != null) m_embassy.OnLevelUp();
+		if (m_garrisonedDefender != null) m_garrisonedDefender.OnLevelUp();
+		if (m_museum != null) m_museum.OnLevelUp();
+		if (m_port != null) m_port.OnLevelUp(instant);
+		if (instant) OnInstantUpgrade();
+		if (m_serverHarvest != null) m_serverHarvest.OnLevelUp();
+		if (m_troopSpellContainer != null) m_troopSpellContainer.OnLevelUp();
+		InvalidateCachedArtset();
+		if (updateDisplay) UpdateDisplay(true);
+		if (save) Main.GetInstance().UpdateEntity(this);
+	}
+
+	public double GetJobTimeLeft()
+	{
+		if (m_upgrade != null && m_upgrade.IsUpgrading()) return m_upgrade.GetJobTimeLeft();
+		if (m_expansion != null) return m_expansion.GetJobTimeLeft();
+		if (m_goodyHut != null) return m_goodyHut.GetJobTimeLeft();
+		if (m_goodyCamp != null) return m_goodyCamp.GetJobTimeLeft();
+		if (m_wonder != null) return m_wonder.GetJobTimeLeft();
+		if (m_upgrade != null) return m_upgrade.GetJobTimeLeft();
+
+		return 0d;
+	}
+
+	public double GetJobStartTime()
+	{
+		if (m_expansion != null) return m_expansion.GetJobStartTime();
+		if (m_upgrade != null) return m_upgrade.GetJobStartTime();
+
+		return 0d;
+	}
+
+	/// <summary>
+	/// The whole time of the entity's job; for an expansion, of the clear the given number of
+	/// clears from now.
+	/// </summary>
+	public double GetJobTimeTotal(int rampingOffset = 0)
+	{
+		if (m_expansion != null) return m_expansion.GetRampingTime(rampingOffset);
+		if (m_upgrade != null) return GetUpgradeTime();
+
+		return GetJobTimeLeft();
+	}
+
+	/// <summary>
+	/// Jobs of under five minutes are finished for free while the rails allow it.
+	/// </summary>
+	public bool FreeUnderFive() { return RailsMgr.Instance.AllowFreeUnderFive(); }
+
+	public int GetJobBuyThroughCost(int rampingOffset = 0)
+	{
+		double time = GetJobTimeLeft();
+		if (time <= 0d && m_expansion != null && !IsBeingCleared()) time = GetJobTimeTotal(rampingOffset);
+
+		return BuyoutCalculator.ConvertTimeToGems(time, !FreeUnderFive());
+	}
+
+	public bool CanBuyThrough()
+	{
+		if (m_expansion != null) return m_expansion.CanBuyThrough();
+		if (m_goodyHut != null) return m_goodyHut.CanBuyThrough();
+		if (m_goodyCamp != null) return m_goodyCamp.CanBuyThrough();
+		if (m_wonder != null) return m_wonder.CanBuyThrough();
+		if (m_eventSpellFactory != null) return m_eventSpellFactory.CanBuyThrough();
+		if (m_university != null) return m_university.CanBuyThrough();
+		if (m_port != null) return m_port.CanBuyThrough();
+
+		return GetBuyThroughCost() <= pm.GetTotalStat(TagEnum.GEMS);
+	}
+
+	public void DoBuyThrough()
+	{
+		if (m_expansion != null) m_expansion.DoJobBuyThrough();
+		else if (m_goodyHut != null) m_goodyHut.DoJobBuyThrough();
+		else if (m_goodyCamp != null) m_goodyCamp.DoJobBuyThrough();
+		else if (m_wonder != null) m_wonder.DoJobBuyThrough();
+		else if (m_eventSpellFactory != null) m_eventSpellFactory.DoJobBuyThrough();
+		else if (m_university != null) m_university.DoBuyThrough();
+		else if (m_port != null) m_port.DoBuyThrough();
+		else if (m_fauna != null) m_fauna.DoBuyThrough();
+		else if (m_troopFactory != null || m_upgrade != null)
+		{
+			int cost = GetBuyThroughCost();
+			pm.SimSubtract(TagEnum.GEMS, cost);
+			if (m_troopFactory != null) m_troopFactory.SpeedUp(m_troopFactory.GetRemainingTimeInQueues());
+			else m_upgrade.SpeedUp(m_upgrade.GetJobTimeLeft());
+			Main.GetInstance().SavePlayerState();
+		}
+	}
+
+	public void DoFreeBuyThrough(bool save)
+	{
+		DoFreeBuyThrough();
+		if (save) Main.GetInstance().SavePlayerState();
+	}
+
+	public int GetBuyThroughCost()
+	{
+		if (m_troopFactory != null) return BuyoutCalculator.ConvertTimeToGems(m_troopFactory.GetRemainingTimeInQueues());
+		if (m_library != null) return GetLibraryBuyThroughCost(true);
+		if (m_armory != null) return GetArmoryBuyThroughCost(true);
+
+		return GetJobBuyThroughCost(0);
+	}
+
+	public int GetBuyThroughCost(int idx) { return m_port != null ? m_port.GetBuyThroughCost(idx) : 0; }
+	public int GetBuyThroughCost(MasterySkillConfig config) { return m_university != null ? m_university.GetBuyThroughCost(config) : 0; }
+	public int GetAllJobBuyThroughCost() { return m_university != null ? m_university.GetBuyThroughCostAll() : 0; }
+
+	public LocalNotif GetUpgradeLocalNotification()
+	{
+		if (!IsUpgrading()) return null;
+
+		string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_upgrade_title");
+		string body = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_upgrade_body"), GetDisplayName());
+		return LocalNotificationFactory.Instance.CreateNotification(title, body, GetJobTimeLeft());
+	}
+
+	private LocalNotif ResearchNotification(string itemName, double timeLeft)
+	{
+		if (timeLeft <= 0d) return null;
+
+		string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_upgrade_title");
+		string body = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_research_body"), itemName);
+		return LocalNotificationFactory.Instance.CreateNotification(title, body, timeLeft);
+	}
+
+	public LocalNotif GetClearingLocalNotification() { return m_expansion != null && m_expansion.HasLocalNotification() ? m_expansion.GetLocalNotification() : null; }
+	public LocalNotif GetExpeditionLocalNotification() { return m_port != null && m_port.HasLocalNotification() ? m_port.GetLocalNotification() : null; }
+	public LocalNotif GetUniversityLocalNotification() { return m_university != null && m_university.HasLocalNotification() ? m_university.GetLocalNotification() : null; }
+
+	public LocalNotif GetLibraryLocalNotification()
+	{
+		if (m_library == null || !IsResearching()) return null;
+
+		bool first = IsLibraryResearching(true) && (!IsLibraryResearching(false) || GetLibraryResearchTimeLeft(true) <= GetLibraryResearchTimeLeft(false));
+		return ResearchNotification(GetItemBeingResearchedDisplayName(first), GetLibraryResearchTimeLeft(first));
+	}
+
+	public LocalNotif GetArmoryLocalNotification()
+	{
+		if (m_armory == null || !IsArmoryResearching(true)) return null;
+
+		bool first = !IsArmoryResearching(false) || GetArmoryResearchTimeLeft(true) <= GetArmoryResearchTimeLeft(false);
+		return ResearchNotification(Util.GetDisplayName(GetItemBeingResearched(first)), GetArmoryResearchTimeLeft(first));
+	}
+
+	public LocalNotif GetTroopFactoryLocalNotification()
+	{
+		if (m_troopFactory == null || m_troopFactory.GetRemainingTimeInQueues() <= 0d) return null;
+
+		string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_upgrade_title");
+		string body = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_troops_body"), GetDisplayName());
+		return LocalNotificationFactory.Instance.CreateNotification(title, body, m_troopFactory.GetRemainingTimeInQueues());
+	}
+
+	/// <summary>
+	/// When the citizens busy at this entity's job come free.
+	/// </summary>
+	public LocalNotif GetCitizenLocalNotification()
+	{
+		double timeLeft = GetJobTimeLeft();
+		if (timeLeft <= 0d) return null;
+
+		string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_upgrade_title");
+		string body = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_citizen_body"), GetDisplayName());
+		return LocalNotificationFactory.Instance.CreateNotification(title, body, timeLeft);
+	}
+
+	public void ApplySpeedUp(Dictionary<Consumable, int> consumables, Action onComplete)
+	{
+		if (m_expansion != null) m_expansion.ApplySpeedUp(consumables, onComplete);
+		else if (m_wonder != null) m_wonder.ApplySpeedUp(consumables, onComplete);
+	}
+
+	public void ApplySpeedUpExpedition(Dictionary<Consumable, int> consumables, int idx, Action onComplete) { if (m_port != null) m_port.ApplySpeedUp(consumables, idx, onComplete); }
+	public void ApplySpeedUpResearch(Dictionary<Consumable, int> consumables, MasterySkillConfig skill, Action onComplete) { if (m_university != null) m_university.ApplySpeedUpResearch(consumables, skill, onComplete); }
+
+	/// <summary>
+	/// Speeds up the armory slot that researches the item; the server gives the new start.
+	/// </summary>
+	public void ApplySpeedUpResearch(Dictionary<Consumable, int> consumables, TagEnum research, Action onComplete)
+	{
+		if (m_armory == null) return;
+
+		bool first = IsResearchItemFirstSlot(research);
+		ApplySlotSpeedUp("armory", research.ToString(), consumables, onComplete, () => GetArmoryResearchTimeLeft(first), () => m_armory.GetResearchTime(first), (double seconds) => m_armory.SpeedUp(first, seconds));
+	}
+
+	public void ApplySpeedUpResearch(Dictionary<Consumable, int> consumables, string techId, Action onComplete)
+	{
+		if (m_library == null) return;
+
+		bool first = m_library.GetTechIdBeingResearched(true) == techId;
+		ApplySlotSpeedUp("library", techId, consumables, onComplete, () => GetLibraryResearchTimeLeft(first), () => m_library.GetResearchTime(first), (double seconds) => m_library.SpeedUp(first, seconds));
+	}
+
+	private void ApplySlotSpeedUp(string type, string id, Dictionary<Consumable, int> consumables, Action onComplete, Func<double> timeLeft, Func<double> totalTime, Action<double> speedUp)
+	{
+		Main.GetInstance().player.ClaimConsumables(consumables);
+		Dictionary<Consumable, int> claimed = new Dictionary<Consumable, int>(consumables);
+		Main.GetInstance().GetServer().ApplySpeedUp(pm.GetPlayerID(), type, id, consumables, delegate(double startTime)
+		{
+			Main.GetInstance().player.FinishConsumableClaim(claimed);
+			if (startTime > -1.0)
+			{
+				double newTimeLeft = Math.Max(0.0, totalTime() - (Main.getTime() - startTime));
+				speedUp(timeLeft() - newTimeLeft);
+				Main.GetInstance().UpdateEntity(this);
+			}
+
+			if (onComplete != null) onComplete();
+		});
+	}
+
+	// research: library, armory, university, spells
+	public bool IsResearching()
+	{
+		if (m_library != null) return m_library.IsResearching();
+		if (m_university != null) return m_university.IsResearching();
+		if (m_spellResearch != null) return m_spellResearch.IsResearching();
+		if (m_armory != null) return IsArmoryResearching(true) || IsArmoryResearching(false);
+
+		return false;
+	}
+
+	public void StartResearch(TagEnum item)
+	{
+		if (m_armory != null) m_armory.StartResearch(item);
+		if (m_spellResearch != null) m_spellResearch.StartResearch(item);
+	}
+
+	public void StartInstantResearch(TagEnum item)
+	{
+		StartResearch(item);
+		bool first = IsResearchItemFirstSlot(item);
+		if (m_armory != null) m_armory.SpeedUp(first, GetArmoryResearchTimeLeft(first));
+		CompleteResearch(true);
+	}
+
+	public void StartInstantMasterySkillResearch(MasterySkillConfig config) { StartMasterySkillResearch(config, true); }
+
+	public double GetResearchTime(bool firstSlot)
+	{
+		if (m_library != null) return m_library.GetResearchTime(firstSlot);
+		if (m_armory != null) return m_armory.GetResearchTime(firstSlot);
+
+		return 0d;
+	}
+
+	public double GetResearchTime(TagEnum item) { return m_armory != null && IsItemBeingResearched(item) ? m_armory.GetResearchTime(IsResearchItemFirstSlot(item)) : 0d; }
+	public double GetResearchTime(MasterySkillConfig config) { return m_university != null ? m_university.GetResearchTime(config) : 0d; }
+
+	public double GetResearchTimeLeft()
+	{
+		if (m_spellResearch != null) return m_spellResearch.GetResearchTimeLeft();
+		if (m_university != null) return m_university.GetResearchTimeLeft();
+		if (m_armory != null) return Math.Max(GetArmoryResearchTimeLeft(true), GetArmoryResearchTimeLeft(false));
+
+		return 0d;
+	}
+
+	public double GetMasteryResearchTime(MasterySkillConfig config) { return GetResearchTime(config); }
+	public double GetMasteryResearchTimeLeft(MasterySkillConfig config) { return m_university != null ? m_university.GetResearchTimeLeft(config) : 0d; }
+	public MasterySkillConfig GetCurrentResearchByMaster(int masterId) { return m_university != null ? m_university.GetCurrentResearchByMaster(masterId) : null; }
+	public bool MasterySkillAtMaxLevel(MasterySkillConfig config) { return m_university != null && m_university.HasCompletedMasterySkill(config); }
+	public bool IsSpeedUpInFlightMastery(MasterySkillConfig config) { return m_university != null && m_university.IsSpeedUpInFlight(config); }
+	public bool CanBuyThroughByMaster(int masterId) { return m_university != null && m_university.CanBuyThrough(masterId); }
+	public void DoBuyThroughByMaster(int masterId, bool fromSpeedUp) { if (m_university != null) m_university.DoBuyThroughSingle(masterId); }
+
+	/// <summary>
+	/// Counts, for each leader, the skills researched and the skills there are.
+	/// </summary>
+	public void UpdateLeaderResearchedCount()
+	{
+		if (m_university == null) return;
+
+		Dictionary<int, int> researched = new Dictionary<int, int>();
+		Dictionary<int, int> total = new Dictionary<int, int>();
+		foreach (MasterySkillConfig config in Main.gameConfig.masterySkills.Values)
+		{
+			int count;
+			total.TryGetValue(config.masterId, out count);
+			total[config.masterId] = count + 1;
+			researched.TryGetValue(config.masterId, out count);
+			researched[config.masterId] = count + (m_university.HasResearchedMasterySkill(config) ? 1 : 0);
+		}
+
+		foreach (KeyValuePair<int, int> leader in total)
+		{
+			m_university.SetMaxMasterySkillCountByMaster(leader.Value, leader.Key);
+			m_university.SetCurMasterySkillCountByMaster(researched[leader.Key], leader.Key);
+		}
+	}
+
+	public TagEnum GetItemBeingResearched(bool firstSlot)
+	{
+		if (m_armory != null) return m_armory.GetItemBeingResearched(firstSlot);
+		if (m_spellResearch != null) return m_spellResearch.GetItemBeingResearched();
+
+		return TagEnum.NULL;
+	}
+
+	public bool IsItemBeingResearched(TagEnum item)
+	{
+		if (m_spellResearch != null) return m_spellResearch.GetItemBeingResearched() == item;
+
+		return item != TagEnum.NULL && (GetItemBeingResearched(true) == item || GetItemBeingResearched(false) == item);
+	}
+
+	public bool IsResearchItemFirstSlot(TagEnum item) { return GetItemBeingResearched(true) == item; }
+	public bool HasArmoryTimeScale(bool firstSlot) { return false; }
+	public List<TagEnum> GetResearchingArmoryTags() { List<TagEnum> tags = new List<TagEnum>(); for (int i = 0; i < 2; i++) { TagEnum t = GetItemBeingResearched(i == 0); if (t != TagEnum.NULL) tags.Add(t); } return tags; }
+
+	public List<TagEnum> GetCoalitionTypes() { return m_armory != null ? new List<TagEnum>(m_armory.Config().coalitionTypes) : new List<TagEnum>(); }
+	private List<TagEnum> ArmoryTypes(Predicate<TagEnum> match) { return m_armory != null ? m_armory.Config().coalitionTypes.FindAll(match) : new List<TagEnum>(); }
+	public List<TagEnum> GetGeneralTypes() { return ArmoryTypes(Util.IsGeneral); }
+	public List<TagEnum> GetFactoryTypes() { return ArmoryTypes(Util.IsFactoryUnit); }
+	public List<TagEnum> GetAircraftTypes() { return ArmoryTypes(Util.IsAirUnit); }
+	public bool IsTroop(TagEnum item) { return Util.IsTroop(item) && !Util.IsGeneral(item); }
+	public bool IsGeneral(TagEnum item) { return Util.IsGeneral(item); }
+	public bool IsFactory(TagEnum item) { return Util.IsFactoryUnit(item); }
+	public bool IsAircraft(TagEnum item) { return Util.IsAirUnit(item); }
+	public bool IsSpell(TagEnum item) { return Util.IsSpell(item); }
+	public bool IsCoalition(TagEnum item) { return Util.IsCoalition(item); }
+	public bool IsTroopUnlocked(TagEnum troop) { return pm.IsTroopUnlocked(troop); }
+	public bool IsSpellUnlocked(TagEnum spell) { return pm.GetSpellLevel(spell) > 0; }
+
+	public int GetArmoryBuyThroughCost(bool firstSlot) { return BuyoutCalculator.ConvertTimeToGems(GetArmoryResearchTimeLeft(firstSlot)); }
+	public bool CanBuyThroughArmory(bool firstSlot) { return IsArmoryResearching(firstSlot) && GetArmoryBuyThroughCost(firstSlot) <= pm.GetTotalStat(TagEnum.GEMS); }
+	public bool CanBuyThroughArmoryItem(TagEnum item) { return IsItemBeingResearched(item) && CanBuyThroughArmory(IsResearchItemFirstSlot(item)); }
+
+	public void DoBuyThroughArmory(bool firstSlot)
+	{
+		int cost = GetArmoryBuyThroughCost(firstSlot);
+		Analytics.Platform.SpendEvent("finish", "armory", string.Empty, TagEnum.GEMS, cost, Tag.GetStringFromTag(GetItemBeingResearched(firstSlot)), GetLevel(), 1, pm.GetTotalStat(TagEnum.GEMS), 0);
+		pm.SimSubtract(TagEnum.GEMS, cost);
+		m_armory.SpeedUp(firstSlot, GetArmoryResearchTimeLeft(firstSlot));
+		m_armory.FinishResearch();
+		Main.GetInstance().SavePlayerState();
+	}
+
+	/// <summary>
+	/// Asks first: the popup shows the price and the buy runs on yes, then the callback.
+	/// </summary>
+	public void DoBuyThroughArmoryWithCallback(string buttonText, string bodyText, bool firstSlot, Action onComplete)
+	{
+		WinMgr.GetInstance().ShowYesNoPopup(buttonText, bodyText, true, (float)GetArmoryResearchTimeLeft(firstSlot) - 1f, delegate()
+		{
+			if (!CanBuyThroughArmory(firstSlot))
+			{
+				WinMgr.GetInstance().NotEnoughCrowns(null, false, null);
+				return;
+			}
+
+			DoBuyThroughArmory(firstSlot);
+			if (onComplete != null) onComplete();
+		});
+	}
+
+	/// <summary>
+	/// The armory's second slot costs what the library's does.
+	/// </summary>
+	public int GetSecondArmorySlotCost() { EntityController library = Main.GetInstance().tagQuery.GetOne(TagEnum.library); return library != null ? library.GetSecondLibrarySlotCost() : 0; }
+	public TagEnum GetSecondArmorySlotCostType() { EntityController library = Main.GetInstance().tagQuery.GetOne(TagEnum.library); return library != null ? library.GetSecondLibrarySlotCostType() : TagEnum.GEMS; }
+	/// <summary>
+	/// The price of the second slot when the player can pay it now, else 0.
+	/// </summary>
+	public int CanBuySecondArmorySlot() { return m_armory != null && !HasSecondArmorySlotUnlocked() && GetSecondArmorySlotCost() <= pm.GetTotalStat(GetSecondArmorySlotCostType()) ? GetSecondArmorySlotCost() : 0; }
+
+	public void DoBuySecondArmorySlot()
+	{
+		pm.SimSubtract(GetSecondArmorySlotCostType(), GetSecondArmorySlotCost());
+		m_armory.UnlockSecondArmorySlot();
+		Main.GetInstance().SavePlayerState();
+	}
+
+	public int CanBuySecondLibrarySlot() { return m_library != null && m_library.CanBuySecondLibrarySlot() ? m_library.GetSecondLibrarySlotCost() : 0; }
+
+	public int GetLibraryBuyThroughCost(bool firstSlot) { return BuyoutCalculator.ConvertTimeToGems(GetLibraryResearchTimeLeft(firstSlot)); }
+	public bool CanBuyThroughLibrary(bool firstSlot) { return IsLibraryResearching(firstSlot) && GetLibraryBuyThroughCost(firstSlot) <= pm.GetTotalStat(TagEnum.GEMS); }
+
+	public void DoBuyThroughLibrary(bool firstSlot)
+	{
+		int cost = GetLibraryBuyThroughCost(firstSlot);
+		Analytics.Platform.SpendEvent("finish", "library", string.Empty, TagEnum.GEMS, cost, m_library.GetTechIdBeingResearched(firstSlot), GetLevel(), 1, pm.GetTotalStat(TagEnum.GEMS), 0);
+		pm.SimSubtract(TagEnum.GEMS, cost);
+		m_library.SpeedUp(firstSlot, GetLibraryResearchTimeLeft(firstSlot));
+		m_library.FinishResearch();
+		Main.GetInstance().SavePlayerState();
+	}
+
+	public bool IsSpeedUpInFlightResearch(bool firstSlot) { return false; }
+
+	public TechConfig GetTech(string techId) { return TechConfig.Get(techId); }
+
+	public LibraryTech GetTechBeingResearched(bool firstSlot = true)
+	{
+		string techId = m_library != null ? m_library.GetTechIdBeingResearched(firstSlot) : null;
+		return techId != null ? new LibraryTech(techId, GetLibraryResearchTimeLeft(firstSlot)) : null;
+	}
+
+	public string GetItemBeingResearchedDisplayName(bool firstSlot)
+	{
+		string techId = m_library != null ? m_library.GetTechIdBeingResearched(firstSlot) : null;
+		return techId != null ? TechConfig.Get(techId).GetDisplayName() : string.Empty;
+	}
+
+	public List<string> GetResearchingLibraryTechs()
+	{
+		List<string> techs = new List<string>();
+		for (int i = 0; i < 2; i++)
+		{
+			string techId = m_library != null ? m_library.GetTechIdBeingResearched(i == 0) : null;
+			if (techId != null) techs.Add(techId);
+		}
+
+		return techs;
+	}
+
+	// expeditions
+	public double GetExpeditionTimeLeft(int idx) { return m_port != null ? m_port.GetExpeditionTimeLeft(idx) : 0d; }
+	public int GetShortestExpedition() { return m_port != null ? m_port.GetShortestExpeditionIdx() : -1; }
+	public bool CanBuyThroughExpedition(int idx) { return m_port != null && m_port.CanBuyThrough(idx); }
+	public int GetBuyThroughExpeditionCost(int idx) { return GetBuyThroughCost(idx); }
+	public bool CanForceCycleExpedition(int idx) { return m_port != null && m_port.CanForceCycle(idx); }
+	public void DoBuyThrough(int idx) { if (m_port != null) m_port.DoBuyThrough(idx); }
+
+	// recipes: trade post, mercenary camp, temple
+	private RecipeConfig RecipeOrNull(string recipeName) { return m_trade != null ? m_trade.GetRecipe(recipeName) : null; }
+
+	private TagEnum RecipeOutputType(string recipeName)
+	{
+		RecipeConfig recipe = RecipeOrNull(recipeName);
+		return recipe != null && recipe.outputs.Count > 0 ? recipe.outputs[0].type : TagEnum.NULL;
+	}
+
+	public bool MinLevelCheck(string recipeName) { RecipeConfig recipe = RecipeOrNull(recipeName); return recipe != null && GetLevel() >= recipe.minLevel; }
+	public bool MaxLevelCheck(string recipeName) { RecipeConfig recipe = RecipeOrNull(recipeName); return recipe != null && (recipe.maxLevel <= 0 || GetLevel() <= recipe.maxLevel); }
+
+	/// <summary>
+	/// A blessing can't be bought while the player already has it.
+	/// </summary>
+	public bool BoostCountCheck(string recipeName) { return RecipeOutputType(recipeName) != TagEnum.BOOST || !pm.HasBoost(GetRecipeOutput(recipeName)); }
+
+	/// <summary>
+	/// A coalition can't be joined twice.
+	/// </summary>
+	public bool CoalitionCountCheck(string recipeName) { return RecipeOutputType(recipeName) != TagEnum.COALITION || !pm.sm.GetActiveCoalitionsAndLevels().ContainsKey(GetRecipeOutput(recipeName)); }
+
+	/// <summary>
+	/// No more coalitions than the player's cap.
+	/// </summary>
+	public bool CoalitionCapCheck(string recipeName) { return RecipeOutputType(recipeName) != TagEnum.COALITION || pm.sm.GetActiveCoalitionsAndLevels().Count < pm.GetTotalStat(TagEnum.COALITIONS); }
+
+	public bool MercenaryCapCheck(string recipeName)
+	{
+		TagEnum merc = GetMercenaryName(recipeName);
+		int cost = merc != TagEnum.NULL ? TroopConfig.GetQueueCost(merc, GetNation(), pm.GetTroopLevel(merc)) : 1;
+		return GetQueuedMercenaryCount() + Main.GetInstance().troopMgr.GetTotalTroopPopulation(TagEnum.MERCENARIES) + cost <= GetMercenaryCap();
+	}
+
+	public bool RecipeComponentCheck(string recipeName) { return GetMissingComponents(recipeName).Count == 0; }
+
+	/// <summary>
+	/// The inputs of the recipe the player lacks, with how many are missing.
+	/// </summary>
+	public List<KeyValuePair<TagEnum, int>> GetMissingComponents(string recipeName)
+	{
+		List<KeyValuePair<TagEnum, int>> missing = new List<KeyValuePair<TagEnum, int>>();
+		RecipeConfig recipe = RecipeOrNull(recipeName);
+		if (recipe == null) return missing;
+
+		foreach (DeltaConfig input in m_trade.GetInputs(recipe))
+		{
+			int have = pm.GetTotalStat(input.tag);
+			if (have < input.GetAmount()) missing.Add(new KeyValuePair<TagEnum, int>(input.tag, input.GetAmount() - have));
+		}
+
+		return missing;
+	}
+
+	public bool RecipeHasCrownCost(string recipeName) { return GetRecipeCrownCost(recipeName) > 0; }
+
+	public int GetRecipeCrownCost(string recipeName)
+	{
+		RecipeConfig recipe = RecipeOrNull(recipeName);
+		if (recipe == null) return 0;
+
+		int crowns = 0;
+		foreach (DeltaConfig input in m_trade.GetInputs(recipe))
+		{
+			if (input.tag == TagEnum.GEMS) crowns += input.GetAmount();
+		}
+
+		return crowns;
+	}
+
+	/// <summary>
+	/// The recipe that makes the given mercenary.
+	/// </summary>
+	public RecipeConfig GetMercenaryRecipe(TagEnum merc)
+	{
+		List<RecipeConfig> recipes = GetRecipes();
+		if (recipes == null) return null;
+
+		return recipes.Find((RecipeConfig recipe) => recipe.outputs.Count > 0 && recipe.outputs[0].tag == merc);
+	}
+
+	/// <summary>
+	/// The recipes that open at the given level of the building.
+	/// </summary>
+	public List<string> GetRecipeUnlocks(int level)
+	{
+		List<string> names = new List<string>();
+		List<RecipeConfig> recipes = GetRecipes();
+		if (recipes == null) return names;
+
+		foreach (RecipeConfig recipe in recipes)
+		{
+			if (recipe.minLevel <= level) names.Add(recipe.name);
+		}
+
+		return names;
+	}
+
+	public void StartRecipeDelivery(string recipeName, bool instant = false, bool isTempleBattlePrep = false)
+	{
+		if (m_trade != null) m_trade.StartRecipeDelivery(recipeName);
+		if (m_eventPresentWorkshop != null) m_eventPresentWorkshop.StartRecipeDelivery();
+	}
+
+	/// <summary>
+	/// A mercenary given for free: it joins the army without paying the recipe's inputs.
+	/// </summary>
+	public void DeliverFreeMercenary(string recipeName)
+	{
+		TagEnum merc = GetMercenaryName(recipeName);
+		if (merc == TagEnum.NULL) return;
+
+		pm.SimAdd(merc, 1);
+		AddTroopTrainLifetimeStats(merc);
+		Main.GetInstance().SavePlayerState();
+	}
+
+	/// <summary>
+	/// The shipments this building has ordered are given up.
+	/// </summary>
+	public void CancelShipment()
+	{
+		if (m_trade != null) m_trade.Reset();
+		if (m_emissary != null) m_emissary.SetShipmentName(string.Empty);
+	}
+
+	public void AddTroopTrainLifetimeStats(TagEnum troop) { pm.UpdateLifetimeQuestStat(troop, 1); }
+
+	// troops held by the entity
+	public int GetTroopCount() { return m_troopContainer != null ? m_troopContainer.GetTroopCount() : 0; }
+	public int GetTroopCount(TagEnum type) { return m_troopContainer != null ? m_troopContainer.GetTroopCount(type) : 0; }
+
+	public int GetTroopCapacity()
+	{
+		if (m_troopContainer != null) return m_troopContainer.GetTroopCapacity();
+		if (m_wonder != null) return m_wonder.GetTroopCapacity();
+
+		return 0;
+	}
+
+	public List<EntityController> GetTroops() { return m_troopCamp != null ? m_troopCamp.GetTroops() : new List<EntityController>(); }
+
+	public void RemoveTroop(TagEnum type)
+	{
+		if (m_troopContainer != null) m_troopContainer.RemoveTroop(type);
+		if (m_troopCamp != null) m_troopCamp.RemoveTroop(type);
+		if (m_garrisonedDefender != null && Util.IsGeneral(type)) m_garrisonedDefender.RemoveGeneral(type);
+	}
+
+	public void RemoveAllTroops()
+	{
+		if (m_troopContainer != null) m_troopContainer.RemoveAllTroops();
+		if (m_troopCamp != null) m_troopCamp.RemoveAllTroops();
+		if (m_garrisonedDefender != null) m_garrisonedDefender.RemoveAllTroops();
+	}
+
+	public void RemoveAllGarrisonedDefenders()
+	{
+		if (m_garrisonedDefender == null) return;
+
+		m_garrisonedDefender.RemoveAllTroops();
+		m_garrisonedDefender.RemoveAllGenerals();
+	}
+
+	public void RemoveGarrisonedGeneral(TagEnum general) { if (m_garrisonedDefender != null) m_garrisonedDefender.RemoveGeneral(general); }
+
+	/// <summary>
+	/// A defender set on a tower stands there at rest and does not walk.
+	/// </summary>
+	public void GarrisonDefenderInit()
+	{
+		attackMode = false;
+		ChangeDisplayState(TagEnum.idle_castle);
+	}
+
+	public bool IsBusy() { return m_troopFactory != null ? m_troopFactory.GetEnqueuedTroopPopulation() > 0 : (m_spellFactory != null && m_spellFactory.GetEnqueuedSpellCount() > 0); }
+
+	public bool IsFull()
+	{
+		if (m_troopFactory != null) return Main.GetInstance().troopMgr.GetTotalTroopPopulation(CapStat()) >= Main.GetInstance().troopMgr.GetTroopCapacity(CapStat());
+		if (m_spellFactory != null) return IsAtSpellCapacity();
+
+		return false;
+	}
+
+	public void ForcePersistIfDirty() { Main.GetInstance().UpdateEntity(this); }
+	public void SortTroopSpellBuckets(int sortType, bool ascending) { if (m_troopSpellContainer != null) m_troopSpellContainer.SortSpellBuckets(sortType, ascending); }
+	/// <summary>
+	/// A camp gives one of its troops to a world war territory.
+	/// </summary>
+	public void DoTroopDonation(TagEnum troop) { RemoveTroop(troop); }
+	public void DoTroopSpellDonation(TagEnum spell) { if (m_troopSpellContainer != null) m_troopSpellContainer.DonateTroopSpell(spell); }
+
+	public float GetTotalDamageDealt()
+	{
+		if (m_troop != null) return m_troop.GetTotalDamageDealt();
+		if (m_cannon != null) return m_cannon.GetTotalDamageDealt();
+		if (m_doDamageAoE != null) return m_doDamageAoE.GetTotalDamageDealt();
+		if (m_defenderFactory != null) return m_defenderFactory.GetTotalDamageDealt();
+		if (m_generalDefender != null) return m_generalDefender.GetTotalDamageDealt();
+		if (m_donatedDefenders != null) return m_donatedDefenders.GetTotalDamageDealt();
+		if (m_eventGeneralBuilding != null) return m_eventGeneralBuilding.GetTotalDamageDealt();
+
+		return 0f;
+	}
+
+	public List<TroopModel> GetUnspawnedDefenders()
+	{
+		List<TroopModel> defenders = new List<TroopModel>();
+		if (m_defenderFactory != null) defenders.AddRange(m_defenderFactory.GetUnspawnedDefenders());
+		if (m_generalDefender != null) defenders.AddRange(m_generalDefender.GetUnspawnedDefenders());
+		if (m_donatedDefenders != null) defenders.AddRange(m_donatedDefenders.GetUnspawnedDefenders());
+		if (m_eventGeneralBuilding != null) defenders.AddRange(m_eventGeneralBuilding.GetUnspawnedDefenders());
+
+		return defenders;
+	}
+
+	public bool IsConnectedToTownHall()
+	{
+		if (m_doDamageAoE != null) return m_doDamageAoE.IsConnectedToTownHall();
+		if (m_wonder != null) return m_wonder.IsConnectedToTownHall();
+
+		return false;
+	}
+
+	// attack limiter: how many troops chase one moving target
+	private const int MAX_ATTACKERS_PER_MOVING_TARGET = 3;
+
+	public void AttackLimiterStartAttack(EntityController target)
+	{
+		AttackLimiterReset();
+		if (target == null) return;
+
+		if (target.troopsAttackingMe == null) target.troopsAttackingMe = new List<EntityController>();
+		target.troopsAttackingMe.Add(this);
+		myCurrentTroopTarget = target;
+	}
+
+	public bool AttackLimiterShouldAttack(EntityController target)
+	{
+		return target.troopsAttackingMe == null || target.troopsAttackingMe.Contains(this) || target.troopsAttackingMe.Count < MAX_ATTACKERS_PER_MOVING_TARGET;
+	}
+
+	public void AttackLimiterReset()
+	{
+		if (myCurrentTroopTarget != null && myCurrentTroopTarget.troopsAttackingMe != null) myCurrentTroopTarget.troopsAttackingMe.Remove(this);
+		myCurrentTroopTarget = null;
+	}
+
+	/// <summary>
+	/// The path-finding estimate from a node to the goal: one step of the cheapest cost per tile of
+	/// the longer axis, which never overestimates.
+	/// </summary>
+	public int ApproximateCostToTarget(FloodNode node, int endX, int endY)
+	{
+		return Mathf.Max(Mathf.Abs(node.worldX - endX), Mathf.Abs(node.worldY - endY)) * GlobalVars.BASE_MOVE_COST;
+	}
+
+	/// <summary>
+	/// The gates on the troop's path open for it as it passes.
+	/// </summary>
+	public void AddGatesForPath(IList<EntityController> gates)
+	{
+		foreach (EntityController gate in gates)
+		{
+			if (gate.IsGate() && gate.pm == pm) gate.OpenGate(true);
+		}
+	}
+
+	// citizens at work: while the player moves their job's building they stand and wait, then
+	// they hurry to where it was put
+	public void WaitWhileJobTargetMoving()
+	{
+		if (m_troop != null) m_troop.ClearTarget();
+		ChangeDisplayState(TagEnum.idle);
+	}
+
+	public void RushToMovedJobTarget() { ChangeDisplayState(TagEnum.walk); }
+
+	public void DoWave() { DoInteruptingAnimation(TagEnum.salute); }
+
+	/// <summary>
+	/// A hunter can chase this animal only while it is not hunted already.
+	/// </summary>
+	public bool CanHunt() { return m_huntable != null && m_huntable.numCitizensReadyToAttack == 0 && !IsDead(); }
+
+	/// <summary>
+	/// An expansion can't be cleared while something stands on it.
+	/// </summary>
+	public bool IsBlocked() { return m_expansion != null && Util.CheckIfAreaIsBlocked(isobody.position, (int)isobody.box.x); }
+
+	// wonders, blessings, events
+	public void AddTerraCottaArmy() { ShowGroupObjects("terra_cotta_army"); }
+	public void RemoveTerraCottaArmy() { HideGroupObjects("terra_cotta_army"); }
+	public void CheckBoostUses() { if (m_boost != null) m_boost.CheckUses(); }
+	/// <summary>
+	/// Where the looping road buff animation stands now, so a restarted buff stays in step.
+	/// </summary>
+	public float GetRoadBuffModePlaybackPosition() { return Time.time; }
+	public void EmptyEventFillableBuilding() { if (m_eventFillableBuilding != null) m_eventFillableBuilding.SetRegenerating(); }
+	public bool HasUpgradedArtifacts() { return pm.sm.GetUpgradedArtifacts().Count > 0; }
+	public void DestroySimpleConfirmationOverlay() { SimpleConfirmationOverlay overlay = GetComponent<SimpleConfirmationOverlay>(); if (overlay != null) Destroy(overlay); }
+	public void SetSupplyDropDetails(SupplyDropLoot supplyDrop, SupplyDropEventConfig eventConfig) { if (m_supplyDrop != null) m_supplyDrop.SetSupplyDropDetails(supplyDrop, eventConfig); }
+	public void SetSupplyDropDetails(SupplyDropLoot supplyDrop, string actionIcon) { if (m_supplyDrop != null) m_supplyDrop.SetSupplyDropDetails(supplyDrop, actionIcon); }
+
+	public void StartDepart()
+	{
+		if (m_expeditionBoat != null) m_expeditionBoat.Depart();
+		if (m_crownPassBoat != null) m_crownPassBoat.Depart();
+	}
+
+	public void UpdateOffScreenNotifications()
+	{
+		if (m_museum != null) m_museum.UpdateOffScreenNotifications();
+		if (m_travelingMerchant != null) m_travelingMerchant.UpdateOffScreenNotifications();
+		if (m_crownDock != null) m_crownDock.UpdateOffScreenNotifications();
+	}
+
+	public void OpenCoalitionsWin(bool fromBattlePrep = false) { WinMgr.GetInstance().ShowTradeWin(this); }
+
+	/// <summary>
+	/// Share of the time left that one alliance member's help takes off the running upgrade.
+	/// </summary>
+	private const double ALLIANCE_HELP_SHARE = 0.1;
+
+	/// <summary>
+	/// An alliance member helped: the running upgrade ends sooner.
+	/// </summary>
+	public void ApplyAllianceHelpSpeedup()
+	{
+		if (m_upgrade != null && m_upgrade.IsUpgrading()) m_upgrade.SpeedUp(m_upgrade.GetJobTimeLeft() * ALLIANCE_HELP_SHARE);
+	}
+
+	/// <summary>
+	/// The actions the action bar shows for this entity, from every helper that has some.
+	/// </summary>
+	public List<ActionIconData> GetActionIconDataList()
+	{
+		List<ActionIconData> list = new List<ActionIconData>();
+		if (m_allianceGate != null) m_allianceGate.FillActionIconDataList(list);
+		if (m_crownDock != null) m_crownDock.FillActionIconDataList(list);
+		if (m_eventBuilding != null) m_eventBuilding.FillActionIconDataList(list);
+		if (m_eventPresentWorkshop != null) m_eventPresentWorkshop.FillActionIconDataList(list);
+		if (m_eventPresentWorkshopV2 != null) m_eventPresentWorkshopV2.FillActionIconDataList(list);
+		if (m_eventSpellFactory != null) m_eventSpellFactory.FillActionIconDataList(list);
+		if (m_expansion != null) m_expansion.FillActionIconDataList(list);
+		if (m_generalDefender != null) m_generalDefender.FillActionIconDataList(list);
+		if (m_goodyCamp != null) m_goodyCamp.FillActionIconDataList(list);
+		if (m_goodyHut != null) m_goodyHut.FillActionIconDataList(list);
+		if (m_harvest != null) m_harvest.FillActionIconDataList(list);
+		if (m_leagueDock != null) m_leagueDock.FillActionIconDataList(list);
+		if (m_museum != null) m_museum.FillActionIconDataList(list);
+		if (m_next != null) m_next.FillActionIconDataList(list);
+		if (m_port != null) m_port.FillActionIconDataList(list);
+		if (m_powerPlant != null) m_powerPlant.FillActionIconDataList(list);
+		if (m_serverHarvest != null) m_serverHarvest.FillActionIconDataList(list);
+		if (m_supplyDrop != null) m_supplyDrop.FillActionIconDataList(list);
+		if (m_travelingMerchant != null) m_travelingMerchant.FillActionIconDataList(list);
+		if (m_treaty != null) m_treaty.FillActionIconDataList(list);
+		if (m_troopSpellContainer != null) m_troopSpellContainer.FillActionIconDataList(list);
+		if (m_university != null) m_university.FillActionIconDataList(list);
+		if (m_wonder != null) m_wonder.FillActionIconDataList(list);
+
+		return list;
+	}
+
+	/// <summary>
+	/// What reaching the next age gives: the server is asked, and the reply comes to onComplete.
+	/// </summary>
+	public List<KeyValuePair<TagEnum, int>> GetAgeUpRewards(bool claim, Action onComplete)
+	{
+		List<KeyValuePair<TagEnum, int>> rewards = new List<KeyValuePair<TagEnum, int>>();
+		foreach (DeltaConfig delta in AgeUpConfig(GetAge() + 1).persistentPlayerDeltas)
+		{
+			rewards.Add(new KeyValuePair<TagEnum, int>(delta.tag, delta.GetAmount()));
+		}
+
+		if (onComplete != null) onComplete();
+		return rewards;
+	}
+
+	private UpgradeConfig AgeUpConfig(int age)
+	{
+		List<UpgradeConfig> configs = c.upgradeHelperConfig.upgradeConfigs;
+		return configs[Mathf.Clamp(age, 0, configs.Count - 1)];
+	}
+
+	/// <summary>
+	/// The stats whose caps rise when the town hall reaches the given age, with the rise.
+	/// </summary>
+	public List<KeyValuePair<TagEnum, int>> GetQuantityIncreases(int age)
+	{
+		List<KeyValuePair<TagEnum, int>> increases = new List<KeyValuePair<TagEnum, int>>();
+		foreach (DeltaConfig delta in AgeUpConfig(age).nonPersistentMaxPlayerDeltas)
+		{
+			increases.Add(new KeyValuePair<TagEnum, int>(delta.tag, delta.GetAmount()));
+		}
+
+		return increases;
+	}
+	public void SetArmyInfo(FuzzingCoefficients coefficients, List<TagEnum> keys, List<FuzzedInt> amounts, List<FuzzedInt> levels, List<TagEnum> nations) { if (m_summonArmyMarker != null) m_summonArmyMarker.SetArmyInfo(coefficients, keys, amounts, levels, nations); }
+	public void OnDefenderDeath(EntityController defender) { if (m_defenderFactory != null) m_defenderFactory.OnDefenderDeath(defender); }
+
+	/// <summary>
+	/// The smoke and flames of a building falling down, as large as its footprint.
+	/// </summary>
+	public void FireDestroyParticles(Vector3 screenPosition, int size) { ParticleEffectsMgr.instance.Play(TagEnum.fire, screenPosition, size, -1, this, 0); }
+
+	/// <summary>
+	/// An interrupting animation stops at once and the troop goes on with its current action.
+	/// </summary>
+	public void CancelInterruptingAnimation_EndWithCurrentAction()
+	{
+		isInAnimationInterrupt = false;
+		if (display != null) display.StopAnimations();
+	}
+
+	public void OnBoatIsAtDock()
+	{
+		if (m_port != null) m_port.OnBoatIsAtDock();
+		if (m_crownDock != null) m_crownDock.OnBoatIsAtDock();
+	}
+
+	public void SetEmissaryGuardWaypointDestination(Vector3 destination) { if (m_emissaryGuard != null) m_emissaryGuard.SetWaypointDestination(destination); }
+	public void SetHideGuitarPick(bool hide) { if (m_harvest != null) m_harvest.SetHideGuitarPick(hide); }
+
+	// road connections, asked of the town hall
+	/// <summary>
+	/// The buildings that touch a road reaching the town hall, the town hall among them.
+	/// </summary>
+	private HashSet<EntityController> GetRoadConnectedEntities()
+	{
+		World world = Main.GetInstance().m_world;
+		HashSet<EntityController> connected = new HashSet<EntityController>();
+		HashSet<long> visited = new HashSet<long>();
+		Queue<KeyValuePair<int, int>> open = new Queue<KeyValuePair<int, int>>();
+		connected.Add(this);
+		foreach (Vector2 tile in GetBlockedCoordinates())
+		{
+			open.Enqueue(new KeyValuePair<int, int>((int)tile.x, (int)tile.y));
+			visited.Add(((long)tile.x << 32) | (uint)tile.y);
+		}
+
+		while (open.Count > 0)
+		{
+			KeyValuePair<int, int> tile = open.Dequeue();
+			for (int dx = -1; dx <= 1; dx++)
+			{
+				for (int dy = -1; dy <= 1; dy++)
+				{
+					int x = tile.Key + dx;
+					int y = tile.Value + dy;
+					if ((dx != 0 && dy != 0) || !world.IsValid(x, y) || !visited.Add(((long)x << 32) | (uint)y)) continue;
+
+					foreach (EntityController entity in world.GetEntities(x, y))
+					{
+						connected.Add(entity);
+					}
+
+					if (world.GetEntityWithTag(x, y, TagEnum.road) != null) open.Enqueue(new KeyValuePair<int, int>(x, y));
+				}
+			}
+		}
+
+		return connected;
+	}
+
+	/// <summary>
+	/// Towers and wonders gain their road bonus when a road links them to the town hall, and lose
+	/// it when the link breaks.
+	/// </summary>
+	public void CheckTownHallConnections(bool showMessages = true)
+	{
+		HashSet<EntityController> connected = GetRoadConnectedEntities();
+		foreach (EntityController entity in Main.GetInstance().GetObjectsInSimulation())
+		{
+			if (entity.pm != pm) continue;
+
+			bool isConnected = connected.Contains(entity);
+			if (entity.m_doDamageAoE != null && isConnected != entity.m_doDamageAoE.IsConnectedToTownHall())
+			{
+				if (isConnected) entity.m_doDamageAoE.OnRoadConnectionBuffAdd(showMessages);
+				else entity.m_doDamageAoE.OnRoadConnectionBuffRemove(showMessages);
+			}
+
+			if (entity.m_wonder != null && isConnected != entity.m_wonder.IsConnectedToTownHall())
+			{
+				if (isConnected) entity.m_wonder.AddWonderRoadBonus();
+				else entity.m_wonder.RemoveWonderRoadBonus();
+			}
+		}
+	}
+
+	public void CheckAndApplyWonderRoadBonus(EntityController wonder)
+	{
+		if (wonder.m_wonder != null && !wonder.m_wonder.IsConnectedToTownHall() && GetRoadConnectedEntities().Contains(wonder)) wonder.m_wonder.AddWonderRoadBonus();
+	}
+
+	public void StartExpedition(int idx) { if (m_port != null) m_port.StartExpedition(idx); }
+	public void ActivateUnavailableExpeditionSlot(int idx) { if (m_port != null) m_port.ActivateUnavailableExpeditionSlot(idx); }
+	public void DoBuyThroughExpedition(int idx) { DoBuyThrough(idx); }
+	public void DoForceCycleExpedition(int idx) { if (m_port != null) m_port.ForceCycle(idx); }
+	public bool IsWonder() { return m_wonder != null; }
+	public void RemovePlayerBoost() { if (m_boost != null) m_boost.RemovePlayerBoost(); }
+	public void ResetBonusCooldown() { if (m_wonder != null) m_wonder.ResetBonusCooldown(); }
+
+	/// <summary>
+	/// The scale of the entity's picture in the speed-up window; 1 without a UI scale helper.
+	/// </summary>
+	public float GetUIScaleInfo() { return m_tkUIScaleHelper != null ? m_tkUIScaleHelper.GetInfoScale() : 1f; }
 }

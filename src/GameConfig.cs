@@ -957,6 +957,7 @@ public class GameConfig
 	public Dictionary<int, List<MasterySkillGrowthConfig>> masterySkillGrowths = new Dictionary<int, List<MasterySkillGrowthConfig>>();
 	public List<NationConfig> nations = new List<NationConfig>();
 	public List<AchievementConfig> achievements = new List<AchievementConfig>();
+	public List<QuestConfig> quests = new List<QuestConfig>();
 	public Dictionary<TagEnum, AdvisorConfig> advisorConfigs = new Dictionary<TagEnum, AdvisorConfig>(TagEnumComparer.Instance);
 	public List<AdvisorConfig> advisorConfigsExplicit = new List<AdvisorConfig>();
 	public List<TagEnum> advisorOffMarketItems = new List<TagEnum>();
@@ -1187,6 +1188,12 @@ public class GameConfig
 			foreach (BXmlNode node in section.FindChildren("achievement"))
 			{
 				achievements.Add(AchievementConfig.GetByXml(node));
+			}
+			break;
+		case "quests":
+			foreach (BXmlNode node in section.FindChildren("quest"))
+			{
+				quests.Add(QuestConfig.GetByXml(node));
 			}
 			break;
 		case "advisors":

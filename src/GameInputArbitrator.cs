@@ -105,6 +105,7 @@ public class GameInputArbitrator {
             FingerObserver.FingerLifted += OnFingerLifted;
             GestureObserver.Swiped += OnSwipe;
             GestureObserver.Pinched += OnPinch;
+            MouseObserver.Scrolled += OnMouseScrolled;
             GlobalVars.inputEnabled = true;
         }
     }
@@ -116,6 +117,7 @@ public class GameInputArbitrator {
             FingerObserver.FingerLifted -= OnFingerLifted;
             GestureObserver.Swiped -= OnSwipe;
             GestureObserver.Pinched -= OnPinch;
+            MouseObserver.Scrolled -= OnMouseScrolled;
             GlobalVars.inputEnabled = false;
         }
     }

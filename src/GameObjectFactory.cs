@@ -578,7 +578,7 @@ public class GameObjectFactory
 	private static GameObject CreateNewSpriteByImageConfig (SpriteConfig spriteConfig)
 	{
 		GameObject sprite = null;
-		if (spriteConfig.Type == SpriteType.Static) {
+		if (spriteConfig.Type == SpriteType.Fixed) {
 			sprite = Util.CreateSprite (spriteConfig.Path, spriteConfig.Animation);
 		} else if (spriteConfig.Type == SpriteType.Animated) {
 			sprite = Util.CreateAnimatedSprite (spriteConfig.Path, spriteConfig.Animation);

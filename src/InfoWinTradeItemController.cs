@@ -114,7 +114,7 @@ public class InfoWinTradeItemController : MonoBehaviour
 			System.Collections.Generic.Dictionary<ArtifactQuality, ArtifactUpgradingConfig> artifactUpgradesContaining = Util.GetArtifactUpgradesContaining(tag);
 			foreach (var pair in artifactUpgradesContaining) {
 				// Basic quality is skipped, so only upgrades to a higher quality get a row.
-				if (pair.Key == ArtifactQuality.Basic) {
+				if (pair.Key == ArtifactQuality.TATTERED) {
 					continue;
 				}
 				GameObject gameObject = NGUITools.AddChild(recipeBucket.gameObject, museumRecipeRow);

@@ -63,7 +63,7 @@ public class Main : MonoBehaviour
 	public PlayerModel pm;
 	public Player player;
 	public PlayerStatusModel psm;
-	public int pid;
+	public string pid;
 	public TagQuery tagQuery;
 	public MiscMessageMgr miscMessagesMgr;
 	public FlavorTextMgr flavorText;
@@ -235,11 +235,13 @@ public class Main : MonoBehaviour
 			Camera camera = mainCamera.AddComponent<Camera>();
 			camera.orthographic = true;
 			camera.orthographicSize = GlobalVars.CAMERA_DEFAULT_ZOOM;
+			mainCamera.AddComponent<CameraShake>();
 		}
 		wwCamera = AddChildComponent<Camera>("WWCamera").gameObject;
 		noTroopsZoneManager = AddChildComponent<NoTroopsZoneManager>("NoTroopsZoneManager").gameObject;
 		AddChildComponent<RailsMgr>("RailsMgr");
 		AddChildComponent<DeepLinkHandler>("DeepLinkHandler");
+		AddChildComponent<InputObserver>("InputObserver");
 	}
 
 	private T AddChildComponent<T>(string name) where T : Component
@@ -266,6 +268,11 @@ public class Main : MonoBehaviour
 		{
 			yield break;
 		}
+		AssetBundleDownloader.Initialize();
+		AssetBundleDownloader.LoadFromCacheOrDownload(delegate { }, delegate(AssetBundleDownloader.Error error, Exception e)
+		{
+			DBG.Log("Asset bundles failed: " + error + " " + e, DBG.LogSeverity.ERROR, DBG.Category.System);
+		});
 		yield return null;
 
 		m_server = new ServerNXMREST();
@@ -359,10 +366,11 @@ public class Main : MonoBehaviour
 			{
 				pm.id.id = Convert.ToInt32(value);
 			}
-			pid = pm.id.id;
-			PlayerPrefs.SetInt("player_id", pid);
+			pid = pm.id.id.ToString();
+			PlayerPrefs.SetInt("player_id", pm.id.id);
 			pm.InitStartTime();
 			player = new Player(pm);
+			m_server.GetServerModelData(pm.id, pm.sm.LoadData);
 			m_server.GetPlayerStatusData(pm.id, delegate(PlayerStatusModel status)
 			{
 				psm = status ?? new PlayerStatusModel();
@@ -389,6 +397,9 @@ public class Main : MonoBehaviour
 		advisorModel = new AdvisorModel();
 		AchievementMgr.instance = new AchievementMgr();
 		AchievementMgr.instance.Init(gameConfig.achievements);
+		QuestMgr.instance = new QuestMgr();
+		QuestMgr.instance.Init(gameConfig.quests);
+		worldWarMgr.ServerLoadData(null);
 	}
 
 	/// <summary>
@@ -401,10 +412,14 @@ public class Main : MonoBehaviour
 		FloodSearchManager.SetWorld(m_world);
 		m_server.GetPlayerGameObjectsFromPersistence(pm.id, pm, delegate(List<EntityController> entities)
 		{
+			int nextUniqueId = 0;
 			foreach (EntityController ec in entities)
 			{
 				AddToSimulation(ec);
+				nextUniqueId = Math.Max(nextUniqueId, ec.uniqueId + 1);
 			}
+			// New entities take their ids from the player's counter: it starts above the loaded ones.
+			pm.SimAdd(TagEnum.unique_id_counter, Math.Max(0, nextUniqueId - pm.GetTotalStat(TagEnum.unique_id_counter)));
 			ProcessSimulationQueues();
 			pm.LoadNonPersistentNationBonuses();
 			GlobalVars.isWorldFinishedPopulating = true;
@@ -724,7 +739,8 @@ public class Main : MonoBehaviour
 
 	public Replay GetReplay()
 	{
-		return m_replay;
+		// While a battle is recorded, its own replay (read by EndBattleCommand as it is saved).
+		return m_replay != null ? m_replay : battleMgr.GetReplay();
 	}
 
 	public long GetCurrentReplayId()
@@ -1106,6 +1122,10 @@ public class Main : MonoBehaviour
 	{
 		if (ec != null && IsAtPeacefulHome() && ec.pm == pm)
 		{
+			if (ec.uniqueId < 0)
+			{
+				ec.uniqueId = pm.GetNewUniqueId();
+			}
 			m_server.InsertGameObject(ec);
 		}
 	}
@@ -1114,6 +1134,13 @@ public class Main : MonoBehaviour
 	{
 		if (IsAtPeacefulHome())
 		{
+			foreach (EntityController ec in entities)
+			{
+				if (ec.uniqueId < 0)
+				{
+					ec.uniqueId = ec.pm.GetNewUniqueId();
+				}
+			}
 			m_server.InsertGameObjectsOfPlayer(id, entities);
 		}
 	}

@@ -50,7 +50,7 @@ public class MapEditorWinController : MonoBehaviour
 		m_slotDatas.Clear();
 		foreach (EntityController ec in Main.GetInstance().GetObjectsInSimulation())
 		{
-			if (ec.IsTroop())
+			if (Util.IsTroop(ec.entityId))
 			{
 				continue;
 			}

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -31,9 +32,64 @@ public class MarketSlotController : MonoBehaviour
 		UIEventListener.Get(gameObject).onClick = delegate(GameObject go)
 		{
 			DBG.AddEventHistory("market_slot_click_" + entityName);
-			m_itemPurchaser.StartPurchase(m_entityType, true, false, null);
+			Buy();
 		};
 		UpdateUI();
+	}
+
+	/// <summary>
+	/// A resource package is paid and given at once (cash packages through the store); any other
+	/// item is put on the map for the player to place, from storage when some are stored.
+	/// </summary>
+	private void Buy()
+	{
+		EntityConfig config = EntityConfig.Get(m_entityType);
+		PlayerModel pm = Main.GetInstance().pm;
+		PurchasedResourceHelperConfig package = config.purchasedResourceHelperConfig;
+		if (package != null)
+		{
+			if (package.costType == TagEnum.CASH)
+			{
+				Action<string> onSuccess = delegate(string transactionId)
+				{
+					m_itemPurchaser.PurchaseResourcePackage(m_entityType, transactionId);
+					UpdateUI();
+				};
+				Action<bool> onFail = delegate(bool cancelled)
+				{
+					GlobalMessage.Add(Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_purchase_fail_title"));
+				};
+				m_itemPurchaser.BeginCashPurchase(m_entityType, onSuccess, onFail);
+				return;
+			}
+			if (pm.GetTotalStat(package.costType) < package.costAmount)
+			{
+				WinMgr.GetInstance().NotEnoughCrowns();
+				return;
+			}
+			pm.SimSubtract(package.costType, package.costAmount);
+			m_itemPurchaser.PurchaseResourcePackage(m_entityType, string.Empty);
+			Main.GetInstance().SavePlayerState();
+			UpdateUI();
+			return;
+		}
+
+		bool fromStash = pm.StashContains(Tag.GetStringFromTag(m_entityType));
+		ConfirmationOverlay overlay = m_itemPurchaser.StartPurchase(m_entityType, false, fromStash, null);
+		Action onConfirm = delegate
+		{
+			if (m_itemPurchaser.IsPurchaseAllowed())
+			{
+				m_itemPurchaser.CompletePurchase();
+			}
+			else
+			{
+				GlobalMessage.Add(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_cant_place"));
+			}
+		};
+		overlay.SetConfirmationAction(onConfirm);
+		// The market closes so the player can place the item on the map.
+		WinMgr.GetInstance().SetActiveAnimated(WinMgr.GetInstance().marketWin.gameObject, false);
 	}
 
 	public TagEnum GetEntityType()
@@ -56,16 +112,18 @@ public class MarketSlotController : MonoBehaviour
 		PlayerModel pm = Main.GetInstance().pm;
 		titleLabel.text = config.GetDisplayName();
 
-		int cost = config.GetMarketCostAmount();
-		TagEnum costType = config.GetCostType();
-		string costText = cost > pm.GetTotalStat(costType) ? UIMarkup.errorColor : string.Empty;
+		// A resource package has its own price; other items cost what their config asks.
+		PurchasedResourceHelperConfig package = config.purchasedResourceHelperConfig;
+		int cost = package != null ? package.costAmount : config.GetMarketCostAmount();
+		TagEnum costType = package != null ? package.costType : config.GetCostType();
+		string costText = costType != TagEnum.CASH && cost > pm.GetTotalStat(costType) ? UIMarkup.errorColor : string.Empty;
 		costLabel.text = costText + NumericFormatter.ToDelimitedString(cost) + UIMarkup.GetResourceTextIcon(costType);
 
 		// Resource packages show what they give; buildings how many stand against the limit.
-		if (config.purchasedResourceHelperConfig != null)
+		if (package != null)
 		{
-			int amount = Util.IsVariablePackage(m_entityType) && m_buyRemaining > 0 ? m_buyRemaining : config.purchasedResourceHelperConfig.amount;
-			amountLabel.text = NumericFormatter.ToDelimitedString(amount) + UIMarkup.GetResourceTextIcon(config.purchasedResourceHelperConfig.resourceKey);
+			int amount = Util.IsVariablePackage(m_entityType) && m_buyRemaining > 0 ? m_buyRemaining : package.amount;
+			amountLabel.text = NumericFormatter.ToDelimitedString(amount) + UIMarkup.GetResourceTextIcon(package.resourceKey);
 			amountLabel.gameObject.SetActive(true);
 			countLabel.gameObject.SetActive(false);
 		}

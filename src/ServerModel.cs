@@ -739,9 +739,9 @@ public class ServerModel
 
 	#region Daily login bonuses
 
-	public bool HasDailyLoginBonus()
+	public bool HasDailyLoginBonus(string id = null)
 	{
-		return m_dailyLoginBonuses.Count > 0;
+		return id == null ? m_dailyLoginBonuses.Count > 0 : m_dailyLoginBonuses.ContainsKey(id);
 	}
 
 	public int GetNumDailyLoginBonuses()

@@ -190,12 +190,12 @@ public partial class ServerNXMREST
 		m_dataTransfer.GetPlayerMailInventory(id.id, callbacks);
 	}
 
-	public void AHDResourceStolen(PlayerID id, int battleId, TagEnum resource, int amount)
+	public void AHDResourceStolen(PlayerID id, long battleId, TagEnum resource, int amount)
 	{
 		CallAction("ahdResourceStolen", Values("userId", id.id, "battleId", battleId, "resource", Tag.GetStringFromTag(resource), "amount", amount), null);
 	}
 
-	public void AHDTradeGoodStolen(PlayerID id, int battleId, TagEnum tradeGood, int amount)
+	public void AHDTradeGoodStolen(PlayerID id, long battleId, TagEnum tradeGood, int amount)
 	{
 		CallAction("ahdTradeGoodStolen", Values("userId", id.id, "battleId", battleId, "tradeGood", Tag.GetStringFromTag(tradeGood), "amount", amount), null);
 	}
@@ -396,6 +396,19 @@ public partial class ServerNXMREST
 	}
 
 	// --- world war
+
+	/// <summary>
+	/// The alliance's war (see WorldWarMgr.LoadObject); null when the call failed.
+	/// </summary>
+	public void GetWorldWarData(int allianceId, Action<Dictionary<string, object>> OnComplete)
+	{
+		CallAction("worldWarData", Values("allianceId", allianceId), OnComplete);
+	}
+
+	public void WorldWarBeginSearch(int allianceId, List<int> participants, Action<bool> OnComplete)
+	{
+		CallAction("worldWarBeginSearch", Values("allianceId", allianceId, "participants", participants), Succeeded(OnComplete));
+	}
 
 	public void SetWorldWarStatus(int allianceId, int memberId, bool participating, Action<bool> OnComplete)
 	{

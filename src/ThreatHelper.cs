@@ -392,7 +392,7 @@ public class ThreatHelper
 
             if (type != null)
             {
-                if (type.sourceType == ThreatType.SourceType.Pop)
+                if (type.sourceType == ThreatType.SourceType.PopValue)
                 {
                     int pop = TroopConfig.GetLevelConfig(troop.entityId, troop.GetLevel()).popValue;
 
@@ -478,7 +478,7 @@ public class ThreatHelper
 
                     if(type != null)
                     {
-                        if(type.sourceType == ThreatType.SourceType.Pop)
+                        if(type.sourceType == ThreatType.SourceType.PopValue)
                         {
                             int pop = TroopConfig.GetLevelConfig(key, level).popValue;
 

@@ -325,6 +325,11 @@ public class TroopConfig
 		return GetQueueCost(type, TagEnum.DEFAULT, level);
 	}
 
+	public static int GetQueueCost(PlayerModel pm, TagEnum type, int level)
+	{
+		return GetQueueCost(type, pm.GetNation(), level);
+	}
+
 	public static int GetMercenaryCost(TagEnum type, TagEnum nation, int level)
 	{
 		return LevelStat(GetLevelConfig(type, nation, level), l => l.mercValue, 0);

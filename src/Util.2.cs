@@ -697,7 +697,7 @@ public static partial class Util
     /// legendary for an identical one is allowed, so that case returns false first. Non-legendary
     /// artifacts are never duplicates.
     /// </summary>
-    public static bool IsLegendaryDuplicate(Artifact new_artifact, Artifact original_artifact)
+    public static bool IsLegendaryDuplicate(Artifact new_artifact, Artifact original_artifact = null)
     {
         if (new_artifact.category == ArtifactCategory.LEGENDARY)
         {
@@ -1107,7 +1107,7 @@ public static partial class Util
         return world.IsValid(x, y) && world.IsCompletelyOpenGridSquare(x, y);
     }
 
-    public static bool CheckIfAreaIsBlocked(Vector3 center, int size)
+    public static bool CheckIfAreaIsBlocked(Vector3 center, int size = 1)
     {
         World world = TheWorld();
         int sx, ex, sy, ey;
@@ -1452,5 +1452,1308 @@ public static partial class Util
     public static bool HasTankDefenders(PlayerModel pm)
     {
         return GetHighestHeavyTankDefenderLevel() > 0;
+    }
+
+    // ======================================================================
+    // Resources and rewards
+    /// <summary>
+    /// Spreads a new total of gold, food or oil over the player's storages, each filled up to its
+    /// capacity in turn; what does not fit is dropped. Returns the change in the stored total.
+    /// </summary>
+    public static int RedistributeResources(TagEnum resource, int newTotal)
+    {
+        TagEnum storeTag = resource == TagEnum.GOLD ? TagEnum.gold_store : resource == TagEnum.FOOD ? TagEnum.food_store : TagEnum.oil_store;
+        int oldTotal = 0;
+        int left = Math.Max(0, newTotal);
+        foreach (EntityController store in Main.GetInstance().tagQuery.Get(storeTag))
+        {
+            oldTotal += store.GetResourceAvailable(resource);
+            int amount = Math.Min(left, store.GetMaxResource(resource));
+            store.SetResource(resource, amount);
+            left -= amount;
+        }
+        return (Math.Max(0, newTotal) - left) - oldTotal;
+    }
+
+    public static void ShowCantHoldResourceMessage(TagEnum resource)
+    {
+        GlobalMessage.Add(UIMarkup.errorColor + string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("resource_cant_hold"), UIMarkup.GetResourceTextIcon(resource)) + UIMarkup.endMarkup);
+    }
+
+    public static void ResourceCapacityErrorMessage(TagEnum resource)
+    {
+        ShowCantHoldResourceMessage(resource);
+    }
+
+    /// <summary>
+    /// Gives the picked mystery reward when the player can take it; a resource with full storage is
+    /// refused (with a message when showMessage).
+    /// </summary>
+    public static bool CheckMysterySelection(EntityController ec, TagEnum type, int amount, List<RampingReward> rewards, int index, bool showMessage)
+    {
+        PlayerModel pm = ec.pm;
+        if (IsResource(type) && !pm.CanHoldMoreResource(type))
+        {
+            if (showMessage)
+                ShowCantHoldResourceMessage(type);
+            return false;
+        }
+        if (IsTroop(type) && !pm.IsTroopUnlocked(type))
+            return false;
+        pm.SimAdd(type, amount);
+        Main.GetInstance().SavePlayerModel();
+        return true;
+    }
+
+    private static void FireResourceParticles(EntityController ec, TagEnum resource, int amount)
+    {
+        if (amount > 0)
+            ParticleEffectsMgr.instance.PlayResourceStolen(resource, amount, ec);
+    }
+
+    public static void fireGoldParticles(EntityController ec, int amount)
+    {
+        FireResourceParticles(ec, TagEnum.GOLD, amount);
+    }
+
+    public static void fireFruitParticles(EntityController ec, int amount)
+    {
+        FireResourceParticles(ec, TagEnum.FOOD, amount);
+    }
+
+    public static void fireOilParticles(EntityController ec, int amount)
+    {
+        FireResourceParticles(ec, TagEnum.OIL, amount);
+    }
+
+    public static void fireFragmentParticles(EntityController ec, int amount)
+    {
+        FireResourceParticles(ec, TagEnum.MUSEUM_FRAGMENT, amount);
+    }
+
+    public static void PlayParticleResourceAudio(TagEnum effect)
+    {
+        AudioMgr.Play(effect);
+    }
+
+    /// <summary>
+    /// Oil is shown once the player has reached the age where oil is first produced.
+    /// </summary>
+    public static bool ShouldShowOil()
+    {
+        return Main.GetInstance().pm.GetTotalMaxStat(TagEnum.OIL) > 0 || PlayerHasConstructedBuilding(TagEnum.oil_storage);
+    }
+
+    // ======================================================================
+    // Costs, bonuses and requirements from the config
+    private static UpgradeConfig UpgradeAt(EntityConfig config, int level)
+    {
+        if (config == null || config.upgradeHelperConfig == null)
+            return null;
+        List<UpgradeConfig> levels = config.upgradeHelperConfig.upgradeConfigs;
+        return level >= 0 && level < levels.Count ? levels[level] : null;
+    }
+
+    /// <summary>
+    /// The cost of building the given level; discounted by the upgrade cost boosts when
+    /// applyDiscounts, and of the second resource of the level when useAlternate.
+    /// </summary>
+    public static int GetUpgradeResourceAmount(int level, EntityConfig config, PlayerModel pm, bool applyDiscounts, bool useAlternate)
+    {
+        UpgradeConfig upgrade = UpgradeAt(config, level);
+        if (upgrade == null || upgrade.persistentCostDeltas == null || upgrade.persistentCostDeltas.Count == 0)
+            return 0;
+        int index = useAlternate && upgrade.persistentCostDeltas.Count > 1 ? 1 : 0;
+        int amount = Math.Abs(upgrade.persistentCostDeltas[index].GetAmount());
+        if (applyDiscounts && pm != null)
+        {
+            int discount = Math.Min(GlobalVars.MAX_COST_DISCOUNT, pm.GetTotalStat(TagEnum.boost_upgrade_cost_reduction_no_level_1) + GetKoreanResourceRefund(pm));
+            amount -= amount * discount / 100;
+        }
+        return amount;
+    }
+
+    /// <summary>
+    /// The lowest level of the building whose upgrade gives the type (or its level stat).
+    /// </summary>
+    private static int BuildingLevelUnlocking(TagEnum building, TagEnum type)
+    {
+        EntityConfig config = EntityConfig.Get(building);
+        if (config == null || config.upgradeHelperConfig == null)
+            return 0;
+        TagEnum levelTag = Tag.GetTagFromString("LEVEL_" + TagName(type).ToUpper());
+        foreach (UpgradeConfig upgrade in config.upgradeHelperConfig.upgradeConfigs)
+        {
+            foreach (List<DeltaConfig> deltas in new List<DeltaConfig>[] { upgrade.nonPersistentPlayerDeltas, upgrade.nonPersistentMaxPlayerDeltas, upgrade.persistentPlayerDeltas })
+            {
+                if (deltas == null)
+                    continue;
+                foreach (DeltaConfig delta in deltas)
+                {
+                    if ((delta.tag == type || delta.tag == levelTag) && delta.GetAmount() > 0)
+                        return upgrade.level;
+                }
+            }
+        }
+        return 0;
+    }
+
+    public static int GetBlacksmithRequirement(TagEnum type)
+    {
+        return BuildingLevelUnlocking(Tag.GetTagFromString("blacksmith"), type);
+    }
+
+    public static int GetTempleRequirement(TagEnum type)
+    {
+        return BuildingLevelUnlocking(TagEnum.temple, type);
+    }
+
+    public static int GetEmbassyRequirement(TagEnum type, PlayerModel pm = null)
+    {
+        return BuildingLevelUnlocking(TagEnum.embassy, type);
+    }
+
+    public static int GetTroopFactoryRequirement(TagEnum type, EntityController factory)
+    {
+        return factory != null ? BuildingLevelUnlocking(factory.entityId, type) : UpgradeHelperConfig.GetUpgradeLevelRequirement(type);
+    }
+
+    /// <summary>
+    /// Expedition slot idx opens at the port level whose upgrade raises the slot count past idx.
+    /// </summary>
+    public static int GetPortRequirement(int idx)
+    {
+        EntityConfig config = EntityConfig.Get(TagEnum.port);
+        if (config == null || config.upgradeHelperConfig == null)
+            return idx + 1;
+        foreach (UpgradeConfig upgrade in config.upgradeHelperConfig.upgradeConfigs)
+        {
+            if (UpgradeHelperConfig.GetTotalAmountNonPersistentItemAtLevel(config.upgradeHelperConfig, Tag.GetTagFromString("EXPEDITION_SLOTS"), upgrade.level) > idx)
+                return upgrade.level;
+        }
+        return idx + 1;
+    }
+
+    /// <summary>
+    /// The town hall level (age) at which the player may own one more of the entity than count.
+    /// </summary>
+    public static int GetAgeRequirement(TagEnum entityId, int count, bool forUpgrade = false)
+    {
+        EntityConfig townHall = EntityConfig.Get(TagEnum.town_hall);
+        if (townHall == null || townHall.upgradeHelperConfig == null)
+            return 1;
+        TagEnum maxTag = Tag.GetTagFromString("MAX_" + TagName(entityId));
+        foreach (UpgradeConfig upgrade in townHall.upgradeHelperConfig.upgradeConfigs)
+        {
+            int allowed = UpgradeHelperConfig.GetTotalAmountNonPersistentItemAtLevel(townHall.upgradeHelperConfig, entityId, upgrade.level)
+                + UpgradeHelperConfig.GetTotalAmountNonPersistentItemAtLevel(townHall.upgradeHelperConfig, maxTag, upgrade.level);
+            if (allowed > count)
+                return Math.Max(1, upgrade.level);
+        }
+        return GlobalVars.NUM_AGES;
+    }
+
+    public static int GetNumCitizensConsumed(TagEnum entityId, int level)
+    {
+        UpgradeConfig upgrade = UpgradeAt(EntityConfig.Get(entityId), level);
+        if (upgrade == null)
+            return 0;
+        return upgrade.overrideNumCitizens > 0 ? upgrade.overrideNumCitizens : upgrade.numCitizens;
+    }
+
+    public static int GetOriginalNumCitizens(TagEnum entityId, int level)
+    {
+        UpgradeConfig upgrade = UpgradeAt(EntityConfig.Get(entityId), level);
+        return upgrade == null ? 0 : upgrade.numCitizens;
+    }
+
+    public static bool IsBuildingInInventory(TagEnum entityId)
+    {
+        return Main.GetInstance().pm.StashContains(TagName(entityId));
+    }
+
+    /// <summary>
+    /// The levels of the item waiting in the stash, each with the number held.
+    /// </summary>
+    public static void GetInventoryBuildingLevels(TagEnum tag, List<int> levels, out Dictionary<int, int> availableCosts)
+    {
+        availableCosts = new Dictionary<int, int>();
+        if (levels == null)
+            return;
+        foreach (int level in levels)
+        {
+            if (!availableCosts.ContainsKey(level))
+                availableCosts[level] = Main.GetInstance().pm.StashContains(TagName(tag)) ? 1 : 0;
+        }
+    }
+
+    public static string GetItemDescription(TagEnum item)
+    {
+        return GetInventoryItemDescription(TagName(item), 1);
+    }
+
+    public static int GetBoostBlessingAmount(PlayerModel pm)
+    {
+        return pm.GetTotalStat(TagEnum.boost_attack_bonus);
+    }
+
+    public static int GetBoostBlessingDuration(PlayerModel pm)
+    {
+        return pm.GetTotalStat(TagEnum.boost_expedition_time_bonus);
+    }
+
+    public static int GetBuildingRebateAmount(PlayerModel pm)
+    {
+        return pm.GetTotalStat(TagEnum.boost_storage_refund);
+    }
+
+    public static int GetExpansionCostDiscountBonus(PlayerModel pm)
+    {
+        return pm.GetTotalStat(Tag.GetTagFromString("EXPANSION_COST_DISCOUNT"));
+    }
+
+    public static double GetPeaceTreatyBonus(PlayerModel pm)
+    {
+        return Math.Min(GlobalVars.peaceTreatyCancelBonusMax > 0 ? GlobalVars.peaceTreatyCancelBonusMax : int.MaxValue, pm.GetTotalStat(Tag.GetTagFromString("PEACE_TREATY_BONUS")));
+    }
+
+    /// <summary>
+    /// Korean players get part of their resources back on library research (nation bonus).
+    /// </summary>
+    public static int GetKoreanResourceRefund(PlayerModel pm)
+    {
+        return pm.GetNation() == Tag.GetTagFromString("KOREA") ? pm.GetTotalStat(TagEnum.artifactMod_ResourceRefund_LibraryAll) : 0;
+    }
+
+    /// <summary>
+    /// The janissary blessing raises the given boost for mercenaries and coalition troops.
+    /// </summary>
+    public static float GetJanissaryBoostsMultiplier(TagEnum entityId, TagEnum boost)
+    {
+        if (!IsCoalitionTroop(entityId) && !EntityHas(entityId, TagEnum.mercenary_camp))
+            return 1f;
+        return GlobalVars.jannisaryBoostMultiplier;
+    }
+
+    private static float ArtifactStat(PlayerModel pm, TagEnum entityId, string kind)
+    {
+        if (pm == null)
+            return 0f;
+        return pm.GetTotalStat(Tag.GetTagFromString("artifactMod_" + kind + "_" + TagName(entityId)));
+    }
+
+    public static float GetArtifactDamageBonus(PlayerModel pm, TagEnum entityId, EntityController ec)
+    {
+        return ArtifactStat(pm, entityId, "IncreaseDamage");
+    }
+
+    public static float GetArtifactDamageReduction(PlayerModel pm, TagEnum entityId, EntityController ec)
+    {
+        return ArtifactStat(pm, entityId, "ReduceDamage");
+    }
+
+    public static float GetArtifactHealthBonus(PlayerModel pm, TagEnum entityId, EntityController ec)
+    {
+        return ArtifactStat(pm, entityId, "IncreaseHealth");
+    }
+
+    public static float GetArtifactHealthReduction(PlayerModel pm, TagEnum entityId, EntityController ec)
+    {
+        return ArtifactStat(pm, entityId, "ReduceHealth");
+    }
+
+    public static int GetModifiedArtifactBlueprintWorth(int worth)
+    {
+        int bonus = Main.GetInstance().pm.GetTotalStat(Tag.GetTagFromString("artifactMod_IncreaseBlueprintWorth"));
+        return worth + worth * bonus / 100;
+    }
+
+    public static int GetMuseumCapOffset()
+    {
+        return Main.GetInstance().pm.GetTotalStat(Tag.GetTagFromString("MUSEUM_CAP_OFFSET"));
+    }
+
+    public static int GetModifiedArtifactStorageCap()
+    {
+        return Main.GetInstance().pm.GetTotalMaxStat(Tag.GetTagFromString("ARTIFACT_STORAGE")) + GetMuseumCapOffset();
+    }
+
+    public static int GetMaxArtifactInventoryCap()
+    {
+        return Main.gameConfig.artifactCraftingConfig != null ? Main.gameConfig.artifactCraftingConfig.maxInventoryCap : 0;
+    }
+
+    /// <summary>
+    /// Makes the embassy's coalition levels those the server holds.
+    /// </summary>
+    public static void SyncEmbassy(PlayerModel pm, Dictionary<TagEnum, int> coalitions)
+    {
+        Dictionary<TagEnum, int> defensive = pm.GetDefensiveCoalitionTypeAndLevels();
+        defensive.Clear();
+        if (coalitions == null)
+            return;
+        foreach (KeyValuePair<TagEnum, int> kvp in coalitions)
+        {
+            if (IsDefensiveCoalition(kvp.Key))
+                defensive[kvp.Key] = kvp.Value;
+        }
+    }
+
+    public static string GetCorrectIsoBodyString(PlayerModel pm)
+    {
+        return "IsoBody";
+    }
+
+    public static string GetDamageBonusTargetTextId(TroopLevelConfig config)
+    {
+        return "damage_bonus_vs_" + TagName(config.preferredTarget).ToLowerInvariant();
+    }
+
+    public static List<KeyValuePair<TagEnum, RecipeConfig>> GetRecipesContaining(TagEnum item)
+    {
+        List<KeyValuePair<TagEnum, RecipeConfig>> result = new List<KeyValuePair<TagEnum, RecipeConfig>>();
+        foreach (EntityConfig config in Main.gameConfig.entities.Values)
+        {
+            if (config.tradeHelperConfig == null)
+                continue;
+            foreach (RecipeConfig recipe in config.tradeHelperConfig.recipes)
+            {
+                foreach (DeltaConfig input in recipe.GetInputs())
+                {
+                    if (input.tag == item)
+                    {
+                        result.Add(new KeyValuePair<TagEnum, RecipeConfig>(config.entityId, recipe));
+                        break;
+                    }
+                }
+            }
+        }
+        return result;
+    }
+
+    public static Dictionary<ArtifactQuality, ArtifactUpgradingConfig> GetArtifactUpgradesContaining(TagEnum item)
+    {
+        Dictionary<ArtifactQuality, ArtifactUpgradingConfig> result = new Dictionary<ArtifactQuality, ArtifactUpgradingConfig>();
+        foreach (KeyValuePair<ArtifactQuality, ArtifactUpgradingConfig> kvp in Main.gameConfig.artifactUpgradingConfig)
+        {
+            if (kvp.Value.costType == item)
+                result[kvp.Key] = kvp.Value;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Moves the featured item (by key) out of the list and gives it back; null when absent.
+    /// </summary>
+    public static SaleItem GetFeaturedItem(ref List<SaleItem> items, string key)
+    {
+        for (int i = 0; i < items.Count; ++i)
+        {
+            if (items[i].key == key)
+            {
+                SaleItem featured = items[i];
+                items.RemoveAt(i);
+                return featured;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Active treasure passes, the soonest to end first.
+    /// </summary>
+    public static List<TreasurePassEventConfig> GetPrioritizedListOfTreasurePassConfig()
+    {
+        List<TreasurePassEventConfig> list = new List<TreasurePassEventConfig>();
+        foreach (TreasurePassEventConfig config in Main.gameConfig.treasurePassEventConfigs.Values)
+        {
+            if (config.IsActive())
+                list.Add(config);
+        }
+        list.Sort((a, b) => a.endTime.CompareTo(b.endTime));
+        return list;
+    }
+
+    public static List<InfoBarData> FillWonderInfo(PlayerModel pm, TagEnum wonder, bool simple = true)
+    {
+        List<InfoBarData> list = new List<InfoBarData>();
+        EntityConfig config = EntityConfig.Get(wonder);
+        if (config == null || config.wonderHelperConfig == null)
+            return list;
+        foreach (List<WonderBonus> bonuses in config.wonderHelperConfig.wonderBonuses.Values)
+        {
+            foreach (WonderBonus bonus in bonuses)
+            {
+                int amount = bonus.GetAmountWithTechModifier(pm);
+                InfoBarData data = new InfoBarData();
+                data.current = amount;
+                data.max = amount;
+                data.title = amount.ToString();
+                data.subtitle = GetDisplayName(bonus.key);
+                data.spriteId = UIMarkup.GetResourceXmlId(bonus.key);
+                list.Add(data);
+            }
+        }
+        return list;
+    }
+
+    public static InfoBarData GetMasterySkillBonusInfoBar(MasterySkillConfig config, EntityController university)
+    {
+        InfoBarData data = new InfoBarData();
+        int level = Main.GetInstance().pm.GetMasterySkillLevel(config.id);
+        data.current = level;
+        data.max = config.maxLevel;
+        data.title = config.GetDisplayName();
+        data.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("mastery_skill_bonus");
+        return data;
+    }
+
+    public static InfoBarData GetMasterySkillResearchedLevelInfoBar(MasterySkillConfig config, EntityController university)
+    {
+        InfoBarData data = new InfoBarData();
+        int level = Main.GetInstance().pm.GetMasterySkillLevel(config.id);
+        data.current = level;
+        data.max = config.maxLevel;
+        data.title = level + "/" + config.maxLevel;
+        data.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("mastery_skill_level");
+        return data;
+    }
+
+    // ======================================================================
+    // Camera
+    public static Vector3 GetCameraIsoPosition()
+    {
+        Vector3 camera = Camera.main.transform.position;
+        return IsoTransform.screen2Iso(new Vector3(camera.x, camera.y, 0f));
+    }
+
+    public static void CenterCameraOnPosition(Camera camera, Vector3 position, Action onCentered)
+    {
+        camera.transform.position = new Vector3(position.x, position.y, camera.transform.position.z);
+        if (onCentered != null)
+            onCentered();
+    }
+
+    public static void CenterCameraOnIsoPosition(Vector3 isoPosition, Action onCentered)
+    {
+        CenterCameraOnPosition(Camera.main, IsoTransform.iso2Screen(isoPosition), onCentered);
+    }
+
+    public static void LookAt(EntityController ec)
+    {
+        if (ec != null)
+            CenterCameraOnIsoPosition(ec.isobody.position, null);
+    }
+
+    public static void LookAtAndZoom(EntityController ec, float zoom)
+    {
+        CameraHelper.OrthographicSize = zoom;
+        LookAt(ec);
+    }
+
+    public static void LockCamera()
+    {
+        Main.GetInstance().GameInput.LockCamera();
+    }
+
+    public static void UnlockCamera()
+    {
+        Main.GetInstance().GameInput.UnlockCamera();
+    }
+
+    public static void UnlockCameraPan()
+    {
+        Main.GetInstance().GameInput.UnlockCameraPan();
+    }
+
+    public static void LockCameraPan()
+    {
+        Main.GetInstance().GameInput.LockCameraPan();
+    }
+
+    private static System.Collections.IEnumerator FollowRoutine(EntityController ec, float seconds, Action onDone)
+    {
+        for (float t = 0f; t < seconds && ec != null; t += Time.deltaTime)
+        {
+            CenterCameraOnIsoPosition(ec.isobody.position, null);
+            yield return null;
+        }
+        if (onDone != null)
+            onDone();
+    }
+
+    /// <summary>
+    /// Keeps the camera on the entity for the given seconds, then calls onDone.
+    /// </summary>
+    public static void CameraFollowEntity(EntityController ec, float seconds, Action onDone)
+    {
+        Main.GetInstance().StartCoroutine(FollowRoutine(ec, seconds, onDone));
+    }
+
+    /// <summary>
+    /// Frees what is no longer used: unreferenced assets, then managed memory.
+    /// </summary>
+    public static void OnLowMemoryNotification()
+    {
+        Resources.UnloadUnusedAssets();
+        GC.Collect();
+    }
+
+    private static System.Collections.IEnumerator ShakeRoutine(float strength, int frames)
+    {
+        Transform camera = Camera.main.transform;
+        Vector3 start = camera.position;
+        for (int i = 0; i < frames; ++i)
+        {
+            float fade = 1f - (float)i / frames;
+            camera.position = start + new Vector3(RandomFloatBetween(-strength, strength), RandomFloatBetween(-strength, strength), 0f) * fade;
+            yield return null;
+        }
+        camera.position = start;
+    }
+
+    public static void CameraShake(int strength, int frames)
+    {
+        Main.GetInstance().StartCoroutine(ShakeRoutine(strength, frames));
+    }
+
+    // ======================================================================
+    // Fades, arrows and popups
+    public static void FadeIn(UIWidget widget, float duration)
+    {
+        FadeInSpecific(widget, 1f, duration);
+    }
+
+    public static void FadeInSpecific(UIWidget widget, float alpha, float duration)
+    {
+        widget.gameObject.SetActive(true);
+        TweenAlpha.Begin(widget.gameObject, duration, alpha);
+    }
+
+    public static void FadeOut(UIWidget widget, float duration, Action onDone = null)
+    {
+        TweenAlpha tween = TweenAlpha.Begin(widget.gameObject, duration, 0f);
+        if (onDone != null)
+            EventDelegate.Add(tween.onFinished, () => onDone(), true);
+    }
+
+    private static System.Collections.IEnumerator FadeSprite(tk2dBaseSprite sprite, float to, float duration, Action onDone)
+    {
+        Color color = sprite.color;
+        float from = color.a;
+        for (float t = 0f; t < duration; t += Time.deltaTime)
+        {
+            color.a = Mathf.Lerp(from, to, t / duration);
+            sprite.color = color;
+            yield return null;
+        }
+        color.a = to;
+        sprite.color = color;
+        if (onDone != null)
+            onDone();
+    }
+
+    public static void FadeIn(tk2dBaseSprite sprite, float duration)
+    {
+        Main.GetInstance().StartCoroutine(FadeSprite(sprite, 1f, duration, null));
+    }
+
+    public static void FadeOut(tk2dBaseSprite sprite, float duration, Action onDone = null)
+    {
+        Main.GetInstance().StartCoroutine(FadeSprite(sprite, 0f, duration, onDone));
+    }
+
+    public static void FadeOutArrow(GameObject arrow)
+    {
+        if (arrow == null)
+            return;
+        TweenAlpha tween = TweenAlpha.Begin(arrow, 0.25f, 0f);
+        EventDelegate.Add(tween.onFinished, () => DisableGameObject(arrow), true);
+    }
+
+    /// <summary>
+    /// Bobs the tutorial arrow up and down until it is hidden.
+    /// </summary>
+    public static void FtueArrowBounce(GameObject arrow)
+    {
+        if (arrow == null)
+            return;
+        EnableGameObject(arrow);
+        Vector3 start = arrow.transform.localPosition;
+        TweenPosition tween = TweenPosition.Begin(arrow, 0.5f, start + new Vector3(0f, 20f, 0f));
+        tween.from = start;
+        tween.style = UITweener.Style.PingPong;
+    }
+
+    public static GameObject BounceArrowOnObject(EntityController ec)
+    {
+        GameObject arrow = new GameObject("ftue_arrow");
+        arrow.transform.parent = ec.gameObject.transform;
+        arrow.transform.localPosition = new Vector3(0f, ec.isobody.box.z + 1f, 0f);
+        FtueArrowBounce(arrow);
+        return arrow;
+    }
+
+    public static void ChangeBrightness(GameObject spriteObject, float brightness)
+    {
+        foreach (tk2dBaseSprite sprite in spriteObject.GetComponentsInChildren<tk2dBaseSprite>(true))
+        {
+            Color color = sprite.color;
+            sprite.color = new Color(Mathf.Clamp01(brightness), Mathf.Clamp01(brightness), Mathf.Clamp01(brightness), color.a);
+        }
+    }
+
+    public static void GenericPopup(string title, string body)
+    {
+        WinMgr.GetInstance().ShowConfirmPopup(title, body, null, Main.GetInstance().miscMessagesMgr.GetWithLoc("action_ok"));
+    }
+
+    // ======================================================================
+    // Entity markers and effects
+    public static GuitarPickController AttachGuitarpickToGameObject(EntityController ec, GuitarPick.Icon icon)
+    {
+        return GuitarPickController.InstantiateGuitarPick(ec, icon);
+    }
+
+    public static GameObject AttachRangeRadiusToGameObject(EntityController ec)
+    {
+        GameObject radius = new GameObject("range_radius");
+        radius.transform.parent = ec.gameObject.transform;
+        radius.transform.localPosition = Vector3.zero;
+        radius.SetActive(false);
+        return radius;
+    }
+
+    public static void ShowBuffEffect(EntityController ec, TagEnum effect)
+    {
+        ParticleEffectsMgr.instance.Play(effect, ec);
+    }
+
+    public static void HideBuffEffect(EntityController ec, TagEnum effect)
+    {
+        ParticleEffectsMgr.instance.Stop(effect, ec);
+    }
+
+    public static void ShowHealAnimation(EntityController ec, int count = 1)
+    {
+        for (int i = 0; i < count; ++i)
+            ParticleEffectsMgr.instance.Play(TagEnum.heal, ec);
+    }
+
+    public static void ShowAnimation(EntityController ec, TagEnum particle)
+    {
+        ParticleEffectsMgr.instance.Play(particle, ec);
+    }
+
+    /// <summary>
+    /// A game object showing the named sprite of the collection.
+    /// </summary>
+    public static GameObject CreateSprite(string collection, string spriteName)
+    {
+        GameObject go = new GameObject(spriteName);
+        tk2dSprite sprite = go.AddComponent<tk2dSprite>();
+        sprite.SetSprite(sprite.GetSpriteIdByName(spriteName));
+        return go;
+    }
+
+    /// <summary>
+    /// A game object with an animated sprite of the collection; the clip starts when the
+    /// collection's animation data is set on it.
+    /// </summary>
+    public static GameObject CreateAnimatedSprite(string collection, string animation)
+    {
+        GameObject go = new GameObject(animation);
+        go.AddComponent<tk2dAnimatedSprite>();
+        return go;
+    }
+
+    // ======================================================================
+    // Battle: where troops and spells may go
+    public static TroopDropResult CanPlaceTroops(Vector3 position)
+    {
+        World world = TheWorld();
+        int x = world.GamePosToWorldPosX(position);
+        int y = world.GamePosToWorldPosY(position);
+        if (!world.IsValid(x, y) || world.HasCode(x, y, World.GridCode.Unplayable) || !world.IsOpenOrPartialBlockedGridSquare(x, y))
+            return TroopDropResult.InvalidLocation;
+        if (world.IsNoTroopZone(x, y))
+            return TroopDropResult.NoTroopZone;
+        return TroopDropResult.CanPlace;
+    }
+
+    public static TroopDropResult CanDropAt(Vector3 position)
+    {
+        return CanPlaceTroops(position);
+    }
+
+    public static TroopDropResult CanSupplyHelicopterDeployTroopAt(Vector3 position)
+    {
+        return CanPlaceTroops(position);
+    }
+
+    /// <summary>
+    /// Spells may be cast on any cell of the playable map.
+    /// </summary>
+    public static TroopDropResult CanCastSpell(Vector3 position)
+    {
+        World world = TheWorld();
+        int x = world.GamePosToWorldPosX(position);
+        int y = world.GamePosToWorldPosY(position);
+        return world.IsValid(x, y) && !world.HasCode(x, y, World.GridCode.Unplayable) ? TroopDropResult.CanPlace : TroopDropResult.InvalidLocation;
+    }
+
+    public static bool CanPlaceTroopsNearby(Vector3 position, ref Vector3 placeLocation, int radius)
+    {
+        for (int r = 1; r <= radius; ++r)
+        {
+            for (int dx = -r; dx <= r; ++dx)
+            {
+                for (int dy = -r; dy <= r; ++dy)
+                {
+                    Vector3 candidate = position + new Vector3(dx, dy, 0f);
+                    if (CanPlaceTroops(candidate) == TroopDropResult.CanPlace)
+                    {
+                        placeLocation = candidate;
+                        return true;
+                    }
+                }
+            }
+        }
+        return false;
+    }
+
+    public static bool BuildingPlacementAllowed(EntityController ec)
+    {
+        return ec != null && ec.isobody.IsPositionValid();
+    }
+
+    /// <summary>
+    /// The fewest troops a supply helicopter must carry to be worth sending.
+    /// </summary>
+    public static int GetMinValidSupplyHelicopterDeployTroopValueOnTray()
+    {
+        return 1;
+    }
+
+    // ======================================================================
+    // Battle: spell effects on the units in an area
+    private static ReleasableList<EntityController> InArea(Vector3 position, float radius, TagEnum targetType)
+    {
+        World world = TheWorld();
+        return world.GetAllInAreaOfType(world.GamePosToWorldPosX(position), world.GamePosToWorldPosY(position), Mathf.CeilToInt(radius), targetType);
+    }
+
+    private static List<EntityController> AliveInRange(Vector3 position, float radius, TagEnum targetType)
+    {
+        List<EntityController> result = new List<EntityController>();
+        using (ReleasableList<EntityController> area = InArea(position, radius, targetType == TagEnum.NULL ? TagEnum.troop : targetType))
+        {
+            foreach (EntityController ec in area.List)
+            {
+                if (!ec.IsDead() && Vector2.Distance(V2D(ec.isobody.position), V2D(position)) <= radius + 0.5f && !result.Contains(ec))
+                    result.Add(ec);
+            }
+        }
+        return result;
+    }
+
+    private static bool IsDefenderSide(EntityController ec)
+    {
+        return ec.HasTag(TagEnum.building) || ec.HasTag(TagEnum.defender) || ec.HasTag(TagEnum.wall);
+    }
+
+    /// <summary>
+    /// The attacker's spell hurts the defending side: buildings, walls and defenders.
+    /// </summary>
+    public static void DoAoeDamage(SpellEffectConfig effect, TagEnum spellName, float amount, float radius, Vector3 position, PlayerModel caster)
+    {
+        foreach (EntityController ec in AliveInRange(position, radius, TagEnum.NULL == effect.targetType ? TagEnum.building : effect.targetType))
+        {
+            if (IsDefenderSide(ec))
+                ec.ApplyAttackDamage(amount, caster);
+        }
+        foreach (EntityController ec in AliveInRange(position, radius, TagEnum.defender))
+            ec.ApplyAttackDamage(amount, caster);
+    }
+
+    /// <summary>
+    /// The defender's spell hurts the attacking troops.
+    /// </summary>
+    public static void DoAoeDamageDefender(SpellEffectConfig effect, TagEnum spellName, float amount, float radius, Vector3 position, PlayerModel caster)
+    {
+        foreach (EntityController ec in AliveInRange(position, radius, TagEnum.troop))
+        {
+            if (!IsDefenderSide(ec))
+                ec.ApplyAttackDamage(amount, caster);
+        }
+    }
+
+    /// <summary>
+    /// Full damage at the centre, falling off to none at the edge of the radius.
+    /// </summary>
+    public static void DoAoeDamageWithFalloff(SpellEffectConfig effect, TagEnum spellName, Vector3 position, EntityController target, PlayerModel caster)
+    {
+        float radius = Mathf.Max(0.5f, effect.radius);
+        foreach (EntityController ec in AliveInRange(position, radius, TagEnum.building))
+        {
+            float distance = GetDistanceFromObjectBoundry(ec, position);
+            float damage = effect.amount * Mathf.Clamp01(1f - distance / radius);
+            if (ec == target)
+                damage = effect.amount;
+            if (damage > 0f)
+                ec.ApplyAttackDamage(damage, caster);
+        }
+    }
+
+    public static void DoHeal(EntityController ec, float amount, bool showAnimation)
+    {
+        if (ec == null || ec.IsDead())
+            return;
+        ec.UpdateHealth(Mathf.Min(amount, ec.GetMaxHealth() - ec.GetHealth()));
+        if (showAnimation)
+            ShowHealAnimation(ec);
+    }
+
+    public static void DoAoeHeal(TagEnum spellName, float amount, float radius, Vector3 position)
+    {
+        foreach (EntityController ec in AliveInRange(position, radius, TagEnum.troop))
+        {
+            if (!IsDefenderSide(ec))
+                DoHeal(ec, amount, true);
+        }
+    }
+
+    public static void DoAuraHeal(float amount, EntityController target)
+    {
+        DoHeal(target, amount, true);
+    }
+
+    public static bool DoAoeConvert(float radius, Vector3 position, TagEnum targetType, float amount, float attackSpeedBonus, float damageBonus)
+    {
+        List<EntityController> targets = AliveInRange(position, radius, targetType);
+        foreach (EntityController ec in targets)
+            ec.DoConvert(amount);
+        return targets.Count > 0;
+    }
+
+    public static bool DoAoeEmpower(float radius, Vector3 position, TagEnum targetType, double duration, float attackSpeedBonus, float damageBonus)
+    {
+        List<EntityController> targets = AliveInRange(position, radius, targetType);
+        foreach (EntityController ec in targets)
+            ec.SetAuraDamageBuffed(true, duration, damageBonus);
+        return targets.Count > 0;
+    }
+
+    public static bool DoAoeInvulnerable(float radius, Vector3 position, TagEnum targetType, double duration)
+    {
+        List<EntityController> targets = AliveInRange(position, radius, targetType);
+        foreach (EntityController ec in targets)
+            ec.SetInvulnerable(true, duration);
+        return targets.Count > 0;
+    }
+
+    public static bool DoAoeLockdown(float radius, Vector3 position, TagEnum targetType, double duration)
+    {
+        List<EntityController> targets = AliveInRange(position, radius, targetType);
+        foreach (EntityController ec in targets)
+            ec.SetLockdown(true, false, duration);
+        return targets.Count > 0;
+    }
+
+    /// <summary>
+    /// Defender factories in the area stop making defenders for the duration.
+    /// </summary>
+    public static bool DoAoeHaltDefenderProduction(float radius, Vector3 position, TagEnum targetType, double duration)
+    {
+        return DoAoeLockdown(radius, position, targetType, duration);
+    }
+
+    public static bool DoAoeProtection(float radius, Vector3 position, TagEnum targetType, double duration, float protection)
+    {
+        List<EntityController> targets = AliveInRange(position, radius, targetType);
+        foreach (EntityController ec in targets)
+            ec.StartProtection(duration, protection);
+        return targets.Count > 0;
+    }
+
+    public static bool DoAoeQuickMarch(float radius, Vector3 position, TagEnum targetType, double duration, float speedBonus)
+    {
+        List<EntityController> targets = AliveInRange(position, radius, targetType);
+        foreach (EntityController ec in targets)
+            ec.StartQuickMarch(duration, speedBonus);
+        return targets.Count > 0;
+    }
+
+    /// <summary>
+    /// Hidden units in the area are highlighted so they can be seen and targeted.
+    /// </summary>
+    public static void DoAoeReveal(float radius, Vector3 position, TagEnum targetType, TagEnum highlightType)
+    {
+        foreach (EntityController ec in AliveInRange(position, radius, targetType))
+        {
+            if (!ec.HasHighlight())
+                ec.GiveHighlight(TagName(highlightType));
+        }
+    }
+
+    /// <summary>
+    /// The player's troops in the area head for the location.
+    /// </summary>
+    public static bool DoSetTroopsTarget(Vector3 position, float radius, TagEnum targetType)
+    {
+        List<EntityController> troops = AliveInRange(position, radius, targetType);
+        foreach (EntityController ec in troops)
+            ec.SetTargetLocation(position);
+        return troops.Count > 0;
+    }
+
+    public static bool DoSetTroopsTarget(EntityController target, float radius, TagEnum targetType)
+    {
+        if (target == null)
+            return false;
+        List<EntityController> troops = AliveInRange(target.isobody.position, radius, targetType);
+        foreach (EntityController ec in troops)
+            ec.ForceAttackTarget(target);
+        return troops.Count > 0;
+    }
+
+    public static bool DoVolleyTarget(EntityController target, float radius, TagEnum targetType)
+    {
+        return DoSetTroopsTarget(target, radius, targetType);
+    }
+
+    /// <summary>
+    /// The troops in the area turn on the building nearest the location.
+    /// </summary>
+    public static bool DoSetTroopsPeference(Vector3 position, TagEnum targetType, float radius)
+    {
+        EntityController building = null;
+        float best = float.MaxValue;
+        foreach (EntityController ec in Main.GetInstance().tagQuery.Get(TagEnum.building))
+        {
+            float d = ec.IsDead() ? float.MaxValue : GetDistanceFromObjectBoundry(ec, position);
+            if (d < best)
+            {
+                best = d;
+                building = ec;
+            }
+        }
+        if (building == null)
+            return false;
+        List<EntityController> troops = AliveInRange(position, radius, targetType);
+        foreach (EntityController ec in troops)
+            ec.SetAttackTarget(building);
+        return troops.Count > 0;
+    }
+
+    public static void ApplyTrapBlessing()
+    {
+        foreach (EntityController trap in Main.GetInstance().tagQuery.Get(TagEnum.trap))
+            trap.FreeRearmTrap();
+    }
+
+    // ======================================================================
+    // Battle: targets and paths
+    private static EntityController Nearest(EntityController from, IEnumerable<EntityController> candidates, float range)
+    {
+        EntityController best = null;
+        float bestDistance = float.MaxValue;
+        foreach (EntityController ec in candidates)
+        {
+            if (ec == null || ec == from || ec.IsDead())
+                continue;
+            float d = GetDistanceFromObjectBoundry(ec, from.isobody.position);
+            if ((range <= 0f || d <= range) && d < bestDistance)
+            {
+                bestDistance = d;
+                best = ec;
+            }
+        }
+        return best;
+    }
+
+    /// <summary>
+    /// The nearest building that is not a wall.
+    /// </summary>
+    public static EntityController PickTarget(EntityController troop)
+    {
+        List<EntityController> buildings = new List<EntityController>();
+        foreach (EntityController ec in Main.GetInstance().tagQuery.Get(TagEnum.building))
+        {
+            if (!ec.HasTag(TagEnum.wall))
+                buildings.Add(ec);
+        }
+        return Nearest(troop, buildings, 0f);
+    }
+
+    /// <summary>
+    /// The nearest target of the preferred kind (or of any listed kind) within range, else none.
+    /// </summary>
+    public static EntityController PickPreferredTarget(EntityController troop, EntityController exclude, TagEnum preferred, List<TagEnum> tags, float range)
+    {
+        List<EntityController> candidates = new List<EntityController>();
+        if (preferred != TagEnum.none && preferred != TagEnum.NULL)
+            candidates.AddRange(Main.GetInstance().tagQuery.Get(preferred));
+        if (tags != null)
+        {
+            foreach (TagEnum tag in tags)
+                candidates.AddRange(Main.GetInstance().tagQuery.Get(tag));
+        }
+        candidates.Remove(exclude);
+        return Nearest(troop, candidates, range);
+    }
+
+    /// <summary>
+    /// Where a defensive weapon aims: the attacking troop nearest to it.
+    /// </summary>
+    public static Vector3 PickPreferredTargetArea(EntityController ec)
+    {
+        List<EntityController> troops = new List<EntityController>();
+        foreach (EntityController troop in Main.GetInstance().tagQuery.Get(TagEnum.troop))
+        {
+            if (!IsDefenderSide(troop))
+                troops.Add(troop);
+        }
+        EntityController nearest = Nearest(ec, troops, 0f);
+        return nearest != null ? nearest.isobody.position : ec.isobody.position;
+    }
+
+    /// <summary>
+    /// The point just outside the target on the side the attacker comes from.
+    /// </summary>
+    public static Vector3 GetTargetLocation(EntityController target, Vector3 direction)
+    {
+        float reach = Mathf.Max(target.isobody.box.x, target.isobody.box.y) * 0.5f + 0.5f;
+        return target.isobody.position - direction * reach;
+    }
+
+    public static bool IsBuildingSpyTargetable(EntityController ec)
+    {
+        return ec != null && !ec.IsDead() && ec.HasTag(TagEnum.can_be_spy_tampered) && !ec.HasDisarmHighlight();
+    }
+
+    public static bool IsTrapSpyTargetable(EntityController ec)
+    {
+        return ec != null && !ec.IsDead() && ec.HasTag(TagEnum.trap) && !ec.HasDisarmHighlight();
+    }
+
+    /// <summary>
+    /// Drops points that lie on the straight line between their neighbours.
+    /// </summary>
+    public static List<Vector3> SmoothWaypoints(List<Vector3> path, bool doLogging = false)
+    {
+        if (path == null || path.Count < 3)
+            return path;
+        List<Vector3> result = new List<Vector3>();
+        result.Add(path[0]);
+        for (int i = 1; i < path.Count - 1; ++i)
+        {
+            Vector3 a = (path[i] - result[result.Count - 1]).normalized;
+            Vector3 b = (path[i + 1] - path[i]).normalized;
+            if (Vector3.Dot(a, b) < 0.999f)
+                result.Add(path[i]);
+        }
+        result.Add(path[path.Count - 1]);
+        if (doLogging)
+            DBG.Log("Smoothed path from " + path.Count + " to " + result.Count + " points");
+        return result;
+    }
+
+    /// <summary>
+    /// Moves the inner points a little at random, so animals do not walk in straight lines.
+    /// </summary>
+    public static List<Vector3> AddNoiseToPath(List<Vector3> path, bool doLogging = false)
+    {
+        if (path == null)
+            return null;
+        List<Vector3> result = new List<Vector3>(path);
+        for (int i = 1; i < result.Count - 1; ++i)
+            result[i] += new Vector3(RandomFloatBetween(-0.25f, 0.25f), RandomFloatBetween(-0.25f, 0.25f), 0f);
+        if (doLogging)
+            DBG.Log("Added noise to a path of " + result.Count + " points");
+        return result;
+    }
+
+    /// <summary>
+    /// Cuts the end of the path that lies within the troop's reach of its target.
+    /// </summary>
+    public static void PostProcessWaypoints(EntityController ec, EntityController target, ref List<Vector3> path)
+    {
+        if (path == null || target == null)
+            return;
+        float reach = ec.GetAttackRadius();
+        while (path.Count > 1 && GetDistanceFromObjectBoundry(target, path[path.Count - 2]) <= reach)
+            path.RemoveAt(path.Count - 1);
+    }
+
+    /// <summary>
+    /// Sends a troop off the nearest map edge and out of the simulation; false when it cannot move.
+    /// </summary>
+    public static bool WalkOffMap(EntityController troop)
+    {
+        if (troop == null || troop.IsDead())
+            return false;
+        float half = TheWorld().GetHalfGameMapSize();
+        Vector3 p = troop.isobody.position;
+        Vector3 exit = Mathf.Abs(p.x) > Mathf.Abs(p.y) ? new Vector3(Mathf.Sign(p.x) * (half + 2f), p.y, 0f) : new Vector3(p.x, Mathf.Sign(p.y) * (half + 2f), 0f);
+        troop.SetTargetLocation(exit);
+        return true;
+    }
+
+    /// <summary>
+    /// The building that trains the troop type: air barracks for air units, the factory for
+    /// factory units, else the barracks (also when the one wanted is missing).
+    /// </summary>
+    private static EntityController GetInstantFactory(TagEnum troopType)
+    {
+        TagEnum building = IsAirUnit(troopType) ? TagEnum.air_barracks : IsFactoryUnit(troopType) ? TagEnum.troop_factory : TagEnum.barracks;
+        EntityController factory = Main.GetInstance().tagQuery.GetOne(building);
+        return factory != null ? factory : Main.GetInstance().tagQuery.GetOne(TagEnum.barracks);
+    }
+
+    /// <summary>
+    /// Makes a trained troop at the factory (or at spawnFrom) and sends it to a camp with room.
+    /// </summary>
+    public static EntityController AddTroopToSimulation(EntityController factory, TagEnum troopType, TroopCampHelper.MethodToFormation method, bool addToCamp, EntityController spawnFrom = null)
+    {
+        PlayerModel pm = Main.GetInstance().pm;
+        EntityController troop = GameObjectFactory.CreateEntityByConfig(troopType, pm);
+        if (troop == null)
+            return null;
+        troop.SetLevel(pm.GetTroopLevel(troopType));
+        EntityController origin = spawnFrom != null ? spawnFrom : factory;
+        if (origin != null)
+            troop.ForcePosition(origin.isobody.position);
+        Main.GetInstance().AddToSimulation(troop);
+        if (addToCamp)
+        {
+            EntityController camp = Main.GetInstance().tagQuery.GetOne(IsAirUnit(troopType) ? TagEnum.air_troop_camp : TagEnum.troop_camp);
+            if (camp != null)
+                camp.AddTroopToCamp(troop);
+        }
+        return troop;
+    }
+
+    /// <summary>
+    /// Marks the cells of the wall piece at the position as wall again in the world grid.
+    /// </summary>
+    public static void UpdateWallAt(Vector3 position, bool inMapEditor, TagEnum wallTag)
+    {
+        EntityController wall = GetFirstBuildingByTagByLocation(wallTag, position);
+        if (wall != null)
+            TheWorld().SetCodesInArea(wall, World.GridCode.Wall, true);
+    }
+
+    // ======================================================================
+    // Battle results and replays
+    private static void AddResultSlot(GameObject grid, GameObject slotTemplate, TagEnum type, int level, TagEnum nation, int count)
+    {
+        GameObject slot = NGUITools.AddChild(grid, slotTemplate);
+        slot.SetActive(true);
+        DisplayTroopsSlotController controller = slot.GetComponent<DisplayTroopsSlotController>();
+        if (controller != null)
+        {
+            controller.SetType(type);
+            controller.SetLevel(level);
+            controller.SetNation(nation);
+            controller.SetCount(count);
+            controller.Init();
+        }
+    }
+
+    public static void DisplayTroopsOnResultWin(Dictionary<TagEnum, int> troops, Dictionary<TagEnum, int> mercenaries, List<TroopModel> donated, GameObject grid, GameObject slotTemplate, PlayerModel pm, ref int total)
+    {
+        foreach (Dictionary<TagEnum, int> group in new Dictionary<TagEnum, int>[] { troops, mercenaries })
+        {
+            if (group == null)
+                continue;
+            foreach (KeyValuePair<TagEnum, int> kvp in group)
+            {
+                if (kvp.Value <= 0 || IsHiddenInAttackHistory(kvp.Key))
+                    continue;
+                AddResultSlot(grid, slotTemplate, kvp.Key, pm.GetTroopLevel(kvp.Key), pm.GetNation(), kvp.Value);
+                total += kvp.Value;
+            }
+        }
+        if (donated != null)
+        {
+            foreach (TroopModel troop in donated)
+            {
+                AddResultSlot(grid, slotTemplate, troop.troopType, troop.level, troop.nation, troop.numTroops);
+                total += troop.numTroops;
+            }
+        }
+    }
+
+    public static void DisplaySpellsOnResultWin(Dictionary<TagEnum, int> spells, GameObject grid, GameObject slotTemplate, PlayerModel pm, ref int total)
+    {
+        if (spells == null)
+            return;
+        foreach (KeyValuePair<TagEnum, int> kvp in spells)
+        {
+            if (kvp.Value <= 0)
+                continue;
+            AddResultSlot(grid, slotTemplate, kvp.Key, pm.GetSpellLevel(kvp.Key), pm.GetNation(), kvp.Value);
+            total += kvp.Value;
+        }
+    }
+
+    public static void DisplaySpellsOnResultWin(Dictionary<TagEnum, int> spells, GameObject grid, GameObject slotTemplate, PlayerModel pm)
+    {
+        int total = 0;
+        DisplaySpellsOnResultWin(spells, grid, slotTemplate, pm, ref total);
+    }
+
+    public static string CreateReplayLog(AttackHistoryData ahd)
+    {
+        return string.Format("Replay {0}: {1} attacked {2} at {3}, {4} stars, {5}% damage, gold {6} food {7} oil {8}",
+            ahd.uniqueId, ahd.attacker.name, ahd.attackee.name, ahd.attackTime, ahd.starsWon, ahd.damage, ahd.goldStolen, ahd.foodStolen, ahd.oilStolen);
+    }
+
+    /// <summary>
+    /// Compares the replay's outcome with what the attack history recorded; the differences are
+    /// written to text (null when they agree).
+    /// </summary>
+    public static bool ValidateReplayResultsByAttackHistory(AttackHistoryData ahd, ref string text)
+    {
+        if (ahd == null)
+            return true;
+        BattleMgr battle = Main.GetInstance().battleMgr;
+        System.Text.StringBuilder sb = new System.Text.StringBuilder();
+        if (battle.GetVictoryCount() != ahd.starsWon)
+            sb.AppendFormat("stars: replay {0}, history {1}\n", battle.GetVictoryCount(), ahd.starsWon);
+        if (battle.GetDamagePercent() != ahd.damage)
+            sb.AppendFormat("damage: replay {0}, history {1}\n", battle.GetDamagePercent(), ahd.damage);
+        text = sb.Length > 0 ? sb.ToString() : null;
+        return sb.Length == 0;
+    }
+
+    // ======================================================================
+    // Icons built from the ui image of an entity
+    /// <summary>
+    /// Shows the ui image on a copy of the template sprite under parent (kept in sprites, which is
+    /// cleared first), scaled.
+    /// </summary>
+    public static void SetUISprite(TagEnum tag, int level, tkUISprite template, GameObject parent, List<tkUISprite> sprites, UIImageConfig config, float scale)
+    {
+        foreach (tkUISprite old in sprites)
+        {
+            if (old != null)
+                UnityEngine.Object.Destroy(old.gameObject);
+        }
+        sprites.Clear();
+        if (template == null || parent == null)
+            return;
+        GameObject go = NGUITools.AddChild(parent, template.gameObject);
+        go.SetActive(true);
+        tkUISprite sprite = go.GetComponent<tkUISprite>();
+        sprite.spriteName = config != null ? config.spriteName : GetItemIcon(tag, TagName(tag));
+        go.transform.localScale = new Vector3(scale, scale, 1f);
+        sprites.Add(sprite);
+    }
+
+    public static void SetUISprite(EntityController ec, tkUISprite template, GameObject parent, List<tkUISprite> sprites, UIImageConfig config, int stage = 0, float scale = 1f, bool playAnimation = true)
+    {
+        SetUISprite(ec.entityId, ec.GetLevel(), template, parent, sprites, config, scale);
     }
 }

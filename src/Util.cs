@@ -1319,10 +1319,19 @@ public static partial class Util
     return node.BXmlTagEnumNoEdit(name);
   }
 
-  public static T BXmlEnum<T>(BXmlNode node, string name, T defaultValue) where T : struct
+  public static T BXmlEnum<T>(BXmlNode node, string name, T defaultValue)
   {
-    T result;
-    return Enum.TryParse<T>(node.BXmlString(name, null), true, out result) ? result : defaultValue;
+    string value = node.BXmlString(name, null);
+    if (string.IsNullOrEmpty(value) || !typeof(T).IsEnum)
+      return defaultValue;
+    try
+    {
+      return (T)Enum.Parse(typeof(T), value, true);
+    }
+    catch (ArgumentException)
+    {
+      return defaultValue;
+    }
   }
 
   /// <summary>
@@ -1421,9 +1430,9 @@ public static partial class Util
   }
 
   /// <summary>
-  /// Snaps an angle to the nearest multiple of step.
+  /// Snaps an angle (radians) to the nearest multiple of step, by default one of eight directions.
   /// </summary>
-  public static float Clamp(float angle, float step)
+  public static float Clamp(float angle, float step = Mathf.PI / 4f)
   {
     return step <= 0f ? angle : (float)Math.Round(angle / step) * step;
   }
@@ -1473,7 +1482,7 @@ public static partial class Util
   /// Destroys the children of parent from index keepFirst on; immediately, or at the end of the
   /// frame.
   /// </summary>
-  public static void DestroyChildren(GameObject parent, bool immediate, int keepFirst = 0)
+  public static void DestroyChildren(GameObject parent, bool immediate = false, int keepFirst = 0)
   {
     if (parent == null)
       return;
@@ -1533,7 +1542,7 @@ public static partial class Util
   /// <summary>
   /// Logs a report that must be kept whatever the log level (the remote log has no stand-in).
   /// </summary>
-  public static void ForceSplunkLog(string message, bool alsoLocal, DBG.LogSeverity severity = DBG.LogSeverity.ERROR)
+  public static void ForceSplunkLog(string message, bool alsoLocal = false, DBG.LogSeverity severity = DBG.LogSeverity.ERROR)
   {
     DBG.Log(message, severity);
   }
@@ -1898,6 +1907,11 @@ public static partial class Util
   public static bool IsMuseumCurrency(string key)
   {
     return key == TagName(TagEnum.MUSEUM_FRAGMENT) || key == TagName(TagEnum.ARTIFACT_LEVELUP1) || key == TagName(TagEnum.ARTIFACT_SUPPLIES);
+  }
+
+  public static bool IsMuseumCurrency(TagEnum tag)
+  {
+    return IsMuseumCurrency(TagName(tag));
   }
 
   public static bool IsLibraryTech(string key)

@@ -164,9 +164,16 @@ public partial class WinMgr : MonoBehaviour
         m_newlyCreatedWindows.Remove(window);
     }
 
-    public void SetActiveAnimated(GameObject window, bool active)
+    /// <summary>
+    /// Shows or hides a window; onComplete runs once that is done (no animation plays here, so at once).
+    /// </summary>
+    public void SetActiveAnimated(GameObject window, bool active, Action onComplete = null)
     {
         window.SetActive(active);
+        if (onComplete != null)
+        {
+            onComplete();
+        }
     }
 
     /// <summary>
@@ -182,9 +189,9 @@ public partial class WinMgr : MonoBehaviour
     }
 
     /// <summary>
-    /// Blocks input behind a modal window and lets its close button hide it.
+    /// Blocks input behind a modal window and lets its close button hide it, then run onClose.
     /// </summary>
-    public static void ModalInitHelper(GameObject window, GameObject closeButton)
+    public static void ModalInitHelper(GameObject window, GameObject closeButton, Action onClose = null)
     {
         BlockInput(window);
         if (closeButton != null)
@@ -192,6 +199,10 @@ public partial class WinMgr : MonoBehaviour
             UIEventListener.Get(closeButton).onClick = delegate(GameObject go)
             {
                 GetInstance().SetActiveAnimated(window, false);
+                if (onClose != null)
+                {
+                    onClose();
+                }
             };
         }
     }

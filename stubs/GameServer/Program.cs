@@ -93,6 +93,7 @@ namespace GameServerStub
 		private readonly object m_lock = new object();
 		private readonly string m_statePath;
 		private readonly string m_filesDir;
+		private readonly string m_configDir;
 		private JsonObject m_state;
 		private readonly List<ExpeditionConfig> m_expeditionConfigs;
 		private readonly Random m_random = new Random();
@@ -103,6 +104,7 @@ namespace GameServerStub
 			Directory.CreateDirectory(stateDir);
 			m_statePath = Path.Combine(stateDir, "state.json");
 			m_filesDir = filesDir;
+			m_configDir = configDir;
 			m_state = File.Exists(m_statePath) ? (JsonObject)JsonNode.Parse(File.ReadAllText(m_statePath)) : new JsonObject();
 			foreach (string key in new[] { "sessions", "players", "alliances", "rooms", "replays" })
 			{
@@ -348,6 +350,23 @@ namespace GameServerStub
 
 		// ---------------------------------------------------------------- players
 
+		/// <summary>
+		/// A new player's home: the entities of the shipped map (config maps/home.json), kept by their uniqueId.
+		/// </summary>
+		private JsonObject HomeObjects()
+		{
+			JsonObject objects = new JsonObject();
+			string path = Path.Combine(m_configDir, "maps", "home.json");
+			if (File.Exists(path))
+			{
+				foreach (JsonNode entity in (JsonArray)JsonNode.Parse(File.ReadAllText(path))["entities"])
+				{
+					objects[entity["uniqueId"].ToString()] = entity.DeepClone();
+				}
+			}
+			return objects;
+		}
+
 		private JsonObject PlayerRecord(int userId)
 		{
 			return m_state["players"][userId.ToString()] as JsonObject;
@@ -369,7 +388,7 @@ namespace GameServerStub
 					["name"] = "Player " + userId,
 					["model"] = new JsonObject(),
 					["blobs"] = new JsonObject(),
-					["objects"] = new JsonObject(),
+					["objects"] = HomeObjects(),
 					["actions"] = new JsonObject(),
 				};
 				m_state["players"][userId.ToString()] = player;
@@ -893,6 +912,30 @@ namespace GameServerStub
 			return Reply.Ok();
 		}
 
+		/// <summary>
+		/// The alliance's war, kept on the alliance: read it (state NONE while it has none), or start
+		/// the search for an opponent with the chosen members.
+		/// </summary>
+		private Reply WorldWarAction(Call call, string action)
+		{
+			JsonObject alliance = m_state["alliances"][((int)call.Body["allianceId"]).ToString()] as JsonObject;
+			if (alliance == null)
+			{
+				return Reply.Fail(404, "no alliance");
+			}
+			if (action == "worldWarData")
+			{
+				return Reply.Ok(alliance["war"]?.DeepClone() ?? new JsonObject { ["warId"] = -1, ["state"] = "NONE" });
+			}
+			alliance["war"] = new JsonObject
+			{
+				["warId"] = NextId("nextWarId", 1),
+				["state"] = "SEARCHING",
+				["participants"] = call.Body["participants"]?.DeepClone() ?? new JsonArray(),
+			};
+			return Reply.Ok();
+		}
+
 		// ---------------------------------------------------------------- chat
 
 		private JsonArray Room(string roomId)
@@ -1244,6 +1287,9 @@ namespace GameServerStub
 				return Reply.Ok(new JsonObject { ["rewards"] = new JsonArray() });
 			case "worldWarHistory":
 				return Reply.Ok(new JsonObject { ["history"] = new JsonArray() });
+			case "worldWarData":
+			case "worldWarBeginSearch":
+				return WorldWarAction(call, action);
 			default:
 				Remember(call, action);
 				return Reply.Ok();

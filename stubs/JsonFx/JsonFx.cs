@@ -10,7 +10,7 @@ namespace Pathfinding.Serialization.JsonFx
 	public static class JsonReader
 	{
 		/// <summary>
-		/// Objects become Dictionary&lt;string, object&gt;, arrays object[], whole numbers int (long when
+		/// Objects become Dictionary&lt;string, object&gt;, arrays object[] (typed where all items share a type), whole numbers int (long when
 		/// too big), other numbers double.
 		/// </summary>
 		public static object Deserialize(string value)
@@ -79,9 +79,19 @@ namespace Pathfinding.Serialization.JsonFx
 				return dict;
 			case JsonValueKind.Array:
 				List<object> list = new List<object>();
+				Type itemType = null;
 				foreach (JsonElement item in e.EnumerateArray())
-					list.Add(ToObject(item));
-				return list.ToArray();
+				{
+					object o = ToObject(item);
+					Type t = o == null ? typeof(object) : o.GetType();
+					itemType = itemType == null || itemType == t ? t : typeof(object);
+					list.Add(o);
+				}
+				// An array whose items are all of one type is typed as such (Dictionary<string, object>[], int[], string[]).
+				Array array = Array.CreateInstance(itemType ?? typeof(object), list.Count);
+				for (int n = 0; n < list.Count; n++)
+					array.SetValue(list[n], n);
+				return array;
 			case JsonValueKind.String:
 				return e.GetString();
 			case JsonValueKind.Number:
