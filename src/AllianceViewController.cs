@@ -565,7 +565,7 @@ public class AllianceViewController : MonoBehaviour {
 							expProgressBar.gameObject.SetActive(true);
 							// nextLevelPercent is on a 0 to 100 scale and the bar is on 0 to 1. A
 							// value of 45 fills the bar to 0.45.
-							expProgressBar.value = alliance.info.nextLevelPercent / 100.0f;
+							expProgressBar.value = (float)alliance.info.nextLevelPercent / 100.0f;
 						}
 						else
 						{

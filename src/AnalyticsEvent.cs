@@ -22,7 +22,7 @@ public abstract class AnalyticsEvent
     #endregion
 
     #region Handles
-    public void Send(bool immediate, bool printEvent, bool sendingMultiple = false)
+    public void Send(bool immediate, bool printEvent = true, bool sendingMultiple = false)
     {
         Call.Send(immediate, printEvent, sendingMultiple);
     }

@@ -4,6 +4,8 @@ public class ArtifactCraftingConfig {
 
     public int inventoryUpgradeCost;
     public int inventoryUpgradeAmount;
+    // The storage cap past which no more inventory upgrades are sold.
+    public int maxInventoryCap;
 
     public int craftMultipleAmount;
     public int newBadgeTimeMinutes;
@@ -60,6 +62,7 @@ public class ArtifactCraftingConfig {
         // all expected to be present.
         craftingConfig.inventoryUpgradeCost = Util.BXmlInt(node.FindChild("craftConfig"), "inventoryUpgradeCost", 0);
         craftingConfig.inventoryUpgradeAmount = Util.BXmlInt(node.FindChild("craftConfig"), "inventoryUpgradeAmount", 0);
+        craftingConfig.maxInventoryCap = Util.BXmlInt(node.FindChild("craftConfig"), "maxInventoryCap", 0);
         craftingConfig.craftMultipleAmount = Util.BXmlInt(node.FindChild("craftConfig"), "craftMultipleAmount", 0);
         craftingConfig.newBadgeTimeMinutes = Util.BXmlInt(node.FindChild("craftConfig"), "newBadgeTimeMinutes", 0);
 

@@ -26,9 +26,12 @@ public static class AudioMgr
 		Play(tag, 0, null);
 	}
 
-	public static void Play(TagEnum tag, AudioClipAction action)
+	/// <summary>
+	/// True when the effect started.
+	/// </summary>
+	public static bool Play(TagEnum tag, AudioClipAction action)
 	{
-		Play(tag, 0, action.ToString());
+		return Play(tag, 0, action.ToString());
 	}
 
 	public static void Play(TagEnum tag, int level, AudioClipAction action)
@@ -87,24 +90,24 @@ public static class AudioMgr
 		return music ? main.player.IsMusicEnabled() : main.player.IsSoundEnabled();
 	}
 
-	private static void Play(TagEnum tag, int level, string action)
+	private static bool Play(TagEnum tag, int level, string action)
 	{
 		AudioConfig audio = GetConfig();
 		if (audio == null || !SoundAllowed(false))
 		{
-			return;
+			return false;
 		}
 		AudioClipConfig clip = Find(audio, tag, level, action ?? string.Empty);
 		if (clip == null || clip.files == null || clip.files.Length == 0)
 		{
-			return;
+			return false;
 		}
 		float now = Time.realtimeSinceStartup;
 		s_playing.RemoveAll(p => !p.config.loop && p.until <= now);
 		float last;
 		if (s_lastStart.TryGetValue(clip, out last) && now - last < clip.interval)
 		{
-			return;
+			return false;
 		}
 		int running = 0;
 		foreach (Playing p in s_playing)
@@ -116,13 +119,14 @@ public static class AudioMgr
 		}
 		if (clip.limit > 0 && running >= clip.limit)
 		{
-			return;
+			return false;
 		}
 		s_lastStart[clip] = now;
 		string file = clip.files[Random.Range(0, clip.files.Length)];
 		AudioClip sound = Resources.Load<AudioClip>(file);
 		float length = sound != null && sound.length > 0f ? sound.length : 1f;
 		s_playing.Add(new Playing { config = clip, file = file, until = now + clip.delay + length });
+		return true;
 	}
 
 	/// <summary>

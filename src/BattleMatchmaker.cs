@@ -151,7 +151,7 @@ public class BattleMatchmaker
         }
 	}
 
-    public void UnlockRemainingPlayers(bool unlockLastPlayer)
+    public void UnlockRemainingPlayers(bool unlockLastPlayer = false)
     {
         using (ScopeProfiler profiler = new ScopeProfiler("CombatSelectWinController.UnlockRemainingPlayers"))
         {

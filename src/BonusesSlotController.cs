@@ -23,6 +23,30 @@ public class BonusesSlotController : MonoBehaviour
 	public GameObject infoButton;
 	
 	public void Init(ChooseRewardWinController Lb, KeyValuePair<string, object> reward, int count) {
+		InitSlot(reward, count, () => {
+			// The window is hidden before OnComplete runs, so the callback sees the window already
+			// closed.
+			WinMgr.GetInstance().HideChooseRewardWin();
+			if(Lb.OnComplete != null) {
+				Lb.OnComplete(count);
+			}
+		});
+	}
+
+	/// <summary>
+	/// A league reward: the tag and amount shown as an inventory reward; claiming it closes the
+	/// league bonus window and hands the slot's position to its OnComplete.
+	/// </summary>
+	public void Init(LeagueBonusWinController Lb, KeyValuePair<TagEnum, int> reward, int count) {
+		InitSlot(new KeyValuePair<string, object>(Tag.GetStringFromTag(reward.Key), reward.Value), count, () => {
+			WinMgr.GetInstance().HideLeagueBonusWin();
+			if(Lb.OnComplete != null) {
+				Lb.OnComplete(count);
+			}
+		});
+	}
+
+	private void InitSlot(KeyValuePair<string, object> reward, int count, Action onClaim) {
 		if(iconSpriteTK != null) {
 			if(iconSprites == null) {
 				iconSprites = new List<tkUISprite>();
@@ -61,12 +85,7 @@ public class BonusesSlotController : MonoBehaviour
 				}
 			}
 
-            // The window is hidden before OnComplete runs, so the callback sees the window already
-            // closed.
-            WinMgr.GetInstance().HideChooseRewardWin();
-			if(Lb.OnComplete != null) {
-				Lb.OnComplete(count);
-			}
+			onClaim();
 		};
 		
 		UIEventListener.Get(infoButton).onClick = go =>{

@@ -142,7 +142,7 @@ public class CraftArtifactAnimWinController : MonoBehaviour
 			}
 			else if (RailsMgr.Instance.RailId == null && Main.GetInstance().pm.GetTotalStat(TagEnum.STAT_FTUE_ARTIFACT_BREAK_SINGLE) < 1)
 			{
-				RailsMgr.Instance.Go("Artifact_BreakSingle", run: true);
+				RailsMgr.Instance.Go("Artifact_BreakSingle", startNextStep: true);
 				Main.GetInstance().pm.SimAdd(TagEnum.STAT_FTUE_ARTIFACT_BREAK_SINGLE, 1);
 				Main.GetInstance().pm.SimAdd(TagEnum.STAT_FTUE_ARTIFACT_BREAK, 1);
 				Main.GetInstance().SavePlayerModelImmediate();

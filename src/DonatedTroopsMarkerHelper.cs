@@ -64,7 +64,7 @@ public class DonatedTroopsMarkerHelper
 			m_deployCooldown = 0.375f;
 			if (m_allDonatedTroops.Count > 0)
 			{
-				Main.GetInstance().QueueTroopRequest(new TroopRequest(m_allDonatedTroops[0], m_ec.isobody.position, isDonatedTroop: true));
+				Main.GetInstance().QueueTroopRequest(new TroopRequest(m_allDonatedTroops[0], m_ec.isobody.position, isDonated: true));
 				m_allDonatedTroops.RemoveAt(0);
 			}
 		}

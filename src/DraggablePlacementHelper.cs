@@ -120,10 +120,10 @@ public class DraggablePlacementHelper
 	public void ExitDraggablePlacementMode()
 	{
 		m_main.inputHandler.UnlockSelection();
-		m_main.inputHandler.SetMoveHappened(moveHappened: false);
-		ActionWinController.GetInstance().SetOnMove(onoff: false);
+		m_main.inputHandler.SetMoveHappened(false);
+		ActionWinController.GetInstance().SetOnMove(false);
 		ReleaseObjectsToPlace();
-		GameObjectFactory.DismissObject(ec, playSfx: true);
+		GameObjectFactory.DismissObject(ec, true);
 		ec.DestroySimpleConfirmationOverlay();
 		m_enabled = false;
 	}

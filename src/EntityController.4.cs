@@ -231,7 +231,7 @@ public partial class EntityController : MonoBehaviour
 		return false;
 	}
 
-	public void StartQuickMarch(double duration, float speedBonus, bool showEffect = true)
+	public void StartQuickMarch(double duration, float speedBonus = 1f, bool showEffect = true)
 	{
 		if (m_troop != null)
 			m_troop.StartQuickMarch(duration, speedBonus, showEffect);
@@ -1150,6 +1150,7 @@ public partial class EntityController : MonoBehaviour
 	public bool CanPlaceSelection() { if (m_expandSelection != null) return m_expandSelection.CanPlaceSelection(); return false; }
 	public bool CanResearchWithoutCheckingResource(MasterySkillConfig config) { if (m_university != null) return m_university.CanResearchWithoutCheckingResource(config); return false; }
 	public bool CanStartLibraryResearch(string tech) { if (m_library != null) return m_library.CanStartLibraryResearch(tech); return false; }
+	public bool CanStartLibraryResearch(TechConfig tech) { return CanStartLibraryResearch(tech.id); }
 	public bool CanUseConsumable(TagEnum id, int level) { if (m_archiveHelper != null) return m_archiveHelper.CanUseConsumable(id, level); return false; }
 	public void CancelCurrentSpeedUpRequest() { if (m_tend != null) m_tend.CancelCurrentSpeedUpRequest(); }
 	public void CancelPurchase()
@@ -1204,7 +1205,8 @@ public partial class EntityController : MonoBehaviour
 	public List<SpellBucket> GetActiveTroopSpells() { if (m_troopSpellContainer != null) return m_troopSpellContainer.GetActiveTroopSpells(); return new List<SpellBucket>(); }
 	public int GetAgeLimit(int age) { if (m_expansion != null) return m_expansion.GetAgeLimit(age); return 0; }
 	public double GetArmoryResearchTimeLeft(bool firstSlot) { if (m_armory != null) return m_armory.GetArmoryResearchTimeLeft(firstSlot); return 0d; }
-	public float GetAttackRadius() { if (m_troop != null) return m_troop.GetAttackRadius(); return 0f; }
+	// A troop's attack radius is the same against every target; the target is accepted for callers that name it.
+	public float GetAttackRadius(EntityController target = null) { if (m_troop != null) return m_troop.GetAttackRadius(); return 0f; }
 	public int GetAvailableCountByTroopSpell(TagEnum spellType) { if (m_troopSpellContainer != null) return m_troopSpellContainer.GetAvailableCountByTroopSpell(spellType); return 0; }
 	public float GetBattleFill() { if (m_activation != null) return m_activation.GetBattleFill(); return 0f; }
 	public int GetContributionAmount() { if (m_wonder != null) return m_wonder.GetContributionAmount(); return 0; }
@@ -1277,6 +1279,7 @@ public partial class EntityController : MonoBehaviour
 		return false;
 	}
 	public bool HasResearchedTech(string tech) { if (m_library != null) return m_library.HasResearchedTech(tech); return false; }
+	public bool HasResearchedTech(TechConfig tech) { return HasResearchedTech(tech.id); }
 	public bool HasSecondArmorySlotUnlocked() { if (m_armory != null) return m_armory.HasSecondArmorySlotUnlocked(); return false; }
 	public bool HasSecondLibrarySlotUnlocked() { if (m_library != null) return m_library.HasSecondLibrarySlotUnlocked(); return false; }
 	public bool HasTroop(TagEnum type) { if (m_troopContainer != null) return m_troopContainer.HasTroop(type); return false; }
@@ -1284,6 +1287,7 @@ public partial class EntityController : MonoBehaviour
 	public void HideGroupObjects(string groupId) { if (m_group != null) m_group.HideGroupObjects(groupId); }
 	public bool IgnoresLibraryTechs() { if (m_troop != null) return m_troop.IgnoresLibraryTechs(); return false; }
 	public void InstantResearch(MasterySkillConfig config) { if (m_university != null) m_university.InstantResearch(config); }
+	public void InstantResearch(TechConfig tech) { if (m_library != null) m_library.InstantResearch(tech.id); }
 	public bool IsAirHoverUnit() { if (m_troop != null) return m_troop.IsAirHoverUnit(); return false; }
 	public bool IsArmoryResearching(bool firstSlot) { if (m_armory != null) return m_armory.IsArmoryResearching(firstSlot); return false; }
 	public bool IsAtSpellCapacity() { if (m_spellFactory != null) return m_spellFactory.IsAtSpellCapacity(); return false; }
@@ -1320,6 +1324,34 @@ public partial class EntityController : MonoBehaviour
 	}
 	public int NumStagesComplete() { if (m_wonder != null) return m_wonder.NumStagesComplete(); return 0; }
 	public void OnCompletePurchase() { if (m_specialDeal != null) m_specialDeal.OnCompletePurchase(); }
+	/// <summary>
+	/// Ends the purchase of a placed entity: a piece from the stash or a free one costs nothing,
+	/// else its price is paid (ramping prices by its place among its kind, index counting the
+	/// pieces of the row before it). rowCount is the number bought together.
+	/// </summary>
+	public void OnCompletePurchase(bool fromStash, int index, bool isFree, int rowCount = 0, bool save = false, bool updateDisplay = true)
+	{
+		if (m_draggablePurchase != null) m_draggablePurchase.OnCompletePurchase(fromStash);
+		if (!fromStash && !isFree)
+		{
+			TagEnum costType = GetCostType();
+			int cost = GetCostAmount();
+			if (MarketItemConfig.HasRampingCosts(entityId))
+			{
+				DeltaConfig ramping = MarketItemConfig.GetRampingCost(entityId, Main.GetInstance().tagQuery.Get(entityId).Count + index + 1);
+				costType = ramping.tag;
+				cost = ramping.GetAmount();
+			}
+			if (costType != TagEnum.NULL && cost > 0)
+			{
+				Analytics.Platform.SpendEvent("buy", "entity", string.Empty, costType, cost, Tag.GetStringFromTag(entityId), GetLevel(), Math.Max(rowCount, 1), pm.GetTotalStat(costType), pm.GetTotalMaxStat(costType));
+				pm.SimSubtract(costType, cost);
+			}
+		}
+		OnCompletePurchase();
+		if (updateDisplay) UpdateDisplay(true);
+		if (save) Main.GetInstance().UpdateEntity(this);
+	}
 	public void OnMoving(Vector3 endPosition)
 	{
 		if (m_draggablePurchase != null) m_draggablePurchase.OnMoving(endPosition);
@@ -1332,7 +1364,7 @@ public partial class EntityController : MonoBehaviour
 	public void RecalculateRearmCost() { if (m_trap != null) m_trap.RecalculateRearmCost(); }
 	public void ReleaseGroupChildren() { if (m_group != null) m_group.ReleaseGroupChildren(); }
 	public void ResetTends() { if (m_tend != null) m_tend.ResetTends(); }
-	public void SetAttackMode(bool onOff) { if (m_troop != null) m_troop.SetAttackMode(onOff); }
+	public void SetAttackMode(bool forced) { if (m_troop != null) m_troop.SetAttackMode(forced); }
 	public void SetCancelAction(Action action) { if (m_draggablePurchase != null) m_draggablePurchase.SetCancelAction(action); }
 	public void SetConfirmationAction(Action action) { if (m_draggablePurchase != null) m_draggablePurchase.SetConfirmationAction(action); }
 	public void SetContributedResources(int amount) { if (m_wonder != null) m_wonder.SetContributedResources(amount); }
@@ -1346,6 +1378,19 @@ public partial class EntityController : MonoBehaviour
 	public void StartClear(bool instantOverride = false) { if (m_expansion != null) m_expansion.StartClear(instantOverride); }
 	public void StartInstantClear() { if (m_expansion != null) m_expansion.StartInstantClear(); }
 	public void StartLibraryResearch(string tech) { if (m_library != null) m_library.StartLibraryResearch(tech); }
+	/// <summary>
+	/// Starts the tech in the first free slot and hands its level-one config to the library window
+	/// for that slot's info popup.
+	/// </summary>
+	public void StartLibraryResearch(TechConfig tech, TechConfig levelOneTech)
+	{
+		bool firstSlot = !IsLibraryResearching(true);
+		StartLibraryResearch(tech.id);
+		if (m_library != null && m_library.GetTechIdBeingResearched(firstSlot) == tech.id)
+		{
+			WinMgr.GetInstance().libraryWin.SetLevelOneTech(firstSlot, levelOneTech);
+		}
+	}
 	public void StartMasterySkillResearch(MasterySkillConfig config, bool instant = false) { if (m_university != null) m_university.StartMasterySkillResearch(config, instant); }
 	public void StartPurchaseMode()
 	{
@@ -1635,24 +1680,53 @@ public partial class EntityController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Keeps a particle on the target that this entity aims at, until StopTargetedParticle.
+	/// Keeps a particle on the target that this entity aims at, raised by the offset, until
+	/// StopTargetedParticle. Called again with the same particle and target it keeps playing.
 	/// </summary>
-	public void TargetWithParticle(EntityController target, TagEnum particle)
+	public void TargetWithParticle(TagEnum particle, EntityController target, float offset = 0f)
 	{
+		if (target != null && target == m_targetedParticleTarget && particle == m_targetedParticleTag) return;
 		StopTargetedParticle();
 		if (target == null) return;
 
-		ParticleEffectsMgr.instance.PlayBuffParticle(particle, target);
+		GameObject go = ParticleEffectsMgr.instance.PlayBuffParticle(particle, target);
+		if (go != null) go.transform.position += new Vector3(0f, offset, 0f);
 		m_targetedParticleTag = particle;
 		m_targetedParticleTarget = target;
 	}
 
+	/// <summary>
+	/// Keeps a particle at a game position this entity aims at (e.g. a pulse that goes on after
+	/// its target is lost), until StopTargetedParticle.
+	/// </summary>
+	public void TargetWithParticle(TagEnum particle, Vector3 location, float offset = 0f)
+	{
+		if (TargetedParticleObjectPlaying() && particle == m_targetedParticleTag && location == m_targetedParticleLocation) return;
+		StopTargetedParticle();
+
+		m_targetedParticleObject = ParticleEffectsMgr.instance.Play(particle, IsoTransform.iso2Screen(location) + new Vector3(0f, offset, 0f), 1f, -1, this, 0);
+		if (m_targetedParticleObject == null) return;
+		m_targetedParticleObject.GetComponent<ParticleInfo>().duration = float.MaxValue;
+		m_targetedParticleTag = particle;
+		m_targetedParticleLocation = location;
+	}
+
 	private TagEnum m_targetedParticleTag = TagEnum.NULL;
 	private EntityController m_targetedParticleTarget;
+	private GameObject m_targetedParticleObject;
+	private Vector3 m_targetedParticleLocation;
+
+	// The pooled object may have ended and gone to another effect since.
+	private bool TargetedParticleObjectPlaying()
+	{
+		return m_targetedParticleObject != null && m_targetedParticleObject.activeSelf && m_targetedParticleObject.GetComponent<ParticleInfo>().assignedEntity == this;
+	}
 
 	public void StopTargetedParticle()
 	{
 		if (m_targetedParticleTarget != null) ParticleEffectsMgr.instance.StopLoopedParticle(m_targetedParticleTag, m_targetedParticleTarget);
+		if (TargetedParticleObjectPlaying()) ParticleEffectsMgr.instance.AddBackToPool(m_targetedParticleObject);
+		m_targetedParticleObject = null;
 		m_targetedParticleTarget = null;
 		m_targetedParticleTag = TagEnum.NULL;
 	}
@@ -2213,6 +2287,7 @@ public partial class EntityController : MonoBehaviour
 
 	public bool IsResearchItemFirstSlot(TagEnum item) { return GetItemBeingResearched(true) == item; }
 	public bool HasArmoryTimeScale(bool firstSlot) { return false; }
+	public bool HasArmoryTimeScale(TagEnum item) { return IsItemBeingResearched(item) && HasArmoryTimeScale(IsResearchItemFirstSlot(item)); }
 	public List<TagEnum> GetResearchingArmoryTags() { List<TagEnum> tags = new List<TagEnum>(); for (int i = 0; i < 2; i++) { TagEnum t = GetItemBeingResearched(i == 0); if (t != TagEnum.NULL) tags.Add(t); } return tags; }
 
 	public List<TagEnum> GetCoalitionTypes() { return m_armory != null ? new List<TagEnum>(m_armory.Config().coalitionTypes) : new List<TagEnum>(); }
@@ -2294,6 +2369,7 @@ public partial class EntityController : MonoBehaviour
 	}
 
 	public bool IsSpeedUpInFlightResearch(bool firstSlot) { return false; }
+	public bool IsSpeedUpInFlightResearch(TagEnum item) { return IsItemBeingResearched(item) && IsSpeedUpInFlightResearch(IsResearchItemFirstSlot(item)); }
 
 	public TechConfig GetTech(string techId) { return TechConfig.Get(techId); }
 
@@ -2309,13 +2385,13 @@ public partial class EntityController : MonoBehaviour
 		return techId != null ? TechConfig.Get(techId).GetDisplayName() : string.Empty;
 	}
 
-	public List<string> GetResearchingLibraryTechs()
+	public List<LibraryTech> GetResearchingLibraryTechs()
 	{
-		List<string> techs = new List<string>();
+		List<LibraryTech> techs = new List<LibraryTech>();
 		for (int i = 0; i < 2; i++)
 		{
-			string techId = m_library != null ? m_library.GetTechIdBeingResearched(i == 0) : null;
-			if (techId != null) techs.Add(techId);
+			LibraryTech tech = m_library != null ? GetTechBeingResearched(i == 0) : null;
+			if (tech != null) techs.Add(tech);
 		}
 
 		return techs;
@@ -2696,17 +2772,20 @@ public partial class EntityController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// What reaching the next age gives: the server is asked, and the reply comes to onComplete.
+	/// What reaching the next age gives, as loot items (xml key and amount). The rewards come from
+	/// the age's config, so they are always ready and onComplete, the call for rewards that must
+	/// still arrive, is not needed.
 	/// </summary>
-	public List<KeyValuePair<TagEnum, int>> GetAgeUpRewards(bool claim, Action onComplete)
+	public List<LootItem> GetAgeUpRewards(bool claim, Action onComplete)
 	{
-		List<KeyValuePair<TagEnum, int>> rewards = new List<KeyValuePair<TagEnum, int>>();
+		List<LootItem> rewards = new List<LootItem>();
 		foreach (DeltaConfig delta in AgeUpConfig(GetAge() + 1).persistentPlayerDeltas)
 		{
-			rewards.Add(new KeyValuePair<TagEnum, int>(delta.tag, delta.GetAmount()));
+			LootItem item = new LootItem();
+			item.key = Tag.GetStringFromTag(delta.tag);
+			item.amount = delta.GetAmount();
+			rewards.Add(item);
 		}
-
-		if (onComplete != null) onComplete();
 		return rewards;
 	}
 

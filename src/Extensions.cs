@@ -541,7 +541,7 @@ public static class Extensions
     /// Walks by index instead of using the collection's enumerator, so changes made to the
     /// underlying list during the loop are not detected.
     /// </summary>
-    public struct ForeachReadOnlyCollectionEnumerator<T>
+    public struct ForeachReadOnlyCollectionEnumerator<T> : IEnumerator<T>
     {
         private System.Collections.ObjectModel.ReadOnlyCollection<T> mCollection;
         private int index;
@@ -560,6 +560,18 @@ public static class Extensions
         }
 
         public T Current { get { return currentValue; } }
+
+        object System.Collections.IEnumerator.Current { get { return currentValue; } }
+
+        public void Reset()
+        {
+            index = 0;
+            currentValue = default(T);
+        }
+
+        public void Dispose()
+        {
+        }
 
         public bool MoveNext()
         {

@@ -8,7 +8,7 @@ public class FuzzedInt
 	private int val1;
 	private short rand1, checksum;
 	
-	public static FuzzedInt Create(ref FuzzingCoefficients fc, int initialAmount)
+	public static FuzzedInt Create(ref FuzzingCoefficients fc, int initialAmount = 0)
 	{
 		FuzzedInt fuzzedInt = new FuzzedInt();
 		fuzzedInt.Set(ref fc, initialAmount);

@@ -27,12 +27,12 @@ public static class IOUtil
 		}
 	}
 
-	public static Stream OpenRead(string filePath)
+	public static FileStream OpenRead(string filePath)
 	{
 		return new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
 	}
 
-	public static Stream OpenWrite(string filePath)
+	public static FileStream OpenWrite(string filePath)
 	{
 		EnsureFileDirectoryExists(filePath);
 		return new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None);

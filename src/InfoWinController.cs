@@ -1520,9 +1520,9 @@ public class InfoWinController : MonoBehaviour, IUpgradeWinSource {
             ResetTroopBar();
             foreach (string troop in troops.Keys)
             {
-                SpellConfig config = SpellConfig.Get(Tag.GetTagFromString(troop));
+                SpellConfig spellConfig = SpellConfig.Get(Tag.GetTagFromString(troop));
                 // Recursive-cast spells hide their count label.
-                BuildTroopBar(troop, troops[troop].ToString(), !config.recursiveCast).InitSpell(troop, TagEnum.NULL, ec);
+                BuildTroopBar(troop, troops[troop].ToString(), !spellConfig.recursiveCast).InitSpell(troop, TagEnum.NULL, ec);
             }
         }
         else if (ec.GetTagComponent().HasTag(TagEnum.stronghold))

@@ -48,7 +48,7 @@ public class InfoWinTroopController : MonoBehaviour {
 		};
 	}
 
-	public void InitTroopModel(TroopModel tm, TagEnum previousMarker, EntityController previousEC) {
+	public void InitTroopModel(TroopModel tm, TagEnum previousMarker = TagEnum.NULL, EntityController previousEC = null) {
 		m_tm = tm;
 		m_prevTag = previousMarker;
 		m_prevEC = previousEC;

@@ -166,6 +166,34 @@ public class LibraryHelper
 		return CanHarvest();
 	}
 
+	private void LearnTech(string tech)
+	{
+		m_researchedTechs.Add(tech);
+		TechConfig config = TechConfig.Get(tech);
+		ec.pm.SimAdd(TagEnum.XP, config.GetXP());
+		if (m_bonusesApplied)
+		{
+			foreach (DeltaConfig delta in config.nonPersistentDeltas)
+			{
+				ec.pm.AddNonPersistent(delta.tag, delta.GetAmount());
+			}
+		}
+	}
+
+	/// <summary>
+	/// Learns the tech at once, without a slot; the caller has already paid for it.
+	/// </summary>
+	public void InstantResearch(string tech)
+	{
+		if (HasResearchedTech(tech))
+		{
+			return;
+		}
+		LearnTech(tech);
+		Main.GetInstance().UpdateEntity(ec);
+		Main.GetInstance().SavePlayerState();
+	}
+
 	/// <summary>
 	/// Claims every finished slot: the tech is learned, its xp is given and its bonuses start.
 	/// </summary>
@@ -180,16 +208,7 @@ public class LibraryHelper
 			}
 			string tech = m_slotTech[slot];
 			m_slotTech[slot] = null;
-			m_researchedTechs.Add(tech);
-			TechConfig config = TechConfig.Get(tech);
-			ec.pm.SimAdd(TagEnum.XP, config.GetXP());
-			if (m_bonusesApplied)
-			{
-				foreach (DeltaConfig delta in config.nonPersistentDeltas)
-				{
-					ec.pm.AddNonPersistent(delta.tag, delta.GetAmount());
-				}
-			}
+			LearnTech(tech);
 			finished = true;
 		}
 		if (!finished)

@@ -164,9 +164,9 @@ public class Main : MonoBehaviour
 		return (DateTime.UtcNow - epochStart).TotalSeconds;
 	}
 
-	public static double GetUnwarpedTimeMilliseconds()
+	public static long GetUnwarpedTimeMilliseconds()
 	{
-		return getUnwarpedTime() * 1000.0;
+		return (long)(getUnwarpedTime() * 1000.0);
 	}
 
 	/// <summary>
@@ -886,7 +886,7 @@ public class Main : MonoBehaviour
 		return false;
 	}
 
-	public IEnumerable<EntityController> GetObjectsInSimulation()
+	public List<EntityController> GetObjectsInSimulation()
 	{
 		return m_simulation;
 	}
@@ -1115,6 +1115,19 @@ public class Main : MonoBehaviour
 		if (m_entitySaveTime < 0.0)
 		{
 			m_entitySaveTime = getUnwarpedTime() + ENTITY_SAVE_DELAY;
+		}
+	}
+
+	/// <summary>
+	/// With OnComplete, the changed entities are sent now and OnComplete is called after.
+	/// </summary>
+	public void UpdateEntity(EntityController ec, Action OnComplete)
+	{
+		UpdateEntity(ec);
+		if (OnComplete != null)
+		{
+			FlushEntitySaves();
+			OnComplete();
 		}
 	}
 

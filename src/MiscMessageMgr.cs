@@ -81,4 +81,12 @@ public class MiscMessageMgr
 		}
 		return key;
 	}
+
+	/// <summary>
+	/// The text of the key with its {0}, {1}... filled from the arguments.
+	/// </summary>
+	public string GetWithLoc(string key, params object[] args)
+	{
+		return string.Format(GetWithLoc(key), args);
+	}
 }

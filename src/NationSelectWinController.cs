@@ -128,7 +128,7 @@ public class NationSelectWinController : MonoBehaviour
         // shortfall below leaves the window open.
         if (owned < cost)
         {
-          WinMgr.GetInstance().NotEnoughCrowns((Material) null, false, (System.Action) null);
+          WinMgr.GetInstance().NotEnoughCrowns((System.Action) null, false, (System.Action) null);
           this.CloseWin();
           return;
         }

@@ -11,6 +11,14 @@ public static class NumericFormatter
         }
 	}
 
+	public static string ToDelimitedString(this long i)
+	{
+		using (new ScopeProfiler("ToDelimitedString_long"))
+        {
+		    return i.ToString("N0", LocMgr.instance.cultureInfo);
+        }
+	}
+
 	public static string ToDelimitedString(this float i)
 	{
         using (new ScopeProfiler("ToDelimitedString_float"))

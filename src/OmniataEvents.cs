@@ -743,7 +743,7 @@ public class MultiwinEvent : AnalyticsEvent
         }
     }
 	
-    public void Open(TabGroup category, Source source, string splashURL, string packageId)
+    public void Open(TabGroup category, Source source, string splashURL, string packageId = "")
     {
         prevSource = source;
         Call["tab_group"] = category.ToString();

@@ -78,9 +78,9 @@ public class Overlay : MonoBehaviour
 	/// Showing a bar of another type swaps the current bar for one of that type; hiding gives the
 	/// bar back to its pool.
 	/// </summary>
-	public void SetProgressBarActive(bool active, TagEnum type = TagEnum.progress_bar_default)
+	public void SetProgressBarActive(bool visibility, TagEnum type = TagEnum.progress_bar_default)
 	{
-		if (active)
+		if (visibility)
 		{
 			if (progressBar != null && m_progressBarType != type)
 			{

@@ -46,7 +46,7 @@ public class ParticleEffectsMgr : MonoBehaviour
 	/// Plays an effect at a screen position. The radius scales it; a duration of 0 or less keeps
 	/// the default length; the target is the entity it belongs to (it ends with it).
 	/// </summary>
-	public GameObject Play(TagEnum effect, Vector3 position, int radius = 1, int duration = -1, EntityController target = null, int layer = 0)
+	public GameObject Play(TagEnum effect, Vector3 position, float radius = 1f, int duration = -1, EntityController target = null, int layer = 0)
 	{
 		if (effect == TagEnum.NULL)
 		{
@@ -54,7 +54,7 @@ public class ParticleEffectsMgr : MonoBehaviour
 		}
 		GameObject go = GetFromPool(effect);
 		go.transform.position = position + new Vector3(0f, 0f, -layer);
-		go.transform.localScale = Vector3.one * Mathf.Max(1, radius);
+		go.transform.localScale = Vector3.one * Mathf.Max(1f, radius);
 		ParticleInfo info = go.GetComponent<ParticleInfo>();
 		info.assignedEntity = target;
 		info.effect = effect;

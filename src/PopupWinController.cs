@@ -30,6 +30,10 @@ public class PopupWinController : MonoBehaviour
 	private Action<string> m_inputAction;
 	private Action<PopupWinController> m_updateAction;
 	/// <summary>
+	/// The do button's sprites while it is grayed out, to give them back.
+	/// </summary>
+	private string[] m_doSprites;
+	/// <summary>
 	/// Time at which an update-driven popup closes on its own; below zero it stays open.
 	/// </summary>
 	private double m_closeTime = -1d;
@@ -102,6 +106,8 @@ public class PopupWinController : MonoBehaviour
 		SetLabel(titleLabel, title);
 		SetLabel(bodyLabel, body);
 		SetButton(doButton, doButtonLabel, doLabel);
+		GrayOutDoButton(false);
+		DoButtonEnable(true);
 		if (cancelLabel != null)
 		{
 			SetButton(cancelButton, cancelButtonLabel, cancelLabel);
@@ -123,6 +129,54 @@ public class PopupWinController : MonoBehaviour
 	{
 		m_otherAction = otherAction;
 		SetButton(otherButton, otherButtonLabel, label);
+	}
+
+	/// <summary>
+	/// Shows the do button grayed out, or back in the sprites it had before.
+	/// </summary>
+	public void GrayOutDoButton(bool grayOut)
+	{
+		UIButton button = doButton != null ? doButton.GetComponent<UIButton>() : null;
+		if (button == null)
+		{
+			return;
+		}
+		if (grayOut)
+		{
+			if (m_doSprites == null)
+			{
+				m_doSprites = new string[] { button.normalSprite, button.hoverSprite, button.pressedSprite };
+			}
+			Util.GrayOutButton(button);
+		}
+		else if (m_doSprites != null)
+		{
+			button.normalSprite = m_doSprites[0];
+			button.hoverSprite = m_doSprites[1];
+			button.pressedSprite = m_doSprites[2];
+			m_doSprites = null;
+		}
+	}
+
+	/// <summary>
+	/// A disabled do button takes no clicks.
+	/// </summary>
+	public void DoButtonEnable(bool enable)
+	{
+		if (doButton == null)
+		{
+			return;
+		}
+		UIButton button = doButton.GetComponent<UIButton>();
+		Collider col = doButton.GetComponent<Collider>();
+		if (button != null)
+		{
+			button.isEnabled = enable;
+		}
+		else if (col != null)
+		{
+			col.enabled = enable;
+		}
 	}
 
 	/// <summary>

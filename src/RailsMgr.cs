@@ -1968,6 +1968,11 @@ public class RailsMgr : MonoBehaviour
         return this.m_currentStep != null && this.m_currentStep.config.tags.Contains(TagEnum.no_wonder_change);
     }
 
+    public void OnPurchase(TagEnum itemName)
+    {
+        this.OnPurchase(itemName, 1);
+    }
+
     public void OnPurchase(TagEnum itemName, int amount)
     {
         if (this.m_currentStep != null && this.m_currentStep.config.tags.Contains(TagEnum.purchase) && itemName == this.m_currentStep.GetGameObjectTag())

@@ -92,7 +92,7 @@ public class ReplayHudController : MonoBehaviour
 		// Old icons are destroyed first; without this, icons from a previous replay would pile up.
 		Util.DestroyChildren(this.defensiveBuffs, false, 0);
 		List<TagEnum> list = new List<TagEnum>();
-		using (List<EntityController>.Enumerator enumerator = Main.GetInstance().tagQuery.Get(TagEnum.defense_blessing).GetEnumerator())
+		using (IEnumerator<EntityController> enumerator = Main.GetInstance().tagQuery.Get(TagEnum.defense_blessing).GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{

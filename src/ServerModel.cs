@@ -194,6 +194,11 @@ public class ServerModel
 		return m_expeditions.GetExpeditionRemainingTime(idx);
 	}
 
+	public double GetExpeditionRemainingTime(ExpeditionInfo exp)
+	{
+		return m_expeditions.GetExpeditionRemainingTime(exp);
+	}
+
 	public double GetExpeditionTimeUntilAutoRefresh(int idx)
 	{
 		return m_expeditions.GetExpeditionTimeUntilAutoRefresh(idx);
@@ -389,9 +394,9 @@ public class ServerModel
 		m_museum.AddNewlyUpgradedArtifactId(id);
 	}
 
-	public void AssignArtifact(Artifact artifact, Artifact originalArtifact, Action<bool> onComplete)
+	public void AssignArtifact(Artifact artifact, Artifact originalArtifact, Action<bool> onComplete, bool showGlobal = true)
 	{
-		m_museum.AssignArtifact(artifact, originalArtifact, onComplete);
+		m_museum.AssignArtifact(artifact, originalArtifact, onComplete, showGlobal);
 	}
 
 	public void UnassignArtifact(Artifact artifact, Action<bool> onComplete)

@@ -283,6 +283,14 @@ public class ShowMeWinController : MonoBehaviour
         m_infScroller.Init(scrollView, buildingSlot, 5, m_advisorItems.Count, "advisor");
     }
 
+    /// <summary>
+    /// Rebuilds the speed-up list from the top, as the other callers do when a timer ends.
+    /// </summary>
+    public void UpdateSpeedUp()
+    {
+        UpdateSpeedUp(true, true);
+    }
+
     public void UpdateSpeedUp(bool resetToOrigin, bool forceUpdate = false)
     {
         // This check comes before any reset, so without an archive only the message appears. The

@@ -963,7 +963,7 @@ public class SpellMgr {
                 ret = output;
             }
         }
-        return targetLocation;
+        return ret;
     }
 
     /**

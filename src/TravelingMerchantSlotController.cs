@@ -800,7 +800,7 @@ public class TravelingMerchantSlotController : MonoBehaviour
             }
             else
             {
-                Consumable consumableConfig;
+                Consumable consumableConfig = null;
                 // For archive items not bought with GEMS, this only warns that capacity is
                 // reached. The trade still goes ahead.
                 bool isNearArchiveCapacity = Util.IsArchiveItem(saleItem.key) && saleItem.costKey != TagEnum.GEMS && Util.ArchiveOverCapacityCheck(saleItem.tag, saleItem.level, saleItem.amount, out consumableConfig);

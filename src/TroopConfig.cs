@@ -119,6 +119,15 @@ public class TroopConfig
 	}
 
 	/// <summary>
+	/// The highest level of the troop; 0 for an unknown troop.
+	/// </summary>
+	public static int GetMaxLevel(TagEnum type)
+	{
+		TroopConfig troopConfig = Get(type);
+		return troopConfig == null ? 0 : troopConfig.GetMaxLevel();
+	}
+
+	/// <summary>
 	/// The stats of a level, clamped to the levels there are; null for an unknown troop.
 	/// </summary>
 	public static TroopLevelConfig GetLevelConfig(TagEnum type, TagEnum nation, int level)

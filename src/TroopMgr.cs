@@ -780,6 +780,11 @@ public class TroopModel
 		/// Overloads all forward to the full constructor, with no summoner and not a minion by
 		/// default.
 		/// </summary>
+		// One troop (a summoned or self-cast troop).
+		public TroopModel (TagEnum type, int level, TagEnum nation) : this(type, level, nation, 1)
+		{
+		}
+
 		public TroopModel (TagEnum type, int level, TagEnum nation, int numTroops, int numOffset = 0, int targetUniqueId = -1) : this(type, level, nation, numTroops, Core.Enums.TagEnum.NULL, false, numOffset, targetUniqueId)
 		{
 		}

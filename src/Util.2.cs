@@ -1046,6 +1046,16 @@ public static partial class Util
         return Mathf.Sqrt(dx * dx + dy * dy);
     }
 
+    /// <summary>
+    /// Distance from a point to a square object of the given half size around its center.
+    /// </summary>
+    public static float GetDistanceFromObjectBoundry(float extent, Vector3 center, Vector3 point)
+    {
+        float dx = Mathf.Max(0f, Mathf.Abs(point.x - center.x) - extent);
+        float dy = Mathf.Max(0f, Mathf.Abs(point.y - center.y) - extent);
+        return Mathf.Sqrt(dx * dx + dy * dy);
+    }
+
     public static float GetDistanceFromObjectBoundry(EntityController target, EntityController from)
     {
         return GetDistanceFromObjectBoundry(target, from.isobody.position);
@@ -1054,6 +1064,16 @@ public static partial class Util
     public static bool RangeCheck(float range, Vector3 position, EntityController target)
     {
         return target != null && GetDistanceFromObjectBoundry(target, position) <= range;
+    }
+
+    /// <summary>
+    /// Whether two game positions are within range of each other on the ground plane.
+    /// </summary>
+    public static bool RangeCheck(float range, Vector3 position, Vector3 target)
+    {
+        float dx = target.x - position.x;
+        float dy = target.y - position.y;
+        return dx * dx + dy * dy <= range * range;
     }
 
     public static bool AttackerRangeCheck(EntityController target, EntityController attacker, float range)
@@ -1192,9 +1212,9 @@ public static partial class Util
         return FindSpotNear(ec.isobody.position, out position, avoidTags, radius, false);
     }
 
-    public static bool FindNSpotsAroundForBattle(Vector3 center, out Vector3 position, List<TagEnum> avoidTags, List<TagEnum> requiredTags, int radius)
+    public static bool FindNSpotsAroundForBattle(EntityController center, out Vector3 position, List<TagEnum> avoidTags, List<TagEnum> requiredTags, int radius)
     {
-        return FindSpotNear(center, out position, avoidTags, radius, true);
+        return FindSpotNear(center.isobody.position, out position, avoidTags, radius, true);
     }
 
     private static bool FindSpotNear(Vector3 center, out Vector3 position, List<TagEnum> avoidTags, int radius, bool forBattle)
@@ -1613,6 +1633,11 @@ public static partial class Util
         return BuildingLevelUnlocking(TagEnum.embassy, type);
     }
 
+    public static int GetTroopFactoryRequirement(string type, EntityController factory)
+    {
+        return GetTroopFactoryRequirement(Tag.GetTagFromString(type), factory);
+    }
+
     public static int GetTroopFactoryRequirement(TagEnum type, EntityController factory)
     {
         return factory != null ? BuildingLevelUnlocking(factory.entityId, type) : UpgradeHelperConfig.GetUpgradeLevelRequirement(type);
@@ -1836,7 +1861,7 @@ public static partial class Util
         Dictionary<ArtifactQuality, ArtifactUpgradingConfig> result = new Dictionary<ArtifactQuality, ArtifactUpgradingConfig>();
         foreach (KeyValuePair<ArtifactQuality, ArtifactUpgradingConfig> kvp in Main.gameConfig.artifactUpgradingConfig)
         {
-            if (kvp.Value.costType == item)
+            if (kvp.Value.rareType == item || kvp.Value.rareType2 == item)
                 result[kvp.Key] = kvp.Value;
         }
         return result;
@@ -1860,17 +1885,18 @@ public static partial class Util
     }
 
     /// <summary>
-    /// Active treasure passes, the soonest to end first.
+    /// Active treasure passes, the highest priority first, then the soonest to end.
     /// </summary>
     public static List<TreasurePassEventConfig> GetPrioritizedListOfTreasurePassConfig()
     {
         List<TreasurePassEventConfig> list = new List<TreasurePassEventConfig>();
+        DateTime now = Main.epochStart.AddSeconds(Main.getUnwarpedTime());
         foreach (TreasurePassEventConfig config in Main.gameConfig.treasurePassEventConfigs.Values)
         {
-            if (config.IsActive())
+            if (config.startDate <= now && now < config.endDate)
                 list.Add(config);
         }
-        list.Sort((a, b) => a.endTime.CompareTo(b.endTime));
+        list.Sort((a, b) => a.priority != b.priority ? b.priority.CompareTo(a.priority) : a.endDate.CompareTo(b.endDate));
         return list;
     }
 
@@ -1900,7 +1926,7 @@ public static partial class Util
     public static InfoBarData GetMasterySkillBonusInfoBar(MasterySkillConfig config, EntityController university)
     {
         InfoBarData data = new InfoBarData();
-        int level = Main.GetInstance().pm.GetMasterySkillLevel(config.id);
+        int level = Main.GetInstance().pm.sm.GetMasterySkillLevel(config.id);
         data.current = level;
         data.max = config.maxLevel;
         data.title = config.GetDisplayName();
@@ -1911,7 +1937,7 @@ public static partial class Util
     public static InfoBarData GetMasterySkillResearchedLevelInfoBar(MasterySkillConfig config, EntityController university)
     {
         InfoBarData data = new InfoBarData();
-        int level = Main.GetInstance().pm.GetMasterySkillLevel(config.id);
+        int level = Main.GetInstance().pm.sm.GetMasterySkillLevel(config.id);
         data.current = level;
         data.max = config.maxLevel;
         data.title = level + "/" + config.maxLevel;
@@ -2140,9 +2166,9 @@ public static partial class Util
             ParticleEffectsMgr.instance.Play(TagEnum.heal, ec);
     }
 
-    public static void ShowAnimation(EntityController ec, TagEnum particle)
+    public static void ShowAnimation(EntityController ec, string particle)
     {
-        ParticleEffectsMgr.instance.Play(particle, ec);
+        ParticleEffectsMgr.instance.Play(Tag.GetTagFromString(particle), ec);
     }
 
     /// <summary>
@@ -2225,6 +2251,41 @@ public static partial class Util
     public static bool BuildingPlacementAllowed(EntityController ec)
     {
         return ec != null && ec.isobody.IsPositionValid();
+    }
+
+    /// <summary>
+    /// Whether ec may stand where it is, with the reasons it may not: border when its footprint
+    /// leaves the playable map, hasBuilding / hasWall when a building or a wall is under it. ec
+    /// itself and the entities in ignore (may be null) are not counted.
+    /// </summary>
+    public static bool BuildingPlacementAllowed(EntityController ec, out bool border, out bool hasBuilding, out bool hasWall, List<EntityController> ignore)
+    {
+        border = false;
+        hasBuilding = false;
+        hasWall = false;
+        World world = TheWorld();
+        int startx, endx, starty, endy;
+        world.GetEntityExtents(ec, out startx, out endx, out starty, out endy);
+        for (int x = startx; x <= endx && !border; ++x)
+        {
+            for (int y = starty; y <= endy && !border; ++y)
+                border = !world.IsValid(x, y) || world.HasCode(x, y, World.GridCode.Unplayable);
+        }
+        if (border)
+            return false;
+        using (ReleasableList<EntityController> under = world.GetBuildsInEntityOfType(ec, TagEnum.NULL))
+        {
+            foreach (EntityController other in under.List)
+            {
+                if (other == ec || (ignore != null && ignore.Contains(other)))
+                    continue;
+                if (other.HasTag(TagEnum.wall))
+                    hasWall = true;
+                else if (other.HasTag(TagEnum.building))
+                    hasBuilding = true;
+            }
+        }
+        return !hasBuilding && !hasWall;
     }
 
     /// <summary>
@@ -2489,7 +2550,7 @@ public static partial class Util
     /// <summary>
     /// The nearest target of the preferred kind (or of any listed kind) within range, else none.
     /// </summary>
-    public static EntityController PickPreferredTarget(EntityController troop, EntityController exclude, TagEnum preferred, List<TagEnum> tags, float range)
+    public static EntityController PickPreferredTarget(EntityController troop, List<EntityController> toIgnore, TagEnum preferred, List<TagEnum> tags, float range)
     {
         List<EntityController> candidates = new List<EntityController>();
         if (preferred != TagEnum.none && preferred != TagEnum.NULL)
@@ -2499,7 +2560,8 @@ public static partial class Util
             foreach (TagEnum tag in tags)
                 candidates.AddRange(Main.GetInstance().tagQuery.Get(tag));
         }
-        candidates.Remove(exclude);
+        if (toIgnore != null)
+            candidates.RemoveAll(toIgnore.Contains);
         return Nearest(troop, candidates, range);
     }
 
@@ -2540,10 +2602,10 @@ public static partial class Util
     /// <summary>
     /// Drops points that lie on the straight line between their neighbours.
     /// </summary>
-    public static List<Vector3> SmoothWaypoints(List<Vector3> path, bool doLogging = false)
+    public static List<Vector3> SmoothWaypoints(IList<Vector3> path, bool doLogging = false)
     {
         if (path == null || path.Count < 3)
-            return path;
+            return path == null ? null : new List<Vector3>(path);
         List<Vector3> result = new List<Vector3>();
         result.Add(path[0]);
         for (int i = 1; i < path.Count - 1; ++i)

@@ -1079,7 +1079,7 @@ public static partial class Util
     return string.Empty;
   }
 
-  public static List<string> Convert2FastSerializableList(List<TagEnum> list)
+  public static List<string> Convert2FastSerializableList(this List<TagEnum> list)
   {
     List<string> result = new List<string>();
     if (list != null)
@@ -1459,9 +1459,20 @@ public static partial class Util
     Main.GetInstance().StartCoroutine(WaitRoutine(null, 2, action));
   }
 
-  public static void WaitSeconds(float seconds, Action action)
+  /// <summary>
+  /// Runs action after the given seconds; name only labels the wait for a reader.
+  /// </summary>
+  public static void WaitSeconds(float seconds, Action action, string name = null)
   {
     Main.GetInstance().StartCoroutine(WaitRoutine(new WaitForSeconds(seconds), 1, action));
+  }
+
+  /// <summary>
+  /// The wait runs on the given behaviour, so it stops if that behaviour goes.
+  /// </summary>
+  public static void WaitSeconds(MonoBehaviour runner, float seconds, Action action, string name = null)
+  {
+    runner.StartCoroutine(WaitRoutine(new WaitForSeconds(seconds), 1, action));
   }
 
   // ======================================================================
@@ -1542,9 +1553,9 @@ public static partial class Util
   /// <summary>
   /// Logs a report that must be kept whatever the log level (the remote log has no stand-in).
   /// </summary>
-  public static void ForceSplunkLog(string message, bool alsoLocal = false, DBG.LogSeverity severity = DBG.LogSeverity.ERROR)
+  public static void ForceSplunkLog(string message, bool alsoLocal = false, DBG.LogSeverity severity = DBG.LogSeverity.ERROR, params object[] args)
   {
-    DBG.Log(message, severity);
+    DBG.Log(args != null && args.Length > 0 ? string.Format(message, args) : message, severity);
   }
 
   // ======================================================================
@@ -1780,6 +1791,11 @@ public static partial class Util
   /// <summary>
   /// Spells that bring troops onto the field.
   /// </summary>
+  public static bool IsTroopSpell(string key)
+  {
+    return IsTroopSpell(Tag.GetTagFromString(key));
+  }
+
   public static bool IsTroopSpell(TagEnum tag)
   {
     SpellConfig config = SpellOf(tag);
@@ -1881,6 +1897,16 @@ public static partial class Util
   public static bool IsArtifact(TagEnum tag)
   {
     return IsArtifact(TagName(tag));
+  }
+
+  /// <summary>
+  /// Shows the artifact's shaded icon: its atlas image in the texture. qualityOffset is the step
+  /// from the artifact's quality to the one shown (-1 before an upgrade, 1 for the upgrade
+  /// preview); the quality look itself is the shader's part.
+  /// </summary>
+  public static void SetArtifactTexture(UITexture texture, Artifact artifact, int qualityOffset = 0)
+  {
+    texture.SetArtifactTexture(artifact.atlas);
   }
 
   public static bool IsArtifactToken(TagEnum tag)

@@ -858,17 +858,26 @@ public partial class WinMgr : MonoBehaviour
 		return Main.GetInstance().miscMessagesMgr.GetWithLoc(key);
 	}
 
-	public void ShowYesNoPopup(string title, string body, Action yesAction)
+	public void ShowYesNoPopup(string title, string body, Action yesAction, Action noAction = null)
 	{
-		okCancelWin.Show(title, body, yesAction, Loc("action_yes"), null, Loc("action_no"));
+		okCancelWin.Show(title, body, yesAction, Loc("action_yes"), noAction, Loc("action_no"));
+	}
+
+	/// <summary>
+	/// The update action follows the game while the popup is open; after seconds it closes as a no.
+	/// </summary>
+	public void ShowYesNoPopup(string title, string body, float seconds, Action<PopupWinController> updateAction, Action yesAction)
+	{
+		ShowYesNoPopup(title, body, yesAction);
+		okCancelWin.SetUpdateAction(updateAction, seconds);
 	}
 
 	/// <summary>
 	/// The banner lists what the player pays with, as resource icons.
 	/// </summary>
-	public void ShowYesNoPopup(string title, string body, List<TagEnum> payoutTags, Action yesAction)
+	public void ShowYesNoPopup(string title, string body, List<TagEnum> payoutTags, Action yesAction, Action noAction = null)
 	{
-		ShowYesNoPopup(title, body, yesAction);
+		ShowYesNoPopup(title, body, yesAction, noAction);
 		string icons = string.Empty;
 		foreach (TagEnum tag in payoutTags)
 		{
@@ -1268,9 +1277,10 @@ public partial class WinMgr : MonoBehaviour
 		GetInstance().ShowInfoWin();
 	}
 
-	public static void MakePixelPerfectTimesPercent(UISprite sprite, float percent = 1f)
+	public static void MakePixelPerfectTimesPercent(UIWidget widget, float percent = 1f)
 	{
-		sprite.MakePixelPerfectTimesPercent(percent);
+		widget.MakePixelPerfect();
+		widget.SetDimensions(Mathf.RoundToInt(widget.width * percent), Mathf.RoundToInt(widget.height * percent));
 	}
 
 	public static void MakeTexturePixelPerfectTimesPercent(UITexture texture, float percent)
@@ -2112,18 +2122,31 @@ public partial class WinMgr : MonoBehaviour
 	/// </summary>
 	public void SendTroopRequest()
 	{
+		SendTroopRequest(null);
+	}
+
+	/// <summary>
+	/// beforeSend runs when the player sends the request, not if the text is cancelled.
+	/// </summary>
+	private void SendTroopRequest(Action beforeSend)
+	{
 		PlayerModel pm = Main.GetInstance().pm;
 		inputWin.Show(Loc("chat_request_troops_title"), Loc("chat_request_troops_body"), null, Loc("action_ok"), null, Loc("action_cancel"));
 		inputWin.SetInputAction(delegate(string text)
 		{
 			DBG.AddEventHistory("troop_request_send");
+			if (beforeSend != null)
+			{
+				beforeSend();
+			}
 			pm.SendOutTroopRequest(text);
 			GlobalMessage.Add(Loc("chat_request_troops_sent"));
 		}, pm.GetDonateMessage());
 	}
 
 	/// <summary>
-	/// While the free request cools down, the rest of the cooldown is paid in crowns to ask now.
+	/// While the free request cools down, the rest of the cooldown is paid in crowns to ask now;
+	/// the crowns go when the request is sent.
 	/// </summary>
 	public void RushTroopRequest()
 	{
@@ -2136,10 +2159,11 @@ public partial class WinMgr : MonoBehaviour
 				NotEnoughCrowns();
 				return;
 			}
-			Analytics.Platform.SpendEvent("rush", "troop_request", string.Empty, TagEnum.GEMS, cost, "troop_request", 0, 1, pm.GetTotalStat(TagEnum.GEMS));
-			pm.SimSubtract(TagEnum.GEMS, cost);
-			Main.GetInstance().SavePlayerModel();
-			SendTroopRequest();
+			SendTroopRequest(delegate
+			{
+				Analytics.Platform.SpendEvent("rush", "troop_request", string.Empty, TagEnum.GEMS, cost, "troop_request", 0, 1, pm.GetTotalStat(TagEnum.GEMS));
+				pm.SimSubtract(TagEnum.GEMS, cost);
+			});
 		}, NumericFormatter.ToDelimitedString(cost) + UIMarkup.gemsIcon, null, Loc("action_cancel"));
 	}
 

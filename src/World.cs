@@ -321,6 +321,10 @@ public partial class World {
 		return units;
 	}
 
+	public ReleasableList<EntityController> GetAllInAreaOfType(int x, int y, float radius, TagEnum tagtype) {
+		return GetAllInAreaOfType(x, y, Mathf.CeilToInt(radius), tagtype);
+	}
+
 	public ReleasableList<EntityController> GetAllInAreaOfType(int x, int y, int radius, TagEnum tagtype) {
 		int startX = Math.Max(0, x - radius);
 		int endX = Math.Min(this.Width - 1, x + radius);
