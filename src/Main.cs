@@ -227,6 +227,7 @@ public class Main : MonoBehaviour
 		countryMgr = new CountryMgr();
 		terminalHelper = new TerminalHelper();
 		m_world = new World();
+		m_world.Init(GlobalVars.WorldWidth, GlobalVars.WorldHeight);
 		uiRoot = AddChildComponent<WinMgr>("UIRoot").gameObject;
 		if (Camera.main == null)
 		{
@@ -246,7 +247,9 @@ public class Main : MonoBehaviour
 
 	private T AddChildComponent<T>(string name) where T : Component
 	{
-		GameObject child = new GameObject(name);
+		// The scene's managers, from their prefab; WinMgr sets its own roots and windows in code.
+		GameObject child = typeof(T) == typeof(WinMgr) ? new GameObject(name) : (GameObject)Instantiate(Resources.Load<GameObject>(name));
+		child.name = name;
 		child.transform.parent = transform;
 		return child.AddComponent<T>();
 	}
@@ -277,6 +280,7 @@ public class Main : MonoBehaviour
 
 		m_server = new ServerNXMREST();
 		m_server.Init(new ServerInitValues());
+		PlayerStatusQuery.SetServer(m_server);
 		while (!m_server.IsConnected())
 		{
 			if (m_server.ConnectionFailed())
@@ -362,7 +366,7 @@ public class Main : MonoBehaviour
 			{
 				pm.LoadData(value);
 			}
-			if (reply != null && reply.TryGetValue("userId", out value) && value != null && pm.id.id == 0)
+			if (reply != null && reply.TryGetValue("userId", out value) && value != null && pm.id.id <= 0)
 			{
 				pm.id.id = Convert.ToInt32(value);
 			}
@@ -373,7 +377,12 @@ public class Main : MonoBehaviour
 			m_server.GetServerModelData(pm.id, pm.sm.LoadData);
 			m_server.GetPlayerStatusData(pm.id, delegate(PlayerStatusModel status)
 			{
-				psm = status ?? new PlayerStatusModel();
+				if (status == null)
+				{
+					// A new player has no status yet: a fresh one is made and kept on the server.
+					PlayerStatusQuery.Reset(pm.id, delegate(PlayerStatusModel fresh) { status = fresh; });
+				}
+				psm = status;
 				CreatePlayerServices();
 				onComplete(true);
 			});

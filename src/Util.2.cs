@@ -2146,6 +2146,7 @@ public static partial class Util
         GameObject radius = new GameObject("range_radius");
         radius.transform.parent = ec.gameObject.transform;
         radius.transform.localPosition = Vector3.zero;
+        radius.AddComponent<tk2dSprite>();
         radius.SetActive(false);
         return radius;
     }

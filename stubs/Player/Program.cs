@@ -73,10 +73,21 @@ namespace PlayerHost
 			start.AddComponent(mainType);
 
 			int run = 0;
+			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 			while (!EngineHost.QuitRequested && (frames < 0 || run < frames))
 			{
 				EngineHost.RunFrame();
 				run++;
+				// Each frame takes its time step of real time, as on the engine's player, so replies from the network come in between frames.
+				long ahead = (long)(run * EngineHost.FrameStep * 1000) - clock.ElapsedMilliseconds;
+				if (ahead > 0)
+					System.Threading.Thread.Sleep((int)ahead);
+			}
+			// The run ends as a closed player does: one last frame tells the game it quits and keeps the player prefs.
+			if (!EngineHost.QuitRequested)
+			{
+				Application.Quit();
+				EngineHost.RunFrame();
 			}
 			return 0;
 		}

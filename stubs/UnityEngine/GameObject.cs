@@ -18,6 +18,8 @@ namespace UnityEngine
 		internal readonly List<Component> m_components = new List<Component>();
 		internal bool m_activeSelf = true;
 		internal bool m_isAsset;
+		// >= 0 on a blank placeholder (a missing prefab, or a blank child made for one of its references): its depth.
+		internal int m_placeholderDepth = -1;
 		readonly Transform m_transform;
 
 		public GameObject() : this("New Game Object")
@@ -142,6 +144,7 @@ namespace UnityEngine
 					if (rt != null && !rt.IsAbstract && GetComponent(rt) == null)
 						AddComponent(rt);
 			Component c = CreateComponentNoMessages(componentType);
+			if (m_placeholderDepth >= 0) Placeholder.Fill(c);
 			Behaviour b = c as Behaviour;
 			if (b != null) b.RefreshState();
 			return c;

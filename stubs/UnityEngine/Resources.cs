@@ -177,10 +177,23 @@ namespace UnityEngine
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			foreach (string f in Candidates(path))
+			List<string> files = Candidates(path);
+			foreach (string f in files)
 			{
 				Object o = Cached(f, systemTypeInstance);
 				if (o != null) return o;
+			}
+			// A prefab with no file is a blank placeholder (Placeholder.cs), the same one each time.
+			if (files.Count == 0 && path != null && systemTypeInstance == typeof(GameObject))
+			{
+				string key = "placeholder:" + path;
+				Object o;
+				lock (s_loaded)
+				{
+					if (!s_loaded.TryGetValue(key, out o) || o == null)
+						s_loaded[key] = o = Placeholder.CreateAsset(System.IO.Path.GetFileName(path));
+				}
+				return o;
 			}
 			return null;
 		}

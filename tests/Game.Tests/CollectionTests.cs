@@ -18,4 +18,25 @@ public class CollectionTests
 		Assert.True(queue.Empty);
 		Assert.Null(queue.Dequeue());
 	}
+
+	[Fact]
+	public void TrackingPoolResetsAndReusesReturnedObjects()
+	{
+		int resets = 0;
+		TrackingPool<System.Text.StringBuilder> pool = new TrackingPool<System.Text.StringBuilder>(
+			() => new System.Text.StringBuilder(), sb => { sb.Clear(); resets++; });
+		System.Text.StringBuilder first = pool.Acquire();
+		first.Append("used");
+		pool.Acquire();
+		Assert.Equal(2, pool.UsedCount);
+
+		pool.Return(first);
+		Assert.Equal(1, resets);
+		Assert.Same(first, pool.Acquire());
+		Assert.Equal(0, first.Length);
+
+		pool.ReturnAll();
+		Assert.Equal(0, pool.UsedCount);
+		Assert.Equal(2, pool.AvailableCount);
+	}
 }

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Starts the game as its users do: the game server's stand-in on this machine, then Main on the start object,
+/// frames run until the player is at home.
+/// </summary>
+public class StartTests
+{
+	static string RepoRoot()
+	{
+		string dir = AppContext.BaseDirectory;
+		while (!File.Exists(Path.Combine(dir, "Game.csproj")))
+		{
+			dir = Path.GetDirectoryName(dir);
+		}
+		return dir;
+	}
+
+	static int FreePort()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return port;
+	}
+
+	internal static Main StartAtHome(List<string> problems)
+	{
+		string root = RepoRoot();
+		string work = Path.Combine(Path.GetTempPath(), "game-start-" + Guid.NewGuid().ToString("N"));
+		int port = FreePort();
+		Thread server = new Thread(() => GameServerStub.Program.Main(new[] { "--port", port.ToString(), "--state", Path.Combine(work, "server-state"),
+			"--files", Path.Combine(root, "data", "bundles"), "--config", Path.Combine(root, "data", "config") }));
+		server.IsBackground = true;
+		server.Start();
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + port + "/");
+		Environment.SetEnvironmentVariable("GAME_CDN_URL", "http://127.0.0.1:" + port + "/cdn/");
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(work, "data"));
+		Thread.Sleep(300);
+
+		EngineHost.Reset();
+		Application.logMessageReceived += (text, stack, type) =>
+		{
+			if (type == LogType.Exception) problems.Add(text);
+		};
+		Main main = new GameObject("Main").AddComponent<Main>();
+		DateTime until = DateTime.UtcNow.AddSeconds(60);
+		while (!main.IsAtPeacefulHome() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+			Thread.Sleep(5);
+		}
+		return main;
+	}
+
+	[Fact]
+	public void TheGameStartsFromMainToThePlayersHome()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartAtHome(problems);
+
+		Assert.True(main.IsAtPeacefulHome(), string.Join("\n", problems));
+		Assert.Single(main.tagQuery.Get(TagEnum.town_hall));
+		Assert.True(WinMgr.GetInstance().IsHudWinActive());
+		int frame = Time.frameCount;
+		EngineHost.RunFrames(60);
+		Assert.Equal(frame + 60, Time.frameCount);
+		Assert.True(main.IsAtPeacefulHome());
+		Assert.Empty(problems);
+	}
+}
