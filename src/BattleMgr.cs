@@ -388,7 +388,7 @@ public class BattleMgr
 		foreach (EntityController troop in m_deployedTroops)
 		{
 			// A troop dropped in this step joins the simulation in the next one.
-			if (troop != null && !troop.IsDead() && (troop.InSimulation || m_deployFrames[troop] >= frame - 1))
+			if (troop != null && (m_deployFrames[troop] >= frame - 1 || (troop.InSimulation && !troop.IsDead())))
 			{
 				return false;
 			}

@@ -919,6 +919,7 @@ public class Main : MonoBehaviour
 			foreach (EntityController ec in joining)
 			{
 				m_simulation.Add(ec);
+				ec.gameObject.SetActive(true);
 				ec.GetTagComponent().OnAddedToSimulation();
 				ec.OnAddedToSimulation();
 			}
@@ -1041,7 +1042,7 @@ public class Main : MonoBehaviour
 		{
 			ProcessBattleInput();
 		}
-		if (!IsAtPeacefulHome() && battleMgr != null)
+		if (!IsAtPeacefulHome() && m_playState != GamePlayState.Loading && battleMgr != null)
 		{
 			battleMgr.FixedUpdate();
 		}

@@ -50,6 +50,7 @@ public class MarketWinController : MonoBehaviour
 		titleLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("market_title");
 		m_itemPurchaser = new ItemPurchaser();
 		Util.Parent(marketSlot, gameObject);
+		if (marketSlot.GetComponent<MarketSlotController>() == null) marketSlot.AddComponent<MarketSlotController>();
 		NGUITools.SetActive(marketSlot, false);
 
 		int index = 0;

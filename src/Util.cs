@@ -1247,6 +1247,8 @@ public static partial class Util
     if (string.IsNullOrEmpty(value))
       return defaultValue;
     TagEnum tag = Tag.GetTagFromString(value);
+    // A MAX_ name (a cap delta) names the tag it caps, as BXmlNode.BXmlTagEnum reads it.
+    if (tag == TagEnum.NULL && value.StartsWith("MAX_")) tag = Tag.GetTagFromString(value.Substring(4));
     return tag == TagEnum.NULL ? defaultValue : tag;
   }
 

@@ -98,6 +98,7 @@ public partial class WinMgr : MonoBehaviour
         { "FriendListWin", "FacebookFriendListController" },
         { "TradeItemInfoWin", "InfoWinTradeItemController" },
         { "AgeComingSoonWin", "ComingSoonAgeWinController" },
+        { "UIPrefabFactory", "UIPrefabFactory" },
     };
 
     private static Type GetTemplateController(string templateName)
