@@ -141,7 +141,7 @@ namespace UnityEngine
 				throw new ArgumentException("AddComponent: " + componentType + " is not a component type");
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type rt in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (rt != null && !rt.IsAbstract && GetComponent(rt) == null)
+					if (rt != null && !rt.IsAbstract && FindComponent(rt) == null)
 						AddComponent(rt);
 			Component c = CreateComponentNoMessages(componentType);
 			if (m_placeholderDepth >= 0) Placeholder.Fill(c);
@@ -186,6 +186,11 @@ namespace UnityEngine
 
 		public Component GetComponent(Type type)
 		{
+			return FindComponent(type) ?? Placeholder.Supply(this, type);
+		}
+
+		Component FindComponent(Type type)
+		{
 			foreach (Component c in m_components)
 				if (!c.m_destroyed && type.IsInstanceOfType(c)) return c;
 			return null;
@@ -195,7 +200,7 @@ namespace UnityEngine
 		{
 			foreach (Component c in m_components)
 				if (!c.m_destroyed && c is T) return (T)(object)c;
-			return default(T);
+			return (T)(object)Placeholder.Supply(this, typeof(T));
 		}
 
 		public Component GetComponent(string type)
@@ -244,13 +249,18 @@ namespace UnityEngine
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
+			return FindInChildren(type, includeInactive) ?? Placeholder.Supply(this, type);
+		}
+
+		Component FindInChildren(Type type, bool includeInactive)
+		{
 			if (!includeInactive && !ActiveForLookup) return null;
-			Component own = GetComponent(type);
+			Component own = FindComponent(type);
 			if (own != null) return own;
 			foreach (Transform child in m_transform.m_children)
 			{
 				if (!includeInactive && !child.gameObject.m_activeSelf) continue;
-				Component c = child.gameObject.GetComponentInChildren(type, includeInactive);
+				Component c = child.gameObject.FindInChildren(type, includeInactive);
 				if (c != null) return c;
 			}
 			return null;
@@ -319,7 +329,7 @@ namespace UnityEngine
 			for (Transform t = m_transform; t != null; t = t.m_parent)
 			{
 				if (!t.gameObject.ActiveForLookup) continue;
-				Component c = t.gameObject.GetComponent(type);
+				Component c = t.gameObject.FindComponent(type);
 				if (c != null) return c;
 			}
 			return null;

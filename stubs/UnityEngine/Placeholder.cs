@@ -20,6 +20,14 @@ namespace UnityEngine
 			return go;
 		}
 
+		// A blank placeholder carries the game's or a plug-in's behaviour that is asked of it, as the real prefab would.
+		internal static Component Supply(GameObject go, Type t)
+		{
+			if (go.m_placeholderDepth < 0 || go.m_destroyed || !typeof(MonoBehaviour).IsAssignableFrom(t) || t.IsAbstract
+				|| t.Assembly == typeof(GameObject).Assembly) return null;
+			return go.AddComponent(t);
+		}
+
 		static bool IsReference(Type t)
 		{
 			return t == typeof(GameObject) || t == typeof(Transform)
