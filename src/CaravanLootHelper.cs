@@ -1,52 +1,11 @@
-using System.Collections.Generic;
-
 /// <summary>
 /// Loot carried by a caravan on the map: lootable amounts by resource, set when the battle starts,
 /// which attackers take until the caravan is emptied or destroyed.
 /// </summary>
-public class CaravanLootHelper
+public class CaravanLootHelper : RoadLootHelper
 {
-	private EntityController ec;
-
-	private Dictionary<TagEnum, int> m_lootable = new Dictionary<TagEnum, int>();
-
-	private Dictionary<TagEnum, int> m_initialLootable = new Dictionary<TagEnum, int>();
-
-	public CaravanLootHelper(EntityController ec)
+	public CaravanLootHelper(EntityController ec) : base(ec)
 	{
-		this.ec = ec;
-	}
-
-	public void Reset()
-	{
-		m_lootable.Clear();
-		m_initialLootable.Clear();
-	}
-
-	public void InitLootable(TagEnum type, int amount)
-	{
-		m_lootable[type] = amount;
-		m_initialLootable[type] = amount;
-	}
-
-	public int GetAvailableBattleResources(TagEnum type)
-	{
-		int amount;
-		return m_lootable.TryGetValue(type, out amount) ? amount : 0;
-	}
-
-	public int GetInitialBattleResourcesAvailable(TagEnum type)
-	{
-		int amount;
-		return m_initialLootable.TryGetValue(type, out amount) ? amount : 0;
-	}
-
-	public void StealResource(TagEnum type, int amount)
-	{
-		if (m_lootable.ContainsKey(type))
-		{
-			m_lootable[type] -= amount;
-		}
 	}
 
 	public bool IsDead()

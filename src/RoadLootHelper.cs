@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// </summary>
 public class RoadLootHelper
 {
-	private EntityController ec;
+	protected EntityController ec;
 
 	private Dictionary<TagEnum, int> m_lootable = new Dictionary<TagEnum, int>();
 
