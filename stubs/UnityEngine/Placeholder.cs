@@ -24,6 +24,8 @@ namespace UnityEngine
 		// A blank placeholder carries the game's or a plug-in's behaviour that is asked of it, as the real prefab would.
 		internal static Component Supply(GameObject go, Type t)
 		{
+			// Of the engine's own parts, it carries the collider a tap needs.
+			if (t == typeof(BoxCollider) && go.m_placeholderDepth >= 0 && !go.m_destroyed) return go.AddComponent(t);
 			if (go.m_placeholderDepth < 0 || go.m_destroyed || !typeof(MonoBehaviour).IsAssignableFrom(t) || t.IsAbstract
 				|| t.Assembly == typeof(GameObject).Assembly) return null;
 			return go.AddComponent(t);
@@ -83,31 +85,49 @@ namespace UnityEngine
 
 		// Fills each null field of the component that the engine would serialize (public or [SerializeField], not
 		// [NonSerialized], not static/readonly) with a blank reference: GameObject/Transform/component on a new blank child
-		// named after the field; arrays of those with one, lists empty. Called once, when a component is added to a placeholder.
+		// named after the field; arrays of those with one, lists empty; a [Serializable] class of the game's a new one, its own
+		// references filled the same way. Called once, when a component is added to a placeholder.
 		internal static void Fill(Component c)
 		{
 			GameObject go = c.gameObject;
 			if (go.m_placeholderDepth < 0 || go.m_placeholderDepth >= MaxDepth) return;
 			for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+				FillFields(c, t, go, string.Empty);
+		}
+
+		static void FillFields(object target, Type t, GameObject go, string prefix)
+		{
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+				Type ft = f.FieldType;
+				if (f.GetValue(target) != null) continue;
+				if (IsReferenceList(ft))
 				{
-					if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
-					Type ft = f.FieldType;
-					if (f.GetValue(c) != null) continue;
-					if (IsReferenceList(ft))
-					{
-						// An inspector array holds one blank element, as the real prefab's array is not empty; lists stay empty.
-						Array one = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), IsReference(ft.GetElementType()) ? 1 : 0) : null;
-						if (one != null && one.Length == 1) one.SetValue(Blank(go, f.Name, ft.GetElementType()), 0);
-						f.SetValue(c, ft.IsArray ? one : Activator.CreateInstance(ft));
-						continue;
-					}
-					if (!IsReference(ft)) continue;
-					f.SetValue(c, Blank(go, f.Name, ft));
+					// An inspector array holds one blank element, as the real prefab's array is not empty; lists stay empty.
+					Array one = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), IsReference(ft.GetElementType()) ? 1 : 0) : null;
+					if (one != null && one.Length == 1) one.SetValue(Blank(go, prefix + f.Name, ft.GetElementType()), 0);
+					f.SetValue(target, ft.IsArray ? one : Activator.CreateInstance(ft));
+					continue;
 				}
+				if (IsSerializableClass(ft))
+				{
+					object inner = Activator.CreateInstance(ft);
+					FillFields(inner, ft, go, prefix + f.Name + ".");
+					f.SetValue(target, inner);
+					continue;
+				}
+				if (!IsReference(ft)) continue;
+				f.SetValue(target, Blank(go, prefix + f.Name, ft));
 			}
+		}
+
+		static bool IsSerializableClass(Type t)
+		{
+			return t.IsClass && !t.IsArray && !t.IsGenericType && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false)
+				&& !typeof(Object).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly && t.Assembly != typeof(GameObject).Assembly
+				&& t.GetConstructor(Type.EmptyTypes) != null;
 		}
 	}
 }
