@@ -1323,7 +1323,7 @@ public partial class EntityController : MonoBehaviour
 		return 0;
 	}
 	public int NumStagesComplete() { if (m_wonder != null) return m_wonder.NumStagesComplete(); return 0; }
-	public void OnCompletePurchase() { if (m_specialDeal != null) m_specialDeal.OnCompletePurchase(); }
+	public void OnCompletePurchase() { if (m_specialDeal != null) m_specialDeal.OnCompletePurchase(); if (m_purchasedResource != null) m_purchasedResource.GiveResource(); }
 	/// <summary>
 	/// Ends the purchase of a placed entity: a piece from the stash or a free one costs nothing,
 	/// else its price is paid (ramping prices by its place among its kind, index counting the

@@ -67,7 +67,7 @@ public class MarketSlotController : MonoBehaviour
 				WinMgr.GetInstance().NotEnoughCrowns();
 				return;
 			}
-			pm.SimSubtract(package.costType, package.costAmount);
+			// The package takes its price as it gives its resources.
 			m_itemPurchaser.PurchaseResourcePackage(m_entityType, string.Empty);
 			Main.GetInstance().SavePlayerState();
 			UpdateUI();

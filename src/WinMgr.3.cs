@@ -1143,7 +1143,7 @@ public partial class WinMgr : MonoBehaviour
 	public void ShowLinkDeviceWin() { SetActiveAnimated(linkDeviceWin.gameObject, true); }
 	public void ShowMarket() { SetActiveAnimated(marketWin.gameObject, true); }
 	public void ShowReplayHud() { SetActiveAnimated(replayHud.gameObject, true); }
-	public void ShowSettingsWin() { SetActiveAnimated(settingsWin.gameObject, true); }
+	public void ShowSettingsWin() { SetActiveAnimated(settingsWin.gameObject, true); settingsWin.UpdateUI(); }
 	public void ShowTravelingMerchantWin() { SetActiveAnimated(TravelingMerchantWin.gameObject, true); }
 	#endregion
 

@@ -28,10 +28,39 @@ namespace UnityEngine
 			return go.AddComponent(t);
 		}
 
+		// A blank part of a placeholder, named as the code asks for it.
+		internal static Transform Child(GameObject go, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.m_placeholderDepth = go.m_placeholderDepth + 1;
+			child.transform.SetParentInternal(go.transform, false);
+			return child.transform;
+		}
+
 		static bool IsReference(Type t)
 		{
 			return t == typeof(GameObject) || t == typeof(Transform)
-				|| (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour));
+				|| (typeof(Component).IsAssignableFrom(t) && Concrete(t) != null && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour));
+		}
+
+		// The kind a blank reference carries: the field's own, or for an abstract kind of the game or a plug-in the first
+		// concrete kind of its assembly by name (the real prefab holds some concrete one).
+		static readonly Dictionary<Type, Type> s_concrete = new Dictionary<Type, Type>();
+
+		static Type Concrete(Type t)
+		{
+			if (!t.IsAbstract) return t;
+			if (t.Assembly == typeof(GameObject).Assembly) return null;
+			lock (s_concrete)
+			{
+				Type found;
+				if (s_concrete.TryGetValue(t, out found)) return found;
+				foreach (Type k in t.Assembly.GetTypes())
+					if (!k.IsAbstract && t.IsAssignableFrom(k) && k.GetConstructor(Type.EmptyTypes) != null && (found == null || string.CompareOrdinal(k.Name, found.Name) < 0))
+						found = k;
+				s_concrete[t] = found;
+				return found;
+			}
 		}
 
 		static bool IsReferenceList(Type t)
@@ -69,7 +98,7 @@ namespace UnityEngine
 					object value;
 					if (ft == typeof(GameObject)) value = child;
 					else if (ft == typeof(Transform)) value = child.transform;
-					else value = child.AddComponent(ft);
+					else value = child.AddComponent(Concrete(ft));
 					f.SetValue(c, value);
 				}
 			}

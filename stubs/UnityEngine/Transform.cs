@@ -95,6 +95,8 @@ namespace UnityEngine
 				Transform next = null;
 				foreach (Transform c in cur.m_children)
 					if (c.gameObject.name == part) { next = c; break; }
+				// A blank placeholder has the named part that is asked of it, as the real prefab would.
+				if (next == null && cur.gameObject.m_placeholderDepth >= 0 && !cur.gameObject.m_destroyed) next = Placeholder.Child(cur.gameObject, part);
 				if (next == null) return null;
 				cur = next;
 			}

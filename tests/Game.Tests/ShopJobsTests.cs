@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Store, sales and settings jobs, driven as the game's windows drive them, from a game started through Main.
+/// </summary>
+public class ShopJobsTests
+{
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(5);
+	}
+
+	static GameObject Slot(GameObject container, string name)
+	{
+		return container.transform.Find(name).gameObject;
+	}
+
+	[Fact]
+	public void AGoldPackBoughtWithGemsInTheResourcesWindowGivesTheGoldAndTakesTheGems()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.pm.SimAdd(TagEnum.GEMS, 50);
+		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
+		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+		bool closed = false;
+
+		// What a job short of gold opens.
+		WinMgr.GetInstance().ShowPurchaseResources(200, TagEnum.GOLD, delegate { closed = true; });
+		ResourcePurchaseWinController win = WinMgr.GetInstance().resourcePurchaseWin;
+		Assert.True(win.gameObject.activeInHierarchy);
+		Assert.True(Slot(win.marketSlotContainer, "purchased_gold").activeSelf);
+		Assert.False(Slot(win.marketSlotContainer, "purchased_food").activeSelf);
+
+		Click(Slot(win.marketSlotContainer, "purchased_gold"));
+		Assert.Equal(gold + 250, main.pm.GetTotalStat(TagEnum.GOLD));
+		Assert.Equal(gems - 10, main.pm.GetTotalStat(TagEnum.GEMS));
+
+		Click(win.closeButton);
+		Assert.False(win.gameObject.activeSelf);
+		Assert.True(closed);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void APackTooDearForTheGemsOffersTheCrownStoreInstead()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.pm.SimSubtract(TagEnum.GEMS, main.pm.GetTotalStat(TagEnum.GEMS));
+		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+		WinMgr winMgr = WinMgr.GetInstance();
+		winMgr.ShowPurchaseResources(200, TagEnum.GOLD, null);
+
+		Click(Slot(winMgr.resourcePurchaseWin.marketSlotContainer, "purchased_gold"));
+		Assert.Equal(gold, main.pm.GetTotalStat(TagEnum.GOLD));
+		Assert.True(winMgr.IsOkCancelPopupActive());
+
+		Click(winMgr.okCancelWin.doButton);
+		Assert.True(winMgr.purchaseCrownWin.gameObject.activeInHierarchy);
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("purchase_crowns_title"), winMgr.purchaseCrownWin.titleLabel.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheHudSettingsButtonOpensSettingsWhoseMusicAndSoundTogglesAreKept()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Assert.True(main.player.IsMusicEnabled());
+		Assert.True(main.player.IsSoundEnabled());
+
+		Click(winMgr.hudWin.settingsButton);
+		SettingsWinController settings = winMgr.settingsWin;
+		Assert.True(settings.gameObject.activeInHierarchy);
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("settings"), settings.title.text);
+
+		Click(settings.musicButton);
+		Click(settings.soundEffectsButton);
+		Assert.False(main.player.IsMusicEnabled());
+		Assert.False(main.player.IsSoundEnabled());
+		// Kept on the device for the next start.
+		string saved = System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"));
+		Assert.Matches("\"music_enabled\":\\s*0", saved);
+		Assert.Matches("\"sound_enabled\":\\s*0", saved);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheCreditsButtonInSettingsShowsTheCredits()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		winMgr.ShowSettingsWin();
+		Transform grid = winMgr.settingsWin.buttonGrid.transform;
+		Assert.Equal(2, grid.childCount);
+
+		// The second button the settings make, after customer service.
+		grid.GetChild(1).gameObject.SendMessage("OnClick");
+		EngineHost.RunFrames(5);
+
+		Assert.False(winMgr.settingsWin.gameObject.activeSelf);
+		Assert.True(winMgr.creditsWin.activeInHierarchy);
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("credits_title"), winMgr.creditsWin.GetComponent<CreditsWinController>().titleLabel.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AYesNoPopupRunsTheYesActionAndCloses()
+	{
+		List<string> problems = new List<string>();
+		StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		bool yes = false;
+		bool no = false;
+
+		winMgr.ShowYesNoPopup("Title", "Body", delegate { yes = true; }, delegate { no = true; });
+		Assert.True(winMgr.IsPopupUp());
+		Assert.Equal("Body", winMgr.okCancelWin.bodyLabel.text);
+		Click(winMgr.okCancelWin.doButton);
+
+		Assert.True(yes);
+		Assert.False(no);
+		Assert.False(winMgr.IsPopupUp());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+}
