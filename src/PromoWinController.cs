@@ -148,6 +148,17 @@ public class PromoWinController : MonoBehaviour
 		return m_current == null ? MultiwinEvent.TabGroup.sales : m_current.tabGroup;
 	}
 
+	/// <summary>
+	/// The time a sale stays in view counts toward its being seen.
+	/// </summary>
+	void Update()
+	{
+		if (m_current != null && m_current.isSale)
+		{
+			Main.GetInstance().pm.UpdatePromoViewTime(m_current.packageId, true, false, Time.deltaTime);
+		}
+	}
+
 	public void HideAllInfoBubbles()
 	{
 		foreach (GameObject bubble in infoBubbles)

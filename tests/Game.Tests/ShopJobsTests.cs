@@ -131,4 +131,46 @@ public class ShopJobsTests
 		Assert.False(winMgr.IsPopupUp());
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void TheSpecialDealsViewButtonOpensThePromotionsOnTheDeal()
+	{
+		List<string> problems = new List<string>();
+		StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		SpecialDealWinController deal = winMgr.specialDealWin;
+		winMgr.SetActiveAnimated(deal.gameObject, true);
+
+		Click(deal.viewButton);
+
+		Assert.False(deal.gameObject.activeSelf);
+		PromoWinController promo = winMgr.promoWin;
+		Assert.True(promo.gameObject.activeInHierarchy);
+		Assert.True(promo.specialDealPanel.activeSelf);
+		Assert.False(promo.salePanel.activeSelf);
+		Assert.Equal(Main.GetInstance().miscMessagesMgr.GetWithLoc("special_deal_title"), promo.titleLabel.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void ASalePromotionOpensOnItsSaleAndCountsAsSeenOnceViewedLongEnough()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Assert.True(main.pm.CanSeePromo());
+
+		// As the show-me window opens a promotion by its hash.
+		winMgr.ShowPromoWin(false, -1, false, null, false, null, false, false, null, "crown_sale", true);
+		EngineHost.RunFrames(5);
+		Assert.True(main.pm.CanSeePromo());
+		EngineHost.RunFrames((int)(GlobalVars.MultipopViewLengthSec / Time.deltaTime) + 5);
+
+		PromoWinController promo = winMgr.promoWin;
+		Assert.True(promo.gameObject.activeInHierarchy);
+		Assert.True(promo.salePanel.activeSelf);
+		Assert.Equal("crown_sale", promo.GetCurrentPackageId());
+		Assert.False(main.pm.CanSeePromo());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
