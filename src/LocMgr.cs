@@ -115,19 +115,20 @@ public class LocMgr
 	}
 
 	/// <summary>
-	/// Switches to the language at this index of Languages; the table loads in the background.
+	/// Switches to the language at this index of Languages; the table loads in the background,
+	/// then onLoaded runs.
 	/// </summary>
-	public void ChangeLanguage(int index)
+	public void ChangeLanguage(int index, Action onLoaded = null)
 	{
 		if (index < 0 || index >= m_languages.Count)
 		{
 			return;
 		}
 		PlayerPrefs.SetString(LANGUAGE_PREF, m_languages[index]);
-		Load(m_languages[index]);
+		Load(m_languages[index], onLoaded);
 	}
 
-	private void Load(string language)
+	private void Load(string language, Action onLoaded = null)
 	{
 		m_language = language;
 		cultureInfo = MakeCulture(language);
@@ -155,6 +156,10 @@ public class LocMgr
 				if (Main.GetInstance() != null && Main.GetInstance().miscMessagesMgr != null)
 				{
 					Main.GetInstance().miscMessagesMgr.Load();
+				}
+				if (onLoaded != null)
+				{
+					onLoaded();
 				}
 			});
 		});

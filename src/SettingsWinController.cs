@@ -593,7 +593,7 @@ public class SettingsWinController : MonoBehaviour
                 // The index is read back from the object name set when the entry was built.
                 // Renaming entries would break the language switch.
                 int i = int.Parse(go.name);
-                LocMgr.instance.ChangeLanguage(i);
+                LocMgr.instance.ChangeLanguage(i, delegate { ShowLanguageLoadingWin(false); });
                 scrollPanel.SetActive(false);
             };
 

@@ -1913,6 +1913,7 @@ public partial class WinMgr : MonoBehaviour
 	public void ShowMarketCategory(string category)
 	{
 		marketWin.SetCategory(category);
+		marketWin.ShowSlots(true);
 		SetActiveAnimated(marketWin.gameObject, true);
 	}
 

@@ -173,4 +173,37 @@ public class ShopJobsTests
 		Assert.False(main.pm.CanSeePromo());
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void ALanguagePickedInSettingsIsLoadedAndKept()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		winMgr.ShowSettingsWin();
+		SettingsWinController settings = winMgr.settingsWin;
+		// The window's language cover is hidden in its prefab; the blank placeholder's parts start shown.
+		settings.ShowLanguageLoadingWin(false);
+
+		Click(settings.languageButton);
+		Assert.True(settings.scrollPanel.activeSelf);
+		Transform entries = settings.scrollGrid.transform;
+		Assert.Equal(LocMgr.instance.Languages.Count, entries.childCount);
+		GameObject english = entries.Find(LocMgr.instance.Languages.IndexOf(LocMgr.DEFAULT_LANGUAGE).ToString()).gameObject;
+		Assert.Equal("English", english.transform.Find("TitleLabel").GetComponent<UILabel>().text);
+
+		Click(english);
+		Assert.False(settings.scrollPanel.activeSelf);
+		Assert.True(settings.languageLoadingWin.activeSelf);
+		DateTime until = DateTime.UtcNow.AddSeconds(10);
+		while (settings.languageLoadingWin.activeSelf && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+		Assert.False(settings.languageLoadingWin.activeSelf);
+		Assert.Equal(LocMgr.DEFAULT_LANGUAGE, LocMgr.instance.Language);
+		Assert.Equal(LocMgr.DEFAULT_LANGUAGE, PlayerPrefs.GetString("language"));
+		Assert.False(string.IsNullOrEmpty(main.miscMessagesMgr.GetWithLoc("settings")));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }

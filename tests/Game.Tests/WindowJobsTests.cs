@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// Jobs a player does from home: a window opened from the HUD, the home kept by the server across a restart,
-/// a crown pack bought through the store.
+/// a crown pack tapped in the store.
 /// </summary>
 public class WindowJobsTests
 {
@@ -60,21 +60,29 @@ public class WindowJobsTests
 	}
 
 	[Fact]
-	public void ACrownPackBoughtThroughTheStoreStaysUnpaid()
+	public void ACrownPackTappedInTheStoreStaysUnpaid()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
-		WinMgr.GetInstance().ShowMarket();
+		WinMgr winMgr = WinMgr.GetInstance();
 		int crowns = main.pm.GetTotalStat(TagEnum.GEMS);
-		bool paid = false;
-		bool failed = false;
+		int paidCrowns = main.pm.GetTotalStat(TagEnum.PAID_GEMS);
 
-		WinMgr.GetInstance().marketWin.itemPurchaser.BeginCashPurchase(0, delegate(string transactionId) { paid = true; }, delegate(bool cancelled) { failed = true; });
+		winMgr.ShowMarketCategory("crowns");
+		MarketWinController market = winMgr.marketWin;
+		Assert.True(market.slotsContainer.activeSelf);
+		GameObject pack = market.marketSlotContainer.transform.Find("purchased_crowns_smalltest").gameObject;
+		Assert.True(pack.activeSelf);
+		Assert.False(market.marketSlotContainer.transform.Find("purchased_gold").gameObject.activeSelf);
+
+		// The billing stand-in answers unpaid: nothing is given, the player is told.
+		Click(pack);
 		EngineHost.RunFrames(30);
 
-		Assert.True(failed);
-		Assert.False(paid);
 		Assert.Equal(crowns, main.pm.GetTotalStat(TagEnum.GEMS));
+		Assert.Equal(paidCrowns, main.pm.GetTotalStat(TagEnum.PAID_GEMS));
+		Assert.False(string.IsNullOrEmpty(main.miscMessagesMgr.GetWithLoc("popup_purchase_fail_title")));
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("popup_purchase_fail_title"), winMgr.globalMessageWin.GetComponentInChildren<UILabel>().text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
