@@ -362,7 +362,7 @@ public class Main : MonoBehaviour
 			}
 			Dictionary<string, object> reply = m_server.DeserializeStringData(data.StringData);
 			object value;
-			if (reply != null && reply.TryGetValue("model", out value) && value != null)
+			if (reply != null && reply.TryGetValue("data", out value) && value != null)
 			{
 				pm.LoadData(value);
 			}

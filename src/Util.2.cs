@@ -1487,9 +1487,15 @@ public static partial class Util
         int left = Math.Max(0, newTotal);
         foreach (EntityController store in Main.GetInstance().tagQuery.Get(storeTag))
         {
-            oldTotal += store.GetResourceAvailable(resource);
+            int held = store.GetResourceAvailable(resource);
+            oldTotal += held;
             int amount = Math.Min(left, store.GetMaxResource(resource));
             store.SetResource(resource, amount);
+            // A store whose amount changed is saved with the next save.
+            if (amount != held)
+            {
+                Main.GetInstance().UpdateEntity(store);
+            }
             left -= amount;
         }
         return (Math.Max(0, newTotal) - left) - oldTotal;

@@ -202,7 +202,7 @@ namespace GameServerStub
 		}
 
 		/// <summary>
-		/// The client posts "data=" + JSON; with ?xo the JSON is gzipped, base64'd and URL-escaped;
+		/// The client posts "data=" + JSON; with ?xo that whole text is gzipped, base64'd and URL-escaped (after "data=");
 		/// the lanratra content types carry the JSON raw, gzipped, or gzipped and base64'd.
 		/// </summary>
 		private static string DecodeBody(byte[] body, string contentType, bool compressed)
@@ -224,6 +224,11 @@ namespace GameServerStub
 			if (compressed)
 			{
 				text = Encoding.UTF8.GetString(Gunzip(Convert.FromBase64String(HttpUtility.UrlDecode(text))));
+				// The client compresses its whole form text, "data=" and the JSON.
+				if (text.StartsWith("data="))
+				{
+					text = text.Substring("data=".Length);
+				}
 			}
 			return text;
 		}

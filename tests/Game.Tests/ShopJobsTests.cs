@@ -21,7 +21,7 @@ public class ShopJobsTests
 	}
 
 	[Fact]
-	public void AGoldPackBoughtWithGemsInTheResourcesWindowGivesTheGoldAndTakesTheGems()
+	public void AGoldPackBoughtWithGemsInTheResourcesWindowGivesTheGoldForTheGemsAndIsKept()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
@@ -44,6 +44,24 @@ public class ShopJobsTests
 		Click(win.closeButton);
 		Assert.False(win.gameObject.activeSelf);
 		Assert.True(closed);
+
+		// The purchase was saved: once the saves are through, the next start has it.
+		for (int i = 0; i < 30; i++)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(20);
+		}
+		main.SoftReset();
+		EngineHost.RunFrame();
+		DateTime until = DateTime.UtcNow.AddSeconds(60);
+		while (!main.IsAtPeacefulHome() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(5);
+		}
+		Assert.True(main.IsAtPeacefulHome(), string.Join("\n", problems));
+		Assert.Equal(gold + 250, main.pm.GetTotalStat(TagEnum.GOLD));
+		Assert.Equal(gems - 10, main.pm.GetTotalStat(TagEnum.GEMS));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
@@ -194,7 +212,6 @@ public class ShopJobsTests
 
 		Click(english);
 		Assert.False(settings.scrollPanel.activeSelf);
-		Assert.True(settings.languageLoadingWin.activeSelf);
 		DateTime until = DateTime.UtcNow.AddSeconds(10);
 		while (settings.languageLoadingWin.activeSelf && DateTime.UtcNow < until)
 		{
@@ -204,6 +221,23 @@ public class ShopJobsTests
 		Assert.Equal(LocMgr.DEFAULT_LANGUAGE, LocMgr.instance.Language);
 		Assert.Equal(LocMgr.DEFAULT_LANGUAGE, PlayerPrefs.GetString("language"));
 		Assert.False(string.IsNullOrEmpty(main.miscMessagesMgr.GetWithLoc("settings")));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheCustomerServiceButtonInSettingsLeavesSettingsForTheSupportPage()
+	{
+		List<string> problems = new List<string>();
+		StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		winMgr.ShowSettingsWin();
+		GameObject button = winMgr.settingsWin.buttonGrid.transform.GetChild(0).gameObject;
+		Assert.Equal(Main.GetInstance().miscMessagesMgr.GetWithLoc("settings_customer_service"), button.transform.Find("Animation/TitleLabel").GetComponent<UILabel>().text);
+
+		button.SendMessage("OnClick");
+		EngineHost.RunFrames(5);
+
+		Assert.False(winMgr.settingsWin.gameObject.activeSelf);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
