@@ -2692,7 +2692,10 @@ public static partial class Util
         {
             EntityController camp = Main.GetInstance().tagQuery.GetOne(IsAirUnit(troopType) ? TagEnum.air_troop_camp : TagEnum.troop_camp);
             if (camp != null)
+            {
                 camp.AddTroopToCamp(troop);
+                camp.AddTroop(troopType);
+            }
         }
         return troop;
     }

@@ -332,7 +332,7 @@ namespace UnityEngine
 				Component c = t.gameObject.FindComponent(type);
 				if (c != null) return c;
 			}
-			return null;
+			return Placeholder.Supply(this, type);
 		}
 
 		public T GetComponentInParent<T>()

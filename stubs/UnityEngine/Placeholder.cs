@@ -29,6 +29,17 @@ namespace UnityEngine
 			return go.AddComponent(t);
 		}
 
+		// A blank placeholder's child looked up by name, made blank the first time, as the real prefab would carry it.
+		internal static Transform Child(Transform parent, string name)
+		{
+			GameObject go = parent.gameObject;
+			if (go.m_placeholderDepth < 0 || go.m_destroyed) return null;
+			GameObject child = new GameObject(name);
+			child.m_placeholderDepth = go.m_placeholderDepth + 1;
+			child.transform.SetParentInternal(go.transform, false);
+			return child.transform;
+		}
+
 		static bool IsReference(Type t)
 		{
 			return t == typeof(GameObject) || t == typeof(Transform)

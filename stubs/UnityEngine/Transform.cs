@@ -95,6 +95,7 @@ namespace UnityEngine
 				Transform next = null;
 				foreach (Transform c in cur.m_children)
 					if (c.gameObject.name == part) { next = c; break; }
+				if (next == null) next = Placeholder.Child(cur, part);
 				if (next == null) return null;
 				cur = next;
 			}

@@ -48,4 +48,104 @@ public class ArmyJobsTests
 		Assert.True(main.troopMgr.HasTroops());
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	static TrainTroopsWinController OpenTrainWindow(EntityController barracks)
+	{
+		WinMgr.GetInstance().ShowTrainTroops(barracks);
+		EngineHost.RunFrames(5);
+		return WinMgr.GetInstance().trainTroopsWin;
+	}
+
+	[Fact]
+	public void ATroopTakenOffTheQueueThroughItsQueueSlotIsRefunded()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
+		main.pm.SimAdd(TagEnum.FOOD, 500);
+		int food = main.pm.GetTotalStat(TagEnum.FOOD);
+		TrainTroopsWinController win = OpenTrainWindow(barracks);
+		Click(win.FindTroopSlotController("archer").buyButton);
+		Click(win.FindTroopSlotController("archer").buyButton);
+		Assert.Equal(food - 60, main.pm.GetTotalStat(TagEnum.FOOD));
+
+		// The first queue entry sits in the last child of the queue grid.
+		TroopQueueSlotController queued = win.queueGrid.transform.GetChild(9).GetComponent<TroopQueueSlotController>();
+		Assert.Equal(TagEnum.archer, queued.troopName);
+		Click(queued.removeButton);
+
+		Assert.Equal(food - 30, main.pm.GetTotalStat(TagEnum.FOOD));
+		Assert.Equal(1, barracks.GetEnqueuedTroopPopulation());
+		Click(queued.removeButton);
+		Assert.Equal(food, main.pm.GetTotalStat(TagEnum.FOOD));
+		Assert.False(win.queueWin.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void ATroopRemovedFromTheArmyListLeavesTheCamp()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
+		EntityController camp = main.tagQuery.GetOne(TagEnum.troop_camp);
+		main.pm.SimAdd(TagEnum.FOOD, 500);
+		TrainTroopsWinController win = OpenTrainWindow(barracks);
+		Click(win.FindTroopSlotController("soldier").buyButton);
+		Click(win.FindTroopSlotController("soldier").buyButton);
+		PassTime(main, 45);
+		Assert.Equal(2, camp.GetTroopCount(TagEnum.soldier));
+
+		DisplayTroopsWinController army = win.displayTroopsWin.GetComponent<DisplayTroopsWinController>();
+		DisplayTroopsSlotController slot = army.grid.transform.GetChild(0).GetComponent<DisplayTroopsSlotController>();
+		Assert.Equal(TagEnum.soldier, slot.GetTagType());
+		Assert.Equal(2, slot.GetCount());
+		// The slot's info/remove bubble is hidden until the slot is tapped, as the prefab has it.
+		slot.infoRemoveBubble.SetActive(false);
+		Click(slot.panelButton);
+		Assert.True(slot.infoRemoveBubble.activeSelf);
+		Click(slot.removeButton);
+
+		Assert.Equal(1, camp.GetTroopCount(TagEnum.soldier));
+		Assert.Equal(1, army.grid.transform.GetChild(0).GetComponent<DisplayTroopsSlotController>().GetCount());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheRetrainWindowRebuildsTheLostArmyInTheCampAndChargesForIt()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController camp = main.tagQuery.GetOne(TagEnum.troop_camp);
+		main.pm.SimAdd(TagEnum.FOOD, 500);
+		int food = main.pm.GetTotalStat(TagEnum.FOOD);
+		// What the end of a battle leaves: the troops spent in it.
+		main.pm.AddToRetrainArmy(new TroopModel(TagEnum.soldier, 1, main.pm.GetNation(), 3));
+
+		WinMgr.GetInstance().ShowRetrainArmyWin(true);
+		EngineHost.RunFrames(2);
+		Click(WinMgr.GetInstance().RetrainArmyWin.retrainButton);
+		EngineHost.RunFrames(5);
+
+		Assert.Equal(food - 75, main.pm.GetTotalStat(TagEnum.FOOD));
+		Assert.Equal(3, camp.GetTroops().Count);
+		Assert.Equal(3, camp.GetTroopCount(TagEnum.soldier));
+		Assert.True(main.troopMgr.HasTroops());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheTroopUpgradeWindowShowsTheTroop()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+
+		WinMgr.GetInstance().ShowTroopUpgradeWin(TagEnum.archer, null, true);
+		EngineHost.RunFrames(2);
+
+		InfoWinController info = WinMgr.GetInstance().infoWin;
+		Assert.True(info.gameObject.activeSelf);
+		Assert.Equal("Archer", info.titleLabel.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
