@@ -1435,6 +1435,21 @@ public partial class WinMgr : MonoBehaviour
 		}
 	}
 
+	public TrainNavWinController trainNavWin
+	{
+		get
+		{
+			if (m_trainNavWin == null)
+			{
+				GameObject go = GetOneFromPrefab("TrainNavWin", true);
+				m_trainNavWin = go.GetComponent<TrainNavWinController>() ?? go.AddComponent<TrainNavWinController>();
+				m_registeredControllers.Add(m_trainNavWin);
+				m_trainNavWin.Init();
+			}
+			return m_trainNavWin;
+		}
+	}
+
 	public TrainSpellsWinController trainSpellsWin
 	{
 		get
@@ -1518,26 +1533,34 @@ public partial class WinMgr : MonoBehaviour
 		trainTroopsWin.SetTroopFactory(troopFactory);
 		SetActiveAnimated(trainTroopsWin.gameObject, true);
 		trainTroopsWin.Show();
+		trainNavWin.Show(troopFactory);
 	}
 
 	public void ShowTrainSpells(EntityController spellFactory, bool slide = false)
 	{
 		trainSpellsWin.SetSpellFactory(spellFactory);
 		SetActiveAnimated(trainSpellsWin.gameObject, true);
+		trainNavWin.Show(spellFactory);
 	}
 
 	public void ShowTrainTroopSpells(EntityController troopSpellContainer, bool slide = false)
 	{
 		trainTroopSpellsWin.SetTroopSpellContainer(troopSpellContainer);
 		SetActiveAnimated(trainTroopSpellsWin.gameObject, true);
+		trainNavWin.Show(troopSpellContainer);
 	}
 
-	public void ShowTrainGeneral(EntityController castle, bool slide = false) { SetActiveAnimated(trainGeneralWin.gameObject, true); }
+	public void ShowTrainGeneral(EntityController castle, bool slide = false)
+	{
+		SetActiveAnimated(trainGeneralWin.gameObject, true);
+		trainNavWin.Show(castle);
+	}
 
 	public void ShowMercWin(EntityController mercCamp, bool slide = false)
 	{
 		mercWin.SetEntity(mercCamp);
 		SetActiveAnimated(mercWin.gameObject, true);
+		trainNavWin.Show(mercCamp);
 	}
 
 	public void ShowLibraryWin(EntityController library, TechConfig tech = null)

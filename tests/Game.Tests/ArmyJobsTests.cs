@@ -148,4 +148,26 @@ public class ArmyJobsTests
 		Assert.Equal("Archer", info.titleLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void TheTrainNavigationOpensWithTheBarracksAndItsCloseButtonClosesTheTrainWindow()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
+		// The navigation stays hidden until a train window opens it, as its prefab is kept.
+		TrainNavWinController nav = WinMgr.GetInstance().trainNavWin;
+		nav.gameObject.SetActive(false);
+		TrainTroopsWinController win = OpenTrainWindow(barracks);
+
+		Assert.True(nav.gameObject.activeSelf);
+		// One thumbnail per military building, the shown one selected.
+		Assert.Equal(1, nav.navgrid.transform.childCount);
+		Assert.True(nav.navgrid.transform.GetChild(0).Find("selectedsprite").gameObject.activeSelf);
+
+		Click(nav.closeButton);
+		Assert.False(nav.gameObject.activeSelf);
+		Assert.False(win.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
