@@ -170,4 +170,29 @@ public class ArmyJobsTests
 		Assert.False(win.gameObject.activeSelf);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void TrainingStopsAtTheCampsCapacityAndTheRefusedTroopIsNotPaidFor()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
+		EntityController camp = main.tagQuery.GetOne(TagEnum.troop_camp);
+		main.pm.SimAdd(TagEnum.FOOD, 1000);
+		TrainTroopsWinController win = OpenTrainWindow(barracks);
+		GameObject buy = win.FindTroopSlotController("soldier").buyButton;
+		for (int i = 0; i < camp.GetTroopCapacity(); i++)
+		{
+			UIEventListener.Get(buy).onClick(buy);
+		}
+		int food = main.pm.GetTotalStat(TagEnum.FOOD);
+		Assert.Equal(20, barracks.GetEnqueuedTroopPopulation());
+
+		Click(buy);
+
+		Assert.Equal(20, barracks.GetEnqueuedTroopPopulation());
+		Assert.Equal(food, main.pm.GetTotalStat(TagEnum.FOOD));
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("traintroop_hit_limit_title"), win.messageTitle.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
