@@ -195,4 +195,32 @@ public class ArmyJobsTests
 		Assert.Equal(main.miscMessagesMgr.GetWithLoc("traintroop_hit_limit_title"), win.messageTitle.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void TheTrainedArmyIsKeptWhenTheGameStartsAgain()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
+		main.pm.SimAdd(TagEnum.FOOD, 500);
+		TrainTroopsWinController win = OpenTrainWindow(barracks);
+		Click(win.FindTroopSlotController("archer").buyButton);
+		PassTime(main, 30);
+		Assert.Equal(1, main.tagQuery.GetOne(TagEnum.troop_camp).GetTroopCount(TagEnum.archer));
+
+		main.SavePlayerState();
+		main.SoftReset();
+		EngineHost.RunFrame();
+		DateTime until = DateTime.UtcNow.AddSeconds(60);
+		while (!main.IsAtPeacefulHome() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(5);
+		}
+
+		Assert.True(main.IsAtPeacefulHome(), string.Join("\n", problems));
+		Assert.Equal(1, main.tagQuery.GetOne(TagEnum.troop_camp).GetTroopCount(TagEnum.archer));
+		Assert.True(main.troopMgr.HasTroops());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
