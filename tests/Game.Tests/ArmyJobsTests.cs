@@ -21,6 +21,13 @@ public class ArmyJobsTests
 		EngineHost.RunFrames(5);
 	}
 
+	static TrainTroopsWinController OpenTrainWindow(EntityController barracks)
+	{
+		WinMgr.GetInstance().ShowTrainTroops(barracks);
+		EngineHost.RunFrames(5);
+		return WinMgr.GetInstance().trainTroopsWin;
+	}
+
 	[Fact]
 	public void ATroopTrainedThroughTheTrainWindowIsPaidForAndJoinsTheArmyInTheCamp()
 	{
@@ -32,9 +39,7 @@ public class ArmyJobsTests
 		main.pm.SimAdd(TagEnum.FOOD, 500);
 		int food = main.pm.GetTotalStat(TagEnum.FOOD);
 
-		WinMgr.GetInstance().ShowTrainTroops(barracks);
-		EngineHost.RunFrames(5);
-		TrainTroopsWinController win = WinMgr.GetInstance().trainTroopsWin;
+		TrainTroopsWinController win = OpenTrainWindow(barracks);
 		Assert.True(win.gameObject.activeSelf, string.Join("\n", problems));
 		TrainTroopSlotController slot = win.FindTroopSlotController("soldier");
 		Click(slot.buyButton);
@@ -47,13 +52,6 @@ public class ArmyJobsTests
 		Assert.Equal(1, camp.GetTroopCount(TagEnum.soldier));
 		Assert.True(main.troopMgr.HasTroops());
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
-	}
-
-	static TrainTroopsWinController OpenTrainWindow(EntityController barracks)
-	{
-		WinMgr.GetInstance().ShowTrainTroops(barracks);
-		EngineHost.RunFrames(5);
-		return WinMgr.GetInstance().trainTroopsWin;
 	}
 
 	[Fact]
@@ -209,6 +207,12 @@ public class ArmyJobsTests
 		Assert.Equal(1, main.tagQuery.GetOne(TagEnum.troop_camp).GetTroopCount(TagEnum.archer));
 
 		main.SavePlayerState();
+		// The save reaches the server before the player starts the game again.
+		for (int i = 0; i < 20; i++)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(20);
+		}
 		main.SoftReset();
 		EngineHost.RunFrame();
 		DateTime until = DateTime.UtcNow.AddSeconds(60);
