@@ -1735,8 +1735,10 @@ public partial class WinMgr : MonoBehaviour
 
 	public void ToggleDailyVideoWin()
 	{
+		// A window just made stands active: the first tap opens it.
+		bool made = m_dailyVideoWin != null;
 		GameObject window = MakeWindow(ref m_dailyVideoWin, "DailyVideoWin").gameObject;
-		SetActiveAnimated(window, !window.activeSelf);
+		SetActiveAnimated(window, !made || !window.activeSelf);
 	}
 
 	public void ToggleReplays() { SetActiveAnimated(replaysWin.gameObject, !replaysWin.gameObject.activeSelf); }

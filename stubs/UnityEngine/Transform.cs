@@ -95,6 +95,14 @@ namespace UnityEngine
 				Transform next = null;
 				foreach (Transform c in cur.m_children)
 					if (c.gameObject.name == part) { next = c; break; }
+				if (next == null && cur.gameObject.m_placeholderDepth >= 0)
+				{
+					// A blank placeholder has the named child its code looks up, blank, as the real prefab would.
+					GameObject blank = new GameObject(part);
+					blank.m_placeholderDepth = cur.gameObject.m_placeholderDepth + 1;
+					blank.transform.SetParentInternal(cur, false);
+					next = blank.transform;
+				}
 				if (next == null) return null;
 				cur = next;
 			}

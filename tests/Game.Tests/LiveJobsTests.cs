@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Live features as the game opens and drives them from home: leaderboards and league bonuses, quests, the
+/// buttons above the portrait, daily videos, events, expeditions, deep links and the alliance's world war.
+/// </summary>
+public class LiveJobsTests
+{
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(5);
+	}
+
+	static bool RunUntil(Func<bool> done, int seconds)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+		return done();
+	}
+
+	static List<GameObject> ActiveChildren(GameObject parent)
+	{
+		List<GameObject> children = new List<GameObject>();
+		foreach (Transform child in parent.transform)
+		{
+			if (child.gameObject.activeSelf)
+			{
+				children.Add(child.gameObject);
+			}
+		}
+		return children;
+	}
+
+	[Fact]
+	public void TheLeaderboardShowsThePlayersOwnRowOnEachTab()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+
+		// What a tap on the league dock does.
+		WinMgr.GetInstance().ShowLeaderboard();
+		EngineHost.RunFrames(5);
+		LeaderboardWinController leaderboard = WinMgr.GetInstance().leaderboardWin;
+		Assert.True(leaderboard.gameObject.activeSelf);
+		LeaderboardSlotController row = Assert.Single(leaderboard.leaderboardGrid.GetComponentsInChildren<LeaderboardSlotController>(false));
+		Assert.Equal(main.pm.id.id, row.playerID.id);
+		Assert.Equal(main.pm.GetLevel(main.pm.GetTotalStat(TagEnum.XP)).ToString(), row.playerLevelLabel.text);
+
+		Click(leaderboard.leagueTabButton);
+		Assert.Equal(LeaderboardWinController.leaderboardTypes.LEAGUE, leaderboard.GetCurrentTab());
+		Assert.False(leaderboard.leaderboardGrid.activeSelf);
+		row = Assert.Single(leaderboard.myLeagueLeaderboardGrid.GetComponentsInChildren<LeaderboardSlotController>(false));
+		Assert.Equal(main.pm.id.id, row.playerID.id);
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void OutsideALeagueTheLeagueBonusWindowOffersABattleAtTheNextMatchCost()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+
+		WinMgr.GetInstance().ShowLeagueBonusWin();
+		EngineHost.RunFrames(5);
+		LeagueBonusWinController bonus = WinMgr.GetInstance().leagueBonusWin;
+		Assert.True(bonus.gameObject.activeSelf);
+		Assert.True(bonus.outLeaguePanel.activeSelf);
+		Assert.False(bonus.inLeaguePanel.activeSelf);
+		Assert.Contains(NumericFormatter.ToDelimitedString(main.pm.GetNextMatchCost()), bonus.noLeagueBattleButtonCostLabel.text);
+
+		Click(bonus.closeButton);
+		Assert.False(bonus.gameObject.activeSelf);
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void TheRewardPickedInTheChooseRewardWindowIsHandedBackAndTheWindowCloses()
+	{
+		List<string> problems = new List<string>();
+		StartTests.StartAtHome(problems);
+		List<KeyValuePair<string, object>> rewards = new List<KeyValuePair<string, object>>();
+		rewards.Add(new KeyValuePair<string, object>("GOLD", 500));
+		rewards.Add(new KeyValuePair<string, object>("FOOD", 700));
+		int picked = -1;
+
+		// What the league boat's harvest does.
+		WinMgr.GetInstance().ShowLeagueBonusWin(delegate(int index) { picked = index; }, rewards);
+		EngineHost.RunFrames(5);
+		ChooseRewardWinController choose = WinMgr.GetInstance().ChooseRewardWin;
+		Assert.True(choose.gameObject.activeSelf);
+		List<GameObject> slots = ActiveChildren(choose.bonusSlotContainer.gameObject);
+		Assert.Equal(2, slots.Count);
+
+		Click(slots[1]);
+		Assert.Equal(1, picked);
+		Assert.False(choose.gameObject.activeSelf);
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void TheQuestButtonAboveThePortraitOpensAndClosesTheGoalsWindow()
+	{
+		List<string> problems = new List<string>();
+		StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		LAYPWinController layp = winMgr.laypWin;
+		Assert.True(RunUntil(() => layp.IsInitialized, 10));
+		GameObject questButton = (GameObject)typeof(LAYPWinController).GetField("questButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(layp);
+
+		Click(questButton);
+		Assert.True(winMgr.IsAchieveGoalsWinActive());
+		Click(questButton);
+		Assert.False(winMgr.IsAchieveGoalsWinActive());
+		Assert.Empty(problems);
+	}
+
+	// The quest window's prefab carries one row per quest offered at once (its arrays of labels and buttons);
+	// a blank placeholder has none.
+	static void GiveTheQuestWindowItsRows()
+	{
+		GameObject prefab = Resources.Load<GameObject>("UI/QuestWin");
+		QuestWinController window = prefab.GetComponent<QuestWinController>();
+		foreach (System.Reflection.FieldInfo field in typeof(QuestWinController).GetFields())
+		{
+			Type element = field.FieldType.GetElementType();
+			if (element == null || ((Array)field.GetValue(window)).Length > 0)
+			{
+				continue;
+			}
+			Array rows = Array.CreateInstance(element, QuestMgr.MAX_CURRENT_QUESTS);
+			for (int i = 0; i < rows.Length; i++)
+			{
+				GameObject row = new GameObject(field.Name + i);
+				row.transform.parent = prefab.transform;
+				rows.SetValue(element == typeof(GameObject) ? (object)row : row.AddComponent(element), i);
+			}
+			field.SetValue(window, rows);
+		}
+	}
+
+	[Fact]
+	public void AMetQuestIsClaimedFromTheQuestWindowAndPaysOut()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		GiveTheQuestWindowItsRows();
+		QuestWinController quests = WinMgr.GetInstance().questWin;
+		Assert.True(RunUntil(() => quests.IsInitialized(), 10), string.Join("\n", problems));
+		WinMgr.GetInstance().SetActiveAnimated(quests.gameObject, true);
+		QuestMgr.instance.Start();
+		Quest quest = QuestMgr.instance.GetCurrentQuests()[0];
+		Assert.False(quest.CanClaimReward());
+		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
+
+		// What the game counts as troops are trained.
+		QuestMgr.AddLifetimeStat(quest.GetLifetimeStatId(), quest.GetAppropriateGoalAmount());
+		quests.UpdateUI();
+		Assert.True(quests.claimButtons[0].activeSelf);
+		Click(quests.claimButtons[0]);
+
+		Assert.Equal(gems + 10, main.pm.GetTotalStat(TagEnum.GEMS));
+		Assert.True(QuestMgr.instance.IsClaimed(quest));
+		Assert.DoesNotContain(quest, QuestMgr.instance.GetCurrentQuests());
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void TheDailyVideoButtonOpensTheDailyVideosAndAnUnwatchedVideoPaysNothing()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		LAYPWinController layp = winMgr.laypWin;
+		Assert.True(RunUntil(() => layp.IsInitialized, 10));
+		GameObject videoButton = (GameObject)typeof(LAYPWinController).GetField("dailyRewardVidButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(layp);
+		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
+
+		Click(videoButton);
+		DailyVideoWinController videos = (DailyVideoWinController)typeof(WinMgr).GetField("m_dailyVideoWin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(winMgr);
+		Assert.NotNull(videos);
+		Assert.True(videos.gameObject.activeSelf);
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("video_ad_title"), videos.titleLabel.text);
+		Assert.Equal(gems, main.pm.GetTotalStat(TagEnum.GEMS));
+
+		Click(videoButton);
+		Assert.False(videos.gameObject.activeSelf);
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void TheEventWindowShowsTheFirstTiersQuestAndItsProgress()
+	{
+		List<string> problems = new List<string>();
+		StartTests.StartAtHome(problems);
+
+		WinMgr.GetInstance().ShowEventWin();
+		EngineHost.RunFrames(5);
+		EventWinController events = WinMgr.GetInstance().eventWin;
+		Assert.True(events.gameObject.activeSelf);
+		Quest first = QuestMgr.instance.GetEventQuest(TagEnum.event_quest1);
+		Assert.Equal(first.GetDescription(), events.questDescLabel.text);
+		Assert.Equal("0/" + NumericFormatter.ToDelimitedString(first.GetAppropriateGoalAmount()), events.questProgressLabel.text);
+		Assert.Equal(5, events.tierButtons.Count);
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void APromoDeepLinkToTheMerchantOpensThePromoWindow()
+	{
+		List<string> problems = new List<string>();
+		StartTests.StartAtHome(problems);
+
+		DeepLinkHandler.GetInstance().onDeeplink("game://open/promo?promoType=merchant");
+		EngineHost.RunFrames(5);
+
+		Assert.True(WinMgr.GetInstance().IsPromoWinActive());
+		Assert.Empty(problems);
+	}
+}
