@@ -936,6 +936,26 @@ namespace GameServerStub
 			return Reply.Ok();
 		}
 
+		/// <summary>
+		/// A leader puts a member in or out of the alliance's next war; kept on the member's data.
+		/// </summary>
+		private Reply WorldWarStatus(Call call)
+		{
+			JsonObject alliance = m_state["alliances"][((int)call.Body["allianceId"]).ToString()] as JsonObject;
+			if (alliance == null || (int)alliance["ownerId"] != call.UserId)
+			{
+				return Reply.Fail(1000, "not the leader");
+			}
+			string memberId = ((int)call.Body["memberId"]).ToString();
+			JsonNode member = ((JsonArray)alliance["memberData"]).FirstOrDefault(m => (string)m["userId"] == memberId);
+			if (member == null)
+			{
+				return Reply.Fail(404, "no such member");
+			}
+			member["warStatus"] = (bool)call.Body["status"];
+			return Reply.Ok();
+		}
+
 		// ---------------------------------------------------------------- chat
 
 		private JsonArray Room(string roomId)
@@ -1290,6 +1310,8 @@ namespace GameServerStub
 			case "worldWarData":
 			case "worldWarBeginSearch":
 				return WorldWarAction(call, action);
+			case "worldWarStatus":
+				return WorldWarStatus(call);
 			default:
 				Remember(call, action);
 				return Reply.Ok();

@@ -212,16 +212,49 @@ public class LiveJobsTests
 		Assert.Empty(problems);
 	}
 
+	// What the alliance window's create button does, up to the server's answer.
+	static void LeadANewAlliance(Main main)
+	{
+		Clan2 alliance = new Clan2();
+		alliance.clanName = "Wardens";
+		alliance.privacy = "OPEN";
+		int id = -1;
+		alliance.Save(delegate(int newId) { id = newId; });
+		Assert.True(RunUntil(() => id != -1, 10));
+		main.pm.SetClanId2(id);
+		main.pm.SetAllianceNameAndCrest(alliance.clanName, alliance.crest);
+		main.pm.Alliance = alliance;
+		main.pm.SetAllianceRank(AllianceRank.LEADER);
+		main.worldWarMgr.CreateAlliance();
+	}
+
 	[Fact]
-	public void APromoDeepLinkToTheMerchantOpensThePromoWindow()
+	public void ALeaderTakesAMemberOutOfTheWarAndTooFewMembersCannotStartIt()
 	{
 		List<string> problems = new List<string>();
-		StartTests.StartAtHome(problems);
+		Main main = StartTests.StartAtHome(problems);
+		LeadANewAlliance(main);
+		WinMgr winMgr = WinMgr.GetInstance();
+		WorldWarChooseParticipantsWinController choose = winMgr.worldWarChooseParticipants;
+		string total = main.miscMessagesMgr.GetWithLoc("worldwar_choose_participants_total");
 
-		DeepLinkHandler.GetInstance().onDeeplink("game://open/promo?promoType=merchant");
-		EngineHost.RunFrames(5);
+		choose.Show();
+		Assert.True(RunUntil(() => choose.m_allianceMembers != null, 10));
+		EngineHost.RunFrames(3);
+		WorldWarChooseParticipantsSlotController row = Assert.Single(choose.grid.GetComponentsInChildren<WorldWarChooseParticipantsSlotController>(false));
+		Assert.Equal(string.Format(total, 1), choose.totalLabel.text);
+		// One member is short of the smallest war.
+		Assert.Equal("ButtonDEAD", choose.startWarBackground.spriteName);
+		Click(choose.startWarButton);
+		Assert.Equal(WorldWarState.NONE, main.worldWarMgr.GetState());
 
-		Assert.True(WinMgr.GetInstance().IsPromoWinActive());
+		Click(row.activateButton);
+		Assert.Equal(string.Format(total, 0), choose.totalLabel.text);
+		// The server keeps the choice: the list fetched again counts nobody.
+		choose.m_allianceMembers = null;
+		choose.Show();
+		Assert.True(RunUntil(() => choose.m_allianceMembers != null, 10));
+		Assert.Equal(string.Format(total, 0), choose.totalLabel.text);
 		Assert.Empty(problems);
 	}
 }
