@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
@@ -255,6 +258,51 @@ public class LiveJobsTests
 		choose.Show();
 		Assert.True(RunUntil(() => choose.m_allianceMembers != null, 10));
 		Assert.Equal(string.Format(total, 0), choose.totalLabel.text);
+		Assert.Empty(problems);
+	}
+
+	// Other players sign in to the game server and join the alliance, as their own games would.
+	static void OthersJoin(int allianceId, int count)
+	{
+		string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		using (HttpClient http = new HttpClient())
+		{
+			for (int i = 0; i < count; i++)
+			{
+				JsonNode login = JsonNode.Parse(http.PostAsync(server + "player/login", new StringContent("data={}", Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
+				string join = "data={\"allianceId\":" + allianceId + "}";
+				JsonNode joined = JsonNode.Parse(http.PostAsync(server + "alliance/join?session_id=" + (string)login["session_id"], new StringContent(join, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
+				Assert.Equal(200, (int)joined["status_code"]);
+			}
+		}
+	}
+
+	[Fact]
+	public void TenChosenMembersStartTheAlliancesSearchForAnOpponent()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		LeadANewAlliance(main);
+		OthersJoin(main.pm.GetClanId2(), 9);
+		WinMgr winMgr = WinMgr.GetInstance();
+		WorldWarChooseParticipantsWinController choose = winMgr.worldWarChooseParticipants;
+		winMgr.SetActiveAnimated(choose.gameObject, true);
+
+		choose.Show();
+		Assert.True(RunUntil(() => choose.m_allianceMembers != null, 10));
+		Assert.Equal(10, choose.m_allianceMembers.Count);
+		Assert.Equal("ButtonGreen", choose.startWarBackground.spriteName);
+		Click(choose.startWarButton);
+
+		Assert.Equal(WorldWarState.SEARCHING, main.worldWarMgr.GetState());
+		Assert.False(choose.gameObject.activeSelf);
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("world_war_state_searching"), winMgr.worldWarHud.stateLabel.text);
+		// The server keeps the search and its members.
+		bool loaded = false;
+		main.worldWarMgr.ServerLoadData(delegate(bool ok) { loaded = ok; });
+		Assert.True(RunUntil(() => loaded, 10));
+		Assert.Equal(WorldWarState.SEARCHING, main.worldWarMgr.GetState());
+		Assert.Equal(10, main.worldWarMgr.GetWarParticipants().Count);
 		Assert.Empty(problems);
 	}
 }
