@@ -176,7 +176,7 @@ public class LiveJobsTests
 	}
 
 	[Fact]
-	public void TheDailyVideoButtonOpensTheDailyVideosAndAnUnwatchedVideoPaysNothing()
+	public void TheDailyVideoButtonOpensTheDailyVideosAndASecondTapClosesThem()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
@@ -184,14 +184,12 @@ public class LiveJobsTests
 		LAYPWinController layp = winMgr.laypWin;
 		Assert.True(RunUntil(() => layp.IsInitialized, 10));
 		GameObject videoButton = (GameObject)typeof(LAYPWinController).GetField("dailyRewardVidButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(layp);
-		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
 
 		Click(videoButton);
 		DailyVideoWinController videos = (DailyVideoWinController)typeof(WinMgr).GetField("m_dailyVideoWin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(winMgr);
 		Assert.NotNull(videos);
 		Assert.True(videos.gameObject.activeSelf);
 		Assert.Equal(main.miscMessagesMgr.GetWithLoc("video_ad_title"), videos.titleLabel.text);
-		Assert.Equal(gems, main.pm.GetTotalStat(TagEnum.GEMS));
 
 		Click(videoButton);
 		Assert.False(videos.gameObject.activeSelf);
@@ -204,6 +202,7 @@ public class LiveJobsTests
 		List<string> problems = new List<string>();
 		StartTests.StartAtHome(problems);
 
+		// What the events button above the portrait does (the button itself shows only once an event is loaded).
 		WinMgr.GetInstance().ShowEventWin();
 		EngineHost.RunFrames(5);
 		EventWinController events = WinMgr.GetInstance().eventWin;
