@@ -933,7 +933,73 @@ namespace GameServerStub
 				["state"] = "SEARCHING",
 				["participants"] = call.Body["participants"]?.DeepClone() ?? new JsonArray(),
 			};
+			// An alliance already searching with as many members is the opponent: both wars start
+			// their planning day.
+			int count = ((JsonArray)alliance["war"]["participants"]).Count;
+			foreach (KeyValuePair<string, JsonNode> pair in (JsonObject)m_state["alliances"])
+			{
+				JsonNode war = pair.Value["war"];
+				if (pair.Value != alliance && war != null && (string)war["state"] == "SEARCHING" && ((JsonArray)war["participants"]).Count == count)
+				{
+					StartWar((JsonObject)pair.Value, alliance);
+					break;
+				}
+			}
 			return Reply.Ok();
+		}
+
+		private const double WAR_DAY_SEC = 24 * 60 * 60;
+
+		/// <summary>
+		/// Two alliances go to war: the planning day starts now, the battle day follows it. Each
+		/// side's members stand on territories of their own, numbered on from the first side's.
+		/// </summary>
+		private void StartWar(JsonObject first, JsonObject second)
+		{
+			int warId = NextId("nextWarId", 1);
+			double now = Now();
+			JsonArray firstDots = WarDots(first, 0);
+			JsonArray secondDots = WarDots(second, firstDots.Count);
+			first["war"] = War(warId, now, first, firstDots, secondDots);
+			second["war"] = War(warId, now, second, secondDots, firstDots);
+		}
+
+		private static JsonObject War(int warId, double now, JsonObject alliance, JsonArray own, JsonArray enemy)
+		{
+			int size = own.Count;
+			return new JsonObject
+			{
+				["warId"] = warId,
+				["state"] = "PLANNING_DAY",
+				["map"] = size <= 10 ? "TEN" : (size <= 23 ? "TWENTYTHREE" : (size <= 50 ? "FIFTY" : "HUNDRED")),
+				["planDayStart"] = now,
+				["battleDayStart"] = now + WAR_DAY_SEC,
+				["battleDayEnd"] = now + 2 * WAR_DAY_SEC,
+				["attackCount"] = 0,
+				["participants"] = alliance["war"]["participants"].DeepClone(),
+				["goodGuys"] = own.DeepClone(),
+				["badGuys"] = enemy.DeepClone(),
+			};
+		}
+
+		/// <summary>
+		/// One marker per member at war, on the territories numbered from first + 1.
+		/// </summary>
+		private JsonArray WarDots(JsonObject alliance, int first)
+		{
+			JsonArray dots = new JsonArray();
+			foreach (JsonNode id in (JsonArray)alliance["war"]["participants"])
+			{
+				JsonObject player = PlayerRecord((int)id);
+				dots.Add(new JsonObject
+				{
+					["position"] = "Territory_" + (first + dots.Count + 1),
+					["memberId"] = (int)id,
+					["name"] = player != null ? (string)player["name"] : string.Empty,
+					["stars"] = 0,
+				});
+			}
+			return dots;
 		}
 
 		/// <summary>

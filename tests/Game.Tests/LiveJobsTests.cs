@@ -260,20 +260,41 @@ public class LiveJobsTests
 		Assert.Empty(problems);
 	}
 
-	// Other players sign in to the game server and join the alliance, as their own games would.
-	static void OthersJoin(int allianceId, int count)
+	// Other players' games talk to the game server as this one does.
+	static JsonNode Post(string path, string session, string json)
 	{
 		string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 		using (HttpClient http = new HttpClient())
 		{
-			for (int i = 0; i < count; i++)
-			{
-				JsonNode login = JsonNode.Parse(http.PostAsync(server + "player/login", new StringContent("data={}", Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
-				string join = "data={\"allianceId\":" + allianceId + "}";
-				JsonNode joined = JsonNode.Parse(http.PostAsync(server + "alliance/join?session_id=" + (string)login["session_id"], new StringContent(join, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
-				Assert.Equal(200, (int)joined["status_code"]);
-			}
+			string query = session == null ? string.Empty : "?session_id=" + session;
+			JsonNode reply = JsonNode.Parse(http.PostAsync(server + path + query, new StringContent("data=" + json, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
+			Assert.Equal(200, (int)reply["status_code"]);
+			return reply;
 		}
+	}
+
+	// Other players sign in and join the alliance; their ids.
+	static List<int> OthersJoin(int allianceId, int count)
+	{
+		List<int> ids = new List<int>();
+		for (int i = 0; i < count; i++)
+		{
+			JsonNode login = Post("player/login", null, "{}");
+			Post("alliance/join", (string)login["session_id"], "{\"allianceId\":" + allianceId + "}");
+			ids.Add((int)login["userId"]);
+		}
+		return ids;
+	}
+
+	// Another player leads an alliance of count members into the search for an opponent.
+	static void AnotherAllianceSearches(int count)
+	{
+		JsonNode login = Post("player/login", null, "{}");
+		string session = (string)login["session_id"];
+		int allianceId = (int)Post("alliance/create", session, "{\"alliance\":{\"clanName64\":\"Rx\"}}")["data"]["alliance"]["id"];
+		List<int> members = OthersJoin(allianceId, count - 1);
+		members.Add((int)login["userId"]);
+		Post("action/worldWarBeginSearch", session, "{\"allianceId\":" + allianceId + ",\"participants\":[" + string.Join(",", members) + "]}");
 	}
 
 	[Fact]
@@ -302,6 +323,35 @@ public class LiveJobsTests
 		Assert.True(RunUntil(() => loaded, 10));
 		Assert.Equal(WorldWarState.SEARCHING, main.worldWarMgr.GetState());
 		Assert.Equal(10, main.worldWarMgr.GetWarParticipants().Count);
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void TheSearchMeetsAnAllianceOfTheSameSizeAndThePlanningDayShowsBothSides()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		LeadANewAlliance(main);
+		HashSet<int> chosen = new HashSet<int>(OthersJoin(main.pm.GetClanId2(), 9));
+		chosen.Add(main.pm.GetPlayerID().id);
+		AnotherAllianceSearches(10);
+
+		// What the start button of the participants window does.
+		main.worldWarMgr.BeginSearchForOpponent(chosen);
+		EngineHost.RunFrames(5);
+		bool loaded = false;
+		main.worldWarMgr.ServerLoadData(delegate(bool ok) { loaded = ok; });
+		Assert.True(RunUntil(() => loaded, 10));
+
+		WorldWarMgr war = main.worldWarMgr;
+		Assert.Equal(WorldWarState.PLANNING_DAY, war.GetState());
+		Assert.Equal(10, war.GetGoodGuys().Count);
+		Assert.Equal(10, war.GetBadGuys().Count);
+		Assert.NotNull(war.GetGoodGuyDot(main.pm.GetPlayerID().id));
+		Assert.True(war.IsAwayAtWar());
+		Assert.False(war.IsPlanDayOver());
+		WinMgr.GetInstance().ShowWorldWarHud();
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("world_war_state_planning_day"), WinMgr.GetInstance().worldWarHud.stateLabel.text);
 		Assert.Empty(problems);
 	}
 }
