@@ -326,22 +326,28 @@ public class LiveJobsTests
 		Assert.Empty(problems);
 	}
 
-	[Fact]
-	public void TheSearchMeetsAnAllianceOfTheSameSizeAndThePlanningDayShowsBothSides()
+	// The player's alliance of ten and another of ten search for an opponent and meet; the war is loaded as the
+	// game loads it.
+	static void GoToWar(Main main)
 	{
-		List<string> problems = new List<string>();
-		Main main = StartTests.StartAtHome(problems);
 		LeadANewAlliance(main);
 		HashSet<int> chosen = new HashSet<int>(OthersJoin(main.pm.GetClanId2(), 9));
 		chosen.Add(main.pm.GetPlayerID().id);
 		AnotherAllianceSearches(10);
-
 		// What the start button of the participants window does.
 		main.worldWarMgr.BeginSearchForOpponent(chosen);
 		EngineHost.RunFrames(5);
 		bool loaded = false;
 		main.worldWarMgr.ServerLoadData(delegate(bool ok) { loaded = ok; });
 		Assert.True(RunUntil(() => loaded, 10));
+	}
+
+	[Fact]
+	public void TheSearchMeetsAnAllianceOfTheSameSizeAndThePlanningDayShowsBothSides()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		GoToWar(main);
 
 		WorldWarMgr war = main.worldWarMgr;
 		Assert.Equal(WorldWarState.PLANNING_DAY, war.GetState());
@@ -352,6 +358,68 @@ public class LiveJobsTests
 		Assert.False(war.IsPlanDayOver());
 		WinMgr.GetInstance().ShowWorldWarHud();
 		Assert.Equal(main.miscMessagesMgr.GetWithLoc("world_war_state_planning_day"), WinMgr.GetInstance().worldWarHud.stateLabel.text);
+		Assert.Empty(problems);
+	}
+
+	// The war map's prefab: each territory carries its marker's raise and lower tweens and its renderer, and the
+	// marker's info its sprite container with tweens; a blank placeholder has none of them.
+	static void GiveTheWarMapItsTerritories(int count)
+	{
+		GameObject map = Resources.Load<GameObject>("UI/WorldWar_Map_100");
+		for (int i = 1; i <= count; i++)
+		{
+			GameObject territory = new GameObject("Territory_" + i);
+			territory.transform.parent = map.transform;
+			territory.AddComponent<TweenPosition>();
+			territory.AddComponent<TweenPosition>();
+			territory.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		}
+		GameObject dotInfo = Resources.Load<GameObject>("UI/WorldWarWin").GetComponent<WorldWarWinController>().dotInfo;
+		GameObject sprites = new GameObject("spriteContainer");
+		sprites.transform.parent = dotInfo.transform;
+		sprites.AddComponent<TweenScale>();
+		sprites.AddComponent<TweenScale>();
+		sprites.AddComponent<TweenPosition>();
+		sprites.AddComponent<TweenPosition>();
+		foreach (string part in new[] { "sprite", "DonationSprite", "StrongholdDonationSprite" })
+		{
+			Part(sprites, part).AddComponent<UISprite>();
+		}
+		Part(sprites, "starSlotsContainer");
+		Part(sprites, "starsContainer");
+		GameObject level = Part(sprites, "LevelLabel");
+		level.AddComponent<UILabel>();
+		Part(level, "LevelSprite").AddComponent<UISprite>();
+	}
+
+	static GameObject Part(GameObject parent, string name)
+	{
+		GameObject part = new GameObject(name);
+		part.transform.parent = parent.transform;
+		return part;
+	}
+
+	[Fact]
+	public void TheWarMapShowsEveryMemberAtWarAndATapSelectsAnEnemy()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		GoToWar(main);
+		GiveTheWarMapItsTerritories(20);
+		WinMgr winMgr = WinMgr.GetInstance();
+
+		WorldWarWinController map = winMgr.worldWarWin;
+		winMgr.SetActiveAnimated(map.gameObject, true);
+		EngineHost.RunFrames(5);
+		Assert.True(winMgr.IsWorldWarActive());
+		Assert.True(map.GetDotController(main.pm.GetPlayerID().id) != null, string.Join("\n", problems));
+		WorldWarDotData enemy = main.worldWarMgr.GetBadGuys()[0];
+		WorldWarDotController enemyMarker = map.GetDotController(enemy);
+		Assert.NotNull(enemyMarker);
+
+		GameObject enemyInfo = (GameObject)typeof(WorldWarDotController).GetField("m_dotInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(enemyMarker);
+		Click(enemyInfo);
+		Assert.Same(enemyMarker, map.GetSelectedDotController());
 		Assert.Empty(problems);
 	}
 }
