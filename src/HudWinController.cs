@@ -12,6 +12,7 @@ public class HudWinController : MonoBehaviour
 	public UILabel goldLabel;
 	public UILabel foodLabel;
 	public UILabel oilLabel;
+	public GameObject oilContainer;
 	public UILabel gemsLabel;
 	public UILabel allianceLabel;
 	public UILabel shieldLabel;
@@ -24,6 +25,7 @@ public class HudWinController : MonoBehaviour
 
 	public GameObject buildingRecWin;
 	public LAYPWinController laypWin;
+	public ActionWinController actionWin;
 
 	private double m_shieldEndTime;
 	private bool m_allianceDirty = true;
@@ -58,6 +60,7 @@ public class HudWinController : MonoBehaviour
 		};
 
 		laypWin.Init();
+		actionWin.Init();
 		m_shieldEndTime = Main.GetInstance().player.GetPlayerStatusModel().shieldEndTime;
 		UpdateUI();
 	}
@@ -93,7 +96,7 @@ public class HudWinController : MonoBehaviour
 		SetResource(goldLabel, pm, TagEnum.GOLD);
 		SetResource(foodLabel, pm, TagEnum.FOOD);
 		SetResource(oilLabel, pm, TagEnum.OIL);
-		oilLabel.transform.parent.gameObject.SetActive(Util.ShouldShowOil());
+		oilContainer.SetActive(Util.ShouldShowOil());
 		gemsLabel.text = NumericFormatter.ToDelimitedString(pm.GetTotalStat(TagEnum.GEMS));
 
 		if (m_allianceDirty)

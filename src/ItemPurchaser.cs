@@ -59,7 +59,7 @@ public class ItemPurchaser
 
 	public bool IsPurchaseAllowed()
 	{
-		return m_entity != null && m_entity.CanPlaceSelection();
+		return m_entity != null && Util.BuildingPlacementAllowed(m_entity);
 	}
 
 	/// <summary>
@@ -74,6 +74,8 @@ public class ItemPurchaser
 		EntityController placed = m_entity;
 		m_entity = null;
 		placed.OnCompletePurchase(m_fromStash, 0, m_isFree);
+		// Paid for, the new building is built up to its first level in that level's time.
+		placed.StartUpgrade();
 		Main.GetInstance().InsertEntity(placed);
 		DestroyOverlay();
 		if (m_onPlaced != null)

@@ -1478,21 +1478,19 @@ public static partial class Util
     // Resources and rewards
     /// <summary>
     /// Spreads a new total of gold, food or oil over the player's storages, each filled up to its
-    /// capacity in turn; what does not fit is dropped. Returns the change in the stored total.
+    /// capacity in turn; what does not fit is dropped. Returns the part that did not fit.
     /// </summary>
     public static int RedistributeResources(TagEnum resource, int newTotal)
     {
         TagEnum storeTag = resource == TagEnum.GOLD ? TagEnum.gold_store : resource == TagEnum.FOOD ? TagEnum.food_store : TagEnum.oil_store;
-        int oldTotal = 0;
         int left = Math.Max(0, newTotal);
         foreach (EntityController store in Main.GetInstance().tagQuery.Get(storeTag))
         {
-            oldTotal += store.GetResourceAvailable(resource);
             int amount = Math.Min(left, store.GetMaxResource(resource));
             store.SetResource(resource, amount);
             left -= amount;
         }
-        return (Math.Max(0, newTotal) - left) - oldTotal;
+        return left;
     }
 
     public static void ShowCantHoldResourceMessage(TagEnum resource)

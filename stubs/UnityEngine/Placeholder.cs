@@ -28,6 +28,15 @@ namespace UnityEngine
 			return go.AddComponent(t);
 		}
 
+		// A blank placeholder's named children are present but blank, as the real prefab's would be: made when first looked up.
+		internal static GameObject Child(GameObject go, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.m_placeholderDepth = go.m_placeholderDepth + 1;
+			child.transform.SetParentInternal(go.transform, false);
+			return child;
+		}
+
 		static bool IsReference(Type t)
 		{
 			return t == typeof(GameObject) || t == typeof(Transform)

@@ -44,7 +44,36 @@ public class HomeJobsTests
 	}
 
 	[Fact]
-	public void AFarmsHarvestGoesIntoThePlayersFood()
+	public void ATapOnABuildingSelectsItAndShowsItsNameAndItsActions()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController farm = main.tagQuery.GetOne(TagEnum.food_mine);
+
+		main.GameInput.OnHomeObjectTap(farm);
+		EngineHost.RunFrames(5);
+
+		Assert.Same(farm, main.GameInput.SelectedObject);
+		SelectedInfoWinController info = farm.GetOverlayComponent().selectedInfoWin.GetComponent<SelectedInfoWinController>();
+		Assert.True(info.gameObject.activeSelf);
+		Assert.Contains(farm.GetDisplayName(), info.titleLabel.text);
+		ActionWinController actions = ActionWinController.GetInstance();
+		Assert.True(actions.gameObject.activeSelf);
+		Assert.Equal(farm.GetDisplayName() + " (" + main.miscMessagesMgr.GetWithLoc("action_sub_level") + " 1)", actions.titleLabel.text);
+		List<ActionIconData> expected = farm.GetActionIconDataList();
+		Assert.NotEmpty(expected);
+		Assert.Equal(expected[0].title, actions.grid.transform.GetChild(actions.grid.transform.childCount - 1).name);
+		Assert.True(WinMgr.GetInstance().hudWin.gameObject.activeSelf);
+
+		main.GameInput.DoUnselect();
+		EngineHost.RunFrames(2);
+		Assert.Null(main.GameInput.SelectedObject);
+		Assert.Equal(0, actions.grid.transform.childCount);
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void ATapOnAFullFarmHarvestsItIntoThePlayersFoodAndEmptiesIt()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
@@ -53,11 +82,114 @@ public class HomeJobsTests
 		PassTime(main, 4 * 3600);
 		Assert.True(farm.ShouldHarvestOnTap() && farm.CanHarvest());
 
-		// What a tap on the farm does (GameInputArbitrator.OnHomeObjectTap); the tap itself then
-		// selects the farm, which needs the action window that nothing makes yet.
-		farm.DoHarvest();
+		main.GameInput.OnHomeObjectTap(farm);
+		EngineHost.RunFrames(5);
 
-		Assert.True(main.pm.GetTotalStat(TagEnum.FOOD) > food);
+		// Four hours fill the level 1 farm's store of 500.
+		Assert.Equal(food + 500, main.pm.GetTotalStat(TagEnum.FOOD));
+		Assert.False(farm.CanHarvest());
+		Assert.False(farm.ShouldHarvestOnTap());
+		Assert.Null(main.GameInput.SelectedObject);
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void AnUpgradeIsFinishedWithCrownsFromTheSpeedUpWindow()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController house = main.tagQuery.GetOne(TagEnum.house);
+		main.pm.SimAdd(TagEnum.GOLD, house.GetUpgradeAmount(false));
+		WinMgr.GetInstance().ShowUpgradeWin(house);
+		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
+		EngineHost.RunFrame();
+		Assert.True(house.IsUpgrading());
+		int cost = house.GetBuyThroughCost();
+		Assert.True(cost > 0);
+		main.pm.SimAdd(TagEnum.GEMS, cost);
+		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
+
+		SpeedableTarget target = new SpeedableTarget();
+		target.ec = house;
+		target.Init();
+		WinMgr.GetInstance().ShowSpeedUpUseWin(target);
+		SpeedUpUseController speedUp = WinMgr.GetInstance().speedUpWin;
+		Assert.True(speedUp.gameObject.activeSelf);
+		Click(speedUp.finishButton);
+		EngineHost.RunFrames(5);
+
+		Assert.False(speedUp.gameObject.activeSelf);
+		Assert.False(house.IsUpgrading());
+		Assert.Equal(2, house.GetLevel());
+		Assert.Equal(gems - cost, main.pm.GetTotalStat(TagEnum.GEMS));
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void TheInfoWindowOfABuildingNamesItAndItsLevelAndClosesAgain()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController house = main.tagQuery.GetOne(TagEnum.house);
+
+		WinMgr.GetInstance().ShowInfoWin(house);
+		EngineHost.RunFrames(3);
+		InfoWinController info = WinMgr.GetInstance().infoWin;
+
+		Assert.True(info.gameObject.activeSelf);
+		Assert.Contains(house.GetDisplayName() + " (" + main.miscMessagesMgr.GetWithLoc("action_sub_level") + " 1)", info.titleLabel.text);
+		Click(info.closeButton);
+		EngineHost.RunFrames(3);
+		Assert.False(info.gameObject.activeSelf);
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void TheCameraPansWithADragAndZoomsWithinItsLimits()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		CameraHelper camera = main.GameInput.GetCameraHelper();
+		Vector3 position = Camera.main.transform.position;
+
+		camera.Pan(new Vector2(2f, -1f));
+		camera.OnMouseScrolled(100f);
+
+		Assert.Equal(position + new Vector3(2f, -1f, 0f), Camera.main.transform.position);
+		Assert.Equal(CameraHelper.MIN_ZOOM, Camera.main.orthographicSize);
+		camera.OnMouseScrolled(-1f);
+		Assert.Equal(CameraHelper.MIN_ZOOM + 1f, Camera.main.orthographicSize);
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void AFarmBoughtInTheMarketIsPlacedPaidForAndBuilt()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityConfig config = EntityConfig.Get(TagEnum.food_mine);
+		main.pm.SimAdd(config.GetCostType(), config.GetMarketCostAmount());
+		int funds = main.pm.GetTotalStat(config.GetCostType());
+		List<EntityController> farms = new List<EntityController>(main.tagQuery.Get(TagEnum.food_mine));
+		WinMgr.GetInstance().ShowMarket();
+		MarketWinController market = WinMgr.GetInstance().marketWin;
+
+		Click(market.marketSlotContainer.transform.Find("food_mine").gameObject);
+		EngineHost.RunFrames(3);
+
+		Assert.False(market.gameObject.activeSelf);
+		EntityController farm = new List<EntityController>(main.tagQuery.Get(TagEnum.food_mine)).Find(f => !farms.Contains(f));
+		Assert.NotNull(farm);
+		Assert.True(Util.BuildingPlacementAllowed(farm));
+		Click(UnityEngine.Object.FindObjectOfType<PlacementConfirmationController>().ConfirmationButton.gameObject);
+		EngineHost.RunFrames(3);
+
+		Assert.Equal(funds - config.GetMarketCostAmount(), main.pm.GetTotalStat(config.GetCostType()));
+		Assert.True(farm.IsUpgrading());
+		Assert.Equal(0, farm.GetLevel());
+		PassTime(main, farm.GetJobTimeLeft() + 5);
+		Assert.Equal(1, farm.GetLevel());
+		Assert.Equal(farms.Count + 1, main.tagQuery.Get(TagEnum.food_mine).Count);
 		Assert.Empty(problems);
 	}
 }
