@@ -192,4 +192,25 @@ public class HomeJobsTests
 		Assert.Equal(farms.Count + 1, main.tagQuery.Get(TagEnum.food_mine).Count);
 		Assert.Empty(problems);
 	}
+
+	[Fact]
+	public void AHarvestIntoNearlyFullStorageTakesWhatFitsAndTheFarmKeepsTheRest()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController farm = main.tagQuery.GetOne(TagEnum.food_mine);
+		int max = main.pm.GetTotalMaxStat(TagEnum.FOOD);
+		main.pm.SimAdd(TagEnum.FOOD, max - 200 - main.pm.GetTotalStat(TagEnum.FOOD));
+		PassTime(main, 4 * 3600);
+
+		main.GameInput.OnHomeObjectTap(farm);
+		Assert.Equal(max, main.pm.GetTotalStat(TagEnum.FOOD));
+		Assert.False(farm.CanHarvest());
+
+		main.pm.SimSubtract(TagEnum.FOOD, 1000);
+		Assert.True(farm.CanHarvest());
+		main.GameInput.OnHomeObjectTap(farm);
+		Assert.Equal(max - 1000 + 300, main.pm.GetTotalStat(TagEnum.FOOD));
+		Assert.Empty(problems);
+	}
 }
