@@ -213,4 +213,24 @@ public class HomeJobsTests
 		Assert.Equal(max - 1000 + 300, main.pm.GetTotalStat(TagEnum.FOOD));
 		Assert.Empty(problems);
 	}
+
+	[Fact]
+	public void TheMoreInfoButtonOfATroopsInfoWindowOpensItsDetails()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr.GetInstance().ShowTroopInfoWin(TroopConfig.Get(TagEnum.soldier));
+		EngineHost.RunFrames(3);
+		InfoWinController info = WinMgr.GetInstance().infoWin;
+		Assert.True(info.gameObject.activeSelf);
+		Assert.True(info.moreInfoWin.activeSelf);
+
+		Click(info.moreInfoWin);
+
+		Assert.True(info.detailsWin.gameObject.activeSelf);
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("more_info_title"), info.detailsWin.titleLabel.text);
+		Click(info.detailsWin.closeButton);
+		Assert.False(info.detailsWin.gameObject.activeSelf);
+		Assert.Empty(problems);
+	}
 }
