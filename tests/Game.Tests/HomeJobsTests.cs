@@ -65,6 +65,14 @@ public class HomeJobsTests
 		Assert.Equal(expected[0].title, actions.grid.transform.GetChild(actions.grid.transform.childCount - 1).name);
 		Assert.True(WinMgr.GetInstance().hudWin.gameObject.activeSelf);
 
+		// The farm's collect action, from its icon on the action bar.
+		int food = main.pm.GetTotalStat(TagEnum.FOOD);
+		PassTime(main, 4 * 3600);
+		Transform icon = actions.grid.transform.GetChild(actions.grid.transform.childCount - 1);
+		Assert.Equal("action_collect", icon.GetComponent<ActionIconController>().GetId());
+		Click(icon.gameObject);
+		Assert.Equal(food + 500, main.pm.GetTotalStat(TagEnum.FOOD));
+
 		main.GameInput.DoUnselect();
 		EngineHost.RunFrames(2);
 		Assert.Null(main.GameInput.SelectedObject);
