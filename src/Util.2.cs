@@ -1478,17 +1478,15 @@ public static partial class Util
     // Resources and rewards
     /// <summary>
     /// Spreads a new total of gold, food or oil over the player's storages, each filled up to its
-    /// capacity in turn; what does not fit is dropped. Returns the change in the stored total.
+    /// capacity in turn; what does not fit is dropped. Returns the part that did not fit.
     /// </summary>
     public static int RedistributeResources(TagEnum resource, int newTotal)
     {
         TagEnum storeTag = resource == TagEnum.GOLD ? TagEnum.gold_store : resource == TagEnum.FOOD ? TagEnum.food_store : TagEnum.oil_store;
-        int oldTotal = 0;
         int left = Math.Max(0, newTotal);
         foreach (EntityController store in Main.GetInstance().tagQuery.Get(storeTag))
         {
             int held = store.GetResourceAvailable(resource);
-            oldTotal += held;
             int amount = Math.Min(left, store.GetMaxResource(resource));
             store.SetResource(resource, amount);
             // A store whose amount changed is saved with the next save.
@@ -1498,7 +1496,7 @@ public static partial class Util
             }
             left -= amount;
         }
-        return (Math.Max(0, newTotal) - left) - oldTotal;
+        return left;
     }
 
     public static void ShowCantHoldResourceMessage(TagEnum resource)
@@ -2257,7 +2255,8 @@ public static partial class Util
 
     public static bool BuildingPlacementAllowed(EntityController ec)
     {
-        return ec != null && ec.isobody.IsPositionValid();
+        bool border, hasBuilding, hasWall;
+        return ec != null && BuildingPlacementAllowed(ec, out border, out hasBuilding, out hasWall, null);
     }
 
     /// <summary>
