@@ -1758,10 +1758,8 @@ public partial class WinMgr : MonoBehaviour
 
 	public void ToggleDailyVideoWin()
 	{
-		// A window just made stands active: the first tap opens it.
-		bool made = m_dailyVideoWin != null;
 		GameObject window = MakeWindow(ref m_dailyVideoWin, "DailyVideoWin").gameObject;
-		SetActiveAnimated(window, !made || !window.activeSelf);
+		SetActiveAnimated(window, !window.activeSelf);
 	}
 
 	public void ToggleReplays() { SetActiveAnimated(replaysWin.gameObject, !replaysWin.gameObject.activeSelf); }

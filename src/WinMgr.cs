@@ -136,7 +136,7 @@ public partial class WinMgr : MonoBehaviour
     /// <summary>
     /// Makes a window from its template in Resources/UI, under the UI root (the safe-area root when
     /// asked). A template that is not there gives an empty object; either way the window gets the
-    /// controller its template carries.
+    /// controller its template carries, and stands hidden.
     /// </summary>
     public GameObject GetOneFromPrefab(string templateName, bool useSafeArea = false)
     {
@@ -153,6 +153,8 @@ public partial class WinMgr : MonoBehaviour
         {
             go.transform.parent = parent.transform;
         }
+        // A window starts hidden until it is shown.
+        go.SetActive(false);
         m_newlyCreatedWindows.Add(go);
         return go;
     }

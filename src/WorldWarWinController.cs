@@ -38,8 +38,6 @@ public class WorldWarWinController : MonoBehaviour
 		titleLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("world_war_title");
 		recommendedContainer.SetActive(false);
 		attackWin.SetActive(false);
-		// A window just made stands active, so its OnEnable ran before this: the map is drawn here.
-		UpdateUI();
 	}
 
 	void OnEnable()

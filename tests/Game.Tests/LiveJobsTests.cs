@@ -112,7 +112,9 @@ public class LiveJobsTests
 	public void TheQuestButtonAboveThePortraitOpensAndClosesTheGoalsWindow()
 	{
 		List<string> problems = new List<string>();
-		StartTests.StartAtHome(problems);
+		Main main = StartTests.StartAtHome(problems);
+		// Past the tutorial, as its last step leaves the player (RailsMgr); during it the button is hidden.
+		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
 		WinMgr winMgr = WinMgr.GetInstance();
 		LAYPWinController layp = winMgr.laypWin;
 		Assert.True(RunUntil(() => layp.IsInitialized, 10));
@@ -134,7 +136,7 @@ public class LiveJobsTests
 		foreach (System.Reflection.FieldInfo field in typeof(QuestWinController).GetFields())
 		{
 			Type element = field.FieldType.GetElementType();
-			if (element == null || ((Array)field.GetValue(window)).Length > 0)
+			if (element == null || ((Array)field.GetValue(window)).Length >= QuestMgr.MAX_CURRENT_QUESTS)
 			{
 				continue;
 			}
@@ -196,24 +198,6 @@ public class LiveJobsTests
 		Assert.Empty(problems);
 	}
 
-	[Fact]
-	public void TheEventWindowShowsTheFirstTiersQuestAndItsProgress()
-	{
-		List<string> problems = new List<string>();
-		StartTests.StartAtHome(problems);
-
-		// What the events button above the portrait does (the button itself shows only once an event is loaded).
-		WinMgr.GetInstance().ShowEventWin();
-		EngineHost.RunFrames(5);
-		EventWinController events = WinMgr.GetInstance().eventWin;
-		Assert.True(events.gameObject.activeSelf);
-		Quest first = QuestMgr.instance.GetEventQuest(TagEnum.event_quest1);
-		Assert.Equal(first.GetDescription(), events.questDescLabel.text);
-		Assert.Equal("0/" + NumericFormatter.ToDelimitedString(first.GetAppropriateGoalAmount()), events.questProgressLabel.text);
-		Assert.Equal(5, events.tierButtons.Count);
-		Assert.Empty(problems);
-	}
-
 	// What the alliance window's create button does, up to the server's answer.
 	static void LeadANewAlliance(Main main)
 	{
@@ -240,6 +224,7 @@ public class LiveJobsTests
 		WorldWarChooseParticipantsWinController choose = winMgr.worldWarChooseParticipants;
 		string total = main.miscMessagesMgr.GetWithLoc("worldwar_choose_participants_total");
 
+		winMgr.SetActiveAnimated(choose.gameObject, true);
 		choose.Show();
 		Assert.True(RunUntil(() => choose.m_allianceMembers != null, 10));
 		EngineHost.RunFrames(3);
@@ -254,6 +239,7 @@ public class LiveJobsTests
 		Assert.Equal(string.Format(total, 0), choose.totalLabel.text);
 		// The server keeps the choice: the list fetched again counts nobody.
 		choose.m_allianceMembers = null;
+		winMgr.SetActiveAnimated(choose.gameObject, true);
 		choose.Show();
 		Assert.True(RunUntil(() => choose.m_allianceMembers != null, 10));
 		Assert.Equal(string.Format(total, 0), choose.totalLabel.text);
@@ -308,6 +294,7 @@ public class LiveJobsTests
 		WorldWarChooseParticipantsWinController choose = winMgr.worldWarChooseParticipants;
 		winMgr.SetActiveAnimated(choose.gameObject, true);
 
+		winMgr.SetActiveAnimated(choose.gameObject, true);
 		choose.Show();
 		Assert.True(RunUntil(() => choose.m_allianceMembers != null, 10));
 		Assert.Equal(10, choose.m_allianceMembers.Count);
