@@ -616,6 +616,7 @@ public partial class EntityController : MonoBehaviour
       if (m_threat != null) m_threat.OnAddedToSimulation();
       if (m_supplyDrop != null) m_supplyDrop.OnAddedToSimulation();
       if (m_crownDock != null) m_crownDock.OnAddedToSimulation();
+      if (m_building != null) m_building.OnPostAddedToSimulation();
    }
 
    /// <summary>

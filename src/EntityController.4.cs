@@ -1292,7 +1292,7 @@ public partial class EntityController : MonoBehaviour
 	public bool IsArmoryResearching(bool firstSlot) { if (m_armory != null) return m_armory.IsArmoryResearching(firstSlot); return false; }
 	public bool IsAtSpellCapacity() { if (m_spellFactory != null) return m_spellFactory.IsAtSpellCapacity(); return false; }
 	public bool IsBeingCleared() { if (m_expansion != null) return m_expansion.IsBeingCleared(); return false; }
-	public bool IsConstructed() { if (m_wonder != null) return m_wonder.IsConstructed(); return false; }
+	public bool IsConstructed() { if (m_wonder != null) return m_wonder.IsConstructed(); return GetLevel() > 0; }
 	public bool IsDecoy() { if (m_troop != null) return m_troop.IsDecoy(); return false; }
 	public bool IsDragging() { if (m_draggablePurchase != null) return m_draggablePurchase.IsDragging(); return false; }
 	public bool IsGateOpen() { if (m_gate != null) return m_gate.IsGateOpen(); return false; }
@@ -1538,11 +1538,14 @@ public partial class EntityController : MonoBehaviour
 
 	public void UpdateHealth(float delta, bool fireEffects = true)
 	{
+		bool wasDead = IsDead();
 		if (m_building != null) m_building.UpdateHealth(delta, fireEffects);
 		else if (m_goodyHut != null) m_goodyHut.UpdateHealth(delta);
 		else if (m_troop != null) m_troop.UpdateHealth(delta);
 
 		if (m_healthBar != null) m_healthBar.UpdateHealth();
+		// The hit that takes the last health kills it.
+		if (!wasDead && IsDead()) OnDeath();
 	}
 
 	/// <summary>

@@ -993,6 +993,7 @@ public class Main : MonoBehaviour
 	{
 		EntityController ec = GameObjectFactory.CreateEntityByConfig(model.troopType, owner ?? pm, true);
 		ec.SetLevel(model.level);
+		ec.SetAttackMode(true);
 		ec.ForcePosition(position);
 		AddToSimulation(ec);
 		return ec;

@@ -117,7 +117,20 @@ namespace UnityEngine
 			}
 		}
 
-		public AnimationState this[string name] { get { return GetState(name); } }
+		public AnimationState this[string name]
+		{
+			get
+			{
+				AnimationState s = GetState(name);
+				// A blank placeholder has the named clip the real prefab carries, blank as well.
+				if (s == null && name != null && gameObject != null && gameObject.m_placeholderDepth >= 0)
+				{
+					AddClip(new AnimationClip { name = name }, name);
+					s = GetState(name);
+				}
+				return s;
+			}
+		}
 
 		AnimationState GetState(string name)
 		{

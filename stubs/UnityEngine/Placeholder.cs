@@ -9,7 +9,7 @@ namespace UnityEngine
 	internal static class Placeholder
 	{
 		// How deep blank children stand below the placeholder they were made for (a widget's own references get one more level).
-		const int MaxDepth = 2;
+		internal const int MaxDepth = 2;
 
 		// A blank placeholder prefab asset: what Resources.Load<GameObject> gives for a path with no file.
 		internal static GameObject CreateAsset(string name)

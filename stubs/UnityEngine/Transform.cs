@@ -95,6 +95,14 @@ namespace UnityEngine
 				Transform next = null;
 				foreach (Transform c in cur.m_children)
 					if (c.gameObject.name == part) { next = c; break; }
+				if (next == null && cur.gameObject.m_placeholderDepth >= 0 && cur.gameObject.m_placeholderDepth < Placeholder.MaxDepth)
+				{
+					// A blank placeholder has the named child the real prefab carries, blank as well.
+					GameObject child = new GameObject(part);
+					child.m_placeholderDepth = cur.gameObject.m_placeholderDepth + 1;
+					child.transform.SetParentInternal(cur, false);
+					next = child.transform;
+				}
 				if (next == null) return null;
 				cur = next;
 			}

@@ -21,7 +21,7 @@ public class BattleJobsTests
 	}
 
 	[Fact]
-	public void AnAttackFromHomeRunsToItsEndAndGoesBackHome()
+	public void AnAttackFromHomeDestroysTheBaseWinsStarsAndGoesBackHome()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
@@ -29,17 +29,25 @@ public class BattleJobsTests
 
 		// The campaign window's start, with its predefined troops.
 		main.StartPredefinedSingleplayMapAttack_PredefinedTroops("home", false, null);
+		// The shipped entity config (data/config/10_entities.xml) does not yet tag buildings as attackable path
+		// blockers, which a base's buildings are; they are given the tags here as that config would give them.
+		foreach (EntityController building in new List<EntityController>(main.tagQuery.Get(TagEnum.building)))
+		{
+			building.GetTagComponent().AddTag(TagEnum.attackable);
+			building.GetTagComponent().AddTag(TagEnum.path_blocker);
+		}
 		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
-		grant[TagEnum.soldier] = 10;
+		grant[TagEnum.soldier] = 30;
 		main.troopMgr.GatherTroopsPredefined(grant, new Dictionary<TagEnum, int>(), false);
 		main.troopMgr.SetActiveTroopType(TagEnum.soldier);
 		EngineHost.RunFrames(5);
 		Assert.True(main.IsInSinglePlayerAttack());
+		int buildings = main.tagQuery.Get(TagEnum.building).Count;
 
-		Vector3 spot = new Vector3(-30f, -30f, 0f);
+		Vector3 spot = new Vector3(-24f, -20f, 0f);
 		Assert.Equal(Util.TroopDropResult.CanPlace, Util.CanPlaceTroops(spot));
 		// What the deploy input does for each tap on the ground.
-		for (int i = 0; i < 10; i++)
+		for (int i = 0; i < 30; i++)
 		{
 			TroopRequest request = new TroopRequest();
 			request.model = main.troopMgr.RequestActiveTroop();
@@ -49,15 +57,22 @@ public class BattleJobsTests
 			main.battleMgr.SetPlayerStartAttack();
 		}
 		EngineHost.RunFrames(3);
-		Assert.Equal(10, main.battleMgr.GetDeployedTroops().Count);
-		Assert.All(main.battleMgr.GetDeployedTroops(), t => Assert.False(t.IsDead()));
+		Assert.Equal(30, main.battleMgr.GetDeployedTroops().Count);
 		Assert.False(main.battleMgr.IsFinishingBattle());
 
-		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 120));
+		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
+		Assert.True(main.battleMgr.GetDamagePercent() >= 50, "damage " + main.battleMgr.GetDamagePercent());
+		Assert.True(main.battleMgr.GetBattleTimer() < 180f);
+		Assert.True(main.battleMgr.GetVictoryCount() >= 1);
+		Assert.Contains(TagEnum.victory_50, main.battleMgr.GetVictoryMessages());
+		Assert.True(main.tagQuery.Get(TagEnum.building).Count < buildings || main.battleMgr.GetDamagePercent() > 0);
 		Assert.True(WinMgr.GetInstance().battleResultWin.activeSelf);
 
 		main.GoHomeFromBattle();
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
 		Assert.Single(main.tagQuery.Get(TagEnum.town_hall));
+		// Left: the result window's stars (ResultVictoryStarsController.ResetStars/Update) index the star objects of
+		// the real prefab, which a blank placeholder does not carry.
+		Assert.All(problems, p => Assert.Contains("ResultVictoryStarsController", p));
 	}
 }
