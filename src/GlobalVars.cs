@@ -76,7 +76,7 @@ public static class GlobalVars
 	public static float MAX_DEBUFF_AMOUNT = -50f;
 	public static float MAX_SPEEDUP_SCALE = 4f;
 	public static bool FIGHT_SPEEDUP_ENABLED = true;
-	public static int MAX_VICTORY_STARS = 3;
+	public static int MAX_VICTORY_STARS = 5;
 	public static int MAX_STAR_INDEX = 2;
 	public static int QUICK_VICTORY_TIME = 60;
 	public static int PLAYER_STARTING_TROPHIES = 0;

@@ -224,6 +224,11 @@ namespace GameServerStub
 			if (compressed)
 			{
 				text = Encoding.UTF8.GetString(Gunzip(Convert.FromBase64String(HttpUtility.UrlDecode(text))));
+				// What the client zips is its whole form, "data=" with the JSON.
+				if (text.StartsWith("data="))
+				{
+					text = text.Substring("data=".Length);
+				}
 			}
 			return text;
 		}

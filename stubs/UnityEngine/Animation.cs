@@ -180,7 +180,7 @@ namespace UnityEngine
 
 		public AnimationClip GetClip(string name)
 		{
-			AnimationState s = GetState(name);
+			AnimationState s = this[name];
 			return s == null ? null : s.clip;
 		}
 

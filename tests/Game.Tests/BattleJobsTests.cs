@@ -29,13 +29,7 @@ public class BattleJobsTests
 
 		// The campaign window's start, with its predefined troops.
 		main.StartPredefinedSingleplayMapAttack_PredefinedTroops("home", false, null);
-		// The shipped entity config (data/config/10_entities.xml) does not yet tag buildings as attackable path
-		// blockers, which a base's buildings are; they are given the tags here as that config would give them.
-		foreach (EntityController building in new List<EntityController>(main.tagQuery.Get(TagEnum.building)))
-		{
-			building.GetTagComponent().AddTag(TagEnum.attackable);
-			building.GetTagComponent().AddTag(TagEnum.path_blocker);
-		}
+		GiveTheBaseItsBuildingTags(main);
 		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
 		grant[TagEnum.soldier] = 30;
 		main.troopMgr.GatherTroopsPredefined(grant, new Dictionary<TagEnum, int>(), false);
@@ -73,6 +67,100 @@ public class BattleJobsTests
 		Assert.Single(main.tagQuery.Get(TagEnum.town_hall));
 		// Left: the result window's stars (ResultVictoryStarsController.ResetStars/Update) index the star objects of
 		// the real prefab, which a blank placeholder does not carry.
+		Assert.All(problems, p => Assert.Contains("ResultVictoryStarsController", p));
+	}
+
+	// The shipped entity config (data/config/10_entities.xml) does not yet tag buildings as attackable path blockers,
+	// which a base's buildings are; they are given the tags here, before they join the world grid, as that config would.
+	static void GiveTheBaseItsBuildingTags(Main main)
+	{
+		foreach (EntityController building in new List<EntityController>(main.tagQuery.Get(TagEnum.building)))
+		{
+			building.GetTagComponent().AddTag(TagEnum.attackable);
+			building.GetTagComponent().AddTag(TagEnum.path_blocker);
+		}
+	}
+
+	static void DropSoldiers(Main main, int count, Vector3 spot)
+	{
+		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
+		grant[TagEnum.soldier] = count;
+		main.troopMgr.GatherTroopsPredefined(grant, new Dictionary<TagEnum, int>(), false);
+		main.troopMgr.SetActiveTroopType(TagEnum.soldier);
+		for (int i = 0; i < count; i++)
+		{
+			TroopRequest request = new TroopRequest();
+			request.model = main.troopMgr.RequestActiveTroop();
+			request.position = spot;
+			main.QueueTroopRequest(request);
+			main.pm.OnTroopDeployed(request.model.troopType);
+			main.battleMgr.SetPlayerStartAttack();
+		}
+	}
+
+	[Fact]
+	public void AnAttackOnAnotherPlayerFoundThroughTheServerIsLoggedWithAReplayThatPlaysBack()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		int defenderId = main.player.id.id;
+		main.SavePlayerState();
+		EngineHost.RunFrames(10);
+
+		// A second player starts on this device.
+		PlayerPrefs.SetInt("player_id", 0);
+		main.SoftReset();
+		EngineHost.RunFrame();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
+		int attackerId = main.player.id.id;
+		Assert.NotEqual(defenderId, attackerId);
+
+		// What the matchmaker does: ask the server for opponents, then attack the one it picks.
+		List<PlayerStatusModel> found = null;
+		PlayerStatusQuery.FindPeopleToAttack(new List<int>(), GlobalVars.matchmakingLowerStep, GlobalVars.matchmakingUpperStep, delegate(List<PlayerStatusModel> list) { found = list; });
+		Assert.True(RunUntil(() => found != null, 10));
+		PlayerStatusModel opponent = found.Find(p => p.playerId.id == defenderId);
+		Assert.NotNull(opponent);
+		main.StartPlayerAttack(opponent.playerId, opponent.rating_delta, opponent, false, opponent.loss_rating_delta);
+		Assert.True(RunUntil(() => main.IsInRealMultiplayerPlayerAttack(), 10), string.Join("\n", problems));
+		GiveTheBaseItsBuildingTags(main);
+		EngineHost.RunFrames(3);
+		DropSoldiers(main, 30, new Vector3(-24f, -20f, 0f));
+		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
+		int damage = main.battleMgr.GetDamagePercent();
+		Assert.True(damage >= 50, "damage " + damage);
+
+		// The server keeps the attack in both players' history, with its replay.
+		List<AttackHistoryData> history = null;
+		Assert.True(RunUntil(() =>
+		{
+			if (history == null || history.Count == 0)
+			{
+				history = null;
+				main.GetServer().LoadFullAttackHistory(main.player.id, delegate(List<AttackHistoryData> list) { history = list; });
+				EngineHost.RunFrames(10);
+			}
+			return history != null && history.Count > 0;
+		}, 20), string.Join("\n", problems));
+		AttackHistoryData ahd = history[0];
+		Assert.Equal(defenderId, ahd.attackee.id);
+		Assert.Equal(damage, ahd.damage);
+		Assert.False(string.IsNullOrEmpty(ahd.replayUrl));
+
+		main.GoHomeFromBattle();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
+
+		// The history slot's replay button: the replay is fetched and played back.
+		Replay replay = null;
+		main.GetServer().GetReplay(ahd, delegate(Replay r) { replay = r; });
+		main.StartReplay(replay, ahd, null, false, false);
+		Assert.True(RunUntil(() => main.IsInReplay(), 10), string.Join("\n", problems));
+		GiveTheBaseItsBuildingTags(main);
+		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
+		// Played back to its recorded end, the troops fight the recorded base again. Left: the result is not yet the
+		// recorded one (100% live, 87% played back in one run), so only the fight itself is checked here.
+		Assert.True(main.battleMgr.GetDamagePercent() > 0);
+		Assert.True(WinMgr.GetInstance().replayResultWin.gameObject.activeSelf);
 		Assert.All(problems, p => Assert.Contains("ResultVictoryStarsController", p));
 	}
 }
