@@ -27,6 +27,9 @@ public class AttackHistoryWinController : MonoBehaviour
 	public GameObject giftsTabButton;
 	public UILabel historyNotifLabel;
 	public UILabel giftsNotifLabel;
+	// The badges that carry the two counts.
+	public GameObject historyNotif;
+	public GameObject giftsNotif;
 
 	public GameObject historyPanel;
 	public UIGrid historyGrid;
@@ -218,11 +221,11 @@ public class AttackHistoryWinController : MonoBehaviour
 			}
 		}
 		historyNotifLabel.text = unseen.ToString();
-		historyNotifLabel.transform.parent.gameObject.SetActive(unseen > 0);
+		historyNotif.SetActive(unseen > 0);
 
 		int gifts = Main.GetInstance().player.GetAllianceGifts().Count;
 		giftsNotifLabel.text = gifts.ToString();
-		giftsNotifLabel.transform.parent.gameObject.SetActive(gifts > 0);
+		giftsNotif.SetActive(gifts > 0);
 	}
 
 	public void HideInfoWins()

@@ -9,7 +9,7 @@ namespace UnityEngine
 	internal static class Placeholder
 	{
 		// How deep blank children stand below the placeholder they were made for (a widget's own references get one more level).
-		internal const int MaxDepth = 2;
+		const int MaxDepth = 2;
 
 		// A blank placeholder prefab asset: what Resources.Load<GameObject> gives for a path with no file.
 		internal static GameObject CreateAsset(string name)
@@ -25,7 +25,10 @@ namespace UnityEngine
 		{
 			if (go.m_placeholderDepth < 0 || go.m_destroyed || !typeof(MonoBehaviour).IsAssignableFrom(t) || t.IsAbstract
 				|| t.Assembly == typeof(GameObject).Assembly) return null;
-			return go.AddComponent(t);
+			Component c = go.AddComponent(t);
+			// A behaviour the game asks for has its own references, however deep its object stands.
+			if (go.m_placeholderDepth >= MaxDepth) Fill(c, true);
+			return c;
 		}
 
 		static bool IsReference(Type t)
@@ -45,10 +48,10 @@ namespace UnityEngine
 		// Fills each null field of the component that the engine would serialize (public or [SerializeField], not
 		// [NonSerialized], not static/readonly) with a blank reference: GameObject/Transform/component on a new blank child
 		// named after the field; arrays and lists of those empty. Called once, when a component is added to a placeholder.
-		internal static void Fill(Component c)
+		internal static void Fill(Component c, bool asked = false)
 		{
 			GameObject go = c.gameObject;
-			if (go.m_placeholderDepth < 0 || go.m_placeholderDepth >= MaxDepth) return;
+			if (go.m_placeholderDepth < 0 || (!asked && go.m_placeholderDepth >= MaxDepth)) return;
 			for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

@@ -95,7 +95,7 @@ namespace UnityEngine
 				Transform next = null;
 				foreach (Transform c in cur.m_children)
 					if (c.gameObject.name == part) { next = c; break; }
-				if (next == null && cur.gameObject.m_placeholderDepth >= 0 && cur.gameObject.m_placeholderDepth < Placeholder.MaxDepth)
+				if (next == null && cur.gameObject.m_placeholderDepth >= 0)
 				{
 					// A blank placeholder has the named child the real prefab carries, blank as well.
 					GameObject child = new GameObject(part);

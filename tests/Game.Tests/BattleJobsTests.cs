@@ -70,6 +70,25 @@ public class BattleJobsTests
 		Assert.All(problems, p => Assert.Contains("ResultVictoryStarsController", p));
 	}
 
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+	}
+
+	// As the game opens the battle log: the window shows, its history tab is picked and the log is loaded.
+	static AttackHistorySlotController OpenAttackHistory(Main main)
+	{
+		AttackHistoryWinController win = WinMgr.GetInstance().attackHistoryWin;
+		WinMgr.GetInstance().SetActiveAnimated(win.gameObject, true);
+		Click(win.historyTabButton);
+		win.UpdateUI(true, true);
+		Assert.True(win.gameObject.activeSelf);
+		Assert.True(win.historyPanel.activeSelf);
+		RunUntil(() => win.historyGrid.GetComponentsInChildren<AttackHistorySlotController>().Length > 0, 10);
+		AttackHistorySlotController[] slots = win.historyGrid.GetComponentsInChildren<AttackHistorySlotController>();
+		return slots.Length > 0 ? slots[0] : null;
+	}
+
 	// The shipped entity config (data/config/10_entities.xml) does not yet tag buildings as attackable path blockers,
 	// which a base's buildings are; they are given the tags here, before they join the world grid, as that config would.
 	static void GiveTheBaseItsBuildingTags(Main main)
@@ -150,10 +169,10 @@ public class BattleJobsTests
 		main.GoHomeFromBattle();
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
 
-		// The history slot's replay button: the replay is fetched and played back.
-		Replay replay = null;
-		main.GetServer().GetReplay(ahd, delegate(Replay r) { replay = r; });
-		main.StartReplay(replay, ahd, null, false, false);
+		// The attack history window lists the attack; its slot's replay button fetches the replay and plays it.
+		AttackHistorySlotController slot = OpenAttackHistory(main);
+		Assert.NotNull(slot);
+		Click(slot.replayButton);
 		Assert.True(RunUntil(() => main.IsInReplay(), 10), string.Join("\n", problems));
 		GiveTheBaseItsBuildingTags(main);
 		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
@@ -161,6 +180,16 @@ public class BattleJobsTests
 		// recorded one (100% live, 87% played back in one run), so only the fight itself is checked here.
 		Assert.True(main.battleMgr.GetDamagePercent() > 0);
 		Assert.True(WinMgr.GetInstance().replayResultWin.gameObject.activeSelf);
+
+		// The defender, back on the device, finds the attack in his own log.
+		main.GoHomeFromBattle();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
+		PlayerPrefs.SetInt("player_id", defenderId);
+		main.SoftReset();
+		EngineHost.RunFrame();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
+		Assert.Equal(defenderId, main.player.id.id);
+		Assert.NotNull(OpenAttackHistory(main));
 		Assert.All(problems, p => Assert.Contains("ResultVictoryStarsController", p));
 	}
 }
