@@ -61,6 +61,11 @@ public class BattleJobsTests
 		Assert.Contains(TagEnum.victory_50, main.battleMgr.GetVictoryMessages());
 		Assert.True(main.tagQuery.Get(TagEnum.building).Count < buildings || main.battleMgr.GetDamagePercent() > 0);
 		Assert.True(WinMgr.GetInstance().battleResultWin.activeSelf);
+		// The battle window's damage readout shows what was destroyed.
+		EngineHost.RunFrame();
+		DamagePercentWinController readout = WinMgr.GetInstance().battleWin.damagePercentWin.GetComponent<DamagePercentWinController>();
+		Assert.True(readout.gameObject.activeInHierarchy);
+		Assert.Equal(main.battleMgr.GetDamagePercent() + "%", readout.damageLabel.text);
 
 		main.GoHomeFromBattle();
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
