@@ -1054,6 +1054,14 @@ public class Main : MonoBehaviour
 		}
 		FloodSearchManager.FixedUpdate();
 		m_world.Update();
+		// The entities step in the order they joined the simulation, so a replay steps them as the battle did.
+		foreach (EntityController ec in m_simulation.ToArray())
+		{
+			if (ec.InSimulation)
+			{
+				ec.SimTick();
+			}
+		}
 	}
 
 	private void Update()

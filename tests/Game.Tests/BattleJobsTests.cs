@@ -123,7 +123,7 @@ public class BattleJobsTests
 	}
 
 	[Fact]
-	public void AnAttackOnAnotherPlayerFoundThroughTheServerIsLoggedWithAReplayThatPlaysBack()
+	public void AnAttackOnAnotherPlayerFoundThroughTheServerIsLoggedWithAReplayThatPlaysBackToTheSameResult()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
@@ -152,6 +152,7 @@ public class BattleJobsTests
 		DropSoldiers(main, 30, new Vector3(-24f, -20f, 0f));
 		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
 		int damage = main.battleMgr.GetDamagePercent();
+		string stars = string.Join(",", main.battleMgr.GetVictoryMessages());
 		Assert.True(damage >= 50, "damage " + damage);
 
 		// The server keeps the attack in both players' history, with its replay.
@@ -181,9 +182,9 @@ public class BattleJobsTests
 		Assert.True(RunUntil(() => main.IsInReplay(), 10), string.Join("\n", problems));
 		GiveTheBaseItsBuildingTags(main);
 		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
-		// Played back to its recorded end, the troops fight the recorded base again. Left: the result is not yet the
-		// recorded one (100% live, 87% played back in one run), so only the fight itself is checked here.
-		Assert.True(main.battleMgr.GetDamagePercent() > 0);
+		// Played back to its recorded end, the battle comes to the result it had.
+		Assert.Equal(damage, main.battleMgr.GetDamagePercent());
+		Assert.Equal(stars, string.Join(",", main.battleMgr.GetVictoryMessages()));
 		Assert.True(WinMgr.GetInstance().replayResultWin.gameObject.activeSelf);
 
 		// The defender, back on the device, finds the attack in his own log.
