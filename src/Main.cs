@@ -993,6 +993,7 @@ public class Main : MonoBehaviour
 	{
 		EntityController ec = GameObjectFactory.CreateEntityByConfig(model.troopType, owner ?? pm, true);
 		ec.SetLevel(model.level);
+		ec.SetAttackMode(true);
 		ec.ForcePosition(position);
 		AddToSimulation(ec);
 		return ec;
@@ -1053,6 +1054,14 @@ public class Main : MonoBehaviour
 		}
 		FloodSearchManager.FixedUpdate();
 		m_world.Update();
+		// The entities step in the order they joined the simulation, so a replay steps them as the battle did.
+		foreach (EntityController ec in m_simulation.ToArray())
+		{
+			if (ec.InSimulation)
+			{
+				ec.SimTick();
+			}
+		}
 	}
 
 	private void Update()

@@ -28,7 +28,10 @@ namespace UnityEngine
 			if (t == typeof(BoxCollider) && go.m_placeholderDepth >= 0 && !go.m_destroyed) return go.AddComponent(t);
 			if (go.m_placeholderDepth < 0 || go.m_destroyed || !typeof(MonoBehaviour).IsAssignableFrom(t) || t.IsAbstract
 				|| t.Assembly == typeof(GameObject).Assembly) return null;
-			return go.AddComponent(t);
+			Component c = go.AddComponent(t);
+			// A behaviour the game asks for has its own references, however deep its object stands.
+			if (go.m_placeholderDepth >= MaxDepth) Fill(c, true);
+			return c;
 		}
 
 		// A blank placeholder's child looked up by name, made blank the first time, as the real prefab would carry it.
@@ -98,10 +101,10 @@ namespace UnityEngine
 		// [NonSerialized], not static/readonly) with a blank reference: GameObject/Transform/component on a new blank child
 		// named after the field; arrays of those with one, lists empty; a [Serializable] class of the game's a new one, its own
 		// references filled the same way. Called once, when a component is added to a placeholder.
-		internal static void Fill(Component c)
+		internal static void Fill(Component c, bool asked = false)
 		{
 			GameObject go = c.gameObject;
-			if (go.m_placeholderDepth < 0 || go.m_placeholderDepth >= MaxDepth) return;
+			if (go.m_placeholderDepth < 0 || (!asked && go.m_placeholderDepth >= MaxDepth)) return;
 			for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 				FillFields(c, t, go, string.Empty);
 		}

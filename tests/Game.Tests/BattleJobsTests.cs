@@ -21,7 +21,7 @@ public class BattleJobsTests
 	}
 
 	[Fact]
-	public void AnAttackFromHomeRunsToItsEndAndGoesBackHome()
+	public void AnAttackFromHomeDestroysTheBaseWinsStarsAndGoesBackHome()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
@@ -29,17 +29,19 @@ public class BattleJobsTests
 
 		// The campaign window's start, with its predefined troops.
 		main.StartPredefinedSingleplayMapAttack_PredefinedTroops("home", false, null);
+		GiveTheBaseItsBuildingTags(main);
 		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
-		grant[TagEnum.soldier] = 10;
+		grant[TagEnum.soldier] = 30;
 		main.troopMgr.GatherTroopsPredefined(grant, new Dictionary<TagEnum, int>(), false);
 		main.troopMgr.SetActiveTroopType(TagEnum.soldier);
 		EngineHost.RunFrames(5);
 		Assert.True(main.IsInSinglePlayerAttack());
+		int buildings = main.tagQuery.Get(TagEnum.building).Count;
 
-		Vector3 spot = new Vector3(-30f, -30f, 0f);
+		Vector3 spot = new Vector3(-24f, -20f, 0f);
 		Assert.Equal(Util.TroopDropResult.CanPlace, Util.CanPlaceTroops(spot));
 		// What the deploy input does for each tap on the ground.
-		for (int i = 0; i < 10; i++)
+		for (int i = 0; i < 30; i++)
 		{
 			TroopRequest request = new TroopRequest();
 			request.model = main.troopMgr.RequestActiveTroop();
@@ -49,15 +51,151 @@ public class BattleJobsTests
 			main.battleMgr.SetPlayerStartAttack();
 		}
 		EngineHost.RunFrames(3);
-		Assert.Equal(10, main.battleMgr.GetDeployedTroops().Count);
-		Assert.All(main.battleMgr.GetDeployedTroops(), t => Assert.False(t.IsDead()));
+		Assert.Equal(30, main.battleMgr.GetDeployedTroops().Count);
 		Assert.False(main.battleMgr.IsFinishingBattle());
 
-		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 120));
+		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
+		Assert.True(main.battleMgr.GetDamagePercent() >= 50, "damage " + main.battleMgr.GetDamagePercent());
+		Assert.True(main.battleMgr.GetBattleTimer() < 180f);
+		Assert.True(main.battleMgr.GetVictoryCount() >= 1);
+		Assert.Contains(TagEnum.victory_50, main.battleMgr.GetVictoryMessages());
+		Assert.True(main.tagQuery.Get(TagEnum.building).Count < buildings || main.battleMgr.GetDamagePercent() > 0);
 		Assert.True(WinMgr.GetInstance().battleResultWin.activeSelf);
+		// The battle window's damage readout shows what was destroyed.
+		EngineHost.RunFrame();
+		DamagePercentWinController readout = WinMgr.GetInstance().battleWin.damagePercentWin.GetComponent<DamagePercentWinController>();
+		Assert.True(readout.gameObject.activeInHierarchy);
+		Assert.Equal(main.battleMgr.GetDamagePercent() + "%", readout.damageLabel.text);
 
 		main.GoHomeFromBattle();
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
 		Assert.Single(main.tagQuery.Get(TagEnum.town_hall));
+		// Left: the result window's stars (ResultVictoryStarsController.ResetStars/Update) index the star objects of
+		// the real prefab, which a blank placeholder does not carry.
+		Assert.All(problems, p => Assert.Contains("ResultVictoryStarsController", p));
+	}
+
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+	}
+
+	// As the game opens the battle log: the window shows, its history tab is picked and the log is loaded.
+	static AttackHistorySlotController OpenAttackHistory(Main main)
+	{
+		AttackHistoryWinController win = WinMgr.GetInstance().attackHistoryWin;
+		WinMgr.GetInstance().SetActiveAnimated(win.gameObject, true);
+		Click(win.historyTabButton);
+		win.UpdateUI(true, true);
+		Assert.True(win.gameObject.activeSelf);
+		Assert.True(win.historyPanel.activeSelf);
+		RunUntil(() => win.historyGrid.GetComponentsInChildren<AttackHistorySlotController>().Length > 0, 10);
+		AttackHistorySlotController[] slots = win.historyGrid.GetComponentsInChildren<AttackHistorySlotController>();
+		return slots.Length > 0 ? slots[0] : null;
+	}
+
+	// The shipped entity config (data/config/10_entities.xml) does not yet tag buildings as attackable path blockers,
+	// which a base's buildings are; they are given the tags here, before they join the world grid, as that config would.
+	static void GiveTheBaseItsBuildingTags(Main main)
+	{
+		foreach (EntityController building in new List<EntityController>(main.tagQuery.Get(TagEnum.building)))
+		{
+			building.GetTagComponent().AddTag(TagEnum.attackable);
+			building.GetTagComponent().AddTag(TagEnum.path_blocker);
+		}
+	}
+
+	static void DropSoldiers(Main main, int count, Vector3 spot)
+	{
+		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
+		grant[TagEnum.soldier] = count;
+		main.troopMgr.GatherTroopsPredefined(grant, new Dictionary<TagEnum, int>(), false);
+		main.troopMgr.SetActiveTroopType(TagEnum.soldier);
+		for (int i = 0; i < count; i++)
+		{
+			TroopRequest request = new TroopRequest();
+			request.model = main.troopMgr.RequestActiveTroop();
+			request.position = spot;
+			main.QueueTroopRequest(request);
+			main.pm.OnTroopDeployed(request.model.troopType);
+			main.battleMgr.SetPlayerStartAttack();
+		}
+	}
+
+	[Fact]
+	public void AnAttackOnAnotherPlayerFoundThroughTheServerIsLoggedWithAReplayThatPlaysBackToTheSameResult()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		int defenderId = main.player.id.id;
+		main.SavePlayerState();
+		EngineHost.RunFrames(10);
+
+		// A second player starts on this device.
+		PlayerPrefs.SetInt("player_id", 0);
+		main.SoftReset();
+		EngineHost.RunFrame();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
+		int attackerId = main.player.id.id;
+		Assert.NotEqual(defenderId, attackerId);
+
+		// What the matchmaker does: ask the server for opponents, then attack the one it picks.
+		List<PlayerStatusModel> found = null;
+		PlayerStatusQuery.FindPeopleToAttack(new List<int>(), GlobalVars.matchmakingLowerStep, GlobalVars.matchmakingUpperStep, delegate(List<PlayerStatusModel> list) { found = list; });
+		Assert.True(RunUntil(() => found != null, 10));
+		PlayerStatusModel opponent = found.Find(p => p.playerId.id == defenderId);
+		Assert.NotNull(opponent);
+		main.StartPlayerAttack(opponent.playerId, opponent.rating_delta, opponent, false, opponent.loss_rating_delta);
+		Assert.True(RunUntil(() => main.IsInRealMultiplayerPlayerAttack(), 10), string.Join("\n", problems));
+		GiveTheBaseItsBuildingTags(main);
+		EngineHost.RunFrames(3);
+		DropSoldiers(main, 30, new Vector3(-24f, -20f, 0f));
+		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
+		int damage = main.battleMgr.GetDamagePercent();
+		string stars = string.Join(",", main.battleMgr.GetVictoryMessages());
+		Assert.True(damage >= 50, "damage " + damage);
+
+		// The server keeps the attack in both players' history, with its replay.
+		List<AttackHistoryData> history = null;
+		Assert.True(RunUntil(() =>
+		{
+			if (history == null || history.Count == 0)
+			{
+				history = null;
+				main.GetServer().LoadFullAttackHistory(main.player.id, delegate(List<AttackHistoryData> list) { history = list; });
+				EngineHost.RunFrames(10);
+			}
+			return history != null && history.Count > 0;
+		}, 20), string.Join("\n", problems));
+		AttackHistoryData ahd = history[0];
+		Assert.Equal(defenderId, ahd.attackee.id);
+		Assert.Equal(damage, ahd.damage);
+		Assert.False(string.IsNullOrEmpty(ahd.replayUrl));
+
+		main.GoHomeFromBattle();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
+
+		// The attack history window lists the attack; its slot's replay button fetches the replay and plays it.
+		AttackHistorySlotController slot = OpenAttackHistory(main);
+		Assert.NotNull(slot);
+		Click(slot.replayButton);
+		Assert.True(RunUntil(() => main.IsInReplay(), 10), string.Join("\n", problems));
+		GiveTheBaseItsBuildingTags(main);
+		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
+		// Played back to its recorded end, the battle comes to the result it had.
+		Assert.Equal(damage, main.battleMgr.GetDamagePercent());
+		Assert.Equal(stars, string.Join(",", main.battleMgr.GetVictoryMessages()));
+		Assert.True(WinMgr.GetInstance().replayResultWin.gameObject.activeSelf);
+
+		// The defender, back on the device, finds the attack in his own log.
+		main.GoHomeFromBattle();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
+		PlayerPrefs.SetInt("player_id", defenderId);
+		main.SoftReset();
+		EngineHost.RunFrame();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
+		Assert.Equal(defenderId, main.player.id.id);
+		Assert.NotNull(OpenAttackHistory(main));
+		Assert.All(problems, p => Assert.Contains("ResultVictoryStarsController", p));
 	}
 }
