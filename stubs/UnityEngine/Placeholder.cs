@@ -8,8 +8,8 @@ namespace UnityEngine
 {
 	internal static class Placeholder
 	{
-		// How deep blank children stand below the placeholder they were made for (a widget's own references get one more level).
-		const int MaxDepth = 2;
+		// How deep blank children stand below the placeholder they were made for (a widget's own references and a template's clones get more levels).
+		const int MaxDepth = 3;
 
 		// A blank placeholder prefab asset: what Resources.Load<GameObject> gives for a path with no file.
 		internal static GameObject CreateAsset(string name)
@@ -26,6 +26,15 @@ namespace UnityEngine
 			if (go.m_placeholderDepth < 0 || go.m_destroyed || !typeof(MonoBehaviour).IsAssignableFrom(t) || t.IsAbstract
 				|| t.Assembly == typeof(GameObject).Assembly) return null;
 			return go.AddComponent(t);
+		}
+
+		// A named child that a blank placeholder is asked for stands there blank, as the real prefab's child would.
+		internal static GameObject BlankChild(GameObject go, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.m_placeholderDepth = go.m_placeholderDepth + 1;
+			child.transform.SetParentInternal(go.transform, false);
+			return child;
 		}
 
 		static bool IsReference(Type t)

@@ -95,6 +95,7 @@ namespace UnityEngine
 				Transform next = null;
 				foreach (Transform c in cur.m_children)
 					if (c.gameObject.name == part) { next = c; break; }
+				if (next == null && cur.gameObject.m_placeholderDepth >= 0) next = Placeholder.BlankChild(cur.gameObject, part).transform;
 				if (next == null) return null;
 				cur = next;
 			}

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Research and progression jobs, driven as the game's windows drive them, from a game started through Main.
+/// </summary>
+public class ResearchJobsTests
+{
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(3);
+	}
+
+	static void PassTime(Main main, double seconds)
+	{
+		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + seconds);
+		EngineHost.RunFrames(5);
+	}
+
+	// The town hall rises to the level that allows the building, which is then bought in the market,
+	// confirmed where the game puts it and built.
+	static EntityController BuildOnHome(Main main, TagEnum building, int townHallLevel)
+	{
+		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
+		while (townHall.GetLevel() < townHallLevel)
+		{
+			townHall.LevelUp();
+		}
+		main.pm.SimAdd(TagEnum.GOLD, 10000);
+		WinMgr.GetInstance().ShowMarket();
+		EngineHost.RunFrames(3);
+		Click(WinMgr.GetInstance().marketWin.marketSlotContainer.transform.Find(building.ToString()).gameObject);
+		UIEventListener confirm = UnityEngine.Object.FindObjectOfType<PlacementConfirmationController>().ConfirmationButton;
+		Click(confirm.gameObject);
+		EntityController placed = main.tagQuery.GetOne(building);
+		PassTime(main, placed.GetJobTimeLeft() + 5);
+		return placed;
+	}
+
+	[Fact]
+	public void ATechResearchedInTheLibraryTreeIsPaidForAndLearnedWhenItsTimeIsUp()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController library = BuildOnHome(main, TagEnum.library, 2);
+		Assert.False(library.IsUpgrading());
+		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+
+		// The tree window's prefab carries five level pips on each leaf; the blank placeholder has none.
+		LibraryLeafController leafTemplate = WinMgr.GetInstance().libraryWin.branchTemplate.GetComponent<LibraryBranchController>().leafTemplate.GetComponent<LibraryLeafController>();
+		leafTemplate.levelSprites = new GameObject[LibraryLeafController.MAX_LEVEL];
+		for (int i = 0; i < leafTemplate.levelSprites.Length; i++)
+		{
+			leafTemplate.levelSprites[i] = new GameObject("Level" + i);
+			leafTemplate.levelSprites[i].AddComponent<UISprite>();
+			leafTemplate.levelSprites[i].transform.parent = leafTemplate.transform;
+		}
+		WinMgr.GetInstance().ShowLibraryWin(library);
+		EngineHost.RunFrames(5);
+		LibraryLeafController leaf = Array.Find(WinMgr.GetInstance().libraryWin.GetComponentsInChildren<LibraryLeafController>(), l => l.gameObject.activeInHierarchy);
+		Click(leaf.researchButton);
+		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
+
+		Assert.True(library.IsLibraryResearching(true));
+		Assert.Equal(gold - 500, main.pm.GetTotalStat(TagEnum.GOLD));
+		PassTime(main, 600 + 5);
+		library.DoHarvest();
+		Assert.True(library.HasResearchedTech("tech_agriculture"));
+		Assert.False(library.IsResearching());
+		Assert.Empty(problems);
+	}
+}
