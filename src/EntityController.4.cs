@@ -1349,6 +1349,8 @@ public partial class EntityController : MonoBehaviour
 			}
 		}
 		OnCompletePurchase();
+		// A building bought new stands at level 0 until its build, the upgrade to level 1, is done.
+		if (m_upgrade != null && GetLevel() == 0) StartUpgrade();
 		if (updateDisplay) UpdateDisplay(true);
 		if (save) Main.GetInstance().UpdateEntity(this);
 	}

@@ -59,7 +59,7 @@ public class ItemPurchaser
 
 	public bool IsPurchaseAllowed()
 	{
-		return m_entity != null && m_entity.CanPlaceSelection();
+		return m_entity != null && Util.BuildingPlacementAllowed(m_entity);
 	}
 
 	/// <summary>

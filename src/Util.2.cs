@@ -2251,7 +2251,8 @@ public static partial class Util
 
     public static bool BuildingPlacementAllowed(EntityController ec)
     {
-        return ec != null && ec.isobody.IsPositionValid();
+        bool border, hasBuilding, hasWall;
+        return ec != null && BuildingPlacementAllowed(ec, out border, out hasBuilding, out hasWall, null);
     }
 
     /// <summary>

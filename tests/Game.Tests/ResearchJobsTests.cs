@@ -37,7 +37,9 @@ public class ResearchJobsTests
 		UIEventListener confirm = UnityEngine.Object.FindObjectOfType<PlacementConfirmationController>().ConfirmationButton;
 		Click(confirm.gameObject);
 		EntityController placed = main.tagQuery.GetOne(building);
+		Assert.True(placed.IsUpgrading());
 		PassTime(main, placed.GetJobTimeLeft() + 5);
+		Assert.Equal(1, placed.GetLevel());
 		return placed;
 	}
 
@@ -71,6 +73,38 @@ public class ResearchJobsTests
 		library.DoHarvest();
 		Assert.True(library.HasResearchedTech("tech_agriculture"));
 		Assert.False(library.IsResearching());
+		Assert.Empty(problems);
+	}
+
+	// University research runs on the device clock, which the game's time warp does not move: the skill is
+	// finished now for crowns, as its finish-now popup offers.
+	[Fact]
+	public void ASkillResearchedAtTheUniversityAndFinishedForCrownsRisesALevel()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController university = BuildOnHome(main, TagEnum.university, 3);
+		MasterySkillConfig skill = Main.gameConfig.masterySkills[1];
+		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+
+		WinMgr.GetInstance().ShowMasteryWin(university);
+		EngineHost.RunFrames(5);
+		GameObject tree = WinMgr.GetInstance().masteryWin.treeGrid.transform.GetChild(0).gameObject;
+		Click(tree.GetComponent<MasteryTreeController>().nodeGrid.transform.GetChild(0).gameObject);
+		Click(WinMgr.GetInstance().upgradeWin.upgradeButton);
+		EngineHost.RunFrames(10);
+
+		Assert.True(university.IsResearchingUniversityMaster(skill.masterId));
+		Assert.Equal(gold - 1000, main.pm.GetTotalStat(TagEnum.GOLD));
+		int crowns = main.pm.GetTotalStat(TagEnum.GEMS);
+		main.pm.SimAdd(TagEnum.GEMS, university.GetBuyThroughCost(skill));
+		Click(WinMgr.GetInstance().upgradeWin.upgradeButton);
+		Click(WinMgr.GetInstance().okCloseWin.doButton);
+		EngineHost.RunFrames(10);
+
+		Assert.Equal(1, university.GetResearchedMasterySkillLevel(skill));
+		Assert.False(university.IsResearchingUniversityMaster(skill.masterId));
+		Assert.Equal(crowns, main.pm.GetTotalStat(TagEnum.GEMS));
 		Assert.Empty(problems);
 	}
 }
