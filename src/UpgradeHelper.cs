@@ -206,6 +206,7 @@ public class UpgradeHelper
 		if (m_upgrading)
 		{
 			FinishUpgrade();
+			ec.pm.attribs.attribs["AGE"] = ec.GetLevel().ToString();
 		}
 	}
 

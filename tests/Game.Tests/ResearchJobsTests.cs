@@ -107,4 +107,31 @@ public class ResearchJobsTests
 		Assert.Equal(crowns, main.pm.GetTotalStat(TagEnum.GEMS));
 		Assert.Empty(problems);
 	}
+
+	[Fact]
+	public void ATownHallWhoseUpgradeIsDoneAdvancesThePlayerToTheNextAgeWhenItsResearchIsClaimed()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
+		main.pm.SimAdd(TagEnum.GOLD, townHall.GetUpgradeAmount(false));
+		WinMgr.GetInstance().ShowUpgradeWin(townHall);
+		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
+		PassTime(main, townHall.GetJobTimeLeft() + 5);
+		Assert.Equal(1, townHall.GetLevel());
+		Assert.True(townHall.ShouldHarvestOnTap() && townHall.CanHarvest());
+
+		// What a tap on the town hall does (GameInputArbitrator.OnHomeObjectTap).
+		townHall.DoHarvest();
+		EngineHost.RunFrames(3);
+		ResearchCompleteWinController complete = WinMgr.GetInstance().researchCompleteWin;
+		Assert.True(complete.gameObject.activeSelf);
+		complete.okButton.GetComponent<InputHandler>().ProcessClicks();
+		EngineHost.RunFrames(3);
+
+		Assert.Equal(2, townHall.GetLevel());
+		Assert.Equal(2, main.pm.GetAge());
+		Assert.False(complete.gameObject.activeSelf);
+		Assert.Empty(problems);
+	}
 }
