@@ -195,7 +195,8 @@ public class LibraryHelper
 	}
 
 	/// <summary>
-	/// Claims every finished slot: the tech is learned, its xp is given and its bonuses start.
+	/// Claims every finished slot: the tech is learned, its xp is given, its bonuses start and the
+	/// claim window shows it.
 	/// </summary>
 	public void FinishResearch()
 	{
@@ -210,6 +211,8 @@ public class LibraryHelper
 			m_slotTech[slot] = null;
 			LearnTech(tech);
 			finished = true;
+			WinMgr.GetInstance().researchClaimWin.SetupLibraryTech(TechConfig.Get(tech), null);
+			WinMgr.GetInstance().SetActiveAnimated(WinMgr.GetInstance().researchClaimWin.gameObject, true);
 		}
 		if (!finished)
 		{

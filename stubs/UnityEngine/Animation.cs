@@ -109,7 +109,12 @@ namespace UnityEngine
 
 		public AnimationClip clip
 		{
-			get { return m_clip; }
+			get
+			{
+				// A blank placeholder's animation carries a blank clip, as the real prefab's carries its own.
+				if (m_clip == null && gameObject.m_placeholderDepth >= 0) clip = new AnimationClip { name = gameObject.name };
+				return m_clip;
+			}
 			set
 			{
 				m_clip = value;

@@ -71,8 +71,17 @@ public class ResearchJobsTests
 		Assert.Equal(gold - 500, main.pm.GetTotalStat(TagEnum.GOLD));
 		PassTime(main, 600 + 5);
 		library.DoHarvest();
+		EngineHost.RunFrames(3);
 		Assert.True(library.HasResearchedTech("tech_agriculture"));
 		Assert.False(library.IsResearching());
+
+		// The claim window shows the tech learned; a tap skips its animation and its close button hides it.
+		ResearchClaimWinController claim = WinMgr.GetInstance().researchClaimWin;
+		Assert.True(claim.gameObject.activeSelf);
+		Assert.StartsWith("Agriculture", claim.techLabel.text);
+		Click(claim.inputCollider);
+		Click(claim.closeButton);
+		Assert.False(claim.gameObject.activeSelf);
 		Assert.Empty(problems);
 	}
 
