@@ -21,6 +21,18 @@ public class ResearchJobsTests
 		EngineHost.RunFrames(5);
 	}
 
+	// The university's requests wait for the server's answer before another may go out.
+	static void WaitForServer()
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(10);
+		do
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(5);
+		}
+		while (MasteryData.requestInFlight && DateTime.UtcNow < until);
+	}
+
 	// The town hall rises to the level that allows the building, which is then bought in the market,
 	// confirmed where the game puts it and built.
 	static EntityController BuildOnHome(Main main, TagEnum building, int townHallLevel)
@@ -101,7 +113,7 @@ public class ResearchJobsTests
 		GameObject tree = WinMgr.GetInstance().masteryWin.treeGrid.transform.GetChild(0).gameObject;
 		Click(tree.GetComponent<MasteryTreeController>().nodeGrid.transform.GetChild(0).gameObject);
 		Click(WinMgr.GetInstance().upgradeWin.upgradeButton);
-		EngineHost.RunFrames(10);
+		WaitForServer();
 
 		Assert.True(university.IsResearchingUniversityMaster(skill.masterId));
 		Assert.Equal(gold - 1000, main.pm.GetTotalStat(TagEnum.GOLD));
@@ -109,7 +121,7 @@ public class ResearchJobsTests
 		main.pm.SimAdd(TagEnum.GEMS, university.GetBuyThroughCost(skill));
 		Click(WinMgr.GetInstance().upgradeWin.upgradeButton);
 		Click(WinMgr.GetInstance().okCloseWin.doButton);
-		EngineHost.RunFrames(10);
+		WaitForServer();
 
 		Assert.Equal(1, university.GetResearchedMasterySkillLevel(skill));
 		Assert.False(university.IsResearchingUniversityMaster(skill.masterId));
