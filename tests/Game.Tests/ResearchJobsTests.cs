@@ -55,15 +55,10 @@ public class ResearchJobsTests
 		return placed;
 	}
 
-	[Fact]
-	public void ATechResearchedInTheLibraryTreeIsPaidForAndLearnedWhenItsTimeIsUp()
+	// The library's tree window opens on the library; its first tech's research button and the purchase
+	// popup's button start the research.
+	static void StartFirstTechInTheLibraryTree(EntityController library)
 	{
-		List<string> problems = new List<string>();
-		Main main = StartTests.StartAtHome(problems);
-		EntityController library = BuildOnHome(main, TagEnum.library, 2);
-		Assert.False(library.IsUpgrading());
-		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
-
 		// The tree window's prefab carries five level pips on each leaf; the blank placeholder has none.
 		LibraryLeafController leafTemplate = WinMgr.GetInstance().libraryWin.branchTemplate.GetComponent<LibraryBranchController>().leafTemplate.GetComponent<LibraryLeafController>();
 		leafTemplate.levelSprites = new GameObject[LibraryLeafController.MAX_LEVEL];
@@ -78,6 +73,18 @@ public class ResearchJobsTests
 		LibraryLeafController leaf = Array.Find(WinMgr.GetInstance().libraryWin.GetComponentsInChildren<LibraryLeafController>(), l => l.gameObject.activeInHierarchy);
 		Click(leaf.researchButton);
 		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
+	}
+
+	[Fact]
+	public void ATechResearchedInTheLibraryTreeIsPaidForAndLearnedWhenItsTimeIsUp()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController library = BuildOnHome(main, TagEnum.library, 2);
+		Assert.False(library.IsUpgrading());
+		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+
+		StartFirstTechInTheLibraryTree(library);
 
 		Assert.True(library.IsLibraryResearching(true));
 		Assert.Equal(gold - 500, main.pm.GetTotalStat(TagEnum.GOLD));
@@ -153,6 +160,27 @@ public class ResearchJobsTests
 		Assert.Equal(2, townHall.GetLevel());
 		Assert.Equal(2, main.pm.GetAge());
 		Assert.False(complete.gameObject.activeSelf);
+		Assert.Empty(problems);
+	}
+
+	// Past the free-cancel time a cancelled research gives back half its cost.
+	[Fact]
+	public void AResearchCancelledFromTheLibraryTreeAfterItsFreeMinuteGivesBackHalfItsCost()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController library = BuildOnHome(main, TagEnum.library, 2);
+		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+		StartFirstTechInTheLibraryTree(library);
+		Assert.Equal(gold - 500, main.pm.GetTotalStat(TagEnum.GOLD));
+		PassTime(main, GlobalVars.FREE_CANCEL_BUFFER + 60);
+
+		Click(WinMgr.GetInstance().libraryWin.SlotOneRemoveButton);
+		Click(WinMgr.GetInstance().okCancelWin.doButton);
+
+		Assert.False(library.IsResearching());
+		Assert.Equal(gold - 250, main.pm.GetTotalStat(TagEnum.GOLD));
+		Assert.False(library.HasResearchedTech("tech_agriculture"));
 		Assert.Empty(problems);
 	}
 }
