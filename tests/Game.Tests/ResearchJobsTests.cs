@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Research and progression jobs, driven as the game's windows drive them, from a game started through Main.
+/// </summary>
+public class ResearchJobsTests
+{
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(3);
+	}
+
+	static void PassTime(Main main, double seconds)
+	{
+		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + seconds);
+		EngineHost.RunFrames(5);
+	}
+
+	// The university's requests wait for the server's answer before another may go out.
+	static void WaitForServer()
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(10);
+		do
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(5);
+		}
+		while (MasteryData.requestInFlight && DateTime.UtcNow < until);
+	}
+
+	// The town hall rises to the level that allows the building, which is then bought in the market,
+	// confirmed where the game puts it and built.
+	static EntityController BuildOnHome(Main main, TagEnum building, int townHallLevel)
+	{
+		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
+		while (townHall.GetLevel() < townHallLevel)
+		{
+			townHall.LevelUp();
+		}
+		main.pm.SimAdd(TagEnum.GOLD, 10000);
+		WinMgr.GetInstance().ShowMarket();
+		EngineHost.RunFrames(3);
+		Click(WinMgr.GetInstance().marketWin.marketSlotContainer.transform.Find(building.ToString()).gameObject);
+		UIEventListener confirm = UnityEngine.Object.FindObjectOfType<PlacementConfirmationController>().ConfirmationButton;
+		Click(confirm.gameObject);
+		EntityController placed = main.tagQuery.GetOne(building);
+		Assert.True(placed.IsUpgrading());
+		PassTime(main, placed.GetJobTimeLeft() + 5);
+		Assert.Equal(1, placed.GetLevel());
+		return placed;
+	}
+
+	// The library's tree window opens on the library; its first tech's research button and the purchase
+	// popup's button start the research.
+	static void StartFirstTechInTheLibraryTree(EntityController library)
+	{
+		// The tree window's prefab carries five level pips on each leaf; the blank placeholder has none.
+		LibraryLeafController leafTemplate = WinMgr.GetInstance().libraryWin.branchTemplate.GetComponent<LibraryBranchController>().leafTemplate.GetComponent<LibraryLeafController>();
+		leafTemplate.levelSprites = new GameObject[LibraryLeafController.MAX_LEVEL];
+		for (int i = 0; i < leafTemplate.levelSprites.Length; i++)
+		{
+			leafTemplate.levelSprites[i] = new GameObject("Level" + i);
+			leafTemplate.levelSprites[i].AddComponent<UISprite>();
+			leafTemplate.levelSprites[i].transform.parent = leafTemplate.transform;
+		}
+		WinMgr.GetInstance().ShowLibraryWin(library);
+		EngineHost.RunFrames(5);
+		LibraryLeafController leaf = Array.Find(WinMgr.GetInstance().libraryWin.GetComponentsInChildren<LibraryLeafController>(), l => l.gameObject.activeInHierarchy);
+		Click(leaf.researchButton);
+		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
+	}
+
+	[Fact]
+	public void ATechResearchedInTheLibraryTreeIsPaidForAndLearnedWhenItsTimeIsUp()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController library = BuildOnHome(main, TagEnum.library, 2);
+		Assert.False(library.IsUpgrading());
+		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+
+		StartFirstTechInTheLibraryTree(library);
+
+		Assert.True(library.IsLibraryResearching(true));
+		Assert.Equal(gold - 500, main.pm.GetTotalStat(TagEnum.GOLD));
+		PassTime(main, 600 + 5);
+		library.DoHarvest();
+		EngineHost.RunFrames(3);
+		Assert.True(library.HasResearchedTech("tech_agriculture"));
+		Assert.False(library.IsResearching());
+
+		// The claim window shows the tech learned; a tap skips its animation and its close button hides it.
+		ResearchClaimWinController claim = WinMgr.GetInstance().researchClaimWin;
+		Assert.True(claim.gameObject.activeSelf);
+		Assert.StartsWith("Agriculture", claim.techLabel.text);
+		Click(claim.inputCollider);
+		Click(claim.closeButton);
+		Assert.False(claim.gameObject.activeSelf);
+		Assert.Empty(problems);
+	}
+
+	// University research runs on the device clock, which the game's time warp does not move: the skill is
+	// finished now for crowns, as its finish-now popup offers.
+	[Fact]
+	public void ASkillResearchedAtTheUniversityAndFinishedForCrownsRisesALevel()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController university = BuildOnHome(main, TagEnum.university, 3);
+		MasterySkillConfig skill = Main.gameConfig.masterySkills[1];
+		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+
+		WinMgr.GetInstance().ShowMasteryWin(university);
+		EngineHost.RunFrames(5);
+		GameObject tree = WinMgr.GetInstance().masteryWin.treeGrid.transform.GetChild(0).gameObject;
+		Click(tree.GetComponent<MasteryTreeController>().nodeGrid.transform.GetChild(0).gameObject);
+		Click(WinMgr.GetInstance().upgradeWin.upgradeButton);
+		WaitForServer();
+
+		Assert.True(university.IsResearchingUniversityMaster(skill.masterId));
+		Assert.Equal(gold - 1000, main.pm.GetTotalStat(TagEnum.GOLD));
+		int crowns = main.pm.GetTotalStat(TagEnum.GEMS);
+		main.pm.SimAdd(TagEnum.GEMS, university.GetBuyThroughCost(skill));
+		Click(WinMgr.GetInstance().upgradeWin.upgradeButton);
+		Click(WinMgr.GetInstance().okCloseWin.doButton);
+		WaitForServer();
+
+		Assert.Equal(1, university.GetResearchedMasterySkillLevel(skill));
+		Assert.False(university.IsResearchingUniversityMaster(skill.masterId));
+		Assert.Equal(crowns, main.pm.GetTotalStat(TagEnum.GEMS));
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void ATownHallWhoseUpgradeIsDoneAdvancesThePlayerToTheNextAgeWhenItsResearchIsClaimed()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
+		main.pm.SimAdd(TagEnum.GOLD, townHall.GetUpgradeAmount(false));
+		WinMgr.GetInstance().ShowUpgradeWin(townHall);
+		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
+		PassTime(main, townHall.GetJobTimeLeft() + 5);
+		Assert.Equal(1, townHall.GetLevel());
+		Assert.True(townHall.ShouldHarvestOnTap() && townHall.CanHarvest());
+
+		// What a tap on the town hall does (GameInputArbitrator.OnHomeObjectTap).
+		townHall.DoHarvest();
+		EngineHost.RunFrames(3);
+		ResearchCompleteWinController complete = WinMgr.GetInstance().researchCompleteWin;
+		Assert.True(complete.gameObject.activeSelf);
+		complete.okButton.GetComponent<InputHandler>().ProcessClicks();
+		EngineHost.RunFrames(3);
+
+		Assert.Equal(2, townHall.GetLevel());
+		Assert.Equal(2, main.pm.GetAge());
+		Assert.False(complete.gameObject.activeSelf);
+		Assert.Empty(problems);
+	}
+
+	// Past the free-cancel time a cancelled research gives back half its cost.
+	[Fact]
+	public void AResearchCancelledFromTheLibraryTreeAfterItsFreeMinuteGivesBackHalfItsCost()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController library = BuildOnHome(main, TagEnum.library, 2);
+		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+		StartFirstTechInTheLibraryTree(library);
+		Assert.Equal(gold - 500, main.pm.GetTotalStat(TagEnum.GOLD));
+		PassTime(main, GlobalVars.FREE_CANCEL_BUFFER + 60);
+
+		Click(WinMgr.GetInstance().libraryWin.SlotOneRemoveButton);
+		Click(WinMgr.GetInstance().okCancelWin.doButton);
+
+		Assert.False(library.IsResearching());
+		Assert.Equal(gold - 250, main.pm.GetTotalStat(TagEnum.GOLD));
+		Assert.False(library.HasResearchedTech("tech_agriculture"));
+		Assert.Empty(problems);
+	}
+}
