@@ -729,6 +729,13 @@ namespace GameServerStub
 				if (call.Body["replayUrl"] != null)
 				{
 					attack["replayUrl"] = call.Body["replayUrl"].DeepClone();
+					// The attack's replay is the stored one its url names ("replays/<id>").
+					string replayUrl = (string)call.Body["replayUrl"];
+					int replayId;
+					if (replayUrl.StartsWith("replays/") && int.TryParse(replayUrl.Substring("replays/".Length), out replayId))
+					{
+						attack["replayId"] = replayId;
+					}
 				}
 				((JsonArray)m_state["attacks"]).Add(attack);
 				JsonObject defender = PlayerRecord((int)attack["defenderId"]);
@@ -736,7 +743,7 @@ namespace GameServerStub
 				{
 					defender.Remove("lockedBy");
 				}
-				return Reply.Ok(new JsonObject { ["uniqueId"] = attack["uniqueId"].DeepClone() });
+				return Reply.Ok(new JsonObject { ["uniqueId"] = attack["uniqueId"].DeepClone(), ["replayId"] = attack["replayId"] != null ? attack["replayId"].DeepClone() : 0 });
 			}
 			}
 			return Reply.Fail(404, "unknown call");
