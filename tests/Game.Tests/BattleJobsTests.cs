@@ -29,7 +29,6 @@ public class BattleJobsTests
 
 		// The campaign window's start, with its predefined troops.
 		main.StartPredefinedSingleplayMapAttack_PredefinedTroops("home", false, null);
-		GiveTheBaseItsBuildingTags(main);
 		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
 		grant[TagEnum.soldier] = 30;
 		main.troopMgr.GatherTroopsPredefined(grant, new Dictionary<TagEnum, int>(), false);
@@ -94,17 +93,6 @@ public class BattleJobsTests
 		return slots.Length > 0 ? slots[0] : null;
 	}
 
-	// The shipped entity config (data/config/10_entities.xml) does not yet tag buildings as attackable path blockers,
-	// which a base's buildings are; they are given the tags here, before they join the world grid, as that config would.
-	static void GiveTheBaseItsBuildingTags(Main main)
-	{
-		foreach (EntityController building in new List<EntityController>(main.tagQuery.Get(TagEnum.building)))
-		{
-			building.GetTagComponent().AddTag(TagEnum.attackable);
-			building.GetTagComponent().AddTag(TagEnum.path_blocker);
-		}
-	}
-
 	static void DropSoldiers(Main main, int count, Vector3 spot)
 	{
 		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
@@ -147,7 +135,6 @@ public class BattleJobsTests
 		Assert.NotNull(opponent);
 		main.StartPlayerAttack(opponent.playerId, opponent.rating_delta, opponent, false, opponent.loss_rating_delta);
 		Assert.True(RunUntil(() => main.IsInRealMultiplayerPlayerAttack(), 10), string.Join("\n", problems));
-		GiveTheBaseItsBuildingTags(main);
 		EngineHost.RunFrames(3);
 		DropSoldiers(main, 30, new Vector3(-24f, -20f, 0f));
 		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
@@ -180,7 +167,6 @@ public class BattleJobsTests
 		Assert.NotNull(slot);
 		Click(slot.replayButton);
 		Assert.True(RunUntil(() => main.IsInReplay(), 10), string.Join("\n", problems));
-		GiveTheBaseItsBuildingTags(main);
 		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
 		// Played back to its recorded end, the battle comes to the result it had.
 		Assert.Equal(damage, main.battleMgr.GetDamagePercent());
