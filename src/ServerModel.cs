@@ -354,6 +354,11 @@ public class ServerModel
 		return m_museum.GetArtifactCount();
 	}
 
+	public int GetArtifactInventoryCap()
+	{
+		return m_museum.GetArtifactInventoryCap();
+	}
+
 	public void IncreaseArtifactCap(Action onComplete)
 	{
 		m_museum.IncreaseArtifactCap(onComplete);

@@ -1800,7 +1800,7 @@ public static partial class Util
 
     public static int GetModifiedArtifactStorageCap()
     {
-        return Main.GetInstance().pm.GetTotalMaxStat(Tag.GetTagFromString("ARTIFACT_STORAGE")) + GetMuseumCapOffset();
+        return Main.GetInstance().pm.sm.GetArtifactInventoryCap() + GetMuseumCapOffset();
     }
 
     public static int GetMaxArtifactInventoryCap()

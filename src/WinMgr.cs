@@ -143,6 +143,8 @@ public partial class WinMgr : MonoBehaviour
         GameObject prefab = Resources.Load<GameObject>("UI/" + templateName);
         GameObject go = prefab != null ? (GameObject)Instantiate(prefab) : new GameObject(templateName);
         go.name = templateName;
+        // A window stays hidden until it is set up (Init) and shown, so its OnEnable finds it ready.
+        go.SetActive(false);
         Type controller = GetTemplateController(templateName);
         if (controller != null && go.GetComponent(controller) == null)
         {

@@ -308,6 +308,7 @@ namespace GameServerStub
 			case "museum": return Reply.Ok(BlobPart(call.UserId, "museum"));
 			case "inventory": return Reply.Ok(Inventory(call.UserId));
 			case "action": return ActionCall(call, parts[1]);
+			case "artifact": return ArtifactCall(call, parts[1]);
 			default:
 				// artifact, loot, recipe and debug calls: kept with the player and answered as done.
 				Remember(call, call.Path);
@@ -1247,6 +1248,81 @@ namespace GameServerStub
 				}
 				break;
 			}
+			}
+		}
+
+		// ---------------------------------------------------------------- artifacts
+
+		// The client's ArtifactCategory, ArtifactRegion and ArtifactQuality, in their order.
+		private static readonly string[] ArtifactCategories = { "WEAPON", "ARMOR", "JEWELRY", "PAINTING", "LEGENDARY", "POTTERY", "STATUE", "TOOL", "BOOK", "INSTRUMENT", "EQUIPMENT" };
+		private static readonly string[] ArtifactRegions = { "MEDITERRANEAN", "ASIA", "AMERICAS", "EUROPEAN", "AFRICAN" };
+		private static readonly string[] ArtifactQualities = { "TATTERED", "STANDARD", "REMARKABLE", "EXCEPTIONAL", "IMMACULATE", "PRISTINE" };
+
+		private IEnumerable<System.Xml.Linq.XElement> ConfigElements(string name)
+		{
+			if (!Directory.Exists(m_configDir))
+			{
+				return Enumerable.Empty<System.Xml.Linq.XElement>();
+			}
+			return Directory.GetFiles(m_configDir, "*.xml").OrderBy(f => f).SelectMany(f => System.Xml.Linq.XDocument.Load(f).Descendants(name));
+		}
+
+		/// <summary>
+		/// Crafting makes standard artifacts of the config's artifacts with five of its modifiers at level 1, kept with
+		/// the player; each goes back as the client's eight ints. An upgrade of quality ends after the config's time.
+		/// </summary>
+		private Reply ArtifactCall(Call call, string action)
+		{
+			JsonObject player = PlayerRecord(call.UserId);
+			if (player["artifacts"] == null)
+			{
+				player["artifacts"] = new JsonObject();
+			}
+			JsonObject artifacts = (JsonObject)player["artifacts"];
+			switch (action)
+			{
+			case "craft":
+				List<System.Xml.Linq.XElement> shown = ConfigElements("artifactDisplay").SelectMany(d => d.Descendants("artifact")).ToList();
+				List<int> modifiers = ConfigElements("artifactModifiers").SelectMany(m => m.Elements("modifier")).Select(m => (int)m.Attribute("modifierId")).ToList();
+				if (shown.Count == 0 || modifiers.Count == 0)
+				{
+					return Reply.Fail(500, "no artifacts in config");
+				}
+				int quantity = call.Body["quantity"] != null ? (int)call.Body["quantity"] : 1;
+				List<int> data = new List<int>();
+				for (int i = 0; i < quantity; i++)
+				{
+					System.Xml.Linq.XElement art = shown[m_random.Next(shown.Count)];
+					int category = Array.IndexOf(ArtifactCategories, (string)art.Ancestors("category").First().Attribute("enum"));
+					System.Xml.Linq.XElement region = art.Ancestors("region").FirstOrDefault();
+					int regionIndex = region == null ? 0 : Array.IndexOf(ArtifactRegions, (string)region.Attribute("enum"));
+					int id = (player["nextArtifactId"] != null ? (int)player["nextArtifactId"] : 1) % 256;
+					player["nextArtifactId"] = id + 1;
+					int[] mods = Enumerable.Range(0, 5).Select(n => modifiers[m_random.Next(modifiers.Count)]).ToArray();
+					int[] one = { id + (category << 8) + (regionIndex << 16) + (1 << 24), 1 + (1 << 6) + (1 << 12) + (1 << 18) + (1 << 24),
+						(int)art.Attribute("locId") + (1 << 16), (int)Now(), 0, mods[0] + (mods[1] << 16), mods[2] + (mods[3] << 16), mods[4] };
+					artifacts[id.ToString()] = new JsonArray(one.Select(v => (JsonNode)v).ToArray());
+					data.AddRange(one);
+				}
+				return Reply.Ok(new JsonObject { ["artifact"] = new JsonArray(data.Select(v => (JsonNode)v).ToArray()).ToJsonString() });
+			case "upgrade":
+				JsonArray upgraded = artifacts[call.Body["artifactId"].ToString()] as JsonArray;
+				if (upgraded == null)
+				{
+					return Reply.Fail(404, "no such artifact");
+				}
+				string quality = ArtifactQualities[(int)upgraded[0] >> 24 & 0xFF];
+				System.Xml.Linq.XElement step = ConfigElements("artifactUpgrading").SelectMany(u => u.Elements("quality")).FirstOrDefault(q => (string)q.Attribute("currentState") == quality);
+				if (step == null)
+				{
+					return Reply.Fail(400, "no upgrade from " + quality);
+				}
+				double endTime = Now() + (double)step.Attribute("timeSeconds");
+				upgraded[4] = (int)endTime;
+				return Reply.Ok(new JsonObject { ["endTime"] = endTime });
+			default:
+				Remember(call, call.Path);
+				return Reply.Ok();
 			}
 		}
 

@@ -117,13 +117,25 @@ namespace UnityEngine
 			}
 		}
 
-		public AnimationState this[string name] { get { return GetState(name); } }
+		public AnimationState this[string name] { get { return Named(name); } }
 
 		AnimationState GetState(string name)
 		{
 			foreach (AnimationState s in m_states)
 				if (s.name == name) return s;
 			return null;
+		}
+
+		// A blank placeholder's animation has the clips its real prefab would have, blank (Placeholder.cs).
+		AnimationState Named(string name)
+		{
+			AnimationState s = GetState(name);
+			if (s == null && name != null && gameObject != null && gameObject.m_placeholderDepth >= 0)
+			{
+				AddClip(new AnimationClip { name = name }, name);
+				s = GetState(name);
+			}
+			return s;
 		}
 
 		internal override void AfterClone()
@@ -167,7 +179,7 @@ namespace UnityEngine
 
 		public AnimationClip GetClip(string name)
 		{
-			AnimationState s = GetState(name);
+			AnimationState s = Named(name);
 			return s == null ? null : s.clip;
 		}
 
@@ -183,7 +195,7 @@ namespace UnityEngine
 
 		public bool Play(string animation, PlayMode mode)
 		{
-			AnimationState s = GetState(animation);
+			AnimationState s = Named(animation);
 			if (s == null)
 			{
 				Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");

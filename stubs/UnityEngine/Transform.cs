@@ -95,6 +95,14 @@ namespace UnityEngine
 				Transform next = null;
 				foreach (Transform c in cur.m_children)
 					if (c.gameObject.name == part) { next = c; break; }
+				// A blank placeholder has the named children its real prefab would have (Placeholder.cs).
+				if (next == null && cur.gameObject.m_placeholderDepth >= 0 && !cur.gameObject.m_destroyed)
+				{
+					GameObject child = new GameObject(part);
+					child.m_placeholderDepth = cur.gameObject.m_placeholderDepth + 1;
+					child.transform.SetParentInternal(cur, false);
+					next = child.transform;
+				}
 				if (next == null) return null;
 				cur = next;
 			}

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Artifact jobs as the museum's windows drive them, from a game started through Main: crafting, the inventory,
+/// an artifact's window, breaking, levelling and upgrading, placing one on display.
+/// </summary>
+public class ArtifactJobsTests
+{
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(5);
+	}
+
+	static bool RunUntil(Func<bool> done, int seconds)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+		return done();
+	}
+
+	// A blank placeholder window's reference arrays are empty; the real prefab carries one label per modifier.
+	static UILabel[] ModifierLabels(MonoBehaviour window)
+	{
+		UILabel[] labels = new UILabel[5];
+		for (int i = 0; i < labels.Length; i++)
+		{
+			labels[i] = NGUITools.AddChild(window.gameObject).AddComponent<UILabel>();
+		}
+		return labels;
+	}
+
+	static List<Artifact> Inventory(Main main)
+	{
+		return main.pm.sm.GetArtifactInventory(ArtifactCategory.ALL, ArtifactRegion.ALL, MuseumWing.ALL);
+	}
+
+	// The inventory's craft button, then the craft window's single craft, paid in supplies.
+	static Artifact Craft(Main main)
+	{
+		WinMgr winMgr = WinMgr.GetInstance();
+		int before = Inventory(main).Count;
+		main.pm.sm.SimAdd(TagEnum.ARTIFACT_SUPPLIES, Main.gameConfig.artifactCraftingConfig.craftableCategories[0].cost);
+		winMgr.craftArtifactAnimWin.modifiers = ModifierLabels(winMgr.craftArtifactAnimWin);
+		winMgr.ShowArtifactInventoryWin();
+		Click(winMgr.artifactInventoryWin.craftButton);
+		GameObject single = winMgr.craftArtifactWin.grid.transform.Find("btn_craft_random").GetComponent<CraftArtifactWinSlotController>().craftButton;
+		Click(single);
+		Assert.True(RunUntil(() => Inventory(main).Count > before, 20));
+		return Inventory(main)[Inventory(main).Count - 1];
+	}
+
+	[Fact]
+	public void AnArtifactCraftedFromTheInventoryIsPaidForAndJoinsIt()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		int cost = Main.gameConfig.artifactCraftingConfig.craftableCategories[0].cost;
+		main.pm.sm.SimAdd(TagEnum.ARTIFACT_SUPPLIES, cost);
+		int supplies = main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES);
+
+		winMgr.craftArtifactAnimWin.modifiers = ModifierLabels(winMgr.craftArtifactAnimWin);
+		winMgr.ShowArtifactInventoryWin();
+		Click(winMgr.artifactInventoryWin.craftButton);
+		Assert.True(winMgr.IsCraftArtifactWinActive());
+		Click(winMgr.craftArtifactWin.grid.transform.Find("btn_craft_random").GetComponent<CraftArtifactWinSlotController>().craftButton);
+
+		Assert.True(RunUntil(() => Inventory(main).Count == 1, 20), string.Join("\n", problems));
+		Assert.Equal(supplies - cost, main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES));
+		Artifact artifact = Inventory(main)[0];
+		Assert.Equal(5, artifact.modifiers.Count);
+		Assert.False(string.IsNullOrEmpty(artifact.displayName));
+		Assert.True(winMgr.craftArtifactAnimWin.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+}
