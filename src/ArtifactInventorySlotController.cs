@@ -40,6 +40,20 @@ public class ArtifactInventorySlotController : MonoBehaviour
 				return;
 			}
 			DBG.AddEventHistory("artifact_inventory_slot_click");
+			// In break mode a tap marks the artifact for breaking, or unmarks it.
+			ArtifactInventoryWinController inventory = WinMgr.GetInstance().artifactInventoryWin;
+			if (inventory.IsBreakMode())
+			{
+				if (inventory.IsArtifactSlatedForBreaking(m_artifact))
+				{
+					inventory.RemoveArtifactToBreak(m_artifact);
+				}
+				else if (Main.GetInstance().pm.sm.GetBreakableArtifacts(ArtifactCategory.ALL, ArtifactRegion.ALL).Contains(m_artifact))
+				{
+					inventory.AddArtifactToBreak(m_artifact);
+				}
+				return;
+			}
 			WinMgr.GetInstance().ShowArtifactWin(m_artifact, true, false);
 		};
 	}

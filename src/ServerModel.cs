@@ -430,29 +430,11 @@ public class ServerModel
 	}
 
 	/// <summary>
-	/// Breaks the artifacts down on the server; once it agrees they leave the inventory.
+	/// Breaks the artifacts down on the server; once it agrees they leave the inventory and pay out.
 	/// </summary>
 	public void BreakdownArtifact(List<Artifact> artifacts, Action onComplete)
 	{
-		List<Artifact> broken = new List<Artifact>(artifacts);
-		Main.GetInstance().GetServer().BreakDownArtifact(broken, delegate (bool success)
-		{
-			if (success)
-			{
-				foreach (Artifact artifact in broken)
-				{
-					if (m_museum.IsArtifactActive(artifact))
-					{
-						m_museum.RemoveArtifactFromActive(artifact);
-					}
-					m_museum.RemoveArtifactFromInventory(artifact);
-				}
-			}
-			if (onComplete != null)
-			{
-				onComplete();
-			}
-		});
+		m_museum.BreakdownArtifact(new List<Artifact>(artifacts), onComplete);
 	}
 
 	#endregion

@@ -1512,7 +1512,7 @@ public partial class WinMgr : MonoBehaviour
 	#endregion
 
 	#region Building windows
-	public void ShowArtifactInventoryWin() { SetActiveAnimated(artifactInventoryWin.gameObject, true); }
+	public void ShowArtifactInventoryWin() { SetActiveAnimated(artifactInventoryWin.gameObject, true); artifactInventoryWin.Show(); }
 	public void ShowTrainTroops(EntityController troopFactory, bool slide = false)
 	{
 		trainTroopsWin.SetTroopFactory(troopFactory);

@@ -8,8 +8,9 @@ namespace UnityEngine
 {
 	internal static class Placeholder
 	{
-		// How deep blank children stand below the placeholder they were made for (a widget's own references get one more level).
-		const int MaxDepth = 2;
+		// How deep blank children stand below the placeholder they were made for (a widget's own references get one more level,
+		// and those of a slot a list window holds one more).
+		const int MaxDepth = 3;
 
 		// A blank placeholder prefab asset: what Resources.Load<GameObject> gives for a path with no file.
 		internal static GameObject CreateAsset(string name)

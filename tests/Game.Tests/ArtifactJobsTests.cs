@@ -57,6 +57,20 @@ public class ArtifactJobsTests
 		return Inventory(main)[Inventory(main).Count - 1];
 	}
 
+	// The inventory's first shown artifact place (a column holds two).
+	static ArtifactInventorySlotController FirstSlot()
+	{
+		foreach (Transform cell in WinMgr.GetInstance().artifactInventoryWin.artifactGrid.transform)
+		{
+			ArtifactInventoryDuoController duo = cell.GetComponent<ArtifactInventoryDuoController>();
+			if (cell.gameObject.activeSelf && duo != null && UIEventListener.Get(duo.topSlot.gameObject).onClick != null)
+			{
+				return duo.topSlot;
+			}
+		}
+		return null;
+	}
+
 	[Fact]
 	public void AnArtifactCraftedFromTheInventoryIsPaidForAndJoinsIt()
 	{
@@ -79,6 +93,51 @@ public class ArtifactJobsTests
 		Assert.Equal(5, artifact.modifiers.Count);
 		Assert.False(string.IsNullOrEmpty(artifact.displayName));
 		Assert.True(winMgr.craftArtifactAnimWin.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactTappedInTheInventoryOpensItsWindowAndItsCloseButtonHidesIt()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		winMgr.ShowArtifactInventoryWin();
+
+		Click(FirstSlot().gameObject);
+		Assert.True(winMgr.IsArtifactWinActive());
+		Assert.Equal(artifact.displayName, winMgr.artifactWin.titleLabel.text);
+
+		Click(winMgr.artifactWin.closeButton);
+		Assert.False(winMgr.IsArtifactWinActive());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactBrokenInTheInventoryLeavesItAndPaysFragmentsAndBlueprints()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		int fragments = main.pm.GetTotalStat(TagEnum.MYSTERIOUS_FRAGMENT);
+		int blueprints = main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1);
+		winMgr.ShowArtifactInventoryWin();
+		ArtifactInventoryWinController inventory = winMgr.artifactInventoryWin;
+
+		Click(inventory.breakButton);
+		Assert.True(inventory.IsBreakMode());
+		Click(FirstSlot().gameObject);
+		Assert.True(inventory.IsArtifactSlatedForBreaking(artifact));
+		Click(inventory.breakDoneButton);
+		Click(winMgr.okCancelWin.doButton);
+
+		Assert.True(RunUntil(() => Inventory(main).Count == 0, 20), string.Join("\n", problems));
+		Assert.False(inventory.IsBreakMode());
+		Assert.True(artifact.renown > 0);
+		Assert.Equal(fragments + artifact.renown, main.pm.GetTotalStat(TagEnum.MYSTERIOUS_FRAGMENT));
+		Assert.Equal(blueprints + Util.GetModifiedArtifactBlueprintWorth(artifact.worth), main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
