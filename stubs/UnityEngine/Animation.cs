@@ -109,7 +109,12 @@ namespace UnityEngine
 
 		public AnimationClip clip
 		{
-			get { return m_clip; }
+			get
+			{
+				// A blank placeholder's animation has the default clip of its real prefab, blank.
+				if (m_clip == null && gameObject != null && gameObject.m_placeholderDepth >= 0) m_clip = Named("clip").clip;
+				return m_clip;
+			}
 			set
 			{
 				m_clip = value;

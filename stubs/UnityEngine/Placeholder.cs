@@ -24,6 +24,8 @@ namespace UnityEngine
 		// A blank placeholder carries the game's or a plug-in's behaviour that is asked of it, as the real prefab would.
 		internal static Component Supply(GameObject go, Type t)
 		{
+			// Of the engine's own parts, it carries the collider a tap needs.
+			if (t == typeof(BoxCollider) && go.m_placeholderDepth >= 0 && !go.m_destroyed) return go.AddComponent(t);
 			if (go.m_placeholderDepth < 0 || go.m_destroyed || !typeof(MonoBehaviour).IsAssignableFrom(t) || t.IsAbstract
 				|| t.Assembly == typeof(GameObject).Assembly) return null;
 			return go.AddComponent(t);
@@ -45,35 +47,55 @@ namespace UnityEngine
 
 		// Fills each null field of the component that the engine would serialize (public or [SerializeField], not
 		// [NonSerialized], not static/readonly) with a blank reference: GameObject/Transform/component on a new blank child
-		// named after the field; arrays and lists of those empty. Called once, when a component is added to a placeholder.
+		// named after the field; arrays and lists of those empty; a [Serializable] class of the game's a new one, its own
+		// references filled the same way. Called once, when a component is added to a placeholder.
 		internal static void Fill(Component c)
 		{
 			GameObject go = c.gameObject;
 			if (go.m_placeholderDepth < 0 || go.m_placeholderDepth >= MaxDepth) return;
 			for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 			{
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
-					Type ft = f.FieldType;
-					if (f.GetValue(c) != null) continue;
-					if (IsReferenceList(ft))
-					{
-						f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft));
-						continue;
-					}
-					if (!IsReference(ft)) continue;
-					GameObject child = new GameObject(f.Name);
-					child.m_placeholderDepth = go.m_placeholderDepth + 1;
-					child.transform.SetParentInternal(go.transform, false);
-					object value;
-					if (ft == typeof(GameObject)) value = child;
-					else if (ft == typeof(Transform)) value = child.transform;
-					else value = child.AddComponent(ft);
-					f.SetValue(c, value);
-				}
+				FillFields(c, t, go, string.Empty);
 			}
+		}
+
+		static void FillFields(object target, Type t, GameObject go, string prefix)
+		{
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+				Type ft = f.FieldType;
+				if (f.GetValue(target) != null) continue;
+				if (IsReferenceList(ft))
+				{
+					f.SetValue(target, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft));
+					continue;
+				}
+				if (IsSerializableClass(ft))
+				{
+					object inner = Activator.CreateInstance(ft);
+					FillFields(inner, ft, go, prefix + f.Name + ".");
+					f.SetValue(target, inner);
+					continue;
+				}
+				if (!IsReference(ft)) continue;
+				GameObject child = new GameObject(prefix + f.Name);
+				child.m_placeholderDepth = go.m_placeholderDepth + 1;
+				child.transform.SetParentInternal(go.transform, false);
+				object value;
+				if (ft == typeof(GameObject)) value = child;
+				else if (ft == typeof(Transform)) value = child.transform;
+				else value = child.AddComponent(ft);
+				f.SetValue(target, value);
+			}
+		}
+
+		static bool IsSerializableClass(Type t)
+		{
+			return t.IsClass && !t.IsArray && !t.IsGenericType && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false)
+				&& !typeof(Object).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly && t.Assembly != typeof(GameObject).Assembly
+				&& t.GetConstructor(Type.EmptyTypes) != null;
 		}
 	}
 }

@@ -57,6 +57,21 @@ public class ArtifactJobsTests
 		return Inventory(main)[Inventory(main).Count - 1];
 	}
 
+	// A museum given as a tutorial rail's create step gives a building: at a free spot, into the simulation.
+	static EntityController GiveMuseum(Main main)
+	{
+		EntityController museum = GameObjectFactory.CreateEntityByConfig(TagEnum.museum, main.pm);
+		Vector3 spot;
+		Util.FindCanPlaceSpot(museum, out spot, Vector3.zero, 20);
+		museum.ForcePosition(spot);
+		museum.display.FadeIn();
+		museum.isobody.MarkPositionSafeForPersistence();
+		main.AddToSimulation(museum);
+		main.InsertEntity(museum);
+		EngineHost.RunFrames(5);
+		return museum;
+	}
+
 	// The inventory's first shown artifact place (a column holds two).
 	static ArtifactInventorySlotController FirstSlot()
 	{
@@ -103,6 +118,7 @@ public class ArtifactJobsTests
 		Main main = StartTests.StartAtHome(problems);
 		WinMgr winMgr = WinMgr.GetInstance();
 		Artifact artifact = Craft(main);
+		GiveMuseum(main);
 		winMgr.ShowArtifactInventoryWin();
 
 		Click(FirstSlot().gameObject);
@@ -138,6 +154,30 @@ public class ArtifactJobsTests
 		Assert.True(artifact.renown > 0);
 		Assert.Equal(fragments + artifact.renown, main.pm.GetTotalStat(TagEnum.MYSTERIOUS_FRAGMENT));
 		Assert.Equal(blueprints + Util.GetModifiedArtifactBlueprintWorth(artifact.worth), main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactPlacedInTheMuseumFromItsWindowLeavesTheInventoryAndItsBuffApplies()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		EntityController museum = GiveMuseum(main);
+		ArtifactModifier buff = artifact.modifiers[0];
+		int before = main.pm.GetTotalStat(buff.tag);
+		winMgr.ShowMuseumWin(museum, MuseumWing.PEACE);
+		winMgr.ShowArtifactInventoryWin();
+		Click(FirstSlot().gameObject);
+
+		Click(winMgr.artifactWin.contextButton);
+
+		Assert.True(RunUntil(() => Inventory(main).Count == 0, 20), string.Join("\n", problems));
+		Assert.True(main.pm.sm.IsArtifactActive(artifact));
+		Assert.Equal(before + buff.GetAmount(), main.pm.GetTotalStat(buff.tag));
+		Assert.False(winMgr.IsArtifactWinActive());
+		Assert.Equal(artifact.renown.ToString(), winMgr.museumWin.renownLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
