@@ -69,6 +69,10 @@ public class ArtifactJobsTests
 		main.AddToSimulation(museum);
 		main.InsertEntity(museum);
 		EngineHost.RunFrames(5);
+		// Its construction done, it stands at level 1.
+		museum.LevelUp();
+		EngineHost.RunFrames(5);
+		Assert.Equal(1, museum.GetLevel());
 		return museum;
 	}
 
