@@ -26,15 +26,16 @@ public class ArtifactJobsTests
 		return done();
 	}
 
-	// A blank placeholder window's reference arrays are empty; the real prefab carries one label per modifier.
-	static UILabel[] ModifierLabels(MonoBehaviour window)
+	// A blank placeholder window's reference arrays are empty; the real prefab carries one part per modifier
+	// (or star): its named blank children.
+	static T[] PrefabParts<T>(MonoBehaviour window, string name) where T : Component
 	{
-		UILabel[] labels = new UILabel[5];
-		for (int i = 0; i < labels.Length; i++)
+		T[] parts = new T[5];
+		for (int i = 0; i < parts.Length; i++)
 		{
-			labels[i] = NGUITools.AddChild(window.gameObject).AddComponent<UILabel>();
+			parts[i] = window.transform.Find(name + i).GetComponent<T>();
 		}
-		return labels;
+		return parts;
 	}
 
 	static List<Artifact> Inventory(Main main)
@@ -48,12 +49,13 @@ public class ArtifactJobsTests
 		WinMgr winMgr = WinMgr.GetInstance();
 		int before = Inventory(main).Count;
 		main.pm.sm.SimAdd(TagEnum.ARTIFACT_SUPPLIES, Main.gameConfig.artifactCraftingConfig.craftableCategories[0].cost);
-		winMgr.craftArtifactAnimWin.modifiers = ModifierLabels(winMgr.craftArtifactAnimWin);
+		winMgr.craftArtifactAnimWin.modifiers = PrefabParts<UILabel>(winMgr.craftArtifactAnimWin, "Modifier");
 		winMgr.ShowArtifactInventoryWin();
 		Click(winMgr.artifactInventoryWin.craftButton);
 		GameObject single = winMgr.craftArtifactWin.grid.transform.Find("btn_craft_random").GetComponent<CraftArtifactWinSlotController>().craftButton;
 		Click(single);
 		Assert.True(RunUntil(() => Inventory(main).Count > before, 20));
+		Click(winMgr.craftArtifactWin.backButton);
 		return Inventory(main)[Inventory(main).Count - 1];
 	}
 
@@ -100,7 +102,7 @@ public class ArtifactJobsTests
 		main.pm.sm.SimAdd(TagEnum.ARTIFACT_SUPPLIES, cost);
 		int supplies = main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES);
 
-		winMgr.craftArtifactAnimWin.modifiers = ModifierLabels(winMgr.craftArtifactAnimWin);
+		winMgr.craftArtifactAnimWin.modifiers = PrefabParts<UILabel>(winMgr.craftArtifactAnimWin, "Modifier");
 		winMgr.ShowArtifactInventoryWin();
 		Click(winMgr.artifactInventoryWin.craftButton);
 		Assert.True(winMgr.IsCraftArtifactWinActive());
@@ -182,6 +184,39 @@ public class ArtifactJobsTests
 		Assert.Equal(before + buff.GetAmount(), main.pm.GetTotalStat(buff.tag));
 		Assert.False(winMgr.IsArtifactWinActive());
 		Assert.Equal(artifact.renown.ToString(), winMgr.museumWin.renownLabel.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactsQualityUpgradeIsPaidInSuppliesAndFinishedWithCrownsRaisesItsQuality()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		GiveMuseum(main);
+		ArtifactQuality quality = artifact.quality;
+		main.pm.sm.SimAdd(TagEnum.ARTIFACT_SUPPLIES, artifact.GetUpgradeShardCost());
+		int supplies = main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES);
+		winMgr.ShowArtifactInventoryWin();
+		Click(FirstSlot().gameObject);
+
+		winMgr.upgradeArtifactWin.upgradedStarsFilled = Array.ConvertAll(PrefabParts<Transform>(winMgr.upgradeArtifactWin, "Star"), t => t.gameObject);
+		winMgr.upgradeArtifactWin.m_modSlotControllers = PrefabParts<ArtifactModifierSlotController>(winMgr.upgradeArtifactWin, "ModifierSlot");
+		Click(winMgr.artifactWin.upgradeButton);
+		Assert.True(winMgr.upgradeArtifactWin.gameObject.activeSelf);
+		Click(winMgr.upgradeArtifactWin.upgradeButton);
+		Assert.True(RunUntil(() => artifact.IsUpgrading(), 20), string.Join("\n", problems));
+		Assert.Equal(supplies - artifact.GetUpgradeShardCost(), main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES));
+		Assert.False(winMgr.upgradeArtifactWin.gameObject.activeSelf);
+
+		winMgr.upgradeArtifactAnimWin.modifiers = PrefabParts<UILabel>(winMgr.upgradeArtifactAnimWin, "Modifier");
+		main.pm.SimAdd(TagEnum.GEMS, BuyoutCalculator.ConvertTimeToGems(artifact.GetRemainingUpgradeTimeSeconds()));
+		Click(winMgr.artifactWin.finishUpgradeButton);
+		Click(winMgr.okCancelWin.doButton);
+		Assert.True(RunUntil(() => winMgr.IsUpgradeArtifactAnimActive(), 20), string.Join("\n", problems));
+		Assert.Equal(quality + 1, artifact.quality);
+		Assert.False(artifact.IsUpgrading());
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
