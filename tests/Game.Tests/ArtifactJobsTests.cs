@@ -219,4 +219,36 @@ public class ArtifactJobsTests
 		Assert.False(artifact.IsUpgrading());
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void AnArtifactSwappedForOneOnDisplayTakesItsPlaceAndTheOtherGoesBackToTheInventory()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact shown = Craft(main);
+		EntityController museum = GiveMuseum(main);
+		winMgr.ShowMuseumWin(museum, MuseumWing.PEACE);
+		winMgr.ShowArtifactWin(shown);
+		Click(winMgr.artifactWin.contextButton);
+		Assert.True(RunUntil(() => main.pm.sm.IsArtifactActive(shown), 20), string.Join("\n", problems));
+		Artifact other = Craft(main);
+		Assert.Equal(shown.category, other.category);
+
+		// The only exhibit of the category is taken, so placing the other opens the swap window.
+		winMgr.ShowArtifactWin(other);
+		Click(winMgr.artifactWin.contextButton);
+		Assert.True(winMgr.artifactSwapWin.gameObject.activeSelf);
+		MuseumExhibitSlotController exhibit = winMgr.artifactSwapWin.artifactGrid.transform.Find("Exhibit0").GetComponent<MuseumExhibitSlotController>();
+		Click(exhibit.infoButton);
+		Assert.True(winMgr.artifactSwapWin.buffsWin.gameObject.activeSelf);
+		Assert.Equal(shown.GetTitleColor() + shown.displayName + UIMarkup.endMarkup, winMgr.artifactSwapWin.buffsWin.nameLabel.text);
+		Click(exhibit.gameObject);
+
+		Assert.True(RunUntil(() => main.pm.sm.IsArtifactActive(other), 20), string.Join("\n", problems));
+		Assert.False(main.pm.sm.IsArtifactActive(shown));
+		Assert.Contains(shown, Inventory(main));
+		Assert.False(winMgr.artifactSwapWin.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
