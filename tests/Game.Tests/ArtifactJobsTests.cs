@@ -251,4 +251,40 @@ public class ArtifactJobsTests
 		Assert.False(winMgr.artifactSwapWin.gameObject.activeSelf);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void AnArtifactChosenInTheSelectWindowReplacesTheOneOnDisplay()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact shown = Craft(main);
+		EntityController museum = GiveMuseum(main);
+		winMgr.ShowMuseumWin(museum, MuseumWing.PEACE);
+		winMgr.ShowArtifactWin(shown);
+		Click(winMgr.artifactWin.contextButton);
+		Assert.True(RunUntil(() => main.pm.sm.IsArtifactActive(shown), 20), string.Join("\n", problems));
+		Artifact other = Craft(main);
+		Artifact chosen = null;
+
+		// What the museum's exhibit does to change the artifact on display.
+		winMgr.ShowArtifactSelectWin(shown, shown.category, MuseumWing.PEACE, delegate(Artifact artifact) { chosen = artifact; });
+		EngineHost.RunFrames(5);
+		ArtifactSelectWinController select = winMgr.artifactSelectWin;
+		foreach (Transform cell in select.artifactGrid.transform)
+		{
+			if (cell.gameObject.activeSelf && select.GetSelected() != other && UIEventListener.Get(cell.gameObject).onClick != null)
+			{
+				Click(cell.gameObject);
+			}
+		}
+		Assert.Equal(other, select.GetSelected());
+		Click(select.selectButton);
+
+		Assert.True(RunUntil(() => chosen == other, 20), string.Join("\n", problems));
+		Assert.True(main.pm.sm.IsArtifactActive(other));
+		Assert.Contains(shown, Inventory(main));
+		Assert.False(winMgr.IsArtifactSelectWinActive());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
