@@ -287,4 +287,24 @@ public class ArtifactJobsTests
 		Assert.False(winMgr.IsArtifactSelectWinActive());
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void TheInventorysSortMenuSortsByTheChosenOrderAndCloses()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		winMgr.ShowArtifactInventoryWin();
+		ArtifactInventoryWinController inventory = winMgr.artifactInventoryWin;
+		MiscMessageMgr messages = main.miscMessagesMgr;
+
+		Click(inventory.sortButton);
+		Assert.True(inventory.sortMenu.gameObject.activeSelf);
+		// Its second button sorts by quality, high to low.
+		Click(inventory.sortMenu.grid.transform.GetChild(1).gameObject);
+
+		Assert.False(inventory.sortMenu.gameObject.activeSelf);
+		Assert.Equal(string.Format(messages.GetWithLoc("artifact_sort"), messages.GetWithLoc("artifact_sort_" + ArtifactInventoryWinController.SORT_QUALITY_HIGH_TO_LOW)), inventory.sortLabel.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
