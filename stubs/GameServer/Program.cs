@@ -1320,6 +1320,27 @@ namespace GameServerStub
 				double endTime = Now() + (double)step.Attribute("timeSeconds");
 				upgraded[4] = (int)endTime;
 				return Reply.Ok(new JsonObject { ["endTime"] = endTime });
+			case "finishUpgrade":
+				JsonArray finished = artifacts[call.Body["artifactId"].ToString()] as JsonArray;
+				if (finished == null)
+				{
+					return Reply.Fail(404, "no such artifact");
+				}
+				finished[0] = (int)finished[0] + (1 << 24);
+				finished[4] = -1;
+				return Reply.Ok();
+			case "levelModifier":
+				// A modifier's level is six bits of the second int, the first modifier lowest.
+				JsonArray levelled = artifacts[call.Body["artifactId"].ToString()] as JsonArray;
+				if (levelled == null)
+				{
+					return Reply.Fail(404, "no such artifact");
+				}
+				int shift = 6 * (int)call.Body["modIdx"];
+				int levels = (int)levelled[1];
+				int level = Math.Min(63, ((levels >> shift) & 0x3F) + 1);
+				levelled[1] = (levels & ~(0x3F << shift)) | (level << shift);
+				return Reply.Ok(new JsonObject { ["artifact"] = levelled.DeepClone() });
 			default:
 				Remember(call, call.Path);
 				return Reply.Ok();
@@ -1366,6 +1387,10 @@ namespace GameServerStub
 			case "worldWarData":
 			case "worldWarBeginSearch":
 				return WorldWarAction(call, action);
+			case "artifactLevelModifier":
+				return ArtifactCall(call, "levelModifier");
+			case "artifactFinishUpgrade":
+				return ArtifactCall(call, "finishUpgrade");
 			default:
 				Remember(call, action);
 				return Reply.Ok();

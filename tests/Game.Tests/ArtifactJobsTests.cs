@@ -307,4 +307,40 @@ public class ArtifactJobsTests
 		Assert.Equal(string.Format(messages.GetWithLoc("artifact_sort"), messages.GetWithLoc("artifact_sort_" + ArtifactInventoryWinController.SORT_QUALITY_HIGH_TO_LOW)), inventory.sortLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void AnArtifactsModifierLevelledUpFromItsWindowIsPaidForAndRisesALevel()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		GiveMuseum(main);
+		int level = artifact.modifiers[0].level;
+		TagEnum costType = artifact.GetLevelCostType();
+		int cost = artifact.modifiers[0].GetLevelCost(costType);
+		int blueprintCost = Main.gameConfig.artifactLevelingConfig.GetNextLevelResourceCost(level);
+		main.pm.sm.SimAdd(TagEnum.ARTIFACT_LEVELUP1, blueprintCost);
+		winMgr.artifactModLevelUpWin.upgradedStarsFilled = Array.ConvertAll(PrefabParts<Transform>(winMgr.artifactModLevelUpWin, "Star"), t => t.gameObject);
+		winMgr.artifactModLevelUpAnimWin.activeStars = Array.ConvertAll(PrefabParts<Transform>(winMgr.artifactModLevelUpAnimWin, "Star"), t => t.gameObject);
+		winMgr.ShowArtifactInventoryWin();
+		Click(FirstSlot().gameObject);
+
+		// The window lists the modifiers last to first: the first modifier's place is the last. The first level-up
+		// window opened gives its cost in resources.
+		Transform places = winMgr.artifactWin.modSlotContainer.transform;
+		Click(places.GetChild(places.childCount - 1).GetComponent<ArtifactModifierSlotController>().levelButton);
+		Assert.True(winMgr.IsArtifactModLevelUpWinActive());
+		int resource = main.pm.GetTotalStat(costType);
+		int blueprints = main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1);
+		Assert.True(resource >= cost);
+		Click(winMgr.artifactModLevelUpWin.levelUpButton);
+
+		Assert.True(RunUntil(() => artifact.modifiers[0].level == level + 1, 20), string.Join("\n", problems));
+		Assert.Equal(resource - cost, main.pm.GetTotalStat(costType));
+		Assert.Equal(blueprints - blueprintCost, main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1));
+		Assert.False(winMgr.IsArtifactModLevelUpWinActive());
+		Assert.True(winMgr.artifactModLevelUpAnimWin.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
