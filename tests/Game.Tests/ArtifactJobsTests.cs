@@ -1,0 +1,346 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Artifact jobs as the museum's windows drive them, from a game started through Main: crafting, the inventory,
+/// an artifact's window, breaking, levelling and upgrading, placing one on display.
+/// </summary>
+public class ArtifactJobsTests
+{
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(5);
+	}
+
+	static bool RunUntil(Func<bool> done, int seconds)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+		return done();
+	}
+
+	// A blank placeholder window's reference arrays are empty; the real prefab carries one part per modifier
+	// (or star): its named blank children.
+	static T[] PrefabParts<T>(MonoBehaviour window, string name) where T : Component
+	{
+		T[] parts = new T[5];
+		for (int i = 0; i < parts.Length; i++)
+		{
+			parts[i] = window.transform.Find(name + i).GetComponent<T>();
+		}
+		return parts;
+	}
+
+	static List<Artifact> Inventory(Main main)
+	{
+		return main.pm.sm.GetArtifactInventory(ArtifactCategory.ALL, ArtifactRegion.ALL, MuseumWing.ALL);
+	}
+
+	// The inventory's craft button, then the craft window's single craft, paid in supplies.
+	static Artifact Craft(Main main)
+	{
+		WinMgr winMgr = WinMgr.GetInstance();
+		int before = Inventory(main).Count;
+		main.pm.sm.SimAdd(TagEnum.ARTIFACT_SUPPLIES, Main.gameConfig.artifactCraftingConfig.craftableCategories[0].cost);
+		winMgr.craftArtifactAnimWin.modifiers = PrefabParts<UILabel>(winMgr.craftArtifactAnimWin, "Modifier");
+		winMgr.ShowArtifactInventoryWin();
+		Click(winMgr.artifactInventoryWin.craftButton);
+		GameObject single = winMgr.craftArtifactWin.grid.transform.Find("btn_craft_random").GetComponent<CraftArtifactWinSlotController>().craftButton;
+		Click(single);
+		Assert.True(RunUntil(() => Inventory(main).Count > before, 20));
+		Click(winMgr.craftArtifactWin.backButton);
+		return Inventory(main)[Inventory(main).Count - 1];
+	}
+
+	// A museum given as a tutorial rail's create step gives a building: at a free spot, into the simulation.
+	static EntityController GiveMuseum(Main main)
+	{
+		EntityController museum = GameObjectFactory.CreateEntityByConfig(TagEnum.museum, main.pm);
+		Vector3 spot;
+		Util.FindCanPlaceSpot(museum, out spot, Vector3.zero, 20);
+		museum.ForcePosition(spot);
+		museum.display.FadeIn();
+		museum.isobody.MarkPositionSafeForPersistence();
+		main.AddToSimulation(museum);
+		main.InsertEntity(museum);
+		EngineHost.RunFrames(5);
+		// Its construction done, it stands at level 1.
+		museum.LevelUp();
+		EngineHost.RunFrames(5);
+		Assert.Equal(1, museum.GetLevel());
+		return museum;
+	}
+
+	// The inventory's first shown artifact place (a column holds two).
+	static ArtifactInventorySlotController FirstSlot()
+	{
+		foreach (Transform cell in WinMgr.GetInstance().artifactInventoryWin.artifactGrid.transform)
+		{
+			ArtifactInventoryDuoController duo = cell.GetComponent<ArtifactInventoryDuoController>();
+			if (cell.gameObject.activeSelf && duo != null && UIEventListener.Get(duo.topSlot.gameObject).onClick != null)
+			{
+				return duo.topSlot;
+			}
+		}
+		return null;
+	}
+
+	[Fact]
+	public void AnArtifactCraftedFromTheInventoryIsPaidForAndJoinsIt()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		int cost = Main.gameConfig.artifactCraftingConfig.craftableCategories[0].cost;
+		main.pm.sm.SimAdd(TagEnum.ARTIFACT_SUPPLIES, cost);
+		int supplies = main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES);
+
+		winMgr.craftArtifactAnimWin.modifiers = PrefabParts<UILabel>(winMgr.craftArtifactAnimWin, "Modifier");
+		winMgr.ShowArtifactInventoryWin();
+		Click(winMgr.artifactInventoryWin.craftButton);
+		Assert.True(winMgr.IsCraftArtifactWinActive());
+		Click(winMgr.craftArtifactWin.grid.transform.Find("btn_craft_random").GetComponent<CraftArtifactWinSlotController>().craftButton);
+
+		Assert.True(RunUntil(() => Inventory(main).Count == 1, 20), string.Join("\n", problems));
+		Assert.Equal(supplies - cost, main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES));
+		Artifact artifact = Inventory(main)[0];
+		Assert.Equal(5, artifact.modifiers.Count);
+		Assert.False(string.IsNullOrEmpty(artifact.displayName));
+		Assert.True(winMgr.craftArtifactAnimWin.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactTappedInTheInventoryOpensItsWindowAndItsCloseButtonHidesIt()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		GiveMuseum(main);
+		winMgr.ShowArtifactInventoryWin();
+
+		Click(FirstSlot().gameObject);
+		Assert.True(winMgr.IsArtifactWinActive());
+		Assert.Equal(artifact.displayName, winMgr.artifactWin.titleLabel.text);
+
+		Click(winMgr.artifactWin.closeButton);
+		Assert.False(winMgr.IsArtifactWinActive());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactBrokenInTheInventoryLeavesItAndPaysFragmentsAndBlueprints()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		int fragments = main.pm.GetTotalStat(TagEnum.MYSTERIOUS_FRAGMENT);
+		int blueprints = main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1);
+		winMgr.ShowArtifactInventoryWin();
+		ArtifactInventoryWinController inventory = winMgr.artifactInventoryWin;
+
+		Click(inventory.breakButton);
+		Assert.True(inventory.IsBreakMode());
+		Click(FirstSlot().gameObject);
+		Assert.True(inventory.IsArtifactSlatedForBreaking(artifact));
+		Click(inventory.breakDoneButton);
+		Click(winMgr.okCancelWin.doButton);
+
+		Assert.True(RunUntil(() => Inventory(main).Count == 0, 20), string.Join("\n", problems));
+		Assert.False(inventory.IsBreakMode());
+		Assert.True(artifact.renown > 0);
+		Assert.Equal(fragments + artifact.renown, main.pm.GetTotalStat(TagEnum.MYSTERIOUS_FRAGMENT));
+		Assert.Equal(blueprints + Util.GetModifiedArtifactBlueprintWorth(artifact.worth), main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactPlacedInTheMuseumFromItsWindowLeavesTheInventoryAndItsBuffApplies()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		EntityController museum = GiveMuseum(main);
+		ArtifactModifier buff = artifact.modifiers[0];
+		int before = main.pm.GetTotalStat(buff.tag);
+		winMgr.ShowMuseumWin(museum, MuseumWing.PEACE);
+		winMgr.ShowArtifactInventoryWin();
+		Click(FirstSlot().gameObject);
+
+		Click(winMgr.artifactWin.contextButton);
+
+		Assert.True(RunUntil(() => Inventory(main).Count == 0, 20), string.Join("\n", problems));
+		Assert.True(main.pm.sm.IsArtifactActive(artifact));
+		Assert.Equal(before + buff.GetAmount(), main.pm.GetTotalStat(buff.tag));
+		Assert.False(winMgr.IsArtifactWinActive());
+		Assert.Equal(artifact.renown.ToString(), winMgr.museumWin.renownLabel.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactsQualityUpgradeIsPaidInSuppliesAndFinishedWithCrownsRaisesItsQuality()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		GiveMuseum(main);
+		ArtifactQuality quality = artifact.quality;
+		main.pm.sm.SimAdd(TagEnum.ARTIFACT_SUPPLIES, artifact.GetUpgradeShardCost());
+		int supplies = main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES);
+		winMgr.ShowArtifactInventoryWin();
+		Click(FirstSlot().gameObject);
+
+		winMgr.upgradeArtifactWin.upgradedStarsFilled = Array.ConvertAll(PrefabParts<Transform>(winMgr.upgradeArtifactWin, "Star"), t => t.gameObject);
+		winMgr.upgradeArtifactWin.m_modSlotControllers = PrefabParts<ArtifactModifierSlotController>(winMgr.upgradeArtifactWin, "ModifierSlot");
+		Click(winMgr.artifactWin.upgradeButton);
+		Assert.True(winMgr.upgradeArtifactWin.gameObject.activeSelf);
+		Click(winMgr.upgradeArtifactWin.upgradeButton);
+		Assert.True(RunUntil(() => artifact.IsUpgrading(), 20), string.Join("\n", problems));
+		Assert.Equal(supplies - artifact.GetUpgradeShardCost(), main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES));
+		Assert.False(winMgr.upgradeArtifactWin.gameObject.activeSelf);
+
+		winMgr.upgradeArtifactAnimWin.modifiers = PrefabParts<UILabel>(winMgr.upgradeArtifactAnimWin, "Modifier");
+		main.pm.SimAdd(TagEnum.GEMS, BuyoutCalculator.ConvertTimeToGems(artifact.GetRemainingUpgradeTimeSeconds()));
+		Click(winMgr.artifactWin.finishUpgradeButton);
+		Click(winMgr.okCancelWin.doButton);
+		Assert.True(RunUntil(() => winMgr.IsUpgradeArtifactAnimActive(), 20), string.Join("\n", problems));
+		Assert.Equal(quality + 1, artifact.quality);
+		Assert.False(artifact.IsUpgrading());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactSwappedForOneOnDisplayTakesItsPlaceAndTheOtherGoesBackToTheInventory()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact shown = Craft(main);
+		EntityController museum = GiveMuseum(main);
+		winMgr.ShowMuseumWin(museum, MuseumWing.PEACE);
+		winMgr.ShowArtifactWin(shown);
+		Click(winMgr.artifactWin.contextButton);
+		Assert.True(RunUntil(() => main.pm.sm.IsArtifactActive(shown), 20), string.Join("\n", problems));
+		Artifact other = Craft(main);
+		Assert.Equal(shown.category, other.category);
+
+		// The only exhibit of the category is taken, so placing the other opens the swap window.
+		winMgr.ShowArtifactWin(other);
+		Click(winMgr.artifactWin.contextButton);
+		Assert.True(winMgr.artifactSwapWin.gameObject.activeSelf);
+		MuseumExhibitSlotController exhibit = winMgr.artifactSwapWin.artifactGrid.transform.Find("Exhibit0").GetComponent<MuseumExhibitSlotController>();
+		Click(exhibit.infoButton);
+		Assert.True(winMgr.artifactSwapWin.buffsWin.gameObject.activeSelf);
+		Assert.Equal(shown.GetTitleColor() + shown.displayName + UIMarkup.endMarkup, winMgr.artifactSwapWin.buffsWin.nameLabel.text);
+		Click(exhibit.gameObject);
+
+		Assert.True(RunUntil(() => main.pm.sm.IsArtifactActive(other), 20), string.Join("\n", problems));
+		Assert.False(main.pm.sm.IsArtifactActive(shown));
+		Assert.Contains(shown, Inventory(main));
+		Assert.False(winMgr.artifactSwapWin.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactChosenInTheSelectWindowReplacesTheOneOnDisplay()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact shown = Craft(main);
+		EntityController museum = GiveMuseum(main);
+		winMgr.ShowMuseumWin(museum, MuseumWing.PEACE);
+		winMgr.ShowArtifactWin(shown);
+		Click(winMgr.artifactWin.contextButton);
+		Assert.True(RunUntil(() => main.pm.sm.IsArtifactActive(shown), 20), string.Join("\n", problems));
+		Artifact other = Craft(main);
+		Artifact chosen = null;
+
+		// What the museum's exhibit does to change the artifact on display.
+		winMgr.ShowArtifactSelectWin(shown, shown.category, MuseumWing.PEACE, delegate(Artifact artifact) { chosen = artifact; });
+		EngineHost.RunFrames(5);
+		ArtifactSelectWinController select = winMgr.artifactSelectWin;
+		foreach (Transform cell in select.artifactGrid.transform)
+		{
+			if (cell.gameObject.activeSelf && select.GetSelected() != other && UIEventListener.Get(cell.gameObject).onClick != null)
+			{
+				Click(cell.gameObject);
+			}
+		}
+		Assert.Equal(other, select.GetSelected());
+		Click(select.selectButton);
+
+		Assert.True(RunUntil(() => chosen == other, 20), string.Join("\n", problems));
+		Assert.True(main.pm.sm.IsArtifactActive(other));
+		Assert.Contains(shown, Inventory(main));
+		Assert.False(winMgr.IsArtifactSelectWinActive());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheInventorysSortMenuSortsByTheChosenOrderAndCloses()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		winMgr.ShowArtifactInventoryWin();
+		ArtifactInventoryWinController inventory = winMgr.artifactInventoryWin;
+		MiscMessageMgr messages = main.miscMessagesMgr;
+
+		Click(inventory.sortButton);
+		Assert.True(inventory.sortMenu.gameObject.activeSelf);
+		// Its second button sorts by quality, high to low.
+		Click(inventory.sortMenu.grid.transform.GetChild(1).gameObject);
+
+		Assert.False(inventory.sortMenu.gameObject.activeSelf);
+		Assert.Equal(string.Format(messages.GetWithLoc("artifact_sort"), messages.GetWithLoc("artifact_sort_" + ArtifactInventoryWinController.SORT_QUALITY_HIGH_TO_LOW)), inventory.sortLabel.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnArtifactsModifierLevelledUpFromItsWindowIsPaidForAndRisesALevel()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		GiveMuseum(main);
+		int level = artifact.modifiers[0].level;
+		TagEnum costType = artifact.GetLevelCostType();
+		int cost = artifact.modifiers[0].GetLevelCost(costType);
+		int blueprintCost = Main.gameConfig.artifactLevelingConfig.GetNextLevelResourceCost(level);
+		main.pm.sm.SimAdd(TagEnum.ARTIFACT_LEVELUP1, blueprintCost);
+		winMgr.artifactModLevelUpWin.upgradedStarsFilled = Array.ConvertAll(PrefabParts<Transform>(winMgr.artifactModLevelUpWin, "Star"), t => t.gameObject);
+		winMgr.artifactModLevelUpAnimWin.activeStars = Array.ConvertAll(PrefabParts<Transform>(winMgr.artifactModLevelUpAnimWin, "Star"), t => t.gameObject);
+		winMgr.ShowArtifactInventoryWin();
+		Click(FirstSlot().gameObject);
+
+		// The window lists the modifiers last to first: the first modifier's place is the last. The first level-up
+		// window opened gives its cost in resources.
+		Transform places = winMgr.artifactWin.modSlotContainer.transform;
+		Click(places.GetChild(places.childCount - 1).GetComponent<ArtifactModifierSlotController>().levelButton);
+		Assert.True(winMgr.IsArtifactModLevelUpWinActive());
+		int resource = main.pm.GetTotalStat(costType);
+		int blueprints = main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1);
+		Assert.True(resource >= cost);
+		Click(winMgr.artifactModLevelUpWin.levelUpButton);
+
+		Assert.True(RunUntil(() => artifact.modifiers[0].level == level + 1, 20), string.Join("\n", problems));
+		Assert.Equal(resource - cost, main.pm.GetTotalStat(costType));
+		Assert.Equal(blueprints - blueprintCost, main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1));
+		Assert.False(winMgr.IsArtifactModLevelUpWinActive());
+		Assert.True(winMgr.artifactModLevelUpAnimWin.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+}
