@@ -137,6 +137,8 @@ namespace UnityEngine
 			List<KeyValuePair<Component, Component>> comps = new List<KeyValuePair<Component, Component>>();
 			GameObject clone = CloneHierarchy(srcGo, map, comps);
 			clone.name = srcGo.name + "(Clone)";
+			// A copy of a blank part (a list's slot template) is a whole blank prefab of its own.
+			if (clone.m_placeholderDepth > 0) clone.m_placeholderDepth = 0;
 			foreach (KeyValuePair<Component, Component> pair in comps)
 				CopyFields(pair.Key, pair.Value, map);
 			foreach (KeyValuePair<Component, Component> pair in comps)

@@ -42,9 +42,27 @@ namespace UnityEngine
 			return e == typeof(GameObject) || typeof(Component).IsAssignableFrom(e);
 		}
 
+		// A new blank child of a placeholder, one level deeper.
+		internal static GameObject Child(GameObject go, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.m_placeholderDepth = go.m_placeholderDepth + 1;
+			child.transform.SetParentInternal(go.transform, false);
+			return child;
+		}
+
+		// A blank reference of type t on a new blank child.
+		static object Blank(GameObject go, string name, Type t)
+		{
+			GameObject child = Child(go, name);
+			if (t == typeof(GameObject)) return child;
+			if (t == typeof(Transform)) return child.transform;
+			return child.AddComponent(t);
+		}
+
 		// Fills each null field of the component that the engine would serialize (public or [SerializeField], not
 		// [NonSerialized], not static/readonly) with a blank reference: GameObject/Transform/component on a new blank child
-		// named after the field; arrays and lists of those empty. Called once, when a component is added to a placeholder.
+		// named after the field; arrays of those with one, lists empty. Called once, when a component is added to a placeholder.
 		internal static void Fill(Component c)
 		{
 			GameObject go = c.gameObject;
@@ -59,18 +77,14 @@ namespace UnityEngine
 					if (f.GetValue(c) != null) continue;
 					if (IsReferenceList(ft))
 					{
-						f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft));
+						// An inspector array holds one blank element, as the real prefab's array is not empty; lists stay empty.
+						Array one = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), IsReference(ft.GetElementType()) ? 1 : 0) : null;
+						if (one != null && one.Length == 1) one.SetValue(Blank(go, f.Name, ft.GetElementType()), 0);
+						f.SetValue(c, ft.IsArray ? one : Activator.CreateInstance(ft));
 						continue;
 					}
 					if (!IsReference(ft)) continue;
-					GameObject child = new GameObject(f.Name);
-					child.m_placeholderDepth = go.m_placeholderDepth + 1;
-					child.transform.SetParentInternal(go.transform, false);
-					object value;
-					if (ft == typeof(GameObject)) value = child;
-					else if (ft == typeof(Transform)) value = child.transform;
-					else value = child.AddComponent(ft);
-					f.SetValue(c, value);
+					f.SetValue(c, Blank(go, f.Name, ft));
 				}
 			}
 		}

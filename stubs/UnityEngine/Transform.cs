@@ -95,6 +95,8 @@ namespace UnityEngine
 				Transform next = null;
 				foreach (Transform c in cur.m_children)
 					if (c.gameObject.name == part) { next = c; break; }
+				// A blank placeholder has the named child its real prefab would have, blank.
+				if (next == null && cur.gameObject.m_placeholderDepth >= 0) next = Placeholder.Child(cur.gameObject, part).transform;
 				if (next == null) return null;
 				cur = next;
 			}
