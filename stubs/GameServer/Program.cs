@@ -803,9 +803,11 @@ namespace GameServerStub
 			{
 				JsonArray list = new JsonArray();
 				bool openOnly = call.Body["open"] != null;
+				// The client names the open kind PUBLIC, in the alliances it makes and in its search.
+				string open = (string)call.Body["privacy"] ?? "PUBLIC";
 				foreach (KeyValuePair<string, JsonNode> pair in alliances)
 				{
-					if (openOnly && (string)pair.Value["privacy"] != "OPEN" && (string)pair.Value["privacy"] != "open")
+					if (openOnly && !string.Equals((string)pair.Value["privacy"], open, StringComparison.OrdinalIgnoreCase))
 					{
 						continue;
 					}
@@ -825,7 +827,7 @@ namespace GameServerStub
 					["id"] = id,
 					["ownerId"] = call.UserId,
 					["crest"] = 0,
-					["privacy"] = "OPEN",
+					["privacy"] = "PUBLIC",
 					["rating"] = 0,
 					["level"] = 1,
 					["memberData"] = new JsonArray(MemberData(call.UserId, "LEADER")),

@@ -31,6 +31,39 @@ public class SocialJobsTests
 		return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 	}
 
+	// Another player of the same server, as the server knows him: logged in, then a call of his own.
+	static System.Text.Json.Nodes.JsonObject OtherPlayerCall(string session, string path, string body)
+	{
+		string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL") + path + (session != null ? "?session_id=" + session : string.Empty);
+		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+		{
+			string reply = http.PostAsync(url, new System.Net.Http.StringContent("data=" + body)).Result.Content.ReadAsStringAsync().Result;
+			return (System.Text.Json.Nodes.JsonObject)System.Text.Json.Nodes.JsonNode.Parse(reply);
+		}
+	}
+
+	static string OtherPlayerSession()
+	{
+		return (string)OtherPlayerCall(null, "player/login", "{}")["session_id"];
+	}
+
+	// Another player's open alliance; its id.
+	static int OtherPlayersAlliance(string session, string name)
+	{
+		System.Text.Json.Nodes.JsonObject reply = OtherPlayerCall(session, "alliance/create", "{\"alliance\":{\"clanName64\":\"" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(name)) + "\",\"privacy\":\"PUBLIC\"}}");
+		return (int)reply["data"]["alliance"]["id"];
+	}
+
+	static string Loc(string key)
+	{
+		return Main.GetInstance().miscMessagesMgr.GetWithLoc(key);
+	}
+
+	static string ShownMessage()
+	{
+		return WinMgr.GetInstance().globalMessageWin.GetComponentInChildren<UILabel>().text;
+	}
+
 	[Fact]
 	public void AnAllianceCreatedFromTheAllianceWindowMakesThePlayerItsLeader()
 	{
@@ -59,6 +92,68 @@ public class SocialJobsTests
 		Assert.Equal("1", view.alliesLabel.text);
 		AllianceSlotController member = view.myAllianceSlotContainer.transform.Find("1").GetComponent<AllianceSlotController>();
 		Assert.Equal(main.miscMessagesMgr.GetWithLoc("alliance_rank_leader"), member.memberRankLabel.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnOpenAllianceIsFoundInTheAllianceWindowAndItsJoinButtonAsksForTheAllianceGate()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		int clanId = OtherPlayersAlliance(OtherPlayerSession(), "Bronze Lions");
+		WinMgr winMgr = WinMgr.GetInstance();
+
+		// The alliance window's war history starts hidden, as in its prefab (a blank placeholder shows all its parts);
+		// the window is opened once to be made.
+		Click(winMgr.hudWin.allianceButton);
+		AllianceViewController view = Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
+		view.warHistoryContainer.SetActive(false);
+		Click(Field<GameObject>(winMgr.AllianceWin, "closeButton"));
+		Click(winMgr.hudWin.allianceButton);
+		Assert.True(RunUntil(() => view.suggestedAlliancesSlotContainer.transform.childCount > 0 && !winMgr.AllianceWin.IsRefreshing(), 20), string.Join("\n", problems));
+		GameObject suggested = view.suggestedAlliancesSlotContainer.transform.GetChild(0).gameObject;
+		Assert.Equal("Bronze Lions", suggested.GetComponent<AllianceSlotController>().memberLabel.text);
+		Click(suggested);
+		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Bronze Lions", 20), string.Join("\n", problems));
+		Assert.Equal("1", view.alliesLabel.text);
+
+		// The shipped home has no alliance gate, so the join button stays hidden and its tap is refused.
+		Assert.False(view.joinButton.activeSelf);
+		Click(view.joinButton);
+		Assert.Contains(Loc("alliance_need_repair"), ShownMessage());
+		EngineHost.RunFrames(10);
+		Assert.Equal(-1, main.pm.GetClanId2());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void ALeaderLeavingHisAllianceIsOutOfItAndItIsGoneFromTheServer()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		main.pm.SimAdd(TagEnum.GOLD, GlobalVars.CreateAllianceCost);
+		Click(winMgr.hudWin.allianceButton);
+		Click(Field<GameObject>(winMgr.AllianceWin, "createAllianceTab"));
+		AllianceCreateController create = Field<GameObject>(winMgr.AllianceWin, "createAllianceView").GetComponent<AllianceCreateController>();
+		create.nameLabel.text = "Short Lived";
+		Click(create.createButton);
+		Assert.True(RunUntil(() => main.pm.GetClanId2() != -1, 20), string.Join("\n", problems));
+		int clanId = main.pm.GetClanId2();
+		AllianceViewController view = Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
+		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Short Lived", 20));
+
+		// The leave button's tap, confirmed in its popup.
+		Click(view.leaveButton);
+		Assert.True(winMgr.okCancelWin.gameObject.activeSelf);
+		Click(winMgr.okCancelWin.doButton);
+		Assert.True(RunUntil(() => view.allianceFalse.activeSelf && !winMgr.AllianceWin.IsRefreshing(), 20), string.Join("\n", problems));
+
+		Assert.Equal(-1, main.pm.GetClanId2());
+		Assert.False(main.pm.IsInAlliance());
+		Assert.Equal(AllianceRank.ALLY, main.pm.GetAllianceRank());
+		System.Text.Json.Nodes.JsonObject found = OtherPlayerCall(OtherPlayerSession(), "alliance/get", "{\"allianceId\":" + clanId + "}");
+		Assert.Equal(404, (int)found["status_code"]);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
