@@ -64,6 +64,21 @@ public class SocialJobsTests
 		return WinMgr.GetInstance().globalMessageWin.GetComponentInChildren<UILabel>().text;
 	}
 
+	// The player founds an alliance through the alliance window's create view (the set-up of the jobs done in one).
+	static int FoundAlliance(Main main, List<string> problems, string name)
+	{
+		WinMgr winMgr = WinMgr.GetInstance();
+		main.pm.SimAdd(TagEnum.GOLD, GlobalVars.CreateAllianceCost);
+		Click(winMgr.hudWin.allianceButton);
+		Click(Field<GameObject>(winMgr.AllianceWin, "createAllianceTab"));
+		AllianceCreateController create = Field<GameObject>(winMgr.AllianceWin, "createAllianceView").GetComponent<AllianceCreateController>();
+		create.nameLabel.text = name;
+		Click(create.createButton);
+		Assert.True(RunUntil(() => main.pm.GetClanId2() != -1, 20), string.Join("\n", problems));
+		Click(Field<GameObject>(winMgr.AllianceWin, "closeButton"));
+		return main.pm.GetClanId2();
+	}
+
 	[Fact]
 	public void AnAllianceCreatedFromTheAllianceWindowMakesThePlayerItsLeader()
 	{
@@ -154,6 +169,39 @@ public class SocialJobsTests
 		Assert.Equal(AllianceRank.ALLY, main.pm.GetAllianceRank());
 		System.Text.Json.Nodes.JsonObject found = OtherPlayerCall(OtherPlayerSession(), "alliance/get", "{\"allianceId\":" + clanId + "}");
 		Assert.Equal(404, (int)found["status_code"]);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void ATroopRequestSentToTheAllianceShowsInTheChat()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		FoundAlliance(main, problems, "Chatters");
+		WinMgr winMgr = WinMgr.GetInstance();
+		Assert.True(RunUntil(() => main.pm.cm.IsChatConnected(), 20), string.Join("\n", problems));
+		Assert.True(main.pm.CanTroopRequest());
+
+		// The alliance gate's donate action with a free request: the request text, then its send button.
+		winMgr.SendTroopRequest();
+		Assert.True(winMgr.inputWin.gameObject.activeSelf);
+		winMgr.inputWin.input.value = "Archers please";
+		Click(winMgr.inputWin.doButton);
+		Assert.False(main.pm.CanTroopRequest());
+
+		winMgr.ShowChatWin();
+		ChatWinController chat = winMgr.chatWin;
+		Assert.True(chat.gameObject.activeInHierarchy);
+		Func<ChatSlotController> shown = delegate
+		{
+			foreach (ChatSlotController slot in chat.slotGrid.GetComponentsInChildren<ChatSlotController>())
+			{
+				if (slot.gameObject.activeSelf && slot.messageLabel.text == "Archers please") return slot;
+			}
+			return null;
+		};
+		Assert.True(RunUntil(() => shown() != null, 30), string.Join("\n", problems));
+		Assert.StartsWith(UIMarkup.playerColor, shown().nameLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
