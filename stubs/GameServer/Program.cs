@@ -992,7 +992,7 @@ namespace GameServerStub
 							}
 						}
 					}
-					return Reply.Ok(new JsonObject { ["messages"] = newer, ["fulfillmentUpdates"] = updates, ["myFulfillments"] = new JsonArray(), ["fulfillmentDeletions"] = new JsonArray() });
+					return Reply.Ok(new JsonObject { ["messages"] = newer, ["fulfillmentUpdates"] = updates, ["myFulfillments"] = TakeFulfillments(call.UserId), ["fulfillmentDeletions"] = new JsonArray() });
 				}
 				else
 				{
@@ -1050,6 +1050,14 @@ namespace GameServerStub
 				m_state["fulfillmentUpdates"][room] = log;
 			}
 			string key = call.Body["requesterId"] + "!" + call.Body["requesterTime"];
+			// The update is keyed by the request's message id, which the members' chat shows it under.
+			int requester = int.Parse(call.Body["requesterId"].ToString());
+			JsonNode request = Room(room).FirstOrDefault(m => (int)m["messangerId"] == requester && (string)m["type"] == (string)call.Body["type"]);
+			if (request != null)
+			{
+				key = (string)request["id"];
+			}
+			GiveFulfillment(requester, call.Body["fulfillment"]);
 			int amount = int.Parse(call.Body["amount"].ToString());
 			JsonNode previous = log[key];
 			int total = (previous != null ? int.Parse(previous["amount"].ToString()) : 0) + amount;
@@ -1062,6 +1070,35 @@ namespace GameServerStub
 				["time"] = Now(),
 			};
 			return Reply.Ok(new JsonObject { ["messageKey"] = key, ["amount"] = total });
+		}
+
+		/// <summary>
+		/// A donation goes to the requester, who takes it with his next messages (his "myFulfillments").
+		/// </summary>
+		private void GiveFulfillment(int requester, JsonNode fulfillment)
+		{
+			if (m_state["myFulfillments"] == null)
+			{
+				m_state["myFulfillments"] = new JsonObject();
+			}
+			JsonArray inbox = m_state["myFulfillments"][requester.ToString()] as JsonArray;
+			if (inbox == null)
+			{
+				inbox = new JsonArray();
+				m_state["myFulfillments"][requester.ToString()] = inbox;
+			}
+			inbox.Add(fulfillment?.DeepClone());
+		}
+
+		private JsonArray TakeFulfillments(int userId)
+		{
+			JsonArray inbox = m_state["myFulfillments"]?[userId.ToString()] as JsonArray;
+			if (inbox == null)
+			{
+				return new JsonArray();
+			}
+			((JsonObject)m_state["myFulfillments"]).Remove(userId.ToString());
+			return inbox;
 		}
 
 		// ---------------------------------------------------------------- expeditions

@@ -204,4 +204,40 @@ public class SocialJobsTests
 		Assert.StartsWith(UIMarkup.playerColor, shown().nameLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void TroopsDonatedToTheRequestGoToTheRequesterAndTheChatShowsItFilled()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		int clanId = FoundAlliance(main, problems, "Givers");
+		WinMgr winMgr = WinMgr.GetInstance();
+		Assert.True(RunUntil(() => main.pm.cm.IsChatConnected(), 20), string.Join("\n", problems));
+		winMgr.SendTroopRequest();
+		Click(winMgr.inputWin.doButton);
+		winMgr.ShowChatWin();
+		ChatSlotController request = null;
+		Assert.True(RunUntil(delegate
+		{
+			foreach (ChatSlotController slot in winMgr.chatWin.slotGrid.GetComponentsInChildren<ChatSlotController>())
+			{
+				if (slot.gameObject.activeSelf) request = slot;
+			}
+			return request != null;
+		}, 30), string.Join("\n", problems));
+
+		// Another member gives two soldiers to the request, as his game sends a donation.
+		string other = OtherPlayerSession();
+		Assert.Equal(200, (int)OtherPlayerCall(other, "alliance/join", "{\"allianceId\":" + clanId + "}")["status_code"]);
+		string donation = "{\\\"name64\\\":\\\"" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Ally")) + "\\\",\\\"nation\\\":\\\"ENGLAND\\\",\\\"level\\\":\\\"1\\\",\\\"troopType\\\":\\\"soldier\\\",\\\"numTroops\\\":\\\"2\\\",\\\"numDiff\\\":\\\"0\\\"}";
+		Assert.Equal(200, (int)OtherPlayerCall(other, "chat/fulfill", "{\"requesterId\":" + main.pm.id.id + ",\"requesterTime\":\"" + request.time + "\",\"roomId\":" + clanId + ",\"type\":\"TROOP_REQUEST\",\"amount\":2,\"fulfillment\":\"" + donation + "\"}")["status_code"]);
+
+		Assert.True(RunUntil(() => main.pm.HasDonatedTroops2(), 30), string.Join("\n", problems));
+		TroopModel given = main.pm.GetDonatedTroops2()[0];
+		Assert.Equal(TagEnum.soldier, given.troopType);
+		Assert.Equal(2, given.numTroops);
+		Assert.True(RunUntil(() => request.progressBar.gameObject.activeSelf, 20));
+		Assert.Equal(1f, request.progressBar.value);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
