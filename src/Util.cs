@@ -1180,9 +1180,12 @@ public static partial class Util
     return text;
   }
 
+  /// <summary>
+  /// True when the text passes: not empty and no listed word in it.
+  /// </summary>
   public static bool ProfanityCheck(string text, bool wholeWordsOnly = false)
   {
-    return !string.IsNullOrEmpty(text) && ProfanityFilter(text, wholeWordsOnly) != text;
+    return !string.IsNullOrEmpty(text) && ProfanityFilter(text, wholeWordsOnly) == text;
   }
 
   /// <summary>

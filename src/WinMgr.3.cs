@@ -1727,7 +1727,10 @@ public partial class WinMgr : MonoBehaviour
 
 	public void ShowPickNameWin()
 	{
-		SetActiveAnimated(MakeWindow(ref m_pickNameWin, "PickNameWin").gameObject, true);
+		if (m_pickNameWin == null)
+		{
+			MakeWindow(ref m_pickNameWin, "PickNameWin").Init();
+		}
 		m_pickNameWin.Show();
 	}
 

@@ -240,4 +240,30 @@ public class SocialJobsTests
 		Assert.Equal(1f, request.progressBar.value);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void ANamePickedInThePickNameWindowBecomesThePlayersName()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+
+		winMgr.ShowPickNameWin();
+		PickNameWinController pickName = Field<PickNameWinController>(winMgr, "m_pickNameWin");
+		Assert.True(pickName.gameObject.activeInHierarchy);
+		string before = main.pm.id.name;
+		// The UI's click on the ok button: a rude name is refused, a clean one taken.
+		pickName.nameInput.value = "Bastard";
+		pickName.okButton.GetComponent<InputHandler>().ProcessClicks();
+		Assert.Equal(Loc("pick_name_rejected"), pickName.errorLabel.text);
+		Assert.Equal(before, main.pm.id.name);
+		pickName.nameInput.value = "Ironfist";
+		pickName.okButton.GetComponent<InputHandler>().ProcessClicks();
+		EngineHost.RunFrames(2);
+
+		Assert.False(pickName.gameObject.activeSelf);
+		Assert.Equal("Ironfist", main.pm.id.name);
+		Assert.Equal("Ironfist", main.player.id.name);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
