@@ -266,4 +266,30 @@ public class SocialJobsTests
 		Assert.Equal("Ironfist", main.player.id.name);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void TheClanInfoWindowListsTheAlliancesMembers()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		int clanId = FoundAlliance(main, problems, "Listed");
+		System.Text.Json.Nodes.JsonObject other = OtherPlayerCall(null, "player/login", "{}");
+		OtherPlayerCall((string)other["session_id"], "alliance/join", "{\"allianceId\":" + clanId + "}");
+		WinMgr winMgr = WinMgr.GetInstance();
+
+		// Nothing in the game opens it yet: shown as a window is.
+		winMgr.SetActiveAnimated(winMgr.clanInfoWin.gameObject, true);
+		UIGrid grid = Field<UIGrid>(winMgr.clanInfoWin, "m_grid");
+		Assert.True(RunUntil(() => grid.transform.childCount == 2, 20), string.Join("\n", problems));
+		List<string> names = new List<string>();
+		foreach (ClanInfoSlotController slot in grid.GetComponentsInChildren<ClanInfoSlotController>())
+		{
+			names.Add(Field<UILabel>(slot, "m_label").text);
+		}
+		Assert.Contains((string)other["name"], names);
+		Click(Field<GameObject>(winMgr.clanInfoWin, "m_closeButton"));
+		Assert.False(winMgr.clanInfoWin.gameObject.activeSelf);
+		Assert.Equal(0, grid.transform.childCount);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
