@@ -1140,7 +1140,11 @@ public partial class WinMgr : MonoBehaviour
 	public void ShowCreditsWin() { SetActiveAnimated(creditsWin, true); }
 	public void ShowEventWin() { SetActiveAnimated(eventWin.gameObject, true); }
 	public void ShowLAYPWin() { SetActiveAnimated(laypWin.gameObject, true); }
-	public void ShowLinkDeviceWin() { SetActiveAnimated(linkDeviceWin.gameObject, true); }
+	public void ShowLinkDeviceWin()
+	{
+		SetActiveAnimated(linkDeviceWin.gameObject, true);
+		linkDeviceWin.ShowBeginning();
+	}
 	public void ShowMarket() { SetActiveAnimated(marketWin.gameObject, true); }
 	public void ShowReplayHud() { SetActiveAnimated(replayHud.gameObject, true); }
 	public void ShowSettingsWin() { SetActiveAnimated(settingsWin.gameObject, true); }

@@ -292,4 +292,49 @@ public class SocialJobsTests
 		Assert.Equal(0, grid.transform.childCount);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void ANationChosenInTheNationWindowBecomesThePlayersNation()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Assert.False(main.pm.HasSelectedNation());
+
+		// What the nation building's finish does while no nation is chosen.
+		NationSelectWinController nations = winMgr.nationSelectWin;
+		winMgr.SetActiveAnimated(nations.gameObject, true);
+		Assert.True(nations.gameObject.activeInHierarchy);
+		Assert.Equal("Chinese", nations.bodyTitleLabel.text);
+		Click(nations.selectNationButton);
+		Assert.True(winMgr.okCancelWin.gameObject.activeSelf);
+		Click(winMgr.okCancelWin.doButton);
+
+		Assert.Equal(TagEnum.CHINA, main.pm.GetNation());
+		Assert.True(main.pm.HasSelectedNation());
+		Assert.False(nations.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void LinkingThisDeviceToAnotherFailsWhileNotSignedIn()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		int player = main.pm.id.id;
+
+		// The settings window's link button.
+		winMgr.ShowLinkDeviceWin();
+		LinkDeviceWinController link = winMgr.linkDeviceWin;
+		Assert.True(link.activeWin.activeSelf);
+		Assert.Equal(Loc("link_type_body"), link.activeBodyLabel.text);
+		// "New device": enter the code from the other device, which needs the sign-in service.
+		Click(link.activeDenyButton);
+
+		Assert.False(link.gameObject.activeSelf);
+		Assert.Equal(Loc("link_error"), ShownMessage());
+		Assert.Equal(player, main.pm.id.id);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
