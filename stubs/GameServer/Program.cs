@@ -224,6 +224,11 @@ namespace GameServerStub
 			if (compressed)
 			{
 				text = Encoding.UTF8.GetString(Gunzip(Convert.FromBase64String(HttpUtility.UrlDecode(text))));
+				// The client gzips its whole form text, "data=" and all.
+				if (text.StartsWith("data="))
+				{
+					text = text.Substring("data=".Length);
+				}
 			}
 			return text;
 		}
@@ -400,6 +405,8 @@ namespace GameServerStub
 			reply.Extra["session_id"] = session;
 			reply.Extra["userId"] = userId;
 			reply.Extra["name"] = (string)player["name"];
+			// The client reads the saved model under "model".
+			reply.Extra["model"] = player["model"].DeepClone();
 			return reply;
 		}
 
@@ -416,6 +423,11 @@ namespace GameServerStub
 					if (model["name"] != null && model["name"].GetValueKind() == JsonValueKind.String)
 					{
 						player["name"] = (string)model["name"];
+					}
+					// The client's model keeps the name base64'd under name64.
+					if (model["name64"] != null && model["name64"].GetValueKind() == JsonValueKind.String)
+					{
+						player["name"] = Encoding.UTF8.GetString(Convert.FromBase64String((string)model["name64"]));
 					}
 				}
 				return Reply.Ok();
@@ -851,6 +863,15 @@ namespace GameServerStub
 			case "get":
 			{
 				JsonObject alliance = call.Body["allianceId"] != null ? alliances[((int)call.Body["allianceId"]).ToString()] as JsonObject : AllianceOf((int)call.Body["memberId"]);
+				// Each member shows under the name he has now.
+				foreach (JsonNode member in (JsonArray)alliance?["memberData"] ?? new JsonArray())
+				{
+					JsonObject record = PlayerRecord(int.Parse((string)member["userId"]));
+					if (record != null)
+					{
+						member["name"] = (string)record["name"];
+					}
+				}
 				return alliance == null ? Reply.Fail(404, "no alliance") : Reply.Ok(new JsonObject { ["alliance"] = alliance.DeepClone() });
 			}
 			case "join":

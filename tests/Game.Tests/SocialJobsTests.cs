@@ -242,7 +242,7 @@ public class SocialJobsTests
 	}
 
 	[Fact]
-	public void ANamePickedInThePickNameWindowBecomesThePlayersName()
+	public void ANamePickedInThePickNameWindowIsThePlayersNameInHisAlliance()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
@@ -264,6 +264,12 @@ public class SocialJobsTests
 		Assert.False(pickName.gameObject.activeSelf);
 		Assert.Equal("Ironfist", main.pm.id.name);
 		Assert.Equal("Ironfist", main.player.id.name);
+		// The alliance he founds then lists him under that name.
+		FoundAlliance(main, problems, "Named");
+		Click(winMgr.hudWin.allianceButton);
+		AllianceViewController view = Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
+		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Named", 20), string.Join("\n", problems));
+		Assert.Equal("Ironfist", view.myAllianceSlotContainer.transform.Find("1").GetComponent<AllianceSlotController>().memberLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
