@@ -54,6 +54,16 @@ public class SocialJobsTests
 		return (int)reply["data"]["alliance"]["id"];
 	}
 
+	// The first row of the alliance's member list (rows are named by their rank in it).
+	static AllianceSlotController FirstMember(AllianceViewController view)
+	{
+		foreach (Transform row in view.myAllianceSlotContainer.transform)
+		{
+			if (row.name == "1") return row.GetComponent<AllianceSlotController>();
+		}
+		return null;
+	}
+
 	static string Loc(string key)
 	{
 		return Main.GetInstance().miscMessagesMgr.GetWithLoc(key);
@@ -88,6 +98,7 @@ public class SocialJobsTests
 		main.pm.SimAdd(TagEnum.GOLD, GlobalVars.CreateAllianceCost);
 		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
 
+		// The create tab's handler (the shipped home has no alliance gate, so the tab's sprite stays hidden).
 		Click(winMgr.hudWin.allianceButton);
 		AllianceWinController allianceWin = winMgr.AllianceWin;
 		Assert.True(allianceWin.gameObject.activeInHierarchy, string.Join("\n", problems));
@@ -100,12 +111,12 @@ public class SocialJobsTests
 		Assert.True(RunUntil(() => main.pm.GetClanId2() != -1, 20), string.Join("\n", problems));
 		Assert.Equal(AllianceRank.LEADER, main.pm.GetAllianceRank());
 		Assert.Equal(gold - GlobalVars.CreateAllianceCost, main.pm.GetTotalStat(TagEnum.GOLD));
-		// The window shows the new alliance from the server, with the player in it and free to leave.
+		// The window shows the new alliance from the server, with the player in it as its leader.
 		AllianceViewController view = Field<GameObject>(allianceWin, "allianceView").GetComponent<AllianceViewController>();
 		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Iron Wolves", 20), string.Join("\n", problems));
 		Assert.True(view.gameObject.activeInHierarchy);
 		Assert.Equal("1", view.alliesLabel.text);
-		AllianceSlotController member = view.myAllianceSlotContainer.transform.Find("1").GetComponent<AllianceSlotController>();
+		AllianceSlotController member = FirstMember(view);
 		Assert.Equal(main.miscMessagesMgr.GetWithLoc("alliance_rank_leader"), member.memberRankLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
@@ -158,7 +169,7 @@ public class SocialJobsTests
 		AllianceViewController view = Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
 		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Short Lived", 20));
 
-		// The leave button's tap, confirmed in its popup.
+		// The leave button's tap, confirmed in its popup (the button itself stays hidden without an alliance gate).
 		Click(view.leaveButton);
 		Assert.True(winMgr.okCancelWin.gameObject.activeSelf);
 		Click(winMgr.okCancelWin.doButton);
@@ -269,7 +280,7 @@ public class SocialJobsTests
 		Click(winMgr.hudWin.allianceButton);
 		AllianceViewController view = Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
 		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Named", 20), string.Join("\n", problems));
-		Assert.Equal("Ironfist", view.myAllianceSlotContainer.transform.Find("1").GetComponent<AllianceSlotController>().memberLabel.text);
+		Assert.Equal("Ironfist", FirstMember(view).memberLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
@@ -292,6 +303,7 @@ public class SocialJobsTests
 		{
 			names.Add(Field<UILabel>(slot, "m_label").text);
 		}
+		Assert.Contains("You", names);
 		Assert.Contains((string)other["name"], names);
 		Click(Field<GameObject>(winMgr.clanInfoWin, "m_closeButton"));
 		Assert.False(winMgr.clanInfoWin.gameObject.activeSelf);
