@@ -1140,7 +1140,11 @@ public partial class WinMgr : MonoBehaviour
 	public void ShowCreditsWin() { SetActiveAnimated(creditsWin, true); }
 	public void ShowEventWin() { SetActiveAnimated(eventWin.gameObject, true); }
 	public void ShowLAYPWin() { SetActiveAnimated(laypWin.gameObject, true); }
-	public void ShowLinkDeviceWin() { SetActiveAnimated(linkDeviceWin.gameObject, true); }
+	public void ShowLinkDeviceWin()
+	{
+		SetActiveAnimated(linkDeviceWin.gameObject, true);
+		linkDeviceWin.ShowBeginning();
+	}
 	public void ShowMarket() { SetActiveAnimated(marketWin.gameObject, true); }
 	public void ShowReplayHud() { SetActiveAnimated(replayHud.gameObject, true); }
 	public void ShowSettingsWin() { SetActiveAnimated(settingsWin.gameObject, true); settingsWin.UpdateUI(); }
@@ -1750,7 +1754,10 @@ public partial class WinMgr : MonoBehaviour
 
 	public void ShowPickNameWin()
 	{
-		SetActiveAnimated(MakeWindow(ref m_pickNameWin, "PickNameWin").gameObject, true);
+		if (m_pickNameWin == null)
+		{
+			MakeWindow(ref m_pickNameWin, "PickNameWin").Init();
+		}
 		m_pickNameWin.Show();
 	}
 
@@ -1981,7 +1988,6 @@ public partial class WinMgr : MonoBehaviour
 	public void ShowAllianceManagerWin()
 	{
 		SetActiveAnimated(AllianceWin.gameObject, true);
-		AllianceWin.Show();
 	}
 
 	public void ShowAllianceManagerWin(int allianceId)
@@ -1990,7 +1996,7 @@ public partial class WinMgr : MonoBehaviour
 		AllianceWin.RefreshAllianceView(allianceId);
 	}
 
-	public void CloseAllianceManagerWin() { if (m_allianceWin != null) m_allianceWin.Close(); }
+	public void CloseAllianceManagerWin() { if (m_allianceWin != null) SetActiveAnimated(m_allianceWin.gameObject, false); }
 	public void HideArtifactModLevelUpAnimWin() { if (m_artifactModLevelUpAnimWin != null) SetActiveAnimated(m_artifactModLevelUpAnimWin.gameObject, false); }
 	public void HideVideoLoading() { if (m_loadingVideoWin != null) SetActiveAnimated(m_loadingVideoWin.gameObject, false); }
 	public void HideTradeWinInfoBoxes() { if (m_collectionsWin != null) m_collectionsWin.ResetInfoBoxes(); }

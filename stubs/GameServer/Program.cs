@@ -423,6 +423,11 @@ namespace GameServerStub
 					{
 						player["name"] = (string)model["name"];
 					}
+					// The client's model keeps the name base64'd under name64.
+					if (model["name64"] != null && model["name64"].GetValueKind() == JsonValueKind.String)
+					{
+						player["name"] = Encoding.UTF8.GetString(Convert.FromBase64String((string)model["name64"]));
+					}
 				}
 				return Reply.Ok();
 			case "rewards":
@@ -816,9 +821,11 @@ namespace GameServerStub
 			{
 				JsonArray list = new JsonArray();
 				bool openOnly = call.Body["open"] != null;
+				// The client names the open kind PUBLIC, in the alliances it makes and in its search.
+				string open = (string)call.Body["privacy"] ?? "PUBLIC";
 				foreach (KeyValuePair<string, JsonNode> pair in alliances)
 				{
-					if (openOnly && (string)pair.Value["privacy"] != "OPEN" && (string)pair.Value["privacy"] != "open")
+					if (openOnly && !string.Equals((string)pair.Value["privacy"], open, StringComparison.OrdinalIgnoreCase))
 					{
 						continue;
 					}
@@ -838,7 +845,7 @@ namespace GameServerStub
 					["id"] = id,
 					["ownerId"] = call.UserId,
 					["crest"] = 0,
-					["privacy"] = "OPEN",
+					["privacy"] = "PUBLIC",
 					["rating"] = 0,
 					["level"] = 1,
 					["memberData"] = new JsonArray(MemberData(call.UserId, "LEADER")),
@@ -862,6 +869,15 @@ namespace GameServerStub
 			case "get":
 			{
 				JsonObject alliance = call.Body["allianceId"] != null ? alliances[((int)call.Body["allianceId"]).ToString()] as JsonObject : AllianceOf((int)call.Body["memberId"]);
+				// Each member shows under the name he has now.
+				foreach (JsonNode member in (JsonArray)alliance?["memberData"] ?? new JsonArray())
+				{
+					JsonObject record = PlayerRecord(int.Parse((string)member["userId"]));
+					if (record != null)
+					{
+						member["name"] = (string)record["name"];
+					}
+				}
 				return alliance == null ? Reply.Fail(404, "no alliance") : Reply.Ok(new JsonObject { ["alliance"] = alliance.DeepClone() });
 			}
 			case "join":
@@ -1089,7 +1105,7 @@ namespace GameServerStub
 							}
 						}
 					}
-					return Reply.Ok(new JsonObject { ["messages"] = newer, ["fulfillmentUpdates"] = updates, ["myFulfillments"] = new JsonArray(), ["fulfillmentDeletions"] = new JsonArray() });
+					return Reply.Ok(new JsonObject { ["messages"] = newer, ["fulfillmentUpdates"] = updates, ["myFulfillments"] = TakeFulfillments(call.UserId), ["fulfillmentDeletions"] = new JsonArray() });
 				}
 				else
 				{
@@ -1147,6 +1163,14 @@ namespace GameServerStub
 				m_state["fulfillmentUpdates"][room] = log;
 			}
 			string key = call.Body["requesterId"] + "!" + call.Body["requesterTime"];
+			// The update is keyed by the request's message id, which the members' chat shows it under.
+			int requester = int.Parse(call.Body["requesterId"].ToString());
+			JsonNode request = Room(room).FirstOrDefault(m => (int)m["messangerId"] == requester && (string)m["type"] == (string)call.Body["type"]);
+			if (request != null)
+			{
+				key = (string)request["id"];
+			}
+			GiveFulfillment(requester, call.Body["fulfillment"]);
 			int amount = int.Parse(call.Body["amount"].ToString());
 			JsonNode previous = log[key];
 			int total = (previous != null ? int.Parse(previous["amount"].ToString()) : 0) + amount;
@@ -1159,6 +1183,35 @@ namespace GameServerStub
 				["time"] = Now(),
 			};
 			return Reply.Ok(new JsonObject { ["messageKey"] = key, ["amount"] = total });
+		}
+
+		/// <summary>
+		/// A donation goes to the requester, who takes it with his next messages (his "myFulfillments").
+		/// </summary>
+		private void GiveFulfillment(int requester, JsonNode fulfillment)
+		{
+			if (m_state["myFulfillments"] == null)
+			{
+				m_state["myFulfillments"] = new JsonObject();
+			}
+			JsonArray inbox = m_state["myFulfillments"][requester.ToString()] as JsonArray;
+			if (inbox == null)
+			{
+				inbox = new JsonArray();
+				m_state["myFulfillments"][requester.ToString()] = inbox;
+			}
+			inbox.Add(fulfillment?.DeepClone());
+		}
+
+		private JsonArray TakeFulfillments(int userId)
+		{
+			JsonArray inbox = m_state["myFulfillments"]?[userId.ToString()] as JsonArray;
+			if (inbox == null)
+			{
+				return new JsonArray();
+			}
+			((JsonObject)m_state["myFulfillments"]).Remove(userId.ToString());
+			return inbox;
 		}
 
 		// ---------------------------------------------------------------- expeditions
