@@ -372,6 +372,7 @@ public class Main : MonoBehaviour
 			}
 			pid = pm.id.id.ToString();
 			PlayerPrefs.SetInt("player_id", pm.id.id);
+			PlayerPrefs.SetString("age", pm.GetAge().ToString());
 			pm.InitStartTime();
 			player = new Player(pm);
 			m_server.GetServerModelData(pm.id, pm.sm.LoadData);

@@ -1981,7 +1981,6 @@ public partial class WinMgr : MonoBehaviour
 	public void ShowAllianceManagerWin()
 	{
 		SetActiveAnimated(AllianceWin.gameObject, true);
-		AllianceWin.Show();
 	}
 
 	public void ShowAllianceManagerWin(int allianceId)
@@ -1990,7 +1989,7 @@ public partial class WinMgr : MonoBehaviour
 		AllianceWin.RefreshAllianceView(allianceId);
 	}
 
-	public void CloseAllianceManagerWin() { if (m_allianceWin != null) m_allianceWin.Close(); }
+	public void CloseAllianceManagerWin() { if (m_allianceWin != null) SetActiveAnimated(m_allianceWin.gameObject, false); }
 	public void HideArtifactModLevelUpAnimWin() { if (m_artifactModLevelUpAnimWin != null) SetActiveAnimated(m_artifactModLevelUpAnimWin.gameObject, false); }
 	public void HideVideoLoading() { if (m_loadingVideoWin != null) SetActiveAnimated(m_loadingVideoWin.gameObject, false); }
 	public void HideTradeWinInfoBoxes() { if (m_collectionsWin != null) m_collectionsWin.ResetInfoBoxes(); }

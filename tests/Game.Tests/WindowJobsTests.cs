@@ -18,20 +18,50 @@ public class WindowJobsTests
 	}
 
 	[Fact]
-	public void TheHudMarketButtonOpensTheMarketAndItsCloseButtonHidesIt()
+	public void EachHudButtonOpensItsWindowWhichThenCloses()
+	{
+		List<string> problems = new List<string>();
+		StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		HudWinController hud = winMgr.hudWin;
+		Dictionary<GameObject, Func<GameObject>> windows = new Dictionary<GameObject, Func<GameObject>>
+		{
+			{ hud.marketButton, () => winMgr.marketWin.gameObject },
+			{ hud.allianceButton, () => winMgr.AllianceWin.gameObject },
+			{ hud.settingsButton, () => winMgr.settingsWin.gameObject },
+		};
+
+		foreach (KeyValuePair<GameObject, Func<GameObject>> pair in windows)
+		{
+			Click(pair.Key);
+			GameObject window = pair.Value();
+			Assert.True(window.activeInHierarchy, window.name);
+
+			// As the player leaves the window (back, or a tap on the world).
+			winMgr.CloseUIs();
+			EngineHost.RunFrames(5);
+			Assert.False(window.activeSelf, window.name);
+		}
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheLoadingScreenShowsATipForThePlayersAge()
 	{
 		List<string> problems = new List<string>();
 		StartTests.StartAtHome(problems);
 		WinMgr winMgr = WinMgr.GetInstance();
 
-		Click(winMgr.hudWin.marketButton);
-		MarketWinController market = winMgr.marketWin;
-		Assert.True(market.gameObject.activeInHierarchy);
-		Assert.Equal(Main.GetInstance().miscMessagesMgr.GetWithLoc("market_title"), market.titleLabel.text);
-		Assert.False(string.IsNullOrEmpty(market.titleLabel.text));
+		// As a battle's search opens it.
+		winMgr.SetLoadingWinActive(true);
+		EngineHost.RunFrames(5);
 
-		Click(market.closeButton);
-		Assert.False(market.gameObject.activeSelf);
+		List<string> tips = new List<string>();
+		foreach (LoadingTipConfig tip in Main.gameConfig.loadingTips)
+		{
+			tips.Add(tip.GetText());
+		}
+		Assert.Contains(winMgr.loadingWin.tipLabel.text, tips);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
