@@ -887,7 +887,7 @@ namespace GameServerStub
 				{
 					return Reply.Fail(1000, "cannot join");
 				}
-				((JsonArray)alliance["memberData"]).Add(MemberData(call.UserId, "MEMBER"));
+				((JsonArray)alliance["memberData"]).Add(MemberData(call.UserId, "ALLY"));
 				alliance["memberCount"] = ((JsonArray)alliance["memberData"]).Count;
 				return Reply.Ok(new JsonObject { ["alliance"] = alliance.DeepClone() });
 			}
@@ -935,7 +935,7 @@ namespace GameServerStub
 				member["rank"] = "OFFICER";
 				break;
 			case "allianceDemote":
-				member["rank"] = "MEMBER";
+				member["rank"] = "ALLY";
 				break;
 			}
 			return Reply.Ok();
