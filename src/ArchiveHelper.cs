@@ -51,7 +51,7 @@ public class ArchiveHelper
 
 	public void DoHarvest()
 	{
-		WinMgr.GetInstance().ShowArchiveInventoryWin();
+		WinMgr.GetInstance().ShowArchiveInventoryWin(ec);
 	}
 
 	public void OnRemovedFromSimulation()

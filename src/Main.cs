@@ -430,6 +430,17 @@ public class Main : MonoBehaviour
 			// New entities take their ids from the player's counter: it starts above the loaded ones.
 			pm.SimAdd(TagEnum.unique_id_counter, Math.Max(0, nextUniqueId - pm.GetTotalStat(TagEnum.unique_id_counter)));
 			ProcessSimulationQueues();
+			// A camp's stored troops stand in it again.
+			foreach (EntityController camp in entities)
+			{
+				foreach (TagEnum type in camp.GetTroopsByTagEnum())
+				{
+					for (int i = 0; i < camp.GetTroopCount(type); i++)
+					{
+						camp.AddTroopToCamp(Util.AddTroopToSimulation(camp, type, TroopCampHelper.MethodToFormation.SNAP, false));
+					}
+				}
+			}
 			pm.LoadNonPersistentNationBonuses();
 			GlobalVars.isWorldFinishedPopulating = true;
 			onComplete();

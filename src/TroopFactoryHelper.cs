@@ -206,6 +206,7 @@ public class TroopFactoryHelper
 				return;
 			}
 			double finishedAt = m_frontStartTime + GetQueueTime();
+			camp.AddTroopToCamp(Util.AddTroopToSimulation(ec, type, TroopCampHelper.MethodToFormation.MOVE, false));
 			camp.AddTroop(type);
 			ec.AddTroopTrainLifetimeStats(type);
 			if (m_queue[0].Value > 1)

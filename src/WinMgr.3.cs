@@ -1754,7 +1754,11 @@ public partial class WinMgr : MonoBehaviour
 		m_pickNameWin.Show();
 	}
 
-	public void ShowArchiveInventoryWin() { SetActiveAnimated(MakeWindow(ref m_archiveWin, "ArchiveInventoryWin").gameObject, true); }
+	public void ShowArchiveInventoryWin(EntityController archive)
+	{
+		SetActiveAnimated(MakeWindow(ref m_archiveWin, "ArchiveInventoryWin").gameObject, true);
+		m_archiveWin.SetArchive(archive);
+	}
 
 	public void ToggleDailyVideoWin()
 	{

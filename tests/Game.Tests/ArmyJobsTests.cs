@@ -51,6 +51,10 @@ public class ArmyJobsTests
 		Assert.Equal(0, barracks.GetEnqueuedTroopPopulation());
 		Assert.Equal(1, camp.GetTroopCount(TagEnum.soldier));
 		Assert.True(main.troopMgr.HasTroops());
+		// The trained soldier stands on the map, in the camp.
+		EntityController soldier = Assert.Single(camp.GetTroops());
+		Assert.Equal(TagEnum.soldier, soldier.entityId);
+		Assert.Contains(soldier, main.GetObjectsInSimulation());
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
@@ -225,6 +229,10 @@ public class ArmyJobsTests
 		Assert.True(main.IsAtPeacefulHome(), string.Join("\n", problems));
 		Assert.Equal(1, main.tagQuery.GetOne(TagEnum.troop_camp).GetTroopCount(TagEnum.archer));
 		Assert.True(main.troopMgr.HasTroops());
+		EngineHost.RunFrames(5);
+		EntityController archer = Assert.Single(main.tagQuery.GetOne(TagEnum.troop_camp).GetTroops());
+		Assert.Equal(TagEnum.archer, archer.entityId);
+		Assert.Contains(archer, main.GetObjectsInSimulation());
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }

@@ -343,4 +343,31 @@ public class ArtifactJobsTests
 		Assert.True(winMgr.artifactModLevelUpAnimWin.gameObject.activeSelf);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void TheArchiveTappedWhileItHoldsItemsOpensItsInventoryWithTheirCounts()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController archive = GameObjectFactory.CreateEntityByConfig(TagEnum.archive, main.pm);
+		Vector3 spot;
+		Util.FindCanPlaceSpot(archive, out spot, Vector3.zero, 20);
+		archive.ForcePosition(spot);
+		main.AddToSimulation(archive);
+		main.InsertEntity(archive);
+		EngineHost.RunFrames(5);
+		// What the player's data from the server gives: two speed-ups of level 1 in the archive.
+		main.player.SetArchiveInventory(new Dictionary<Consumable, int> { { new Consumable(TagEnum.archive_speedup_generic, 1), 2 } });
+
+		Assert.True(archive.ShouldHarvestOnTap());
+		archive.DoHarvest();
+		EngineHost.RunFrames(5);
+
+		ArchiveInventoryWinController win = UnityEngine.Object.FindObjectOfType<ArchiveInventoryWinController>();
+		Assert.True(win.gameObject.activeSelf);
+		ConsumableSlotController slot = win.slotGrid.GetComponentInChildren<ConsumableSlotController>();
+		Assert.NotNull(slot);
+		Assert.Equal("x2", slot.amountLabel.text);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
