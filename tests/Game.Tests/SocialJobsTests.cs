@@ -122,7 +122,7 @@ public class SocialJobsTests
 	}
 
 	[Fact]
-	public void AnOpenAllianceIsFoundInTheAllianceWindowAndItsJoinButtonAsksForTheAllianceGate()
+	public void AnOpenAllianceIsFoundInTheAllianceWindowAndJoinedOnceTheAllianceGateIsRepaired()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
@@ -143,12 +143,25 @@ public class SocialJobsTests
 		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Bronze Lions", 20), string.Join("\n", problems));
 		Assert.Equal("1", view.alliesLabel.text);
 
-		// The shipped home has no alliance gate, so the join button stays hidden and its tap is refused.
+		// A new player's alliance gate stands broken, so the join button stays hidden and its tap is refused.
 		Assert.False(view.joinButton.activeSelf);
 		Click(view.joinButton);
 		Assert.Contains(Loc("alliance_need_repair"), ShownMessage());
 		EngineHost.RunFrames(10);
 		Assert.Equal(-1, main.pm.GetClanId2());
+
+		// The gate repaired through its upgrade window, the alliance viewed again is joined.
+		EntityController gate = main.tagQuery.GetOne(TagEnum.alliance_gate);
+		main.pm.SimAdd(TagEnum.GOLD, gate.GetUpgradeAmount(false));
+		winMgr.ShowUpgradeWin(gate);
+		Click(winMgr.okPurchaseWin.doButton);
+		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + gate.GetJobTimeLeft() + 5);
+		EngineHost.RunFrames(5);
+		Assert.Equal(1, gate.GetLevel());
+		Click(suggested);
+		Assert.True(RunUntil(() => view.joinButton.activeSelf, 20), string.Join("\n", problems));
+		Click(view.joinButton);
+		Assert.True(RunUntil(() => main.pm.GetClanId2() == clanId, 20), string.Join("\n", problems));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
@@ -169,7 +182,7 @@ public class SocialJobsTests
 		AllianceViewController view = Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
 		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Short Lived", 20));
 
-		// The leave button's tap, confirmed in its popup (the button itself stays hidden without an alliance gate).
+		// The leave button's tap, confirmed in its popup (the button itself stays hidden while the alliance gate is broken).
 		Click(view.leaveButton);
 		Assert.True(winMgr.okCancelWin.gameObject.activeSelf);
 		Click(winMgr.okCancelWin.doButton);
