@@ -897,6 +897,7 @@ public class BattleWinController : MonoBehaviour
         returnHomeButton.SetActive(false);
         endBattleButton.SetActive(true);
         defenderLootWin.SetActive(true);
+        deployTroopsWin.SetActive(true);
         defenderWin.GetComponent<DefenderWinController>().availableLootLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("battle_available_loot_label");
 
         if (Main.GetInstance().ShouldApplyCoalitions())
@@ -918,6 +919,7 @@ public class BattleWinController : MonoBehaviour
         base.gameObject.transform.Find("botGradient").gameObject.SetActive(true);
         returnHomeButton.SetActive(false);
         defenderLootWin.SetActive(true);
+        deployTroopsWin.SetActive(true);
         defenderWin.GetComponent<DefenderWinController>().availableLootLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("battle_available_loot_label");
         // Rails can hide the end button in single-player battles.
         endBattleButton.SetActive(!RailsMgr.Instance.NoEndBattle());

@@ -931,6 +931,9 @@ public partial class ClientModel {
 		if (data.TryGetValue("attribs", out value) && value is Dictionary<string, object>) {
 			foreach (KeyValuePair<string, object> kvp in (Dictionary<string, object>)value)
 				attribs.attribs[kvp.Key] = kvp.Value == null ? null : Convert.ToString(kvp.Value);
+			// A replay's model carries the nation among its attribs only (see GetReplaySaveData).
+			if (((Dictionary<string, object>)value).TryGetValue(ATTRIB_NATION, out value) && value != null)
+				m_nation = Tag.GetTagFromString(Convert.ToString(value));
 		}
 		if (data.TryGetValue("stash", out value) && value is Dictionary<string, object>) {
 			m_stash.Clear();

@@ -23,6 +23,17 @@ public class DeployTroopsWinController : MonoBehaviour
 		UpdateUI();
 	}
 
+	/// <summary>
+	/// The battle window shows the tray for each attack; it is rebuilt then from the troops brought.
+	/// </summary>
+	private void OnEnable()
+	{
+		if (m_troopMgr != null)
+		{
+			UpdateUI();
+		}
+	}
+
 	private DeployTroopsSlotController GetSlot(int index)
 	{
 		while (m_slots.Count <= index)

@@ -452,6 +452,12 @@ public partial class ServerNXMREST
 			Dictionary<string, object> root;
 			if (CheckStatusAndGetChangeData(data, out root) && root != null && root.ContainsKey("objects"))
 			{
+				// Another player's model (nation, name, level) comes with his objects; the own model is
+				// loaded at login and kept here.
+				if (root.ContainsKey("model") && pm != Main.GetInstance().pm)
+				{
+					pm.LoadData(root["model"]);
+				}
 				foreach (object obj in (System.Collections.IList)root["objects"])
 				{
 					Dictionary<string, object> json = obj as Dictionary<string, object>;

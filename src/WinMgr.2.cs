@@ -113,6 +113,7 @@ public partial class WinMgr : MonoBehaviour
 				{
 					GameObject newWin = GetOneFromPrefab("BattleWin");
 					m_battleWin = newWin.GetComponent<BattleWinController>();
+					m_deployTroopsWinController = m_battleWin.deployTroopsWin.GetComponent<DeployTroopsWinController>();
 					m_registeredControllers.Add(m_battleWin);
 					m_battleWin.Init();
 				}

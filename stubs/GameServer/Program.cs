@@ -601,7 +601,9 @@ namespace GameServerStub
 			switch (action)
 			{
 			case "get":
-				return Reply.Ok(new JsonObject { ["objects"] = new JsonArray(objects.Select(pair => pair.Value.DeepClone()).ToArray()) });
+				// The player asked for (another player's base when attacking or visiting), with his model.
+				JsonObject owner = call.Body["userId"] != null ? PlayerRecord((int)call.Body["userId"]) : PlayerRecord(call.UserId);
+				return Reply.Ok(new JsonObject { ["objects"] = new JsonArray(((JsonObject)owner["objects"]).Select(pair => pair.Value.DeepClone()).ToArray()), ["model"] = owner["model"].DeepClone() });
 			case "insert":
 			case "update":
 			case "delete":

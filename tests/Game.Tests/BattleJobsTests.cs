@@ -26,15 +26,22 @@ public class BattleJobsTests
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		Assert.True(main.IsAtPeacefulHome(), string.Join("\n", problems));
+		GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
 
-		// The campaign window's start, with its predefined troops.
-		main.StartPredefinedSingleplayMapAttack_PredefinedTroops("home", false, null);
+		// The campaign window's start, with predefined troops.
 		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
 		grant[TagEnum.soldier] = 30;
 		main.troopMgr.GatherTroopsPredefined(grant, new Dictionary<TagEnum, int>(), false);
-		main.troopMgr.SetActiveTroopType(TagEnum.soldier);
+		main.StartPredefinedSingleplayMapAttack_PredefinedTroops("home", false, null);
 		EngineHost.RunFrames(5);
 		Assert.True(main.IsInSinglePlayerAttack());
+		// The battle window's troop tray shows the army; a tap on a slot picks the troop the taps on the ground drop.
+		DeployTroopsWinController tray = WinMgr.GetInstance().GetDeployTroopsWinController();
+		Assert.True(tray.gameObject.activeInHierarchy);
+		DeployTroopsSlotController soldiers = Array.Find(tray.slotGrid.GetComponentsInChildren<DeployTroopsSlotController>(), s => s.GetTagType() == TagEnum.soldier);
+		Assert.Equal(30, soldiers.GetCount());
+		Click(soldiers.gameObject);
+		Assert.Equal(TagEnum.soldier, main.troopMgr.GetActiveTroopType());
 		int buildings = main.tagQuery.Get(TagEnum.building).Count;
 
 		Vector3 spot = new Vector3(-24f, -20f, 0f);
@@ -60,6 +67,9 @@ public class BattleJobsTests
 		Assert.Contains(TagEnum.victory_50, main.battleMgr.GetVictoryMessages());
 		Assert.True(main.tagQuery.Get(TagEnum.building).Count < buildings || main.battleMgr.GetDamagePercent() > 0);
 		Assert.True(WinMgr.GetInstance().battleResultWin.activeSelf);
+		// The result window shows one star per victory.
+		ResultVictoryStarsController stars = WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars;
+		Assert.Equal(main.battleMgr.GetVictoryCount(), Array.FindAll(stars.m_victoryObjects, o => o.activeSelf).Length);
 		// The battle window's damage readout shows what was destroyed.
 		EngineHost.RunFrame();
 		DamagePercentWinController readout = WinMgr.GetInstance().battleWin.damagePercentWin.GetComponent<DamagePercentWinController>();
@@ -69,14 +79,28 @@ public class BattleJobsTests
 		main.GoHomeFromBattle();
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
 		Assert.Single(main.tagQuery.Get(TagEnum.town_hall));
-		// Left: the result window's stars (ResultVictoryStarsController.ResetStars/Update) index the star objects of
-		// the real prefab, which a blank placeholder does not carry.
-		Assert.All(problems, p => Assert.Contains("ResultVictoryStarsController", p));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
 	static void Click(GameObject button)
 	{
 		UIEventListener.Get(button).onClick(button);
+	}
+
+	// The result windows' star row carries one star (sprite and label) per victory star, as the real prefab does.
+	static void GiveStars(ResultVictoryStarsController stars)
+	{
+		stars.m_victoryObjects = new GameObject[GlobalVars.MAX_VICTORY_STARS];
+		for (int i = 0; i < stars.m_victoryObjects.Length; i++)
+		{
+			stars.m_victoryObjects[i] = NGUITools.AddChild(stars.gameObject);
+			GameObject sprite = NGUITools.AddChild(stars.m_victoryObjects[i]);
+			sprite.name = "VictorySprite";
+			sprite.AddComponent<UISprite>();
+			GameObject label = NGUITools.AddChild(stars.m_victoryObjects[i]);
+			label.name = "VictoryLabel";
+			label.AddComponent<UILabel>();
+		}
 	}
 
 	// As the game opens the battle log: the window shows, its history tab is picked and the log is loaded.
@@ -116,6 +140,8 @@ public class BattleJobsTests
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		int defenderId = main.player.id.id;
+		// Each player has picked his nation, as the nation window does.
+		main.pm.SetNation(TagEnum.GERMANY, true);
 		main.SavePlayerState();
 		EngineHost.RunFrames(10);
 
@@ -126,6 +152,9 @@ public class BattleJobsTests
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
 		int attackerId = main.player.id.id;
 		Assert.NotEqual(defenderId, attackerId);
+		main.pm.SetNation(TagEnum.FRANCE, true);
+		GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
+		GiveStars(WinMgr.GetInstance().replayResultWin.resultVictoryStars);
 
 		// What the matchmaker does: ask the server for opponents, then attack the one it picks.
 		List<PlayerStatusModel> found = null;
@@ -136,6 +165,9 @@ public class BattleJobsTests
 		main.StartPlayerAttack(opponent.playerId, opponent.rating_delta, opponent, false, opponent.loss_rating_delta);
 		Assert.True(RunUntil(() => main.IsInRealMultiplayerPlayerAttack(), 10), string.Join("\n", problems));
 		EngineHost.RunFrames(3);
+		// The defender's base comes with his model (his nation, which the replay's result window names).
+		Assert.Equal(TagEnum.GERMANY, main.battleMgr.GetDefenderModel().GetNation());
+		Assert.True(WinMgr.GetInstance().GetDeployTroopsWinController().gameObject.activeInHierarchy);
 		DropSoldiers(main, 30, new Vector3(-24f, -20f, 0f));
 		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
 		int damage = main.battleMgr.GetDamagePercent();
@@ -182,6 +214,6 @@ public class BattleJobsTests
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
 		Assert.Equal(defenderId, main.player.id.id);
 		Assert.NotNull(OpenAttackHistory(main));
-		Assert.All(problems, p => Assert.Contains("ResultVictoryStarsController", p));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
