@@ -225,6 +225,7 @@ public class IsoBody : MonoBehaviour
 	{
 		KillTweens();
 		m_moving = false;
+		MarkPositionSafeForPersistence();
 	}
 
 	public void LookAt(EntityController target)

@@ -241,4 +241,75 @@ public class HomeJobsTests
 		Assert.False(info.detailsWin.gameObject.activeSelf);
 		Assert.Empty(problems);
 	}
+
+	[Fact]
+	public void ABuildingDraggedToAFreeSpotStaysThereAfterTheGameStartsAgain()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
+		EntityController house = main.tagQuery.GetOne(TagEnum.house);
+		Vector3 from = house.isobody.position;
+		// The no-troops zone's prefab draws its mesh on its display object, as the real prefab's does.
+		NoTroopsZoneManager zones = main.noTroopsZoneManager.GetComponent<NoTroopsZoneManager>();
+		zones.displayObject.AddComponent<MeshFilter>();
+		zones.displayObject.AddComponent<MeshRenderer>();
+		typeof(NoTroopsZoneManager).GetMethod("Awake", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(zones, null);
+		main.GameInput.OnHomeObjectTap(house);
+		EngineHost.RunFrames(2);
+
+		Assert.Same(house, main.GameInput.SelectedObject);
+		// The finger drags the house along a row until it stands on free ground.
+		Vector3 to = from;
+		for (int step = 1; step < 40; step++)
+		{
+			to = from + new Vector3(step, 0f, 0f);
+			main.GameInput.DoMove(to);
+			EngineHost.RunFrames(10);
+			if (Util.BuildingPlacementAllowed(house)) break;
+		}
+		Assert.Equal(to, house.isobody.position);
+		Assert.True(Util.BuildingPlacementAllowed(house));
+		main.GameInput.DoUnselect();
+		EngineHost.RunFrames(30);
+		Vector3 placed = house.isobody.position;
+		Assert.NotEqual(from, placed);
+		Assert.Null(main.GameInput.SelectedObject);
+
+		main.SavePlayerState();
+		for (int i = 0; i < 20; i++)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(20);
+		}
+		main.SoftReset();
+		EngineHost.RunFrame();
+		DateTime until = DateTime.UtcNow.AddSeconds(60);
+		while (!main.IsAtPeacefulHome() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(5);
+		}
+		List<Vector3> houses = new List<EntityController>(main.tagQuery.Get(TagEnum.house)).ConvertAll(h => h.isobody.position);
+		Assert.Contains(placed, houses);
+		Assert.DoesNotContain(from, houses);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheAdvisorTabOfTheShowMeWindowListsWhatToBuildOrUpgradeNext()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr.GetInstance().ShowShowMeWin(false, true, false);
+		ShowMeWinController showMe = WinMgr.GetInstance().showMeWin;
+		EngineHost.RunFrames(3);
+
+		Click(showMe.advisorTab);
+		EngineHost.RunFrames(3);
+
+		Assert.True(showMe.advisorTabActive.activeSelf);
+		Assert.False(showMe.noSlotsLabel.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
