@@ -75,6 +75,26 @@ public class MarketSlotController : MonoBehaviour
 		}
 
 		bool fromStash = pm.StashContains(Tag.GetStringFromTag(m_entityType));
+		// A new one (not from storage) must fit under the limit and be paid for, as the slot's labels show.
+		if (!fromStash && Main.GetInstance().tagQuery.Get(m_entityType).Count >= pm.GetTotalMaxStat(m_entityType))
+		{
+			GlobalMessage.Add(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_object_limit"));
+			return;
+		}
+		TagEnum costType = config.GetCostType();
+		int shortfall = config.GetMarketCostAmount() - pm.GetTotalStat(costType);
+		if (!fromStash && shortfall > 0)
+		{
+			if (costType == TagEnum.GEMS)
+			{
+				WinMgr.GetInstance().NotEnoughCrowns();
+			}
+			else
+			{
+				WinMgr.GetInstance().ShowResourceBuyPopup(shortfall, costType, "market", Tag.GetStringFromTag(m_entityType), 1, Buy);
+			}
+			return;
+		}
 		ConfirmationOverlay overlay = m_itemPurchaser.StartPurchase(m_entityType, false, fromStash, null);
 		Action onConfirm = delegate
 		{

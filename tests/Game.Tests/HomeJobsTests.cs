@@ -297,19 +297,36 @@ public class HomeJobsTests
 	}
 
 	[Fact]
-	public void TheAdvisorTabOfTheShowMeWindowListsWhatToBuildOrUpgradeNext()
+	public void TheMarketRefusesABuildingPastItsLimitOrItsPrice()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
-		WinMgr.GetInstance().ShowShowMeWin(false, true, false);
-		ShowMeWinController showMe = WinMgr.GetInstance().showMeWin;
-		EngineHost.RunFrames(3);
+		EntityConfig house = EntityConfig.Get(TagEnum.house);
+		main.pm.SimAdd(house.GetCostType(), house.GetMarketCostAmount());
+		Assert.Equal(main.pm.GetTotalMaxStat(TagEnum.house), main.tagQuery.Get(TagEnum.house).Count);
+		int funds = main.pm.GetTotalStat(house.GetCostType());
+		WinMgr.GetInstance().ShowMarket();
+		MarketWinController market = WinMgr.GetInstance().marketWin;
 
-		Click(showMe.advisorTab);
+		// Every house the town hall allows stands already.
+		Click(market.marketSlotContainer.transform.Find("house").gameObject);
 		EngineHost.RunFrames(3);
+		Assert.True(market.gameObject.activeSelf);
+		Assert.Equal(main.pm.GetTotalMaxStat(TagEnum.house), main.tagQuery.Get(TagEnum.house).Count);
+		Assert.Equal(funds, main.pm.GetTotalStat(house.GetCostType()));
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("global_object_limit"), WinMgr.GetInstance().globalMessageWin.GetComponentInChildren<UILabel>().text);
 
-		Assert.True(showMe.advisorTabActive.activeSelf);
-		Assert.False(showMe.noSlotsLabel.gameObject.activeSelf);
+		// A second farm is allowed but the player is short of its price: the shortfall is offered for crowns instead.
+		EntityConfig farm = EntityConfig.Get(TagEnum.food_mine);
+		main.pm.SimSubtract(farm.GetCostType(), main.pm.GetTotalStat(farm.GetCostType()) - farm.GetMarketCostAmount() + 1);
+		int short1 = main.pm.GetTotalStat(farm.GetCostType());
+		int farms = main.tagQuery.Get(TagEnum.food_mine).Count;
+		Click(market.marketSlotContainer.transform.Find("food_mine").gameObject);
+		EngineHost.RunFrames(3);
+		Assert.True(market.gameObject.activeSelf);
+		Assert.Equal(farms, main.tagQuery.Get(TagEnum.food_mine).Count);
+		Assert.Equal(short1, main.pm.GetTotalStat(farm.GetCostType()));
+		Assert.True(WinMgr.GetInstance().okPurchaseWin.gameObject.activeSelf);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
