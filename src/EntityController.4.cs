@@ -1178,6 +1178,7 @@ public partial class EntityController : MonoBehaviour
 		if (m_travelingMerchantDebris != null) m_travelingMerchantDebris.DoDoubleTapAction();
 		if (m_supplyDrop != null) m_supplyDrop.DoDoubleTapAction();
 		if (m_crownDock != null) m_crownDock.DoDoubleTapAction();
+		if (m_expandSelection != null) m_expandSelection.Expand();
 	}
 	public void DoFreeBuyThrough()
 	{
@@ -1811,6 +1812,7 @@ public partial class EntityController : MonoBehaviour
 		if (m_eventPresentWorkshopV2 != null) m_eventPresentWorkshopV2.Unselect();
 		if (m_eventSpellFactory != null) m_eventSpellFactory.Unselect();
 		if (m_crownDock != null) m_crownDock.Unselect();
+		if (m_expandSelection != null && !reselect) m_expandSelection.ClearSelection();
 		if (!reselect) HideRangeRadiusGraphic();
 	}
 

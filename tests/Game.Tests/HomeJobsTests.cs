@@ -329,4 +329,30 @@ public class HomeJobsTests
 		Assert.True(WinMgr.GetInstance().okPurchaseWin.gameObject.activeSelf);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void ADoubleTapOnAWallSelectsItsWholeRowUntilUnselected()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
+		List<EntityController> walls = new List<EntityController>(main.tagQuery.Get(TagEnum.wall));
+		EntityController wall = walls.Find(w => w.isobody.position.x == -14f);
+		EngineHost.RunFrames(5);
+
+		main.GameInput.OnHomeObjectTap(wall);
+		main.GameInput.OnHomeObjectTap(wall);
+		EngineHost.RunFrames(2);
+
+		// The home's five walls stand in one row along x.
+		Assert.Same(wall, main.GameInput.SelectedObject);
+		Assert.True(wall.IsSelectionExpanded());
+		Assert.True(walls.TrueForAll(w => wall.IsInExpandedSelection(w)));
+		Assert.True(walls.FindAll(w => w != wall).TrueForAll(w => w.IsChildInExpandSelection()));
+
+		main.GameInput.DoUnselect();
+		Assert.False(wall.IsSelectionExpanded());
+		Assert.False(walls.Exists(w => w.IsChildInExpandSelection()));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
