@@ -241,4 +241,118 @@ public class HomeJobsTests
 		Assert.False(info.detailsWin.gameObject.activeSelf);
 		Assert.Empty(problems);
 	}
+
+	[Fact]
+	public void ABuildingDraggedToAFreeSpotStaysThereAfterTheGameStartsAgain()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
+		EntityController house = main.tagQuery.GetOne(TagEnum.house);
+		Vector3 from = house.isobody.position;
+		// The no-troops zone's prefab draws its mesh on its display object, as the real prefab's does.
+		NoTroopsZoneManager zones = main.noTroopsZoneManager.GetComponent<NoTroopsZoneManager>();
+		zones.displayObject.AddComponent<MeshFilter>();
+		zones.displayObject.AddComponent<MeshRenderer>();
+		typeof(NoTroopsZoneManager).GetMethod("Awake", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(zones, null);
+		main.GameInput.OnHomeObjectTap(house);
+		EngineHost.RunFrames(2);
+
+		Assert.Same(house, main.GameInput.SelectedObject);
+		// The finger drags the house along a row until it stands on free ground.
+		Vector3 to = from;
+		for (int step = 1; step < 40; step++)
+		{
+			to = from + new Vector3(step, 0f, 0f);
+			main.GameInput.DoMove(to);
+			EngineHost.RunFrames(10);
+			if (Util.BuildingPlacementAllowed(house)) break;
+		}
+		Assert.Equal(to, house.isobody.position);
+		Assert.True(Util.BuildingPlacementAllowed(house));
+		main.GameInput.DoUnselect();
+		EngineHost.RunFrames(30);
+		Vector3 placed = house.isobody.position;
+		Assert.NotEqual(from, placed);
+		Assert.Null(main.GameInput.SelectedObject);
+
+		main.SavePlayerState();
+		for (int i = 0; i < 20; i++)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(20);
+		}
+		main.SoftReset();
+		EngineHost.RunFrame();
+		DateTime until = DateTime.UtcNow.AddSeconds(60);
+		while (!main.IsAtPeacefulHome() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(5);
+		}
+		List<Vector3> houses = new List<EntityController>(main.tagQuery.Get(TagEnum.house)).ConvertAll(h => h.isobody.position);
+		Assert.Contains(placed, houses);
+		Assert.DoesNotContain(from, houses);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheMarketRefusesABuildingPastItsLimitOrItsPrice()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityConfig house = EntityConfig.Get(TagEnum.house);
+		main.pm.SimAdd(house.GetCostType(), house.GetMarketCostAmount());
+		Assert.Equal(main.pm.GetTotalMaxStat(TagEnum.house), main.tagQuery.Get(TagEnum.house).Count);
+		int funds = main.pm.GetTotalStat(house.GetCostType());
+		WinMgr.GetInstance().ShowMarket();
+		MarketWinController market = WinMgr.GetInstance().marketWin;
+
+		// Every house the town hall allows stands already.
+		Click(market.marketSlotContainer.transform.Find("house").gameObject);
+		EngineHost.RunFrames(3);
+		Assert.True(market.gameObject.activeSelf);
+		Assert.Equal(main.pm.GetTotalMaxStat(TagEnum.house), main.tagQuery.Get(TagEnum.house).Count);
+		Assert.Equal(funds, main.pm.GetTotalStat(house.GetCostType()));
+		Assert.Equal(main.miscMessagesMgr.GetWithLoc("global_object_limit"), WinMgr.GetInstance().globalMessageWin.GetComponentInChildren<UILabel>().text);
+
+		// A second farm is allowed but the player is short of its price: the shortfall is offered for crowns instead.
+		EntityConfig farm = EntityConfig.Get(TagEnum.food_mine);
+		main.pm.SimSubtract(farm.GetCostType(), main.pm.GetTotalStat(farm.GetCostType()) - farm.GetMarketCostAmount() + 1);
+		int short1 = main.pm.GetTotalStat(farm.GetCostType());
+		int farms = main.tagQuery.Get(TagEnum.food_mine).Count;
+		Click(market.marketSlotContainer.transform.Find("food_mine").gameObject);
+		EngineHost.RunFrames(3);
+		Assert.True(market.gameObject.activeSelf);
+		Assert.Equal(farms, main.tagQuery.Get(TagEnum.food_mine).Count);
+		Assert.Equal(short1, main.pm.GetTotalStat(farm.GetCostType()));
+		Assert.True(WinMgr.GetInstance().okPurchaseWin.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void ADoubleTapOnAWallSelectsItsWholeRowUntilUnselected()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
+		List<EntityController> walls = new List<EntityController>(main.tagQuery.Get(TagEnum.wall));
+		EntityController wall = walls.Find(w => w.isobody.position.x == -14f);
+		EngineHost.RunFrames(5);
+
+		main.GameInput.OnHomeObjectTap(wall);
+		main.GameInput.OnHomeObjectTap(wall);
+		EngineHost.RunFrames(2);
+
+		// The home's five walls stand in one row along x.
+		Assert.Same(wall, main.GameInput.SelectedObject);
+		Assert.True(wall.IsSelectionExpanded());
+		Assert.True(walls.TrueForAll(w => wall.IsInExpandedSelection(w)));
+		Assert.True(walls.FindAll(w => w != wall).TrueForAll(w => w.IsChildInExpandSelection()));
+
+		main.GameInput.DoUnselect();
+		Assert.False(wall.IsSelectionExpanded());
+		Assert.False(walls.Exists(w => w.IsChildInExpandSelection()));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
