@@ -278,6 +278,11 @@ public class Main : MonoBehaviour
 		});
 		yield return null;
 
+		// A restart's saves still queued on the old connection go out (Update sends them) before a new one logs in.
+		while (m_server != null && m_server.GetQueueSize() > 0)
+		{
+			yield return null;
+		}
 		m_server = new ServerNXMREST();
 		m_server.Init(new ServerInitValues());
 		PlayerStatusQuery.SetServer(m_server);

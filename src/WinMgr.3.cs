@@ -1572,7 +1572,12 @@ public partial class WinMgr : MonoBehaviour
 	public void ShowMasteryWin(EntityController university) { SetActiveAnimated(masteryWin.gameObject, true); }
 	public void ShowMuseumWin(EntityController museum, MuseumWing wing, Action onClose = null) { SetActiveAnimated(museumWin.gameObject, true); }
 	public void ShowRetrainArmyWin(bool fromBattleResult) { SetActiveAnimated(RetrainArmyWin.gameObject, true); }
-	public void ShowExpeditionRewardWin(int idx, EntityController port, bool instantFinish = false) { SetActiveAnimated(expeditionRewardWin.gameObject, true); }
+	public void ShowExpeditionRewardWin(int idx, EntityController port, bool instantFinish = false)
+	{
+		expeditionRewardWin.ClaimExpedition(idx, port, instantFinish);
+		SetActiveAnimated(expeditionRewardWin.gameObject, true);
+		expeditionRewardWin.UpdateUI();
+	}
 
 	public void ShowInfoWinTradeItem(TagEnum collectible)
 	{

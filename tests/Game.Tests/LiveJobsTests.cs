@@ -409,4 +409,45 @@ public class LiveJobsTests
 		Assert.Same(enemyMarker, map.GetSelectedDotController());
 		Assert.Empty(problems);
 	}
+
+	// Expeditions run on the device clock, which the game's time warp does not move: the one sent is finished now
+	// for crowns, as the slot's finish button offers, and its reward is claimed in the window that opens.
+	[Fact]
+	public void AnExpeditionSentFromThePortAndFinishedForCrownsPaysItsRewardInTheClaimWindow()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
+		EntityController port = ResearchJobsTests.BuildOnHome(main, TagEnum.port, 1);
+		WinMgr winMgr = WinMgr.GetInstance();
+
+		// The window's prefab holds no port (SetPort hands it on); a blank placeholder fills the field.
+		ExpeditionWinController expeditions = winMgr.expeditionWin;
+		UnityEngine.Object.DestroyImmediate(expeditions.m_port.gameObject);
+
+		// What the port's explore action does.
+		winMgr.ShowExpeditionWin(port);
+		Assert.True(RunUntil(() => main.pm.sm.GetCurrentExpeditions().Count > 0 && !main.pm.sm.GetExpeditionRequestInFlight(0), 10), string.Join("\n", problems));
+		ExpeditionSlotController slot = expeditions.expeditions[0];
+		Click(slot.exploreButton);
+		Click(winMgr.okCancelWin.doButton);
+		Assert.Equal(ExpeditionInfo.ACTIVE, main.pm.sm.GetExpeditionInfo(0).state);
+		Assert.True(RunUntil(() => !main.pm.sm.GetExpeditionRequestInFlight(0), 10));
+
+		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+		main.pm.SimAdd(TagEnum.GEMS, port.GetBuyThroughCost(0));
+		int crowns = main.pm.GetTotalStat(TagEnum.GEMS);
+		Click(slot.finishButton);
+		Click(winMgr.okCancelWin.doButton);
+
+		ExpeditionClaimWinController claim = winMgr.expeditionRewardWin;
+		Assert.True(claim.gameObject.activeSelf);
+		Assert.Equal("Coastal trip", claim.expeditionTitleLabel.text);
+		Assert.Equal(gold + 500, main.pm.GetTotalStat(TagEnum.GOLD));
+		Assert.True(main.pm.GetTotalStat(TagEnum.GEMS) < crowns);
+		Click(claim.closeButton);
+		Click(claim.closeButton);
+		Assert.False(claim.gameObject.activeSelf);
+		Assert.Empty(problems);
+	}
 }

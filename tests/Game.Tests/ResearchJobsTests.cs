@@ -35,7 +35,7 @@ public class ResearchJobsTests
 
 	// The town hall rises to the level that allows the building, which is then bought in the market,
 	// confirmed where the game puts it and built.
-	static EntityController BuildOnHome(Main main, TagEnum building, int townHallLevel)
+	internal static EntityController BuildOnHome(Main main, TagEnum building, int townHallLevel)
 	{
 		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
 		while (townHall.GetLevel() < townHallLevel)
@@ -136,11 +136,10 @@ public class ResearchJobsTests
 		Assert.Empty(problems);
 	}
 
-	[Fact]
-	public void ATownHallWhoseUpgradeIsDoneAdvancesThePlayerToTheNextAgeWhenItsResearchIsClaimed()
+	// The town hall's upgrade is bought and waited for; a tap on the done town hall and the research window's
+	// button advance the player's age.
+	static EntityController AgeUp(Main main)
 	{
-		List<string> problems = new List<string>();
-		Main main = StartTests.StartAtHome(problems);
 		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
 		main.pm.SimAdd(TagEnum.GOLD, townHall.GetUpgradeAmount(false));
 		WinMgr.GetInstance().ShowUpgradeWin(townHall);
@@ -156,10 +155,19 @@ public class ResearchJobsTests
 		Assert.True(complete.gameObject.activeSelf);
 		complete.okButton.GetComponent<InputHandler>().ProcessClicks();
 		EngineHost.RunFrames(3);
+		return townHall;
+	}
+
+	[Fact]
+	public void ATownHallWhoseUpgradeIsDoneAdvancesThePlayerToTheNextAgeWhenItsResearchIsClaimed()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController townHall = AgeUp(main);
 
 		Assert.Equal(2, townHall.GetLevel());
 		Assert.Equal(2, main.pm.GetAge());
-		Assert.False(complete.gameObject.activeSelf);
+		Assert.False(WinMgr.GetInstance().researchCompleteWin.gameObject.activeSelf);
 		Assert.Empty(problems);
 	}
 
@@ -181,6 +189,30 @@ public class ResearchJobsTests
 		Assert.False(library.IsResearching());
 		Assert.Equal(gold - 250, main.pm.GetTotalStat(TagEnum.GOLD));
 		Assert.False(library.HasResearchedTech("tech_agriculture"));
+		Assert.Empty(problems);
+	}
+
+	[Fact]
+	public void TheAgeReachedIsKeptAfterTheGameStartsAgain()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		AgeUp(main);
+		Assert.Equal(2, main.pm.GetAge());
+
+		main.SavePlayerState();
+		main.SoftReset();
+		EngineHost.RunFrame();
+		DateTime until = DateTime.UtcNow.AddSeconds(60);
+		while (!main.IsAtPeacefulHome() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(5);
+		}
+
+		Assert.True(main.IsAtPeacefulHome(), string.Join("\n", problems));
+		Assert.Equal(2, main.pm.GetAge());
+		Assert.Equal(2, main.tagQuery.GetOne(TagEnum.town_hall).GetLevel());
 		Assert.Empty(problems);
 	}
 }
