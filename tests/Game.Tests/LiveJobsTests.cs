@@ -440,11 +440,14 @@ public class LiveJobsTests
 		Click(slot.finishButton);
 		Click(winMgr.okCancelWin.doButton);
 
+		ExpeditionInfo finished = main.pm.sm.GetExpeditionInfo(0);
 		ExpeditionClaimWinController claim = winMgr.expeditionRewardWin;
 		Assert.True(claim.gameObject.activeSelf);
 		Assert.Equal("Coastal trip", claim.expeditionTitleLabel.text);
 		Assert.Equal(gold + 500, main.pm.GetTotalStat(TagEnum.GOLD));
 		Assert.True(main.pm.GetTotalStat(TagEnum.GEMS) < crowns);
+		// The server's expeditions are fetched again once it has the finish.
+		Assert.True(RunUntil(() => main.pm.sm.GetExpeditionInfo(0) != finished, 10));
 		Click(claim.closeButton);
 		Click(claim.closeButton);
 		Assert.False(claim.gameObject.activeSelf);
