@@ -1282,6 +1282,11 @@ namespace GameServerStub
 				int index = int.Parse(pair.Key);
 				if (index < 0 || index >= slots.Count || (string)slots[index]["slotState"] != "FILLED")
 				{
+					// An expedition under way finished for crowns is paid on the device: the slot is dealt again.
+					if (instant && index >= 0 && index < slots.Count && (string)slots[index]["slotState"] == "ACTIVE")
+					{
+						FillSlot((JsonObject)slots[index], (int)Expeditions(userId)["portLevel"]);
+					}
 					continue;
 				}
 				slots[index]["slotState"] = instant ? "COMPLETE" : "ACTIVE";

@@ -446,8 +446,9 @@ public class LiveJobsTests
 		Assert.Equal("Coastal trip", claim.expeditionTitleLabel.text);
 		Assert.Equal(gold + 500, main.pm.GetTotalStat(TagEnum.GOLD));
 		Assert.True(main.pm.GetTotalStat(TagEnum.GEMS) < crowns);
-		// The server's expeditions are fetched again once it has the finish.
+		// The server has the finish: the slot is dealt a new expedition.
 		Assert.True(RunUntil(() => main.pm.sm.GetExpeditionInfo(0) != finished, 10));
+		Assert.Equal(ExpeditionInfo.FILLED, main.pm.sm.GetExpeditionInfo(0).state);
 		Click(claim.closeButton);
 		Click(claim.closeButton);
 		Assert.False(claim.gameObject.activeSelf);
