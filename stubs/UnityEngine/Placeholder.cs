@@ -29,8 +29,9 @@ namespace UnityEngine
 			if (go.m_placeholderDepth < 0 || go.m_destroyed || !typeof(MonoBehaviour).IsAssignableFrom(t) || t.IsAbstract
 				|| t.Assembly == typeof(GameObject).Assembly) return null;
 			Component c = go.AddComponent(t);
-			// A behaviour the game asks for has its own references, however deep its object stands.
-			if (go.m_placeholderDepth >= MaxDepth) Fill(c, true);
+			// A behaviour the game asks for has its own references below the usual depth too, within a bound (a blank
+			// behaviour asking for another on a new blank child would otherwise go on for ever).
+			if (go.m_placeholderDepth >= MaxDepth && go.m_placeholderDepth < 2 * MaxDepth) Fill(c, true);
 			return c;
 		}
 

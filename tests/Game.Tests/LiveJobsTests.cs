@@ -418,7 +418,7 @@ public class LiveJobsTests
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
-		EntityController port = ResearchJobsTests.BuildOnHome(main, TagEnum.port, 1);
+		EntityController port = ResearchJobsTests.BuildOnHome(main, TagEnum.port, 2);
 		WinMgr winMgr = WinMgr.GetInstance();
 
 		// The window's prefab holds no port (SetPort hands it on); a blank placeholder fills the field.
