@@ -53,12 +53,14 @@ public class QuestMgr
 	}
 
 	/// <summary>
-	/// Quests are offered from here on (the first-time rail starts them; after it they always are).
+	/// Quests are offered from here on (the first-time rail starts them; after it they always are);
+	/// the HUD's quest button shows them.
 	/// </summary>
 	public void Start()
 	{
 		m_started = true;
 		RefreshCurrentQuests();
+		WinMgr.GetInstance().laypWin.UpdateUI();
 	}
 
 	public static void AddLifetimeStat(TagEnum stat, int amount = 1)
