@@ -459,6 +459,12 @@ public class Main : MonoBehaviour
 		m_simulationRunning = true;
 		WinMgr.GetInstance().SetLoadingWinActive(false);
 		WinMgr.GetInstance().ShowHomeScreen();
+		// The tutorial: a saved rail resumes; a player still in the first-time flow without one starts its first rail.
+		RailsMgr.Instance.LoadObject();
+		if (pm.IsInFTUE() && RailsMgr.Instance.RailId == null)
+		{
+			RailsMgr.Instance.Go("ftue1");
+		}
 		pm.StartChatUpdates();
 		StopTrackingLoadTime();
 	}

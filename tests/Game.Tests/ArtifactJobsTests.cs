@@ -192,6 +192,7 @@ public class ArtifactJobsTests
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
 		WinMgr winMgr = WinMgr.GetInstance();
 		Artifact artifact = Craft(main);
 		GiveMuseum(main);
@@ -313,6 +314,7 @@ public class ArtifactJobsTests
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
 		WinMgr winMgr = WinMgr.GetInstance();
 		Artifact artifact = Craft(main);
 		GiveMuseum(main);

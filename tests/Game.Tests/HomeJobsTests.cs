@@ -247,7 +247,7 @@ public class HomeJobsTests
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
-		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
+		StartTests.FinishTheTutorial(main);
 		EntityController house = main.tagQuery.GetOne(TagEnum.house);
 		Vector3 from = house.isobody.position;
 		// The no-troops zone's prefab draws its mesh on its display object, as the real prefab's does.
@@ -335,7 +335,7 @@ public class HomeJobsTests
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
-		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
+		StartTests.FinishTheTutorial(main);
 		List<EntityController> walls = new List<EntityController>(main.tagQuery.Get(TagEnum.wall));
 		EntityController wall = walls.Find(w => w.isobody.position.x == -14f);
 		EngineHost.RunFrames(5);

@@ -113,8 +113,7 @@ public class LiveJobsTests
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
-		// Past the tutorial, as its last step leaves the player (RailsMgr); during it the button is hidden.
-		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
+		StartTests.FinishTheTutorial(main);
 		WinMgr winMgr = WinMgr.GetInstance();
 		LAYPWinController layp = winMgr.laypWin;
 		Assert.True(RunUntil(() => layp.IsInitialized, 10));
@@ -417,7 +416,7 @@ public class LiveJobsTests
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
-		main.pm.SimAdd(TagEnum.STAT_FTUE_INITIAL_FINISHED, 1);
+		StartTests.FinishTheTutorial(main);
 		EntityController port = ResearchJobsTests.BuildOnHome(main, TagEnum.port, 2);
 		WinMgr winMgr = WinMgr.GetInstance();
 

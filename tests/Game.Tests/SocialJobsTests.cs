@@ -126,6 +126,7 @@ public class SocialJobsTests
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
 		int clanId = OtherPlayersAlliance(OtherPlayerSession(), "Bronze Lions");
 		WinMgr winMgr = WinMgr.GetInstance();
 

@@ -62,6 +62,22 @@ public class StartTests
 		return main;
 	}
 
+	// What a new player does first: taps through the tutorial's rail to its end (TutorialJobsTests follows it).
+	internal static void FinishTheTutorial(Main main)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(10);
+		while (!RailsMgr.Instance.IsEnabled() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+		GameObject next = WinMgr.GetInstance().talkingHeadsWin.continueButton;
+		UIEventListener.Get(next).onClick(next);
+		while (main.pm.IsInFTUE() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+	}
+
 	[Fact]
 	public void TheGameStartsFromMainToThePlayersHome()
 	{

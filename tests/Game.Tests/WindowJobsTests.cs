@@ -21,7 +21,8 @@ public class WindowJobsTests
 	public void EachHudButtonOpensItsWindowWhichThenCloses()
 	{
 		List<string> problems = new List<string>();
-		StartTests.StartAtHome(problems);
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
 		WinMgr winMgr = WinMgr.GetInstance();
 		HudWinController hud = winMgr.hudWin;
 		Dictionary<GameObject, Func<GameObject>> windows = new Dictionary<GameObject, Func<GameObject>>
