@@ -24,8 +24,8 @@ namespace UnityEngine
 		// A blank placeholder carries the game's or a plug-in's behaviour that is asked of it, as the real prefab would.
 		internal static Component Supply(GameObject go, Type t)
 		{
-			// Of the engine's own parts, it carries the collider a tap needs.
-			if (t == typeof(BoxCollider) && go.m_placeholderDepth >= 0 && !go.m_destroyed) return go.AddComponent(t);
+			// Of the engine's own parts, it carries the collider a tap needs and the mesh parts a display draws with.
+			if ((t == typeof(BoxCollider) || t == typeof(MeshFilter) || t == typeof(MeshRenderer)) && go.m_placeholderDepth >= 0 && !go.m_destroyed) return go.AddComponent(t);
 			if (go.m_placeholderDepth < 0 || go.m_destroyed || !typeof(MonoBehaviour).IsAssignableFrom(t) || t.IsAbstract
 				|| t.Assembly == typeof(GameObject).Assembly) return null;
 			Component c = go.AddComponent(t);

@@ -250,11 +250,6 @@ public class HomeJobsTests
 		StartTests.FinishTheTutorial(main);
 		EntityController house = main.tagQuery.GetOne(TagEnum.house);
 		Vector3 from = house.isobody.position;
-		// The no-troops zone's prefab draws its mesh on its display object, as the real prefab's does.
-		NoTroopsZoneManager zones = main.noTroopsZoneManager.GetComponent<NoTroopsZoneManager>();
-		zones.displayObject.AddComponent<MeshFilter>();
-		zones.displayObject.AddComponent<MeshRenderer>();
-		typeof(NoTroopsZoneManager).GetMethod("Awake", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(zones, null);
 		main.GameInput.OnHomeObjectTap(house);
 		EngineHost.RunFrames(2);
 
