@@ -506,10 +506,7 @@ public class BattleMgr
 			{
 				m_data.defenderEntities.Add(ec.GetPersistenceData());
 			}
-		}
-		foreach (TagEnum resource in new TagEnum[] { TagEnum.GOLD, TagEnum.FOOD, TagEnum.OIL })
-		{
-			m_defenderResources[resource] = defender.GetTotalStat(resource);
+			InitLootable(ec);
 		}
 		foreach (TagEnum good in GlobalVars.tradeGoodTypes)
 		{
@@ -517,6 +514,37 @@ public class BattleMgr
 			{
 				m_availableTradeGoods.Add(good);
 			}
+		}
+	}
+
+	/// <summary>
+	/// A share of what the defender's storages and generators hold can be looted; the defender's
+	/// resources are what can be looted.
+	/// </summary>
+	private void InitLootable(EntityController ec)
+	{
+		foreach (TagEnum resource in new TagEnum[] { TagEnum.GOLD, TagEnum.FOOD, TagEnum.OIL })
+		{
+			int amount;
+			if (ec.IsResourceGenerator() && ec.GetHarvestResourceType() == resource)
+			{
+				amount = (resource == TagEnum.GOLD ? ec.GetGoldAvailableInGenerator() : resource == TagEnum.FOOD ? ec.GetFoodAvailableInGenerator() : ec.GetOilAvailableInGenerator()) * GlobalVars.LOOT_PERCENT_GENERATOR / 100;
+				if (resource == TagEnum.GOLD) ec.InitLootableGeneratorGold(amount);
+				else if (resource == TagEnum.FOOD) ec.InitLootableGeneratorFood(amount);
+				else ec.InitLootableGeneratorOil(amount);
+			}
+			else if (!ec.IsResourceGenerator() && ec.IsResourceContainer() && ec.GetResourceAvailable(resource) > 0)
+			{
+				amount = ec.GetResourceAvailable(resource) * GlobalVars.LOOT_PERCENT_STORAGE / 100;
+				if (resource == TagEnum.GOLD) ec.InitLootableContainerGold(amount);
+				else if (resource == TagEnum.FOOD) ec.InitLootableContainerFood(amount);
+				else ec.InitLootableContainerOil(amount);
+			}
+			else
+			{
+				continue;
+			}
+			m_defenderResources[resource] = GetResource(resource) + amount;
 		}
 	}
 
@@ -568,6 +596,8 @@ public class BattleMgr
 		if (m_state == Main.GamePlayState.Attack_Multi_Player || m_state == Main.GamePlayState.Attack_Friendly_Battle)
 		{
 			SendResults();
+			// The sending window waits for the results to reach the server, then opens the results.
+			WinMgr.GetInstance().SetActiveAnimated(WinMgr.GetInstance().sendingBattleResultsWin.gameObject, true);
 			WinMgr.GetInstance().sendingBattleResultsWin.Show();
 		}
 		else
@@ -770,6 +800,16 @@ public class BattleMgr
 		if (ec != null)
 		{
 			m_destroyed.Add(ec);
+			// What was left to loot in it goes to the attacker.
+			foreach (TagEnum resource in new TagEnum[] { TagEnum.GOLD, TagEnum.FOOD, TagEnum.OIL })
+			{
+				int amount = ec.GetAvailableBattleResources(resource);
+				if (amount > 0)
+				{
+					ec.StealResource(resource, amount);
+					GetAttackerModel().OnResourceLooted(resource, amount, !ec.IsResourceGenerator());
+				}
+			}
 		}
 	}
 

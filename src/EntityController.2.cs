@@ -1882,6 +1882,19 @@ public partial class EntityController : MonoBehaviour
       return 0;
    }
 
+   // Loot taken in battle comes out of the part that GetAvailableBattleResources reads it from.
+   public void StealResource(TagEnum type, int amount)
+   {
+      if (this.m_harvest != null)
+      {
+         this.m_harvest.StealResource(type, amount);
+      }
+      else if (this.m_resourceContainer != null)
+      {
+         this.m_resourceContainer.StealResource(type, amount);
+      }
+   }
+
    public int GetFoodAvailableInGenerator()
    {
       // Food counts both the FOOD resource and the food_mine type; the gold and oil pairs below

@@ -79,6 +79,9 @@ public static class GlobalVars
 	public static int MAX_VICTORY_STARS = 5;
 	public static int MAX_STAR_INDEX = 2;
 	public static int QUICK_VICTORY_TIME = 60;
+	// The share (percent) of a defender's stored and of his produced resources an attacker can loot.
+	public static int LOOT_PERCENT_STORAGE = 20;
+	public static int LOOT_PERCENT_GENERATOR = 50;
 	public static int PLAYER_STARTING_TROPHIES = 0;
 	public static bool ENABLE_TARGET_SELECTOR_NULL_CHECK_FAIL = false;
 	public static bool ENABLE_VALIDATE_REPLAYS = false;

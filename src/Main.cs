@@ -657,6 +657,8 @@ public class Main : MonoBehaviour
 	{
 		GlobalVars.inStartPlayerAttack = true;
 		SavePlayerModelImmediate();
+		// Away from home the player's resources are what his storages held now, plus the loot.
+		pm.GatherHomeResourcesForBattle();
 		ClearSimulation();
 		m_world.Init(GlobalVars.WorldWidth, GlobalVars.WorldHeight);
 		s_battleStartTime = getTime();
@@ -860,6 +862,8 @@ public class Main : MonoBehaviour
 		BuildHomeWorld(delegate
 		{
 			OpenHomeScreen();
+			// The loot of the battle goes into the home's storages.
+			pm.ProcessBattleConsumptionHistory();
 			if (onComplete != null)
 			{
 				onComplete();

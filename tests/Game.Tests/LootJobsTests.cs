@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Loot in an attack on another player: what his storages hold can be looted, a destroyed storage gives its loot to
+/// the attacker, the result window shows it and the attacker has it at home.
+/// </summary>
+public class LootJobsTests
+{
+	static bool RunUntil(Func<bool> done, int seconds)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+		return done();
+	}
+
+	[Fact]
+	public void AnAttackerWhoDestroysTheDefendersGoldStorageTakesItsLootHome()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		int defenderId = main.player.id.id;
+		// The defender's storages hold gold, saved with his base.
+		main.pm.SimAdd(TagEnum.GOLD, main.pm.GetTotalMaxStat(TagEnum.GOLD) - main.pm.GetTotalStat(TagEnum.GOLD));
+		int defenderGold = main.pm.GetTotalStat(TagEnum.GOLD);
+		Assert.True(defenderGold > 0);
+		main.SavePlayerState();
+		EngineHost.RunFrames(10);
+
+		// A second player starts on this device and attacks him.
+		PlayerPrefs.SetInt("player_id", 0);
+		main.SoftReset();
+		EngineHost.RunFrame();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
+		Assert.NotEqual(defenderId, main.player.id.id);
+		GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
+		int goldBefore = main.pm.GetTotalStat(TagEnum.GOLD);
+		List<PlayerStatusModel> found = null;
+		PlayerStatusQuery.FindPeopleToAttack(new List<int>(), GlobalVars.matchmakingLowerStep, GlobalVars.matchmakingUpperStep, delegate(List<PlayerStatusModel> list) { found = list; });
+		Assert.True(RunUntil(() => found != null, 10));
+		PlayerStatusModel opponent = found.Find(p => p.playerId.id == defenderId);
+		main.StartPlayerAttack(opponent.playerId, opponent.rating_delta, opponent, false, opponent.loss_rating_delta);
+		Assert.True(RunUntil(() => main.IsInRealMultiplayerPlayerAttack(), 10), string.Join("\n", problems));
+		EngineHost.RunFrames(3);
+		// Away from home the attacker still has what his storages held.
+		Assert.Equal(goldBefore, main.pm.GetTotalStat(TagEnum.GOLD));
+		EntityController storage = main.tagQuery.Get(TagEnum.gold_storage)[0];
+		int lootable = storage.GetAvailableBattleResources(TagEnum.GOLD);
+		Assert.Equal(storage.GetGoldAvailable() * GlobalVars.LOOT_PERCENT_STORAGE / 100, lootable);
+		Assert.True(lootable > 0);
+
+		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
+		grant[TagEnum.soldier] = 30;
+		main.troopMgr.GatherTroopsPredefined(grant, new Dictionary<TagEnum, int>(), false);
+		main.troopMgr.SetActiveTroopType(TagEnum.soldier);
+		for (int i = 0; i < 30; i++)
+		{
+			TroopRequest request = new TroopRequest();
+			request.model = main.troopMgr.RequestActiveTroop();
+			request.position = new Vector3(-24f, -20f, 0f);
+			main.QueueTroopRequest(request);
+			main.pm.OnTroopDeployed(request.model.troopType);
+			main.battleMgr.SetPlayerStartAttack();
+		}
+		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
+		int looted = main.pm.GetResourceLooted(TagEnum.GOLD);
+		// The storage fell: all its loot is the attacker's.
+		Assert.True(storage.IsDead());
+		Assert.Equal(0, storage.GetAvailableBattleResources(TagEnum.GOLD));
+		Assert.True(looted >= lootable, "looted " + looted);
+		Assert.Equal(goldBefore + looted, main.pm.GetTotalStat(TagEnum.GOLD));
+
+		// The result window counts the loot up to what was taken.
+		Assert.True(RunUntil(() => WinMgr.GetInstance().battleResultWin.activeSelf, 20), string.Join("\n", problems));
+		BattleResultWinController result = WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>();
+		string shown = UIMarkup.GetResourceTextIcon(TagEnum.GOLDLARGE) + NumericFormatter.ToDelimitedString(looted);
+		Assert.True(RunUntil(() => result.goldLabel.text == shown, 10), result.goldLabel.text);
+
+		// Back home, the loot is in his storages.
+		main.GoHomeFromBattle();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
+		Assert.Equal(Math.Min(goldBefore + looted, main.pm.GetTotalMaxStat(TagEnum.GOLD)), main.pm.GetTotalStat(TagEnum.GOLD));
+		Assert.True(main.pm.GetTotalStat(TagEnum.GOLD) > goldBefore);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	// The result window's star row carries one star (sprite and label) per victory star, as the real prefab does.
+	static void GiveStars(ResultVictoryStarsController stars)
+	{
+		stars.m_victoryObjects = new GameObject[GlobalVars.MAX_VICTORY_STARS];
+		for (int i = 0; i < stars.m_victoryObjects.Length; i++)
+		{
+			stars.m_victoryObjects[i] = NGUITools.AddChild(stars.gameObject);
+			GameObject sprite = NGUITools.AddChild(stars.m_victoryObjects[i]);
+			sprite.name = "VictorySprite";
+			sprite.AddComponent<UISprite>();
+			GameObject label = NGUITools.AddChild(stars.m_victoryObjects[i]);
+			label.name = "VictoryLabel";
+			label.AddComponent<UILabel>();
+		}
+	}
+}
