@@ -794,6 +794,11 @@ public partial class ClientModel {
 	}
 
 	/// <summary>
+	/// The achievements' tiers as loaded with the model; Main hands them to AchievementMgr once it is made.
+	/// </summary>
+	public object achievementsData;
+
+	/// <summary>
 	/// The player's client data as the server keeps it; keys shared with GetReplaySaveData have the
 	/// same names, so LoadData reads both.
 	/// </summary>
@@ -809,6 +814,7 @@ public partial class ClientModel {
 		foreach (KeyValuePair<TagEnum, int> kvp in m_lifetimeQuestStatResetPoints)
 			resetPoints[kvp.Key.ToString()] = kvp.Value;
 		data["lifetimeQuestStatResetPoints"] = resetPoints;
+		data["achievements"] = AchievementMgr.instance.GetSaveObject();
 		data["ftueStats"] = m_ftueStats.GetSaveObject();
 		data["attribs"] = attribs.GetSaveData();
 		Dictionary<string, object> stash = new Dictionary<string, object>();
@@ -926,6 +932,8 @@ public partial class ClientModel {
 			foreach (KeyValuePair<string, object> kvp in (Dictionary<string, object>)value)
 				m_lifetimeQuestStatResetPoints[Tag.GetTagFromString(kvp.Key)] = Convert.ToInt32(kvp.Value);
 		}
+		if (data.TryGetValue("achievements", out value))
+			achievementsData = value;
 		if (data.TryGetValue("ftueStats", out value))
 			m_ftueStats.LoadObject(value);
 		if (data.TryGetValue("attribs", out value) && value is Dictionary<string, object>) {

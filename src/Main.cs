@@ -414,6 +414,7 @@ public class Main : MonoBehaviour
 		AchievementMgr.instance.Init(gameConfig.achievements);
 		QuestMgr.instance = new QuestMgr();
 		QuestMgr.instance.Init(gameConfig.quests);
+		AchievementMgr.instance.LoadObject(pm.cm.achievementsData);
 		worldWarMgr.ServerLoadData(null);
 	}
 

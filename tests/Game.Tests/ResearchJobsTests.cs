@@ -192,14 +192,9 @@ public class ResearchJobsTests
 		Assert.Empty(problems);
 	}
 
-	[Fact]
-	public void TheAgeReachedIsKeptAfterTheGameStartsAgain()
+	// The game is saved and started again from the server's copy, as after a restart.
+	static void Restart(Main main, List<string> problems)
 	{
-		List<string> problems = new List<string>();
-		Main main = StartTests.StartAtHome(problems);
-		AgeUp(main);
-		Assert.Equal(2, main.pm.GetAge());
-
 		main.SavePlayerState();
 		main.SoftReset();
 		EngineHost.RunFrame();
@@ -209,10 +204,70 @@ public class ResearchJobsTests
 			EngineHost.RunFrame();
 			System.Threading.Thread.Sleep(5);
 		}
-
 		Assert.True(main.IsAtPeacefulHome(), string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheAgeReachedIsKeptAfterTheGameStartsAgain()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		AgeUp(main);
+		Assert.Equal(2, main.pm.GetAge());
+
+		Restart(main, problems);
 		Assert.Equal(2, main.pm.GetAge());
 		Assert.Equal(2, main.tagQuery.GetOne(TagEnum.town_hall).GetLevel());
+		Assert.Empty(problems);
+	}
+
+	// An achievement's tier done before a restart is still done, with the progress counted so far, and
+	// still waits to be claimed.
+	[Fact]
+	public void AnAchievementsProgressIsKeptAfterTheGameStartsAgain()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		Achievement achievement = AchievementMgr.instance.achievements[0];
+		int amount = achievement.tiers[0].GetTotalAmount();
+
+		// Where the game counts what a player does toward quests and achievements.
+		QuestMgr.AddLifetimeStat(achievement.GetLifetimeStat(), amount);
+		Assert.True(achievement.tiers[0].CanClaimReward());
+
+		Restart(main, problems);
+
+		achievement = AchievementMgr.instance.achievements[0];
+		Assert.True(achievement.tiers[0].IsComplete());
+		Assert.Equal(amount, achievement.tiers[0].GetCurrentAmount());
+		Assert.Equal(amount, achievement.tiers[1].GetCurrentAmount());
+		Assert.True(AchievementMgr.instance.AchievementReadyToBeClaimed());
+		Assert.Empty(problems);
+	}
+
+	// A quest's progress is kept across a restart; once claimed it stays claimed and is not offered again.
+	[Fact]
+	public void AQuestsProgressAndItsClaimAreKeptAfterTheGameStartsAgain()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		Quest quest = QuestMgr.instance.GetCurrentQuests()[0];
+		int goal = quest.GetAppropriateGoalAmount();
+		QuestMgr.AddLifetimeStat(quest.GetLifetimeStatId(), goal - 1);
+
+		Restart(main, problems);
+
+		quest = QuestMgr.instance.GetCurrentQuests()[0];
+		Assert.Equal(goal - 1, quest.GetCurrentAmount());
+		Assert.False(quest.CanClaimReward());
+		QuestMgr.AddLifetimeStat(quest.GetLifetimeStatId(), 1);
+		QuestMgr.instance.ClaimReward(quest.config.name);
+		Assert.True(QuestMgr.instance.IsClaimed(quest));
+
+		Restart(main, problems);
+
+		Assert.True(QuestMgr.instance.IsClaimed(quest));
+		Assert.Null(QuestMgr.instance.GetCurrentQuests().Find(q => q.config.name == quest.config.name));
 		Assert.Empty(problems);
 	}
 }
