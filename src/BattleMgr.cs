@@ -572,6 +572,10 @@ public class BattleMgr
 		}
 		else
 		{
+			// A campaign level keeps the stars won on it.
+			Dictionary<TagEnum, int> earned = new Dictionary<TagEnum, int>(TagEnumComparer.Instance);
+			earned[TagEnum.STARS] = GetVictoryCount();
+			Main.GetInstance().campaignMgr.EndAttack(GetVictoryCount() > 0, earned);
 			GoToResults();
 		}
 	}

@@ -697,6 +697,7 @@ namespace Core.Enums
 		buildingslot_2x2,
 		buildingslot_3x3,
 		buy_through,
+		campaign_1,
 		camera_orthographic_size,
 		camera_position,
 		can_be_spy_highlighted,

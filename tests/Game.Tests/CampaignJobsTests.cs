@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The campaign as the player plays it: its window, a level attacked with the trained army, the win kept on the
+/// campaign map.
+/// </summary>
+public class CampaignJobsTests
+{
+	static bool RunUntil(Func<bool> done, int seconds)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+		return done();
+	}
+
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(2);
+	}
+
+	// The window's reward labels sit in their own panel, as in the real prefab.
+	static void GiveRewardsPanel(CampaignWinController win)
+	{
+		GameObject panel = NGUITools.AddChild(win.gameObject);
+		win.rewardsLabel.transform.parent = panel.transform;
+		win.rewardsSubLabel.transform.parent = panel.transform;
+	}
+
+	// What a tap on a level's dot does.
+	static void Pick(CampaignWinController win, CampaignDotController dot)
+	{
+		win.selectedDotController = dot;
+		win.UpdateUI();
+	}
+
+	// The result window's star row carries one star (sprite and label) per victory star, as the real prefab does.
+	static void GiveStars(ResultVictoryStarsController stars)
+	{
+		stars.m_victoryObjects = new GameObject[GlobalVars.MAX_VICTORY_STARS];
+		for (int i = 0; i < stars.m_victoryObjects.Length; i++)
+		{
+			stars.m_victoryObjects[i] = NGUITools.AddChild(stars.gameObject);
+			GameObject sprite = NGUITools.AddChild(stars.m_victoryObjects[i]);
+			sprite.name = "VictorySprite";
+			sprite.AddComponent<UISprite>();
+			GameObject label = NGUITools.AddChild(stars.m_victoryObjects[i]);
+			label.name = "VictoryLabel";
+			label.AddComponent<UILabel>();
+		}
+	}
+
+	[Fact]
+	public void ACampaignLevelWonWithTheTrainedArmyKeepsItsStarsAndOpensTheNextLevel()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
+		// The army, trained at the barracks.
+		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
+		EntityController camp = main.tagQuery.GetOne(TagEnum.troop_camp);
+		main.pm.SimAdd(TagEnum.FOOD, 1000);
+		WinMgr.GetInstance().ShowTrainTroops(barracks);
+		EngineHost.RunFrames(5);
+		GameObject buy = WinMgr.GetInstance().trainTroopsWin.FindTroopSlotController("soldier").buyButton;
+		int army = camp.GetTroopCapacity();
+		for (int i = 0; i < army; i++)
+		{
+			Click(buy);
+		}
+		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + 20 * army + 1);
+		EngineHost.RunFrames(5);
+		Assert.Equal(army, camp.GetTroopCount(TagEnum.soldier));
+		WinMgr.GetInstance().trainTroopsWin.gameObject.SetActive(false);
+
+		// The campaign window opens on its map; the first level is picked.
+		CampaignWinController win = WinMgr.GetInstance().combatSelectWin;
+		GiveRewardsPanel(win);
+		WinMgr.GetInstance().SetActiveAnimated(win.gameObject, true);
+		EngineHost.RunFrames(2);
+		Assert.True(win.gameObject.activeSelf, string.Join("\n", problems));
+		CampaignDotController[] dots = win.dotsWin.GetComponentsInChildren<CampaignDotController>();
+		Assert.Equal(3, dots.Length);
+		CampaignDotController first = Array.Find(dots, d => d.GetDot().id == 2);
+		CampaignDotController next = Array.Find(dots, d => d.GetDot().id == 3);
+		Pick(win, next);
+		Assert.False(win.attackButton.activeSelf);
+		Pick(win, first);
+		Assert.True(win.attackWin.activeSelf);
+		Assert.True(win.attackButton.activeSelf);
+
+		win.attackButton.GetComponent<InputHandler>().ProcessClicks();
+		EngineHost.RunFrames(5);
+		Assert.True(main.IsInSinglePlayerAttack(), string.Join("\n", problems));
+		Assert.False(win.gameObject.activeSelf);
+		DeployTroopsWinController tray = WinMgr.GetInstance().GetDeployTroopsWinController();
+		DeployTroopsSlotController soldiers = Array.Find(tray.slotGrid.GetComponentsInChildren<DeployTroopsSlotController>(), s => s.GetTagType() == TagEnum.soldier);
+		Assert.Equal(army, soldiers.GetCount());
+		UIEventListener.Get(soldiers.gameObject).onClick(soldiers.gameObject);
+		Vector3 spot = new Vector3(-24f, -20f, 0f);
+		for (int i = 0; i < army; i++)
+		{
+			TroopRequest request = new TroopRequest();
+			request.model = main.troopMgr.RequestActiveTroop();
+			request.position = spot;
+			main.QueueTroopRequest(request);
+			main.pm.OnTroopDeployed(request.model.troopType);
+			main.battleMgr.SetPlayerStartAttack();
+		}
+		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
+		int stars = main.battleMgr.GetVictoryCount();
+		Assert.True(stars >= 1, "damage " + main.battleMgr.GetDamagePercent());
+
+		main.GoHomeFromBattle();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
+		// The won level keeps its stars and the next level can be attacked.
+		Assert.Equal(stars, first.GetDot().GetStarCount());
+		WinMgr.GetInstance().SetActiveAnimated(win.gameObject, true);
+		EngineHost.RunFrames(2);
+		next = Array.Find(win.dotsWin.GetComponentsInChildren<CampaignDotController>(), d => d.GetDot().id == 3);
+		Pick(win, next);
+		Assert.True(win.attackButton.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+}
