@@ -799,6 +799,11 @@ public partial class ClientModel {
 	public object achievementsData;
 
 	/// <summary>
+	/// The campaign's progress as loaded with the model; Main hands it to the CampaignMgr it makes.
+	/// </summary>
+	public object campaignData;
+
+	/// <summary>
 	/// The player's client data as the server keeps it; keys shared with GetReplaySaveData have the
 	/// same names, so LoadData reads both.
 	/// </summary>
@@ -815,6 +820,7 @@ public partial class ClientModel {
 			resetPoints[kvp.Key.ToString()] = kvp.Value;
 		data["lifetimeQuestStatResetPoints"] = resetPoints;
 		data["achievements"] = AchievementMgr.instance.GetSaveObject();
+		data["campaign"] = Main.GetInstance().campaignMgr.GetSaveObject();
 		data["ftueStats"] = m_ftueStats.GetSaveObject();
 		data["attribs"] = attribs.GetSaveData();
 		Dictionary<string, object> stash = new Dictionary<string, object>();
@@ -934,6 +940,8 @@ public partial class ClientModel {
 		}
 		if (data.TryGetValue("achievements", out value))
 			achievementsData = value;
+		if (data.TryGetValue("campaign", out value))
+			campaignData = value;
 		if (data.TryGetValue("ftueStats", out value))
 			m_ftueStats.LoadObject(value);
 		if (data.TryGetValue("attribs", out value) && value is Dictionary<string, object>) {

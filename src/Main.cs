@@ -409,6 +409,10 @@ public class Main : MonoBehaviour
 		battleMgr = new BattleMgr();
 		worldWarMgr = new WorldWarMgr();
 		campaignMgr = new CampaignMgr();
+		if (pm.cm.campaignData != null)
+		{
+			campaignMgr.LoadObject(pm.cm.campaignData);
+		}
 		advisorModel = new AdvisorModel();
 		AchievementMgr.instance = new AchievementMgr();
 		AchievementMgr.instance.Init(gameConfig.achievements);

@@ -128,6 +128,10 @@ public class CampaignJobsTests
 		next = Array.Find(win.dotsWin.GetComponentsInChildren<CampaignDotController>(), d => d.GetDot().id == 3);
 		Pick(win, next);
 		Assert.True(win.attackButton.activeSelf);
+
+		// The stars won are kept after the game starts again.
+		ResearchJobsTests.Restart(main, problems);
+		Assert.Equal(stars, main.campaignMgr.GetResourceForCampaign(main.campaignMgr.GetCurrentCampaign() + "_2", TagEnum.STARS));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }

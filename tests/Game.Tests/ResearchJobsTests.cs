@@ -193,7 +193,7 @@ public class ResearchJobsTests
 	}
 
 	// The game is saved and started again from the server's copy, as after a restart.
-	static void Restart(Main main, List<string> problems)
+	internal static void Restart(Main main, List<string> problems)
 	{
 		main.SavePlayerState();
 		main.SoftReset();
