@@ -29,6 +29,7 @@ public class HudWinController : MonoBehaviour
 
 	private double m_shieldEndTime;
 	private bool m_allianceDirty = true;
+	private string m_allianceNameShown;
 
 	public void Init()
 	{
@@ -99,9 +100,10 @@ public class HudWinController : MonoBehaviour
 		oilContainer.SetActive(Util.ShouldShowOil());
 		gemsLabel.text = NumericFormatter.ToDelimitedString(pm.GetTotalStat(TagEnum.GEMS));
 
-		if (m_allianceDirty)
+		if (m_allianceDirty || pm.GetAllianceName() != m_allianceNameShown)
 		{
 			m_allianceDirty = false;
+			m_allianceNameShown = pm.GetAllianceName();
 			allianceLabel.text = pm.IsInAlliance()
 				? Util.TotallyUnEscape(pm.GetAllianceName())
 				: Main.GetInstance().miscMessagesMgr.GetWithLoc("hud_no_alliance");

@@ -118,6 +118,8 @@ public class SocialJobsTests
 		Assert.Equal("1", view.alliesLabel.text);
 		AllianceSlotController member = FirstMember(view);
 		Assert.Equal(main.miscMessagesMgr.GetWithLoc("alliance_rank_leader"), member.memberRankLabel.text);
+		// The HUD names the player's alliance.
+		Assert.Equal("Iron Wolves", winMgr.hudWin.allianceLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
@@ -163,6 +165,8 @@ public class SocialJobsTests
 		Assert.True(RunUntil(() => view.joinButton.activeSelf, 20), string.Join("\n", problems));
 		Click(view.joinButton);
 		Assert.True(RunUntil(() => main.pm.GetClanId2() == clanId, 20), string.Join("\n", problems));
+		EngineHost.RunFrames(2);
+		Assert.Equal("Bronze Lions", winMgr.hudWin.allianceLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
@@ -192,8 +196,35 @@ public class SocialJobsTests
 		Assert.Equal(-1, main.pm.GetClanId2());
 		Assert.False(main.pm.IsInAlliance());
 		Assert.Equal(AllianceRank.ALLY, main.pm.GetAllianceRank());
+		Assert.Equal(Loc("hud_no_alliance"), winMgr.hudWin.allianceLabel.text);
 		System.Text.Json.Nodes.JsonObject found = OtherPlayerCall(OtherPlayerSession(), "alliance/get", "{\"allianceId\":" + clanId + "}");
 		Assert.Equal(404, (int)found["status_code"]);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void ThePerksWindowOpenedFromTheAllianceViewListsThePerksUnlockedAtTheAlliancesLevel()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		FoundAlliance(main, problems, "Perky");
+		WinMgr winMgr = WinMgr.GetInstance();
+		Click(winMgr.hudWin.allianceButton);
+		AllianceViewController view = Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
+		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Perky" && !winMgr.AllianceWin.IsRefreshing(), 20), string.Join("\n", problems));
+
+		// The alliance view's experience bar opens the perks window.
+		Click(view.expContainer);
+		AlliancePerksWinController perks = winMgr.AlliancePerksWin;
+		Assert.True(perks.gameObject.activeInHierarchy, string.Join("\n", problems));
+		Assert.Equal("1", perks.currentLevelLabel.text);
+		Assert.Equal("0 / 1,000[axp]", perks.expLabel.text);
+		List<AlliancePerksWinSlotController> rows = new List<AlliancePerksWinSlotController>(perks.perksGrid.GetComponentsInChildren<AlliancePerksWinSlotController>());
+		Assert.Equal(2, rows.Count);
+		Assert.Equal("Gold Harvest", rows[0].titleLabel.text);
+		Assert.Equal("Strong Walls", rows[1].titleLabel.text);
+		// The perk of level 1 is lit as unlocked, the one of level 2 not.
+		Assert.NotEqual(rows[1].titleLabel.color, rows[0].titleLabel.color);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
