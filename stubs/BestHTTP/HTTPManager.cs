@@ -13,6 +13,13 @@ namespace BestHTTP
 		private static readonly Dictionary<TimeSpan, HttpClient> s_clients = new Dictionary<TimeSpan, HttpClient>();
 		private static readonly object s_lock = new object();
 		private static GameObject s_updater;
+		// Bumped when the engine has been reset: answers to requests sent before are not delivered.
+		private static int s_generation;
+
+		internal static int Generation
+		{
+			get { return s_generation; }
+		}
 
 		internal static HttpClient GetClient(TimeSpan connectTimeout)
 		{
@@ -33,9 +40,13 @@ namespace BestHTTP
 			}
 		}
 
-		internal static void Post(Action callback)
+		internal static void Post(Action callback, int generation)
 		{
-			s_callbacks.Enqueue(callback);
+			s_callbacks.Enqueue(() =>
+			{
+				if (generation == s_generation)
+					callback();
+			});
 		}
 
 		/// <summary>
@@ -48,6 +59,7 @@ namespace BestHTTP
 			{
 				if (s_updater != null)
 					return;
+				++s_generation;
 				s_updater = new GameObject("HTTP Update Delegator");
 				s_updater.hideFlags = HideFlags.HideAndDontSave;
 				s_updater.AddComponent<HTTPUpdateDelegator>();

@@ -60,6 +60,7 @@ namespace BestHTTP
 		private volatile int m_downloadLength;
 		private volatile Exception m_exception;
 		private volatile HTTPRequestStates m_state = HTTPRequestStates.Initial;
+		private int m_generation;
 
 		/// <summary>
 		/// The body length the server announced, 0 until the headers have arrived.
@@ -106,6 +107,7 @@ namespace BestHTTP
 			m_state = HTTPRequestStates.Queued;
 			m_exception = null;
 			HTTPManager.EnsureUpdater();
+			m_generation = HTTPManager.Generation;
 			HttpRequestMessage message = BuildMessage();
 			Task.Run(() => Run(message));
 			return this;
@@ -182,7 +184,7 @@ namespace BestHTTP
 					bool timedOut = cts.IsCancellationRequested || e is OperationCanceledException;
 					m_exception = timedOut ? new TimeoutException("Request to " + Uri + " timed out.", e) : e;
 					m_state = timedOut ? HTTPRequestStates.TimedOut : HTTPRequestStates.Error;
-					HTTPManager.Post(Fail);
+					HTTPManager.Post(Fail, m_generation);
 					return;
 				}
 			}
@@ -196,7 +198,7 @@ namespace BestHTTP
 				}
 				m_state = HTTPRequestStates.Finished;
 				Deliver(response);
-			});
+			}, m_generation);
 		}
 
 		private async Task ReadStreamed(Stream body, HTTPResponse response, CancellationTokenSource cts)
@@ -226,7 +228,7 @@ namespace BestHTTP
 						{
 							if (m_state == HTTPRequestStates.Processing)
 								Deliver(response);
-						});
+						}, m_generation);
 					}
 				}
 				if (read == 0)

@@ -224,7 +224,8 @@ public class SocialJobsTests
 		Assert.Equal("Gold Harvest", rows[0].titleLabel.text);
 		Assert.Equal("Strong Walls", rows[1].titleLabel.text);
 		// The perk of level 1 is lit as unlocked, the one of level 2 not.
-		Assert.NotEqual(rows[1].titleLabel.color, rows[0].titleLabel.color);
+		Assert.Equal(new Color(0.45f, 1.0f, 0.5f, 1.0f), rows[0].titleLabel.color);
+		Assert.NotEqual(rows[0].titleLabel.color, rows[1].titleLabel.color);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
