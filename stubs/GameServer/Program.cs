@@ -750,6 +750,7 @@ namespace GameServerStub
 				if (defender != null)
 				{
 					defender.Remove("lockedBy");
+					TakeLoot(defender, attack);
 				}
 				return Reply.Ok(new JsonObject { ["uniqueId"] = attack["uniqueId"].DeepClone(), ["replayId"] = attack["replayId"] != null ? attack["replayId"].DeepClone() : 0 });
 			}
@@ -1555,6 +1556,47 @@ namespace GameServerStub
 				Remember(call, action);
 				return Reply.Ok();
 			}
+		}
+
+		// ---------------------------------------------------------------- loot
+
+		/// <summary>
+		/// What an attack stole (the report's goldStolen, foodStolen, oilStolen) leaves the defender's storages: each
+		/// storage (an object whose stats hold the resource, not a generator) gives its share of the amount, in
+		/// proportion to what it holds, as the client loots a share of each.
+		/// </summary>
+		private static void TakeLoot(JsonObject defender, JsonObject attack)
+		{
+			foreach (string resource in new[] { "GOLD", "FOOD", "OIL" })
+			{
+				JsonNode stolenNode = attack[resource.ToLower() + "Stolen"];
+				int stolen = stolenNode != null ? (int)stolenNode : 0;
+				List<JsonObject> stores = new List<JsonObject>();
+				foreach (KeyValuePair<string, JsonNode> pair in (JsonObject)defender["objects"])
+				{
+					JsonArray components = pair.Value?["components"] as JsonArray;
+					JsonObject data = components?.FirstOrDefault(c => (string)c?["componentType"] == "EntityController")?["data"] as JsonObject;
+					if (data != null && data["harvest"] == null && data["stats"]?[resource] != null && StoredAmount(data["stats"], resource) > 0)
+					{
+						stores.Add((JsonObject)data["stats"]);
+					}
+				}
+				long held = stores.Sum(s => (long)StoredAmount(s, resource));
+				int left = (int)Math.Min(stolen, held);
+				for (int i = 0; i < stores.Count && left > 0; i++)
+				{
+					int amount = StoredAmount(stores[i], resource);
+					int share = i == stores.Count - 1 ? left : (int)Math.Min(amount, (long)stolen * amount / held);
+					share = Math.Min(share, Math.Min(amount, left));
+					stores[i][resource] = (amount - share).ToString();
+					left -= share;
+				}
+			}
+		}
+
+		private static int StoredAmount(JsonNode stats, string resource)
+		{
+			return int.Parse(stats[resource].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }

@@ -6,7 +6,7 @@ using Xunit;
 
 /// <summary>
 /// Loot in an attack on another player: what his storages hold can be looted, a destroyed storage gives its loot to
-/// the attacker, the result window shows it and the attacker has it at home.
+/// the attacker, the result window shows it, the attacker has it at home and the defender has lost it.
 /// </summary>
 public class LootJobsTests
 {
@@ -87,6 +87,14 @@ public class LootJobsTests
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30));
 		Assert.Equal(Math.Min(goldBefore + looted, main.pm.GetTotalMaxStat(TagEnum.GOLD)), main.pm.GetTotalStat(TagEnum.GOLD));
 		Assert.True(main.pm.GetTotalStat(TagEnum.GOLD) > goldBefore);
+
+		// The defender starts his game again: his storages lost what was looted.
+		PlayerPrefs.SetInt("player_id", defenderId);
+		main.SoftReset();
+		EngineHost.RunFrame();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
+		Assert.Equal(defenderId, main.player.id.id);
+		Assert.Equal(defenderGold - looted, main.pm.GetTotalStat(TagEnum.GOLD));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
