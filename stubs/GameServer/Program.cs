@@ -88,7 +88,7 @@ namespace GameServerStub
 		}
 	}
 
-	public class GameServer
+	public partial class GameServer
 	{
 		private readonly object m_lock = new object();
 		private readonly string m_statePath;
