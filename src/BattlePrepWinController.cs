@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Battle preparation: the army the player is about to attack with, one slot per troop kind,
-/// and the battle button that goes on to the attack. Anything that changes the army marks the
-/// window dirty, and it is rebuilt on the next update.
+/// Battle preparation: the army the player is about to attack with, one slot per troop kind and
+/// a last slot that adds troops, and the battle button that goes on to the attack. Anything that
+/// changes the army marks the window dirty, and it is rebuilt on the next update.
 /// </summary>
 public class BattlePrepWinController : MonoBehaviour
 {
@@ -23,6 +23,7 @@ public class BattlePrepWinController : MonoBehaviour
 
 	private System.Action m_onBattle;
 	private List<BattlePrepSlotController> m_slots = new List<BattlePrepSlotController>();
+	private BattlePrepSlotController m_addSlot;
 
 	public void Init()
 	{
@@ -98,6 +99,16 @@ public class BattlePrepWinController : MonoBehaviour
 		{
 			m_slots[i].gameObject.SetActive(false);
 		}
+		// The add slot after the army opens training; the tutorial finds it by its name.
+		if (m_addSlot == null)
+		{
+			m_addSlot = NGUITools.AddChild(troopGrid.gameObject, troopSlot).GetComponent<BattlePrepSlotController>();
+			m_addSlot.InitTroop();
+			m_addSlot.Clear();
+			m_addSlot.SetIsAddButton(true, true);
+		}
+		m_addSlot.gameObject.SetActive(true);
+		m_addSlot.transform.SetAsLastSibling();
 		troopGrid.repositionNow = true;
 		armyLabel.text = NumericFormatter.ToDelimitedString(troopMgr.GetTotalTroopPopulation(TagEnum.TROOPS)) + "/" + NumericFormatter.ToDelimitedString(troopMgr.GetTroopCapacity(TagEnum.TROOPS));
 	}

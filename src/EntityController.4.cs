@@ -1172,6 +1172,7 @@ public partial class EntityController : MonoBehaviour
 		if (m_university != null) m_university.DoDoubleTapAction();
 		if (m_museum != null) m_museum.DoDoubleTapAction();
 		if (m_troopSpellContainer != null) m_troopSpellContainer.DoDoubleTapAction();
+		if (m_troopFactory != null) m_troopFactory.DoDoubleTapAction();
 		if (m_port != null) m_port.DoDoubleTapAction();
 		if (m_allianceGate != null) m_allianceGate.DoDoubleTapAction();
 		if (m_travelingMerchant != null) m_travelingMerchant.DoDoubleTapAction();
@@ -2772,6 +2773,7 @@ public partial class EntityController : MonoBehaviour
 		if (m_travelingMerchant != null) m_travelingMerchant.FillActionIconDataList(list);
 		if (m_treaty != null) m_treaty.FillActionIconDataList(list);
 		if (m_troopSpellContainer != null) m_troopSpellContainer.FillActionIconDataList(list);
+		if (m_troopFactory != null) m_troopFactory.FillActionIconDataList(list);
 		if (m_university != null) m_university.FillActionIconDataList(list);
 		if (m_wonder != null) m_wonder.FillActionIconDataList(list);
 

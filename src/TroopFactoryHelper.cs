@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// A barracks' training queue. Troops are queued by type in order; the front troop trains for its
-/// build time and then goes to the first camp of the factory's kind with room. While no camp has
-/// room the front troop waits, and its remaining time runs below zero ("stopped").
+/// A barracks' (or a castle's) training queue. Troops are queued by type in order; the front troop
+/// trains for its build time and then goes to the factory itself if it is a camp with room, else to
+/// the first camp of the factory's kind with room; a trained general joins the castle's active
+/// generals. While no camp has room the front troop waits, and its remaining time runs below zero
+/// ("stopped").
 /// </summary>
 public class TroopFactoryHelper
 {
@@ -208,6 +210,10 @@ public class TroopFactoryHelper
 			double finishedAt = m_frontStartTime + GetQueueTime();
 			camp.AddTroopToCamp(Util.AddTroopToSimulation(ec, type, TroopCampHelper.MethodToFormation.MOVE, false));
 			camp.AddTroop(type);
+			if (Util.IsGeneral(type))
+			{
+				ec.SetActiveGeneral(type);
+			}
 			ec.AddTroopTrainLifetimeStats(type);
 			if (m_queue[0].Value > 1)
 			{
@@ -229,6 +235,11 @@ public class TroopFactoryHelper
 	{
 		TagEnum campType = CapStat() == TagEnum.TROOPS ? TagEnum.troop_camp : TagEnum.air_troop_camp;
 		int cost = GetQueueCost(type);
+		// A factory that is a camp itself keeps what it trains (the castle its generals).
+		if (ec.HasTag(campType) && ec.GetTroopPopulation() + cost <= ec.GetTroopCapacity())
+		{
+			return ec;
+		}
 		foreach (EntityController camp in Main.GetInstance().tagQuery.Get(campType))
 		{
 			if (camp.GetTroopPopulation() + cost <= camp.GetTroopCapacity())
@@ -237,6 +248,47 @@ public class TroopFactoryHelper
 			}
 		}
 		return null;
+	}
+
+	/// <summary>
+	/// The train action opens the factory's train window, as its double tap does.
+	/// </summary>
+	public void FillActionIconDataList(List<ActionIconData> actionIconDataList)
+	{
+		if (ec.IsUpgrading())
+		{
+			return;
+		}
+		ActionIconData action = new ActionIconData();
+		action.id = "action_train";
+		action.title = Main.GetInstance().miscMessagesMgr.GetWithLoc(action.id);
+		action.icon = "icon_action_troops";
+		action.action = ShowTrainWin;
+		actionIconDataList.Add(action);
+	}
+
+	public void DoDoubleTapAction()
+	{
+		if (ec.IsUpgrading())
+		{
+			return;
+		}
+		ShowTrainWin();
+	}
+
+	/// <summary>
+	/// A castle trains generals in its own window; the other factories train troops.
+	/// </summary>
+	private void ShowTrainWin()
+	{
+		if (ec.HasTag(TagEnum.castle))
+		{
+			WinMgr.GetInstance().ShowTrainGeneral(ec);
+		}
+		else
+		{
+			WinMgr.GetInstance().ShowTrainTroops(ec);
+		}
 	}
 
 	public void FillNextLevelDataList(List<InfoBarData> infoBarDataList)
