@@ -60,15 +60,11 @@ public class SpellFactoryHelper
 		return ec.pm.GetTotalSpellCount() + GetEnqueuedSpellCount() >= GetQueueCapacity();
 	}
 
+	/// <summary>
+	/// The train window's slot has checked the room and taken the cost (TrainSpellsSlotController.BuySpell).
+	/// </summary>
 	public void EnqueueSpell(TagEnum spell)
 	{
-		TagEnum costType = Util.GetSpellCostType(spell);
-		int cost = Util.GetSpellCostAmount(spell);
-		if (ec.pm.GetTotalStat(costType) < cost || ec.pm.GetTotalSpellCount() + GetEnqueuedSpellCount() + SpellConfig.Get(spell).popValue > GetQueueCapacity())
-		{
-			return;
-		}
-		ec.pm.SimSubtract(costType, cost);
 		if (m_queue.Count == 0)
 		{
 			m_frontStartTime = Main.getTime();

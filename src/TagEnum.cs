@@ -1588,6 +1588,7 @@ namespace Core.Enums
 		storage,
 		storage_building,
 		stronghold,
+		summon_spearmen,
 		summon_troops,
 		supplydrop,
 		supplydrop_spawner,

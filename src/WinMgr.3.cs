@@ -1556,6 +1556,7 @@ public partial class WinMgr : MonoBehaviour
 
 	public void ShowTrainGeneral(EntityController castle, bool slide = false)
 	{
+		trainGeneralWin.SetCastle(castle);
 		SetActiveAnimated(trainGeneralWin.gameObject, true);
 		trainNavWin.Show(castle);
 	}
