@@ -1376,6 +1376,9 @@ public class GameConfig
 		case "globalVars":
 			GlobalVars.Load(section);
 			break;
+		case "lootTables":
+			// The server's: it rolls them; the game asks for a table by name.
+			break;
 		case "modifiers":
 			modifiersManager = ModifierDataConfig.GetByXml(section);
 			break;

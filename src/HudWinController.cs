@@ -48,6 +48,11 @@ public class HudWinController : MonoBehaviour
 			DBG.AddEventHistory("hud_settings_click");
 			WinMgr.GetInstance().ShowSettingsWin();
 		};
+		UIEventListener.Get(transform.Find("LeaderboardButton").gameObject).onClick = delegate(GameObject go)
+		{
+			DBG.AddEventHistory("hud_leaderboard_click");
+			WinMgr.GetInstance().ShowLeaderboard();
+		};
 		UIEventListener.Get(battleButton).onClick = delegate(GameObject go)
 		{
 			DBG.AddEventHistory("hud_battle_click");

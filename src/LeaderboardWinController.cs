@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// The leaderboards: players, alliances and the player's league, one tab each. Rows come from the
-/// lists handed to SetLeaderboardData; until a list arrives a tab shows the player's own row.
+/// lists handed to SetLeaderboardData (the alliances' to SetAllianceData), which LoadRows asks the
+/// server for; until a list arrives a tab shows the player's own row.
 /// </summary>
 public class LeaderboardWinController : MonoBehaviour
 {
@@ -52,6 +54,30 @@ public class LeaderboardWinController : MonoBehaviour
 			data["season"] = season;
 			return data;
 		}
+
+		/// <summary>
+		/// A row as GetSaveObject writes it; what is missing keeps its default.
+		/// </summary>
+		public static LeaderboardData GetFromServer(Dictionary<string, object> data)
+		{
+			LeaderboardData row = new LeaderboardData();
+			object value;
+			row.id.id = Convert.ToInt32(data["id"]);
+			row.id.name = Convert.ToString(data["name"]);
+			if (data.TryGetValue("nation", out value)) row.nation = Tag.GetTagFromString(Convert.ToString(value));
+			if (data.TryGetValue("purchased_crowns", out value)) row.purchased_crowns = Convert.ToInt32(value);
+			if (data.TryGetValue("xp", out value)) row.xp = Convert.ToInt32(value);
+			if (data.TryGetValue("age", out value)) row.age = Convert.ToInt32(value);
+			if (data.TryGetValue("trophies", out value)) row.trophies = Convert.ToInt32(value);
+			if (data.TryGetValue("allianceName", out value)) row.allianceName = Convert.ToString(value);
+			if (data.TryGetValue("allianceCrest", out value)) row.allianceCrest = Convert.ToInt32(value);
+			if (data.TryGetValue("allianceId", out value)) row.allianceId = Convert.ToInt32(value);
+			if (data.TryGetValue("playerDataVersion", out value)) row.playerDataVersion = Convert.ToInt32(value);
+			if (data.TryGetValue("league", out value)) row.league = Convert.ToInt32(value);
+			if (data.TryGetValue("division", out value)) row.division = Convert.ToInt32(value);
+			if (data.TryGetValue("season", out value)) row.season = Convert.ToInt32(value);
+			return row;
+		}
 	}
 
 	public UILabel titleLabel;
@@ -69,6 +95,7 @@ public class LeaderboardWinController : MonoBehaviour
 
 	private leaderboardTypes m_currentTab = leaderboardTypes.PLAYERS;
 	private Dictionary<leaderboardTypes, List<LeaderboardData>> m_data = new Dictionary<leaderboardTypes, List<LeaderboardData>>();
+	private List<Clan2> m_alliances;
 
 	public void Init()
 	{
@@ -83,11 +110,11 @@ public class LeaderboardWinController : MonoBehaviour
 
 		leaderboardInfScroller.OnCellActivated = delegate(int index, GameObject cell)
 		{
-			FillSlot(GetRows(m_currentTab), index, cell);
+			FillSlot(m_currentTab, index, cell);
 		};
 		myLeagueleaderboardInfScroller.OnCellActivated = delegate(int index, GameObject cell)
 		{
-			FillSlot(GetRows(leaderboardTypes.LEAGUE), index, cell);
+			FillSlot(leaderboardTypes.LEAGUE, index, cell);
 		};
 		ShowTab(m_currentTab);
 	}
@@ -106,6 +133,40 @@ public class LeaderboardWinController : MonoBehaviour
 		}
 	}
 
+	public void SetAllianceData(List<Clan2> alliances)
+	{
+		m_alliances = alliances;
+		if (gameObject.activeSelf && ShowsAlliances(m_currentTab))
+		{
+			ShowTab(m_currentTab);
+		}
+	}
+
+	/// <summary>
+	/// Asks the server for the players' and the alliances' rows.
+	/// </summary>
+	public void LoadRows()
+	{
+		Main.GetInstance().GetServer().GetLeaderboard("players", delegate(List<Dictionary<string, object>> data)
+		{
+			SetLeaderboardData(leaderboardTypes.PLAYERS, data.ConvertAll(LeaderboardData.GetFromServer));
+		});
+		Main.GetInstance().GetServer().GetLeaderboard("alliances", delegate(List<Dictionary<string, object>> data)
+		{
+			SetAllianceData(data.ConvertAll(delegate(Dictionary<string, object> row)
+			{
+				Clan2 alliance = new Clan2();
+				alliance.LoadData(row);
+				return alliance;
+			}));
+		});
+	}
+
+	private bool ShowsAlliances(leaderboardTypes tab)
+	{
+		return tab == leaderboardTypes.ALLIANCES && m_alliances != null;
+	}
+
 	public void ShowTab(leaderboardTypes tab)
 	{
 		DBG.AddEventHistory("leaderboard_tab_" + tab.ToString());
@@ -115,7 +176,7 @@ public class LeaderboardWinController : MonoBehaviour
 		myLeagueLeaderboardGrid.SetActive(league);
 		InfiniteScrollingGridHelper scroller = league ? myLeagueleaderboardInfScroller : leaderboardInfScroller;
 		GameObject grid = league ? myLeagueLeaderboardGrid : leaderboardGrid;
-		scroller.Init(grid, leaderboardSlot, bufferSize, GetRows(tab).Count, "leaderboard_" + tab.ToString());
+		scroller.Init(grid, leaderboardSlot, bufferSize, ShowsAlliances(tab) ? m_alliances.Count : GetRows(tab).Count, "leaderboard_" + tab.ToString());
 	}
 
 	/// <summary>
@@ -175,11 +236,22 @@ public class LeaderboardWinController : MonoBehaviour
 		return row;
 	}
 
-	private void FillSlot(List<LeaderboardData> rows, int index, GameObject cell)
+	/// <summary>
+	/// A refilled row opens its info window again if it was the one tapped.
+	/// </summary>
+	private void FillSlot(leaderboardTypes tab, int index, GameObject cell)
 	{
 		LeaderboardSlotController slot = cell.GetComponent<LeaderboardSlotController>();
 		slot.Init();
 		slot.count = index + 1;
-		slot.LoadData(rows[index]);
+		if (ShowsAlliances(tab))
+		{
+			slot.UpdateAlliance(m_alliances[index]);
+		}
+		else
+		{
+			slot.LoadData(GetRows(tab)[index]);
+		}
+		slot.SetUPInfoWindow();
 	}
 }

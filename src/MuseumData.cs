@@ -545,6 +545,28 @@ public partial class MuseumData
         });
     }
 
+    /// <summary>
+    /// The currency box: its crowns are paid and saved before the server rolls its loot table, as
+    /// for the cap; what comes out is given here and handed to onComplete.
+    /// </summary>
+    public void ClaimCurrencyChest(Action<List<LootItem>> onComplete)
+    {
+        Main.GetInstance().pm.SimSubtract(TagEnum.GEMS, Main.gameConfig.artifactCraftingConfig.currencyBoxCost);
+        Main.GetInstance().SavePlayerModelImmediate();
+
+        Main.GetInstance().GetServer().ClaimMuseumCurrencyChest(delegate(Dictionary<string, object> data)
+        {
+            List<LootItem> rewards = new List<LootItem>();
+            foreach (Dictionary<string, object> item in (data["items"] as Dictionary<string, object>[]) ?? new Dictionary<string, object>[0])
+            {
+                LootItem loot = LootItem.GetFromServer(item);
+                RewardBreakdown(loot.amount, Tag.GetTagFromString(loot.key));
+                rewards.Add(loot);
+            }
+            onComplete(rewards);
+        });
+    }
+
     public int NumArtifactsInInventory()
     {
         return m_artifactInventory.Count;

@@ -4,9 +4,9 @@ using System.Globalization;
 using UnityEngine;
 
 /// <summary>
-/// The analytics service behind Analytics.Platform: builds one Omniata call per event and holds
-/// the calls sent and queued. There is no analytics server here, so a sent call is only kept in
-/// the sent list (and logged when asked).
+/// The analytics service behind Analytics.Platform: builds one Omniata call per event and sends
+/// it, as its signed query, to the game server's "analytics" endpoint (the server's address is a
+/// setting, ServerInitValues); it holds the calls sent and queued.
 /// </summary>
 public class Omniata : IAnalyticsPlatform
 {
@@ -72,12 +72,13 @@ public class Omniata : IAnalyticsPlatform
 	/// </summary>
 	public void SendCallImmediately(IAnalyticsCall call, bool printEvent)
 	{
+		m_queuedCalls.Add(call);
 		foreach (IAnalyticsCall queued in m_queuedCalls)
 		{
+			new WWW(ServerInitValues.GetServerURL() + "analytics?" + queued.ToURLString(AnalyticsEventType.Device));
 			m_sentCalls.Add(queued);
 		}
 		m_queuedCalls.Clear();
-		m_sentCalls.Add(call);
 		if (printEvent)
 		{
 			DBG.Log("[Analytics] Sent " + call["om_event_type"] + " event");

@@ -364,6 +364,11 @@ public class ServerModel
 		m_museum.IncreaseArtifactCap(onComplete);
 	}
 
+	public void ClaimCurrencyChest(Action<List<LootItem>> onComplete)
+	{
+		m_museum.ClaimCurrencyChest(onComplete);
+	}
+
 	public List<Artifact> GetArtifactInventory(ArtifactCategory category, ArtifactRegion region, MuseumWing museumWing)
 	{
 		return m_museum.GetArtifactInventory(category, region, museumWing);

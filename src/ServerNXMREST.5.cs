@@ -321,6 +321,21 @@ public partial class ServerNXMREST
 		CallAction("supplyDrops", Values("eventHash", dataHash), OnComplete);
 	}
 
+	/// <summary>
+	/// The rows of a leaderboard ("players" or "alliances"), best first; the player's own
+	/// leaderboard row goes with the call.
+	/// </summary>
+	public void GetLeaderboard(string board, Action<List<Dictionary<string, object>>> OnComplete)
+	{
+		CallAction("leaderboard", Values("board", board, "row", Main.GetInstance().pm.GenerateLeaderboardData()), delegate (Dictionary<string, object> data)
+		{
+			if (data != null)
+			{
+				OnComplete(ReadObjects(data, "rows"));
+			}
+		});
+	}
+
 	public void GetLeagueBonusRewards(Dictionary<string, object> extraParams, Action<List<KeyValuePair<string, object>>> OnComplete)
 	{
 		CallAction("leagueBonusRewards", extraParams, delegate (Dictionary<string, object> data)

@@ -1975,7 +1975,30 @@ public partial class WinMgr : MonoBehaviour
 	public void ShowMysteryBoxWinInfoOnly(MysteryBox box, MysteryBox fromBox = null) { ShowMysteryBox(box, null, null); }
 	public void ShowMysteryBoxWinAsWonderChest(MysteryBox box, Action onClaimFinish) { ShowMysteryBox(box, null, onClaimFinish); }
 	public void ShowMysteryBoxWinAsPresent(MysteryBox box, Action onClaimStart, Action onClose, Action onClaimFinish) { ShowMysteryBox(box, onClaimStart, onClaimFinish); }
-	public void ShowMysteryBoxWinAsMuseumChest(MysteryBox box, Action onClaimStart, Action onClose, Action onClaimFinish) { ShowMysteryBox(box, onClaimStart, onClaimFinish); }
+
+	/// <summary>
+	/// The museum's currency box is bought with crowns on its claim (short of them the crowns popup
+	/// shows instead); what the server rolls is given and shown before onClaimFinish runs.
+	/// </summary>
+	public void ShowMysteryBoxWinAsMuseumChest(MysteryBox box, Action onClaimStart, Action onClose, Action onClaimFinish)
+	{
+		ShowMysteryBox(box, onClaimStart, delegate
+		{
+			if (Main.GetInstance().pm.GetTotalStat(TagEnum.GEMS) < Main.gameConfig.artifactCraftingConfig.currencyBoxCost)
+			{
+				NotEnoughCrowns();
+				onClaimFinish();
+				return;
+			}
+			Main.GetInstance().pm.sm.ClaimCurrencyChest(delegate(List<LootItem> rewards)
+			{
+				mysteryBoxRewardWin.SetRewards(box, rewards);
+				SetActiveAnimated(mysteryBoxRewardWin.gameObject, true);
+				onClaimFinish();
+			});
+		});
+	}
+
 	public void ShowMysteryBoxWinAsSupplyDropEvent(MysteryBox box, SupplyDropLoot loot, Action onClaimStart, Action onClaimFinish, Action onClose) { ShowMysteryBox(box, onClaimStart, onClaimFinish); }
 
 	public void ShowLeaderboard() { ShowLeaderboard((int)LeaderboardWinController.leaderboardTypes.PLAYERS); }
@@ -1984,6 +2007,7 @@ public partial class WinMgr : MonoBehaviour
 	{
 		SetActiveAnimated(leaderboardWin.gameObject, true);
 		leaderboardWin.ShowTab((LeaderboardWinController.leaderboardTypes)tab);
+		leaderboardWin.LoadRows();
 	}
 
 	public void ShowAlliancePerksWin(Clan2 clan)

@@ -287,6 +287,10 @@ namespace GameServerStub
 			{
 				return Login(call);
 			}
+			if (area == "analytics")
+			{
+				return Analytics(call);
+			}
 			string session;
 			call.Query.TryGetValue("session_id", out session);
 			JsonNode user = string.IsNullOrEmpty(session) ? null : m_state["sessions"][session];
@@ -310,7 +314,8 @@ namespace GameServerStub
 			case "coalition": return Reply.Ok(JsonValue.Create(BlobPart(call.UserId, "coalitions").ToJsonString()));
 			case "stronghold": return Reply.Ok(BlobPart(call.UserId, "stronghold"));
 			case "expedition": return Reply.Ok(new JsonObject { ["expeditionSlots"] = Expeditions(call.UserId)["slots"].DeepClone() });
-			case "museum": return Reply.Ok(BlobPart(call.UserId, "museum"));
+			case "museum": return parts[1] == "claimchest" ? ClaimCurrencyChest(call) : Reply.Ok(BlobPart(call.UserId, "museum"));
+			case "loot": return LootCall(call, parts[1]);
 			case "inventory": return Reply.Ok(Inventory(call.UserId));
 			case "action": return ActionCall(call, parts[1]);
 			case "artifact": return ArtifactCall(call, parts[1]);
@@ -1552,6 +1557,8 @@ namespace GameServerStub
 				return ArtifactCall(call, "levelModifier");
 			case "artifactFinishUpgrade":
 				return ArtifactCall(call, "finishUpgrade");
+			case "leaderboard":
+				return Leaderboard(call);
 			default:
 				Remember(call, action);
 				return Reply.Ok();

@@ -16,7 +16,7 @@ public class ArtifactJobsTests
 		EngineHost.RunFrames(5);
 	}
 
-	static bool RunUntil(Func<bool> done, int seconds)
+	internal static bool RunUntil(Func<bool> done, int seconds)
 	{
 		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
 		while (!done() && DateTime.UtcNow < until)
@@ -28,7 +28,7 @@ public class ArtifactJobsTests
 
 	// A blank placeholder window's reference arrays are empty; the real prefab carries one part per modifier
 	// (or star): its named blank children.
-	static T[] PrefabParts<T>(MonoBehaviour window, string name) where T : Component
+	internal static T[] PrefabParts<T>(MonoBehaviour window, string name) where T : Component
 	{
 		T[] parts = new T[5];
 		for (int i = 0; i < parts.Length; i++)
@@ -44,7 +44,7 @@ public class ArtifactJobsTests
 	}
 
 	// The inventory's craft button, then the craft window's single craft, paid in supplies.
-	static Artifact Craft(Main main)
+	internal static Artifact Craft(Main main)
 	{
 		WinMgr winMgr = WinMgr.GetInstance();
 		int before = Inventory(main).Count;
@@ -60,7 +60,7 @@ public class ArtifactJobsTests
 	}
 
 	// A museum given as a tutorial rail's create step gives a building: at a free spot, into the simulation.
-	static EntityController GiveMuseum(Main main)
+	internal static EntityController GiveMuseum(Main main)
 	{
 		EntityController museum = GameObjectFactory.CreateEntityByConfig(TagEnum.museum, main.pm);
 		Vector3 spot;
@@ -79,7 +79,7 @@ public class ArtifactJobsTests
 	}
 
 	// The inventory's first shown artifact place (a column holds two).
-	static ArtifactInventorySlotController FirstSlot()
+	internal static ArtifactInventorySlotController FirstSlot()
 	{
 		foreach (Transform cell in WinMgr.GetInstance().artifactInventoryWin.artifactGrid.transform)
 		{
