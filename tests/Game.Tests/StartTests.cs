@@ -47,6 +47,8 @@ public class StartTests
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(work, "data"));
 		Thread.Sleep(300);
 
+		// A new process: the selection arrows' static pool of an earlier game goes with its objects.
+		MovableArrows.FlushPool();
 		EngineHost.Reset();
 		Application.logMessageReceived += (text, stack, type) =>
 		{
