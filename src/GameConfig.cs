@@ -1386,6 +1386,26 @@ public class GameConfig
 				flavorTexts[text.id] = text;
 			}
 			break;
+		case "eventConfig":
+			eventConfig = EventConfig.GetByXml(section);
+			break;
+		case "videoRewardConfigs":
+			// A prize is its rewards, key to amount.
+			videoRewardConfigs = videoRewardConfigs ?? new List<object>();
+			foreach (BXmlNode node in section.FindChildren("videoReward"))
+			{
+				Dictionary<string, object> rewards = new Dictionary<string, object>();
+				foreach (BXmlNode reward in node.FindChildren("reward"))
+				{
+					rewards[Util.BXmlString(reward, "name")] = Util.BXmlInt(reward, "amount");
+				}
+				videoRewardConfigs.Add(rewards);
+			}
+			break;
+		case "travelingMerchant":
+		case "treasurePasses":
+			// The server's: the game has the merchant and the passes from its answers.
+			break;
 		default:
 			Debug.LogWarning("GameConfig: unknown section " + section.Name);
 			break;

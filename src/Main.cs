@@ -353,7 +353,7 @@ public class Main : MonoBehaviour
 
 	/// <summary>
 	/// Logs the player in (id 0 makes a new player), then reads the model from the reply's "model",
-	/// the status (rating) and the player's services.
+	/// the status (rating), the crown passes on sale and the player's services.
 	/// </summary>
 	private void LoadPlayer(Action<bool> onComplete)
 	{
@@ -381,6 +381,7 @@ public class Main : MonoBehaviour
 			pm.InitStartTime();
 			player = new Player(pm);
 			m_server.GetServerModelData(pm.id, pm.sm.LoadData);
+			m_server.GetTreasurePassInfo(null, null);
 			m_server.GetPlayerStatusData(pm.id, delegate(PlayerStatusModel status)
 			{
 				if (status == null)
@@ -432,6 +433,8 @@ public class Main : MonoBehaviour
 		FloodSearchManager.SetWorld(m_world);
 		m_server.GetPlayerGameObjectsFromPersistence(pm.id, pm, delegate(List<EntityController> entities)
 		{
+			// The entities come into the peaceful home (those shown only there show themselves).
+			SetPlayState(GamePlayState.Home);
 			int nextUniqueId = 0;
 			foreach (EntityController ec in entities)
 			{

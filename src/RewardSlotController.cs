@@ -1,15 +1,15 @@
 using UnityEngine;
 
 /// <summary>
-/// One reward of a daily video prize: its icon and amount, in the layout of the given size.
+/// One reward of a daily video prize: its icon and amount, the layout of the given size shown.
 /// </summary>
 public class RewardSlotController : MonoBehaviour
 {
 	public GameObject smallLayout;
 	public GameObject mediumLayout;
 	public GameObject largeLayout;
-	public UISprite[] iconSprites;
-	public UILabel[] amountLabels;
+	public UISprite iconSprite;
+	public UILabel amountLabel;
 
 	public void Init(VideoReward reward, VideoRewardSlotSize size)
 	{
@@ -17,9 +17,7 @@ public class RewardSlotController : MonoBehaviour
 		mediumLayout.SetActive(size == VideoRewardSlotSize.Medium);
 		largeLayout.SetActive(size == VideoRewardSlotSize.Large);
 
-		int layout = (int)size;
-		string icon = WinMgr.GetInventoryIcon(reward.tag, reward.amount);
-		iconSprites[layout].SetUISpriteNameUsingXmlId(icon);
-		amountLabels[layout].text = "x" + NumericFormatter.ToDelimitedString(reward.amount);
+		iconSprite.SetUISpriteNameUsingXmlId(WinMgr.GetInventoryIcon(reward.tag, reward.amount));
+		amountLabel.text = "x" + NumericFormatter.ToDelimitedString(reward.amount);
 	}
 }

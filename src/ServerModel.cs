@@ -44,7 +44,8 @@ public class ServerModel
 	/// <summary>
 	/// Takes the server's copy: "currency" (tag to amount), "expeditionSlots", "museum",
 	/// "coalition", "university" ("levels": skill id to level, "research": skill id to start
-	/// milliseconds), "dailyLoginBonuses" (a list) and "sales" (hash to remaining count).
+	/// milliseconds), "dailyLoginBonuses" (a list), "sales" (hash to remaining count) and the
+	/// traveling merchant ("travelingMerchant").
 	/// </summary>
 	public void LoadData(Dictionary<string, object> data)
 	{
@@ -94,6 +95,14 @@ public class ServerModel
 			{
 				m_saleRemaining[pair.Key] = Convert.ToInt32(pair.Value);
 			}
+		}
+		if (data.TryGetValue("travelingMerchant", out value) && value is Dictionary<string, object>)
+		{
+			// The merchant visiting now: its stock, and the hash that tells one visit from the next.
+			Dictionary<string, object> merchant = (Dictionary<string, object>)value;
+			Main.gameConfig.travelingMerchantConfig = TravelingMerchantConfig.GetFromServer(merchant);
+			GlobalVars.TravelingMerchantHash = Convert.ToString(merchant["hash"]);
+			GlobalVars.TravelingMerchantIsActive = true;
 		}
 	}
 

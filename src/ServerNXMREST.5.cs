@@ -343,7 +343,8 @@ public partial class ServerNXMREST
 	}
 
 	/// <summary>
-	/// OnSuccess gets the pass data; OnFailure runs when the call fails.
+	/// The passes on sale ("treasurePasses") become the game's treasure pass configs, by id; then
+	/// OnSuccess gets the pass data. OnFailure runs when the call fails.
 	/// </summary>
 	public void GetTreasurePassInfo(Action<Dictionary<string, object>> OnSuccess, Action OnFailure)
 	{
@@ -355,8 +356,15 @@ public partial class ServerNXMREST
 				{
 					OnFailure();
 				}
+				return;
 			}
-			else if (OnSuccess != null)
+			Main.gameConfig.treasurePassEventConfigs.Clear();
+			foreach (Dictionary<string, object> pass in ReadObjects(data, "treasurePasses"))
+			{
+				TreasurePassEventConfig config = TreasurePassEventConfig.GetByServer(pass);
+				Main.gameConfig.treasurePassEventConfigs[config.id] = config;
+			}
+			if (OnSuccess != null)
 			{
 				OnSuccess(data);
 			}

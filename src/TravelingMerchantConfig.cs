@@ -20,6 +20,31 @@ public class TravelingMerchantConfig
 		return total;
 	}
 
+	/// <summary>
+	/// Reads the server's merchant: its slots ("saleItems") and when it leaves ("endDate",
+	/// milliseconds since the epoch).
+	/// </summary>
+	public static TravelingMerchantConfig GetFromServer(Dictionary<string, object> data)
+	{
+		TravelingMerchantConfig config = new TravelingMerchantConfig();
+		object value;
+		if (data.TryGetValue("endDate", out value) && value != null)
+		{
+			config.endDate = Main.epochStart.AddMilliseconds(Convert.ToInt64(value));
+		}
+		if (data.TryGetValue("saleItems", out value) && value is System.Collections.IList)
+		{
+			foreach (object item in (System.Collections.IList)value)
+			{
+				if (item is Dictionary<string, object>)
+				{
+					config.saleItems.Add(TravelingMerchantSaleItem.GetFromServer((Dictionary<string, object>)item));
+				}
+			}
+		}
+		return config;
+	}
+
 	public TravelingMerchantSaleItem GetSaleItem(int slotId)
 	{
 		foreach (TravelingMerchantSaleItem item in saleItems)

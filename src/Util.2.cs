@@ -1889,7 +1889,7 @@ public static partial class Util
     }
 
     /// <summary>
-    /// Active treasure passes, the highest priority first, then the soonest to end.
+    /// Active treasure passes, the highest priority (the lowest number) first, then the soonest to end.
     /// </summary>
     public static List<TreasurePassEventConfig> GetPrioritizedListOfTreasurePassConfig()
     {
@@ -1900,7 +1900,7 @@ public static partial class Util
             if (config.startDate <= now && now < config.endDate)
                 list.Add(config);
         }
-        list.Sort((a, b) => a.priority != b.priority ? b.priority.CompareTo(a.priority) : a.endDate.CompareTo(b.endDate));
+        list.Sort((a, b) => a.priority != b.priority ? a.priority.CompareTo(b.priority) : a.endDate.CompareTo(b.endDate));
         return list;
     }
 

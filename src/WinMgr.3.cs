@@ -1148,7 +1148,12 @@ public partial class WinMgr : MonoBehaviour
 	public void ShowMarket() { SetActiveAnimated(marketWin.gameObject, true); }
 	public void ShowReplayHud() { SetActiveAnimated(replayHud.gameObject, true); }
 	public void ShowSettingsWin() { SetActiveAnimated(settingsWin.gameObject, true); settingsWin.UpdateUI(); }
-	public void ShowTravelingMerchantWin() { SetActiveAnimated(TravelingMerchantWin.gameObject, true); }
+	public void ShowTravelingMerchantWin()
+	{
+		SetActiveAnimated(TravelingMerchantWin.gameObject, true);
+		// The visit is seen: the merchant's pick and off-screen marker go.
+		TravelingMerchantWin.CreateUI();
+	}
 	#endregion
 
 	#region Windows with data

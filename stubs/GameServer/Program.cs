@@ -305,7 +305,7 @@ namespace GameServerStub
 			case "alliance": return AllianceCall(call, parts[1]);
 			case "chat": return ChatCall(call, parts.Skip(1).ToArray());
 			case "store": return Reply.Fail(103, "purchase not verified");
-			case "servermodel": return Reply.Ok(new JsonObject { ["university"] = BlobPart(call.UserId, "university") });
+			case "servermodel": return Reply.Ok(new JsonObject { ["university"] = BlobPart(call.UserId, "university"), ["travelingMerchant"] = TravelingMerchant(call.UserId) });
 			case "university": return Reply.Ok(BlobPart(call.UserId, "university"));
 			case "coalition": return Reply.Ok(JsonValue.Create(BlobPart(call.UserId, "coalitions").ToJsonString()));
 			case "stronghold": return Reply.Ok(BlobPart(call.UserId, "stronghold"));
@@ -1552,6 +1552,8 @@ namespace GameServerStub
 				return ArtifactCall(call, "levelModifier");
 			case "artifactFinishUpgrade":
 				return ArtifactCall(call, "finishUpgrade");
+			case "merchantPurchase": return MerchantPurchase(call);
+			case "treasurePassInfo": return TreasurePassInfo();
 			default:
 				Remember(call, action);
 				return Reply.Ok();

@@ -138,7 +138,7 @@ public class ResearchJobsTests
 
 	// The town hall's upgrade is bought and waited for; a tap on the done town hall and the research window's
 	// button advance the player's age.
-	static EntityController AgeUp(Main main)
+	internal static EntityController AgeUp(Main main)
 	{
 		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
 		main.pm.SimAdd(TagEnum.GOLD, townHall.GetUpgradeAmount(false));
