@@ -20,6 +20,8 @@ namespace UnityEngine
 		internal bool m_isAsset;
 		// >= 0 on a blank placeholder (a missing prefab, or a blank child made for one of its references): its depth.
 		internal int m_placeholderDepth = -1;
+		// On a blank part of a placeholder whose active state nothing has set yet (Placeholder.cs).
+		internal bool m_activeUnset;
 		readonly Transform m_transform;
 
 		public GameObject() : this("New Game Object")
@@ -57,7 +59,14 @@ namespace UnityEngine
 
 		public bool isStatic { get; set; }
 
-		public bool activeSelf { get { return m_activeSelf; } }
+		public bool activeSelf
+		{
+			get
+			{
+				if (m_activeUnset) Placeholder.HideUnset(this);
+				return m_activeSelf;
+			}
+		}
 
 		public bool activeInHierarchy
 		{
@@ -93,6 +102,7 @@ namespace UnityEngine
 
 		public void SetActive(bool value)
 		{
+			m_activeUnset = false;
 			if (m_activeSelf == value) return;
 			m_activeSelf = value;
 			RefreshHierarchy();

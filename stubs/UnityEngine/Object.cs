@@ -174,6 +174,7 @@ namespace UnityEngine
 		{
 			GameObject go = new GameObject(src.name, true);
 			go.m_activeSelf = src.m_activeSelf;
+			go.m_activeUnset = src.m_activeUnset;
 			go.m_placeholderDepth = src.m_placeholderDepth;
 			go.tag = src.tag;
 			go.layer = src.layer;

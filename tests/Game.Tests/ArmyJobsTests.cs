@@ -102,8 +102,6 @@ public class ArmyJobsTests
 		DisplayTroopsSlotController slot = army.grid.transform.GetChild(0).GetComponent<DisplayTroopsSlotController>();
 		Assert.Equal(TagEnum.soldier, slot.GetTagType());
 		Assert.Equal(2, slot.GetCount());
-		// The slot's info/remove bubble is hidden until the slot is tapped, as the prefab has it.
-		slot.infoRemoveBubble.SetActive(false);
 		Click(slot.panelButton);
 		Assert.True(slot.infoRemoveBubble.activeSelf);
 		Click(slot.removeButton);

@@ -34,11 +34,11 @@ public class CampaignJobsTests
 		win.rewardsSubLabel.transform.parent = panel.transform;
 	}
 
-	// What a tap on a level's dot does.
+	// A tap on a level's dot (the UI's click on it) picks its level.
 	static void Pick(CampaignWinController win, CampaignDotController dot)
 	{
-		win.selectedDotController = dot;
-		win.UpdateUI();
+		dot.SendMessage("OnClick");
+		Assert.Same(dot, win.selectedDotController);
 	}
 
 	// The result window's star row carries one star (sprite and label) per victory star, as the real prefab does.

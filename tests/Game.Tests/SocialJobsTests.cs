@@ -26,7 +26,7 @@ public class SocialJobsTests
 		return done();
 	}
 
-	static T Field<T>(object owner, string name)
+	internal static T Field<T>(object owner, string name)
 	{
 		return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 	}
@@ -42,13 +42,13 @@ public class SocialJobsTests
 		}
 	}
 
-	static string OtherPlayerSession()
+	internal static string OtherPlayerSession()
 	{
 		return (string)OtherPlayerCall(null, "player/login", "{}")["session_id"];
 	}
 
 	// Another player's open alliance; its id.
-	static int OtherPlayersAlliance(string session, string name)
+	internal static int OtherPlayersAlliance(string session, string name)
 	{
 		System.Text.Json.Nodes.JsonObject reply = OtherPlayerCall(session, "alliance/create", "{\"alliance\":{\"clanName64\":\"" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(name)) + "\",\"privacy\":\"PUBLIC\"}}");
 		return (int)reply["data"]["alliance"]["id"];
@@ -132,13 +132,8 @@ public class SocialJobsTests
 		int clanId = OtherPlayersAlliance(OtherPlayerSession(), "Bronze Lions");
 		WinMgr winMgr = WinMgr.GetInstance();
 
-		// The alliance window's war history starts hidden, as in its prefab (a blank placeholder shows all its parts);
-		// the window is opened once to be made.
 		Click(winMgr.hudWin.allianceButton);
 		AllianceViewController view = Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
-		view.warHistoryContainer.SetActive(false);
-		Click(Field<GameObject>(winMgr.AllianceWin, "closeButton"));
-		Click(winMgr.hudWin.allianceButton);
 		Assert.True(RunUntil(() => view.suggestedAlliancesSlotContainer.transform.childCount > 0 && !winMgr.AllianceWin.IsRefreshing(), 20), string.Join("\n", problems));
 		GameObject suggested = view.suggestedAlliancesSlotContainer.transform.GetChild(0).gameObject;
 		Assert.Equal("Bronze Lions", suggested.GetComponent<AllianceSlotController>().memberLabel.text);

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs that rest on the blank placeholders standing in for the prefabs as the code expects them and on the art and
+/// text data, from a game started through Main: the settings closed by their close button, the alliance window's
+/// bookmarks tab, an alliance crest chosen, and the windows' texts.
+/// </summary>
+public class PlaceholderJobsTests
+{
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(2);
+	}
+
+	static bool RunUntil(Func<bool> done, int seconds)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+		return done();
+	}
+
+	[Fact]
+	public void TheSettingsCloseByTheirCloseButton()
+	{
+		List<string> problems = new List<string>();
+		StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Click(winMgr.hudWin.settingsButton);
+		Assert.True(winMgr.settingsWin.gameObject.activeSelf);
+
+		winMgr.settingsWin.closeButton.SendMessage("OnClick");
+		EngineHost.RunFrames(5);
+		Assert.False(winMgr.settingsWin.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnAllianceBookmarkedFromItsMembersShowsInTheBookmarksTab()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		SocialJobsTests.OtherPlayersAlliance(SocialJobsTests.OtherPlayerSession(), "Bronze Lions");
+		WinMgr winMgr = WinMgr.GetInstance();
+		Click(winMgr.hudWin.allianceButton);
+		AllianceViewController view = SocialJobsTests.Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
+		Assert.True(RunUntil(() => view.suggestedAlliancesSlotContainer.transform.childCount > 0 && !winMgr.AllianceWin.IsRefreshing(), 20), string.Join("\n", problems));
+		Click(view.suggestedAlliancesSlotContainer.transform.GetChild(0).gameObject);
+		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Bronze Lions", 20), string.Join("\n", problems));
+		Click(view.bookmarkButton);
+
+		Click(SocialJobsTests.Field<GameObject>(winMgr.AllianceWin, "bookmarksTab"));
+		GameObject bookmarks = SocialJobsTests.Field<GameObject>(winMgr.AllianceWin, "bookmarksView");
+		Assert.True(bookmarks.activeInHierarchy);
+		Assert.False(view.gameObject.activeSelf);
+		Transform slots = bookmarks.GetComponent<AllianceBookmarksController>().alliancesSlotContainer.transform;
+		Assert.True(RunUntil(() => slots.GetComponentsInChildren<AllianceSlotController>().Length == 1, 20), string.Join("\n", problems));
+		Assert.Equal("Bronze Lions", slots.GetComponentInChildren<AllianceSlotController>().name);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+}
