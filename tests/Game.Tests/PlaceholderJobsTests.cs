@@ -43,6 +43,33 @@ public class PlaceholderJobsTests
 	}
 
 	[Fact]
+	public void ACrestChosenInTheCreateViewIsTheNewAlliancesCrest()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		main.pm.SimAdd(TagEnum.GOLD, GlobalVars.CreateAllianceCost);
+		Click(winMgr.hudWin.allianceButton);
+		Click(SocialJobsTests.Field<GameObject>(winMgr.AllianceWin, "createAllianceTab"));
+		AllianceCreateController create = SocialJobsTests.Field<GameObject>(winMgr.AllianceWin, "createAllianceView").GetComponent<AllianceCreateController>();
+
+		Click(create.chooseCrestButton);
+		Transform crests = create.selectCrestController.crestSlotContainer.transform;
+		Assert.Equal(GlobalVars.allianceCrestID, crests.childCount);
+		Assert.True(GlobalVars.allianceCrestID > 2);
+		crests.Find("AllianceSlot2").gameObject.SendMessage("OnClick");
+		Click(create.confirmCrestButton);
+		Assert.False(create.chooseCrestPanel.gameObject.activeSelf);
+		Assert.Equal("alliance_crest_2", create.crestSprite.spriteName);
+
+		create.nameLabel.text = "Iron Wolves";
+		Click(create.createButton);
+		Assert.True(RunUntil(() => main.pm.GetClanId2() != -1, 20), string.Join("\n", problems));
+		Assert.Equal(2, main.pm.GetAllianceCrest());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
 	public void AnAllianceBookmarkedFromItsMembersShowsInTheBookmarksTab()
 	{
 		List<string> problems = new List<string>();
