@@ -93,4 +93,29 @@ public class PlaceholderJobsTests
 		Assert.Equal("Bronze Lions", slots.GetComponentInChildren<AllianceSlotController>().name);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	// A label still showing the key it was looked up by (lower case words joined by underscores).
+	static void AssertNoRawKeys(GameObject window)
+	{
+		foreach (UILabel label in window.GetComponentsInChildren<UILabel>(true))
+		{
+			Assert.DoesNotMatch("^[a-z0-9]+(_[a-z0-9]+)+$", label.text ?? string.Empty);
+		}
+	}
+
+	[Fact]
+	public void TheTrainSettingsAndAllianceWindowsShowTextsNotKeys()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		winMgr.ShowTrainTroops(main.tagQuery.GetOne(TagEnum.barracks));
+		EngineHost.RunFrames(5);
+		AssertNoRawKeys(winMgr.trainTroopsWin.gameObject);
+		Click(winMgr.hudWin.settingsButton);
+		AssertNoRawKeys(winMgr.settingsWin.gameObject);
+		Click(winMgr.hudWin.allianceButton);
+		AssertNoRawKeys(winMgr.AllianceWin.gameObject);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
