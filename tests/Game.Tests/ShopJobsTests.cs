@@ -200,17 +200,15 @@ public class ShopJobsTests
 		WinMgr winMgr = WinMgr.GetInstance();
 		winMgr.ShowSettingsWin();
 		SettingsWinController settings = winMgr.settingsWin;
-		// The window's language cover is hidden in its prefab; the blank placeholder's parts start shown.
-		settings.ShowLanguageLoadingWin(false);
 
 		Click(settings.languageButton);
 		Assert.True(settings.scrollPanel.activeSelf);
 		Transform entries = settings.scrollGrid.transform;
 		Assert.Equal(LocMgr.instance.Languages.Count, entries.childCount);
-		GameObject english = entries.Find(LocMgr.instance.Languages.IndexOf(LocMgr.DEFAULT_LANGUAGE).ToString()).gameObject;
-		Assert.Equal("English", english.transform.Find("TitleLabel").GetComponent<UILabel>().text);
+		GameObject french = entries.Find(LocMgr.instance.Languages.IndexOf("fr").ToString()).gameObject;
+		Assert.Equal("Français", french.transform.Find("TitleLabel").GetComponent<UILabel>().text);
 
-		Click(english);
+		Click(french);
 		Assert.False(settings.scrollPanel.activeSelf);
 		DateTime until = DateTime.UtcNow.AddSeconds(10);
 		while (settings.languageLoadingWin.activeSelf && DateTime.UtcNow < until)
@@ -218,9 +216,14 @@ public class ShopJobsTests
 			EngineHost.RunFrame();
 		}
 		Assert.False(settings.languageLoadingWin.activeSelf);
-		Assert.Equal(LocMgr.DEFAULT_LANGUAGE, LocMgr.instance.Language);
-		Assert.Equal(LocMgr.DEFAULT_LANGUAGE, PlayerPrefs.GetString("language"));
-		Assert.False(string.IsNullOrEmpty(main.miscMessagesMgr.GetWithLoc("settings")));
+		Assert.Equal("fr", LocMgr.instance.Language);
+		Assert.Equal("fr", PlayerPrefs.GetString("language"));
+		Assert.Equal("Paramètres", main.miscMessagesMgr.GetWithLoc("settings"));
+
+		// The language is kept when the game starts again.
+		ResearchJobsTests.Restart(main, problems);
+		Assert.Equal("fr", LocMgr.instance.Language);
+		Assert.Equal("Paramètres", Main.GetInstance().miscMessagesMgr.GetWithLoc("settings"));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
