@@ -59,7 +59,17 @@ public class ResearchJobsTests
 	// popup's button start the research.
 	static void StartFirstTechInTheLibraryTree(EntityController library)
 	{
-		// The tree window's prefab carries five level pips on each leaf; the blank placeholder has none.
+		GiveLeavesTheirLevelPips();
+		WinMgr.GetInstance().ShowLibraryWin(library);
+		EngineHost.RunFrames(5);
+		LibraryLeafController leaf = Array.Find(WinMgr.GetInstance().libraryWin.GetComponentsInChildren<LibraryLeafController>(), l => l.gameObject.activeInHierarchy);
+		Click(leaf.researchButton);
+		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
+	}
+
+	// The tree window's prefab carries five level pips on each leaf; the blank placeholder has none.
+	internal static void GiveLeavesTheirLevelPips()
+	{
 		LibraryLeafController leafTemplate = WinMgr.GetInstance().libraryWin.branchTemplate.GetComponent<LibraryBranchController>().leafTemplate.GetComponent<LibraryLeafController>();
 		leafTemplate.levelSprites = new GameObject[LibraryLeafController.MAX_LEVEL];
 		for (int i = 0; i < leafTemplate.levelSprites.Length; i++)
@@ -68,11 +78,6 @@ public class ResearchJobsTests
 			leafTemplate.levelSprites[i].AddComponent<UISprite>();
 			leafTemplate.levelSprites[i].transform.parent = leafTemplate.transform;
 		}
-		WinMgr.GetInstance().ShowLibraryWin(library);
-		EngineHost.RunFrames(5);
-		LibraryLeafController leaf = Array.Find(WinMgr.GetInstance().libraryWin.GetComponentsInChildren<LibraryLeafController>(), l => l.gameObject.activeInHierarchy);
-		Click(leaf.researchButton);
-		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
 	}
 
 	[Fact]
