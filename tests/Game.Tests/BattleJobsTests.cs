@@ -88,7 +88,7 @@ public class BattleJobsTests
 	}
 
 	// The result windows' star row carries one star (sprite and label) per victory star, as the real prefab does.
-	static void GiveStars(ResultVictoryStarsController stars)
+	internal static void GiveStars(ResultVictoryStarsController stars)
 	{
 		stars.m_victoryObjects = new GameObject[GlobalVars.MAX_VICTORY_STARS];
 		for (int i = 0; i < stars.m_victoryObjects.Length; i++)

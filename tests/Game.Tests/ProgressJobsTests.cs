@@ -68,4 +68,107 @@ public class ProgressJobsTests
 		Assert.Equal(2, new HashSet<string>(learned).Count);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	// The town hall's upgrade is bought, waited for and tapped when done; the research window's button advances
+	// the player's age.
+	static void AgeUp(Main main)
+	{
+		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
+		int age = main.pm.GetAge();
+		main.pm.SimAdd(TagEnum.GOLD, townHall.GetUpgradeAmount(false));
+		WinMgr.GetInstance().ShowUpgradeWin(townHall);
+		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
+		PassTime(main, townHall.GetJobTimeLeft() + 5);
+		Assert.True(townHall.ShouldHarvestOnTap() && townHall.CanHarvest());
+		townHall.DoHarvest();
+		EngineHost.RunFrames(3);
+		ResearchCompleteWinController complete = WinMgr.GetInstance().researchCompleteWin;
+		Assert.True(complete.gameObject.activeSelf);
+		complete.okButton.GetComponent<InputHandler>().ProcessClicks();
+		EngineHost.RunFrames(3);
+		Assert.Equal(age + 1, main.pm.GetAge());
+	}
+
+	// The army, trained at the barracks: the camp filled with soldiers.
+	static int TrainArmy(Main main)
+	{
+		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
+		EntityController camp = main.tagQuery.GetOne(TagEnum.troop_camp);
+		main.pm.SimAdd(TagEnum.FOOD, 1000);
+		WinMgr.GetInstance().ShowTrainTroops(barracks);
+		EngineHost.RunFrames(5);
+		GameObject buy = WinMgr.GetInstance().trainTroopsWin.FindTroopSlotController("soldier").buyButton;
+		int army = camp.GetTroopCapacity();
+		for (int i = 0; i < army; i++)
+		{
+			Click(buy);
+		}
+		PassTime(main, 20 * army + 1);
+		Assert.Equal(army, camp.GetTroopCount(TagEnum.soldier));
+		WinMgr.GetInstance().trainTroopsWin.gameObject.SetActive(false);
+		return army;
+	}
+
+	[Fact]
+	public void APlayerAtTheThirdAgeAttacksFromTheHudsBattleButtonAndComesHomeWithTheResult()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		int defenderId = main.player.id.id;
+		main.SavePlayerState();
+		EngineHost.RunFrames(10);
+
+		// A second player starts on this device, rises to the third age and trains his army.
+		PlayerPrefs.SetInt("player_id", 0);
+		main.SoftReset();
+		EngineHost.RunFrame();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
+		StartTests.FinishTheTutorial(main);
+		AgeUp(main);
+		AgeUp(main);
+		Assert.Equal(3, main.pm.GetAge());
+		int army = TrainArmy(main);
+
+		BattleJobsTests.GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
+		main.pm.SimAdd(TagEnum.GOLD, main.pm.GetNextMatchCost());
+		Click(WinMgr.GetInstance().hudWin.battleButton);
+		Assert.True(RunUntil(() => main.IsInRealMultiplayerPlayerAttack(), 10), string.Join("\n", problems));
+		Assert.Equal(defenderId, main.battleMgr.GetDefenderModel().id.id);
+		EngineHost.RunFrames(3);
+		// The battle's preparation: its start timer runs and the next match can be asked for.
+		BattleWinController battleWin = WinMgr.GetInstance().battleWin;
+		Assert.True(battleWin.battleStartTimerWin.activeSelf);
+		Assert.True(battleWin.nextMatchButton.activeSelf);
+
+		// The troop tray shows the army; a tap on its slot picks the troop that the taps on the ground drop.
+		DeployTroopsWinController tray = WinMgr.GetInstance().GetDeployTroopsWinController();
+		Assert.True(tray.gameObject.activeInHierarchy);
+		DeployTroopsSlotController soldiers = Array.Find(tray.slotGrid.GetComponentsInChildren<DeployTroopsSlotController>(), s => s.GetTagType() == TagEnum.soldier);
+		Assert.Equal(army, soldiers.GetCount());
+		UIEventListener.Get(soldiers.gameObject).onClick(soldiers.gameObject);
+		for (int i = 0; i < army; i++)
+		{
+			TroopRequest request = new TroopRequest();
+			request.model = main.troopMgr.RequestActiveTroop();
+			request.position = new Vector3(-24f, -20f, 0f);
+			main.QueueTroopRequest(request);
+			main.pm.OnTroopDeployed(request.model.troopType);
+			main.battleMgr.SetPlayerStartAttack();
+		}
+		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
+		int looted = main.pm.GetResourceLooted(TagEnum.GOLD);
+
+		// The result window shows the stars won and counts the loot up.
+		Assert.True(RunUntil(() => WinMgr.GetInstance().battleResultWin.activeSelf, 20), string.Join("\n", problems));
+		BattleResultWinController result = WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>();
+		ResultVictoryStarsController stars = result.resultVictoryStars;
+		Assert.Equal(main.battleMgr.GetVictoryCount(), Array.FindAll(stars.m_victoryObjects, o => o.activeSelf).Length);
+		string shown = UIMarkup.GetResourceTextIcon(TagEnum.GOLDLARGE) + NumericFormatter.ToDelimitedString(looted);
+		Assert.True(RunUntil(() => result.goldLabel.text == shown, 10), result.goldLabel.text);
+
+		// Its home button takes him home.
+		Click(result.homeButton.gameObject);
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30), string.Join("\n", problems));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
