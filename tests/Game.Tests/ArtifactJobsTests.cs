@@ -206,6 +206,8 @@ public class ArtifactJobsTests
 		winMgr.upgradeArtifactWin.m_modSlotControllers = PrefabParts<ArtifactModifierSlotController>(winMgr.upgradeArtifactWin, "ModifierSlot");
 		Click(winMgr.artifactWin.upgradeButton);
 		Assert.True(winMgr.upgradeArtifactWin.gameObject.activeSelf);
+		// The first upgrade window starts the upgrade tutorial; its message is tapped away.
+		Click(winMgr.talkingHeadsWin.continueButton);
 		Click(winMgr.upgradeArtifactWin.upgradeButton);
 		Assert.True(RunUntil(() => artifact.IsUpgrading(), 20), string.Join("\n", problems));
 		Assert.Equal(supplies - artifact.GetUpgradeShardCost(), main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES));

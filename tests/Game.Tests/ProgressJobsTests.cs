@@ -171,4 +171,24 @@ public class ProgressJobsTests
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 30), string.Join("\n", problems));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void TheTutorialAsksANewPlayerHisNameAndKeepsIt()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		Assert.True(RunUntil(() => RailsMgr.Instance.IsEnabled(), 10));
+		Click(WinMgr.GetInstance().talkingHeadsWin.continueButton);
+
+		PickNameWinController pick = StartTests.PickName("Rosalind");
+		Assert.Equal("Choose your name", pick.title.text);
+		Assert.False(pick.gameObject.activeSelf);
+		Assert.True(RunUntil(() => !main.pm.IsInFTUE(), 5), string.Join("\n", problems));
+		EngineHost.RunFrames(2);
+		Assert.Equal("Rosalind", WinMgr.GetInstance().hudWin.nameLabel.text);
+
+		ResearchJobsTests.Restart(main, problems);
+		Assert.Equal("Rosalind", main.player.id.name);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }

@@ -72,10 +72,26 @@ public class StartTests
 		}
 		GameObject next = WinMgr.GetInstance().talkingHeadsWin.continueButton;
 		UIEventListener.Get(next).onClick(next);
+		PickName("Player One");
 		while (main.pm.IsInFTUE() && DateTime.UtcNow < until)
 		{
 			EngineHost.RunFrame();
 		}
+	}
+
+	// The tutorial asks the new player's name: it is typed into the pick-name window and confirmed.
+	internal static PickNameWinController PickName(string name)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(5);
+		PickNameWinController pick = null;
+		while ((pick == null || !pick.gameObject.activeSelf) && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+			pick = UnityEngine.Object.FindObjectOfType<PickNameWinController>();
+		}
+		pick.nameInput.value = name;
+		pick.okButton.GetComponent<InputHandler>().ProcessClicks();
+		return pick;
 	}
 
 	[Fact]

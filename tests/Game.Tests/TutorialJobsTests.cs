@@ -46,6 +46,7 @@ public class TutorialJobsTests
 		Assert.False(questButton.activeSelf);
 
 		Click(head.continueButton);
+		StartTests.PickName("Player One");
 		Assert.True(RunUntil(() => !rails.IsEnabled(), 5), string.Join("\n", problems));
 
 		Assert.Null(rails.RailId);
