@@ -191,4 +191,47 @@ public class ProgressJobsTests
 		Assert.Equal("Rosalind", main.player.id.name);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	// A tap on the building selects it; its action of that id on the action bar is tapped.
+	static void TapAction(Main main, EntityController building, string id)
+	{
+		main.GameInput.OnHomeObjectTap(building);
+		EngineHost.RunFrames(5);
+		ActionWinController actions = ActionWinController.GetInstance();
+		ActionIconController icon = Array.Find(actions.grid.GetComponentsInChildren<ActionIconController>(), a => a.GetId() == id);
+		Click(icon.gameObject);
+	}
+
+	// The market's slot of the building, then the placement's confirm button.
+	static EntityController BuyAndPlace(Main main, TagEnum building)
+	{
+		WinMgr.GetInstance().ShowMarket();
+		EngineHost.RunFrames(3);
+		Click(WinMgr.GetInstance().marketWin.marketSlotContainer.transform.Find(building.ToString()).gameObject);
+		Click(UnityEngine.Object.FindObjectOfType<PlacementConfirmationController>().ConfirmationButton.gameObject);
+		return main.tagQuery.GetOne(building);
+	}
+
+	[Fact]
+	public void TheMuseumBoughtInTheMarketGivesItsFragmentsToATapOnItsCollectAction()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.pm.SimAdd(TagEnum.GOLD, 2000);
+		EntityController museum = BuyAndPlace(main, TagEnum.museum);
+		EngineHost.RunFrames(5);
+		Assert.Equal(1, museum.GetLevel());
+
+		// Fragments build up on the server's clock, one a second at level 1.
+		System.Threading.Thread.Sleep(2100);
+		EngineHost.RunFrames(2);
+		int fragments = museum.GetFragmentAvailable();
+		Assert.True(fragments >= 2, "fragments " + fragments);
+		int held = main.pm.sm.GetCurrency(TagEnum.MYSTERIOUS_FRAGMENT);
+		TapAction(main, museum, "action_collect");
+		Assert.True(RunUntil(() => main.pm.sm.GetCurrency(TagEnum.MYSTERIOUS_FRAGMENT) > held, 10), string.Join("\n", problems));
+		Assert.True(main.pm.sm.GetCurrency(TagEnum.MYSTERIOUS_FRAGMENT) >= held + fragments);
+		Assert.True(museum.GetFragmentAvailable() < fragments);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
