@@ -21,6 +21,8 @@ public class BattlePrepWinController : MonoBehaviour
 	/// </summary>
 	public bool isDirty;
 
+	private BattlePrepSlotController m_blessingSlot;
+
 	private System.Action m_onBattle;
 	private List<BattlePrepSlotController> m_slots = new List<BattlePrepSlotController>();
 
@@ -28,6 +30,11 @@ public class BattlePrepWinController : MonoBehaviour
 	{
 		Util.Parent(troopSlot, gameObject);
 		troopSlot.SetActive(false);
+		// The blessing slot's add button opens the temple's trade window; it shows while a temple stands.
+		m_blessingSlot = NGUITools.AddChild(troopGrid.gameObject, troopSlot).GetComponent<BattlePrepSlotController>();
+		m_blessingSlot.InitBlessing();
+		m_blessingSlot.Clear();
+		m_blessingSlot.SetIsAddButton(true);
 		WinMgr.ModalInitHelper(gameObject, closeButton);
 		titleLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("battle_prep_title");
 		battleButtonLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("battle_prep_battle");
@@ -60,6 +67,10 @@ public class BattlePrepWinController : MonoBehaviour
 	void OnEnable()
 	{
 		isDirty = true;
+		if (m_blessingSlot != null)
+		{
+			m_blessingSlot.gameObject.SetActive(Main.GetInstance().tagQuery.GetOne(TagEnum.temple) != null);
+		}
 		RailsMgr.Instance.OnBattlePrepScreenShown();
 	}
 

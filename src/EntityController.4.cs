@@ -1350,8 +1350,10 @@ public partial class EntityController : MonoBehaviour
 			}
 		}
 		OnCompletePurchase();
-		// A building bought new stands at level 0 until its build, the upgrade to level 1, is done.
+		// A building bought new stands at level 0 until its build, the upgrade to level 1, is done;
+		// a new wonder waits for its stages to be worked on.
 		if (m_upgrade != null && GetLevel() == 0) StartUpgrade();
+		if (m_wonder != null && !fromStash) m_wonder.StartConstruction();
 		if (updateDisplay) UpdateDisplay(true);
 		if (save) Main.GetInstance().UpdateEntity(this);
 	}
@@ -1508,6 +1510,7 @@ public partial class EntityController : MonoBehaviour
 	public void SetCreatingFactory(EntityController factory) { m_creatingFactory = factory; }
 	public EntityController GetCreatingFactory() { return m_creatingFactory; }
 	public TroopHelper GetTroopHelper() { return m_troop; }
+	public WonderHelper GetWonderHelper() { return m_wonder; }
 	public TroopFactoryHelper GetTroopFactoryHelper() { return m_troopFactory; }
 
 	public int GetFootprintSize() { return isobody != null ? (int)(isobody.box.x * isobody.box.y) : 0; }

@@ -525,6 +525,7 @@ namespace Core.Enums
 		achievement_claimable,
 		acropolis_town_hall,
 		action,
+		active_wonder_pyramid,
 		advance_immediately,
 		afv,
 		air,

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 /// <summary>
 /// A trading building's recipes: each turns its inputs for the building's level into its outputs
 /// after its delivery time, from the recipe's minLevel on. Outputs that are mercenaries join the
-/// building's troops; the rest go to the player. Deliveries wait in order in one queue.
+/// building's troops, blessings the player's boosts; the rest go to the player. Deliveries wait
+/// in order in one queue.
 /// </summary>
 public class TradeHelper
 {
@@ -217,6 +218,11 @@ public class TradeHelper
 				{
 					ec.AddTroop(output.tag);
 				}
+			}
+			else if (output.type == TagEnum.BOOST)
+			{
+				// A blessing joins the player's boosts, where HasBoost finds it.
+				ec.pm.GiveBoost(output.tag);
 			}
 			else
 			{

@@ -2620,11 +2620,30 @@ public partial class WinMgr : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The wonder's next stage: what it takes in resources and workers.
+	/// The wonder's next stage: what it takes in resources and workers; its yes button pays them and
+	/// starts the work (a shortfall is offered for crowns).
 	/// </summary>
 	public void ShowWorkWin(EntityController wonder)
 	{
-		ShowInfoWin(wonder);
+		WonderHelper work = wonder.GetWonderHelper();
+		TagEnum costType = work.GetContributionType();
+		string cost = NumericFormatter.ToDelimitedString(work.GetContributionAmount()) + UIMarkup.GetResourceTextIcon(costType);
+		ShowYesNoPopup(wonder.GetDisplayName(), string.Format(Loc("wonder_work_body"), work.NumStagesComplete() + 1, work.NumStages(), cost), delegate
+		{
+			int shortfall = work.GetContributionAmount() - Main.GetInstance().pm.GetTotalStat(costType);
+			if (shortfall > 0)
+			{
+				ShowResourceBuyPopup(shortfall, costType, "wonder", Tag.GetStringFromTag(wonder.entityId), work.NumStagesComplete() + 1, delegate { ShowWorkWin(wonder); });
+			}
+			else if (!work.CanContribute())
+			{
+				GlobalMessage.Add(string.Format(Loc("citizens_not_enough"), UIMarkup.buildersIcon));
+			}
+			else
+			{
+				work.ContributeResources();
+			}
+		});
 	}
 	#endregion
 }

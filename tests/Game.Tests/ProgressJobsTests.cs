@@ -234,4 +234,71 @@ public class ProgressJobsTests
 		Assert.True(museum.GetFragmentAvailable() < fragments);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void AWonderIsBuiltStageByStageByItsWorkersAndFinishedWithATap()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		AgeUp(main);
+		AgeUp(main);
+		EntityController wonder = BuyAndPlace(main, TagEnum.wonder_pyramid);
+		Assert.False(wonder.IsConstructed());
+		WonderHelper work = wonder.GetWonderHelper();
+		for (int stage = 0; stage < work.NumStages(); stage++)
+		{
+			main.pm.SimAdd(TagEnum.GOLD, work.GetContributionAmount());
+			int gold = main.pm.GetTotalStat(TagEnum.GOLD);
+			TapAction(main, wonder, "action_work");
+			Click(WinMgr.GetInstance().okCancelWin.doButton);
+			Assert.True(wonder.IsUpgrading());
+			Assert.Equal(gold - work.GetContributionAmount(), main.pm.GetTotalStat(TagEnum.GOLD));
+			PassTime(main, work.GetWorkTime() + 5);
+			Assert.False(wonder.IsUpgrading());
+			main.GameInput.DoUnselect();
+		}
+
+		// Its last stage done, a tap on it shows the wonder complete; its button finishes it.
+		int foodBonus = main.pm.GetTotalStat(TagEnum.HARVEST_FOOD_BONUS);
+		main.GameInput.OnHomeObjectTap(wonder);
+		EngineHost.RunFrames(3);
+		Assert.True(WinMgr.GetInstance().okCloseWin.gameObject.activeSelf);
+		Click(WinMgr.GetInstance().okCloseWin.doButton);
+		Assert.True(wonder.IsConstructed());
+		Assert.Equal(foodBonus + 10, main.pm.GetTotalStat(TagEnum.HARVEST_FOOD_BONUS));
+		Assert.True(main.pm.GetTotalStat(TagEnum.active_wonder_pyramid) > 0);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void ABlessingIsTradedForTradeGoodsInTheTempleFromBattlePrep()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.pm.SimAdd(TagEnum.GOLD, 2000);
+		EntityController temple = BuyAndPlace(main, TagEnum.temple);
+		PassTime(main, temple.GetJobTimeLeft() + 5);
+		Assert.Equal(1, temple.GetLevel());
+		main.pm.SimAdd(TagEnum.collectible_type1, 2);
+		main.pm.SimAdd(TagEnum.collectible_type2, 2);
+
+		// Battle prep's blessing slot opens the temple's trade window, which lists its blessing.
+		WinMgr.GetInstance().ShowBattlePrepWin(delegate { });
+		EngineHost.RunFrames(3);
+		BattlePrepSlotController blessings = Array.Find(WinMgr.GetInstance().battlePrep.troopGrid.GetComponentsInChildren<BattlePrepSlotController>(), s => s.addButton.activeSelf);
+		Click(blessings.addButton);
+		CollectionsWinController trade = WinMgr.GetInstance().collectionsWin;
+		Assert.True(trade.gameObject.activeSelf);
+		CollectionRowController row = trade.grid.GetComponentInChildren<CollectionRowController>();
+		Assert.Equal("Blessing of War", row.titleLabel.text);
+
+		row.tradeInButton.GetComponent<InputHandler>().ProcessClicks();
+		EngineHost.RunFrames(3);
+		Assert.Equal(0, main.pm.GetTotalStat(TagEnum.collectible_type1));
+		Assert.False(trade.gameObject.activeSelf);
+		Assert.False(main.pm.HasBoost(TagEnum.boost_attack_damage));
+		PassTime(main, 600 + 5);
+		Assert.True(main.pm.HasBoost(TagEnum.boost_attack_damage));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }

@@ -47,6 +47,8 @@ public class StartTests
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(work, "data"));
 		Thread.Sleep(300);
 
+		// A new process starts with no pooled selection arrows; the last game's go with its objects.
+		MovableArrows.FlushPool();
 		EngineHost.Reset();
 		Application.logMessageReceived += (text, stack, type) =>
 		{
