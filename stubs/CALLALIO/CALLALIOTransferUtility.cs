@@ -13,9 +13,20 @@ public static class CALLALIOTransferUtility
 
 	/// <summary>
 	/// Base URLs of the content servers, tried in turn. A setting: the environment variable
-	/// GAME_CDN_URL, else the content server on this machine.
+	/// GAME_CDN_URL, else the game server's cdn/ (the game's server setting: GAME_SERVER_URL, else the
+	/// file server_url.txt, else this machine on port 8080).
 	/// </summary>
-	public static string[] CDNs = new string[] { Environment.GetEnvironmentVariable("GAME_CDN_URL") ?? "http://127.0.0.1:8080/cdn/" };
+	public static string[] CDNs = new string[] { Environment.GetEnvironmentVariable("GAME_CDN_URL") ?? GameServerURL() + "cdn/" };
+
+	private static string GameServerURL()
+	{
+		string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		if (string.IsNullOrEmpty(url) && File.Exists("server_url.txt"))
+			url = File.ReadAllText("server_url.txt").Trim();
+		if (string.IsNullOrEmpty(url))
+			url = "http://127.0.0.1:8080/";
+		return url.EndsWith("/") ? url : url + "/";
+	}
 
 	public static int DefaultCdnIdx = 0;
 
