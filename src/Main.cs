@@ -378,9 +378,18 @@ public class Main : MonoBehaviour
 			pid = pm.id.id.ToString();
 			PlayerPrefs.SetInt("player_id", pm.id.id);
 			PlayerPrefs.SetString("age", pm.GetAge().ToString());
-			pm.InitStartTime();
+			// A new player's clock starts now; a player who comes back keeps his start and his time warp.
+			if (pm.GetInitialStartTime() == 0)
+			{
+				pm.InitStartTime();
+			}
 			player = new Player(pm);
-			m_server.GetServerModelData(pm.id, pm.sm.LoadData);
+			m_server.GetServerModelData(pm.id, delegate(Dictionary<string, object> serverModel)
+			{
+				pm.sm.LoadData(serverModel);
+				// The artifacts on display give their bonuses again (MuseumData.LoadData leaves that to this call).
+				pm.sm.LoadNonPersistentMuseumBonuses(false);
+			});
 			m_server.GetPlayerStatusData(pm.id, delegate(PlayerStatusModel status)
 			{
 				if (status == null)

@@ -305,7 +305,7 @@ namespace GameServerStub
 			case "alliance": return AllianceCall(call, parts[1]);
 			case "chat": return ChatCall(call, parts.Skip(1).ToArray());
 			case "store": return Reply.Fail(103, "purchase not verified");
-			case "servermodel": return Reply.Ok(new JsonObject { ["university"] = BlobPart(call.UserId, "university") });
+			case "servermodel": return Reply.Ok(ServerModel(call.UserId));
 			case "university": return Reply.Ok(BlobPart(call.UserId, "university"));
 			case "coalition": return Reply.Ok(JsonValue.Create(BlobPart(call.UserId, "coalitions").ToJsonString()));
 			case "stronghold": return Reply.Ok(BlobPart(call.UserId, "stronghold"));
@@ -1500,6 +1500,7 @@ namespace GameServerStub
 				int level = Math.Min(63, ((levels >> shift) & 0x3F) + 1);
 				levelled[1] = (levels & ~(0x3F << shift)) | (level << shift);
 				return Reply.Ok(new JsonObject { ["artifact"] = levelled.DeepClone() });
+			case "assign": case "unassign": case "breakdown": return MuseumCall(call, action);
 			default:
 				Remember(call, call.Path);
 				return Reply.Ok();
@@ -1552,6 +1553,7 @@ namespace GameServerStub
 				return ArtifactCall(call, "levelModifier");
 			case "artifactFinishUpgrade":
 				return ArtifactCall(call, "finishUpgrade");
+			case "artifactIncreaseCap": return MuseumCall(call, action);
 			default:
 				Remember(call, action);
 				return Reply.Ok();

@@ -44,7 +44,7 @@ public class ArtifactJobsTests
 	}
 
 	// The inventory's craft button, then the craft window's single craft, paid in supplies.
-	static Artifact Craft(Main main)
+	internal static Artifact Craft(Main main)
 	{
 		WinMgr winMgr = WinMgr.GetInstance();
 		int before = Inventory(main).Count;
@@ -60,7 +60,7 @@ public class ArtifactJobsTests
 	}
 
 	// A museum given as a tutorial rail's create step gives a building: at a free spot, into the simulation.
-	static EntityController GiveMuseum(Main main)
+	internal static EntityController GiveMuseum(Main main)
 	{
 		EntityController museum = GameObjectFactory.CreateEntityByConfig(TagEnum.museum, main.pm);
 		Vector3 spot;
@@ -79,7 +79,7 @@ public class ArtifactJobsTests
 	}
 
 	// The inventory's first shown artifact place (a column holds two).
-	static ArtifactInventorySlotController FirstSlot()
+	internal static ArtifactInventorySlotController FirstSlot()
 	{
 		foreach (Transform cell in WinMgr.GetInstance().artifactInventoryWin.artifactGrid.transform)
 		{

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// What the game keeps when it starts again and when the player leaves it, from a game started through Main.
+/// </summary>
+public class SaveJobsTests
+{
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(3);
+	}
+
+	static bool RunUntil(Func<bool> done, int seconds)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(5);
+		}
+		return done();
+	}
+
+	// The game saves, the save reaches the server, and the game starts again by its own soft reset.
+	static void SaveAndStartAgain(Main main, List<string> problems)
+	{
+		main.SavePlayerState();
+		RunUntil(() => false, 1);
+		main.SoftReset();
+		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
+		// What the game saves as it comes back reaches the server too.
+		RunUntil(() => false, 3);
+	}
+
+	[Fact]
+	public void AnUpgradeATroopInTrainingAndAnExpeditionUnderWayGoOnAfterTheGameStartsAgain()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		WinMgr winMgr = WinMgr.GetInstance();
+		EntityController port = ResearchJobsTests.BuildOnHome(main, TagEnum.port, 2);
+		// The expedition window's prefab holds no port (SetPort hands it on); a blank placeholder fills the field.
+		UnityEngine.Object.DestroyImmediate(winMgr.expeditionWin.m_port.gameObject);
+		winMgr.ShowExpeditionWin(port);
+		Assert.True(RunUntil(() => main.pm.sm.GetCurrentExpeditions().Count > 0 && !main.pm.sm.GetExpeditionRequestInFlight(0), 10));
+		Click(winMgr.expeditionWin.expeditions[0].exploreButton);
+		Click(winMgr.okCancelWin.doButton);
+		Assert.True(RunUntil(() => !main.pm.sm.GetExpeditionRequestInFlight(0), 10));
+		EntityController house = main.tagQuery.GetOne(TagEnum.house);
+		int houseId = house.uniqueId;
+		winMgr.ShowUpgradeWin(house);
+		Click(winMgr.okPurchaseWin.doButton);
+		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
+		main.pm.SimAdd(TagEnum.FOOD, 500);
+		winMgr.ShowTrainTroops(barracks);
+		EngineHost.RunFrames(5);
+		Click(winMgr.trainTroopsWin.FindTroopSlotController("soldier").buyButton);
+		Assert.True(house.IsUpgrading() && port.IsOnExpedition() && barracks.GetEnqueuedTroopPopulation() == 1);
+		double upgradeLeft = house.GetJobTimeLeft();
+		double expeditionLeft = main.pm.sm.GetExpeditionRemainingTime(0);
+
+		SaveAndStartAgain(main, problems);
+
+		house = new List<EntityController>(main.tagQuery.Get(TagEnum.house)).Find(h => h.uniqueId == houseId);
+		Assert.True(house.IsUpgrading());
+		Assert.InRange(house.GetJobTimeLeft(), 1, upgradeLeft);
+		Assert.Equal(1, main.tagQuery.GetOne(TagEnum.barracks).GetEnqueuedTroopPopulation());
+		Assert.Equal(ExpeditionInfo.ACTIVE, main.pm.sm.GetExpeditionInfo(0).state);
+		Assert.InRange(main.pm.sm.GetExpeditionRemainingTime(0), 1, expeditionLeft);
+		Assert.True(main.tagQuery.GetOne(TagEnum.port).IsOnExpedition());
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void CraftedArtifactsAreInTheInventoryAndOnDisplayAgainAfterTheGameStartsAgain()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact shown = ArtifactJobsTests.Craft(main);
+		EntityController museum = ArtifactJobsTests.GiveMuseum(main);
+		ArtifactModifier buff = shown.modifiers[0];
+		int before = main.pm.GetTotalStat(buff.tag);
+		// The first one is put on display from its window, as the museum's inventory offers.
+		winMgr.ShowMuseumWin(museum, MuseumWing.PEACE);
+		winMgr.ShowArtifactInventoryWin();
+		Click(ArtifactJobsTests.FirstSlot().gameObject);
+		Click(winMgr.artifactWin.contextButton);
+		Assert.True(RunUntil(() => main.pm.sm.IsArtifactActive(shown), 20));
+		Artifact kept = ArtifactJobsTests.Craft(main);
+
+		SaveAndStartAgain(main, problems);
+
+		Artifact inventory = Assert.Single(main.pm.sm.GetArtifactInventory(ArtifactCategory.ALL, ArtifactRegion.ALL, MuseumWing.ALL));
+		Assert.Equal(kept.id, inventory.id);
+		Assert.Equal(kept.displayName, inventory.displayName);
+		Assert.Equal(5, inventory.modifiers.Count);
+		Artifact active = Assert.Single(main.pm.sm.GetActiveArtifacts(MuseumWing.ALL, ArtifactCategory.ALL, ArtifactRegion.ALL));
+		Assert.Equal(shown.id, active.id);
+		Assert.Equal(before + buff.GetAmount(), main.pm.GetTotalStat(buff.tag));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+}
