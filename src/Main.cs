@@ -1279,6 +1279,28 @@ public class Main : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The player leaves the game (paused) or comes back to it: leaving saves the game and schedules the
+	/// reminders of the jobs under way, coming back takes them off again.
+	/// </summary>
+	private void OnApplicationPause(bool paused)
+	{
+		if (paused)
+		{
+			SavePlayerState();
+			LocalNotificationCenter.Instance.ScheduleLocalNotifications();
+		}
+		else
+		{
+			LocalNotificationCenter.Instance.InvalidateLocalNotifications();
+		}
+	}
+
+	private void OnApplicationQuit()
+	{
+		SavePlayerState();
+	}
+
 	public void OnHarvestSave(EntityController ec)
 	{
 		UpdateEntity(ec);

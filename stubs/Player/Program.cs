@@ -8,6 +8,9 @@ namespace PlayerHost
 {
 	public static class Program
 	{
+		// Frames (two seconds) that a paused app runs on before it quits.
+		const int PausedFrames = 60;
+
 		public static int Main(string[] args)
 		{
 			string gamePath = null;
@@ -83,9 +86,16 @@ namespace PlayerHost
 				if (ahead > 0)
 					System.Threading.Thread.Sleep((int)ahead);
 			}
-			// The run ends as a closed player does: one last frame tells the game it quits and keeps the player prefs.
+			// The run ends as a phone's player ends it: the app is paused first and given a moment, as the phone
+			// gives it, for what it sends; then one last frame tells the game it quits and keeps the player prefs.
 			if (!EngineHost.QuitRequested)
 			{
+				EngineHost.SetApplicationPaused(true);
+				for (int i = 0; i < PausedFrames; i++)
+				{
+					EngineHost.RunFrame();
+					System.Threading.Thread.Sleep((int)(EngineHost.FrameStep * 1000));
+				}
 				Application.Quit();
 				EngineHost.RunFrame();
 			}

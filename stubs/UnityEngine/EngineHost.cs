@@ -187,6 +187,15 @@ namespace UnityEngine
 			Time.Advance(FrameStep);
 		}
 
+		// As the engine does when the application is paused (the player leaves it) or resumed: tells every behaviour
+		// of an active object through OnApplicationPause(paused).
+		public static void SetApplicationPaused(bool paused)
+		{
+			foreach (MonoBehaviour mb in s_behaviours.ToArray())
+				if (!mb.m_destroyed && mb.m_gameObject != null && mb.m_gameObject.activeInHierarchy)
+					Messages.Send(mb, "OnApplicationPause", paused);
+		}
+
 		public static void RunFrames(int n)
 		{
 			for (int i = 0; i < n; i++) RunFrame();

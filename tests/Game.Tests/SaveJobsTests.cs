@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.Json.Nodes;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
@@ -104,6 +105,52 @@ public class SaveJobsTests
 		Artifact active = Assert.Single(main.pm.sm.GetActiveArtifacts(MuseumWing.ALL, ArtifactCategory.ALL, ArtifactRegion.ALL));
 		Assert.Equal(shown.id, active.id);
 		Assert.Equal(before + buff.GetAmount(), main.pm.GetTotalStat(buff.tag));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	// The player's base as the server keeps it, asked as the player (a session of his own).
+	static JsonObject StoredObject(int userId, int uniqueId)
+	{
+		string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+		{
+			Func<string, string, JsonObject> post = (path, body) => (JsonObject)JsonNode.Parse(http.PostAsync(server + path, new System.Net.Http.StringContent("data=" + body)).Result.Content.ReadAsStringAsync().Result);
+			string session = (string)post("player/login", "{\"userId\":" + userId + "}")["session_id"];
+			foreach (JsonNode entity in (JsonArray)post("objects/get?session_id=" + session, "{}")["data"]["objects"])
+			{
+				if ((int)entity["uniqueId"] == uniqueId)
+				{
+					return (JsonObject)entity["components"][0]["data"];
+				}
+			}
+			return null;
+		}
+	}
+
+	[Fact]
+	public void LeavingTheGameSavesItAndSchedulesAReminderOfTheUpgradeUnderWayThatComingBackTakesOff()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
+		townHall.LevelUp();
+		main.pm.SimAdd(TagEnum.GOLD, townHall.GetUpgradeAmount(false));
+		WinMgr.GetInstance().ShowUpgradeWin(townHall);
+		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
+		Assert.True(townHall.GetJobTimeLeft() > 3600);
+		CALLALIONotifications.Scheduled.Clear();
+
+		// The phone's player pauses the game as the player leaves it; the saves go out before their own delay.
+		EngineHost.SetApplicationPaused(true);
+		RunUntil(() => false, 1);
+
+		CALLALIONotifications.Notification reminder = new List<CALLALIONotifications.Notification>(CALLALIONotifications.Scheduled.Values).Find(n => n.subtitle == "Your Town Center has finished upgrading.");
+		Assert.NotNull(reminder);
+		Assert.InRange(reminder.secondsFromNow, 3600, (int)townHall.GetJobTimeLeft() + 1);
+		Assert.True((bool)StoredObject(main.pm.id.id, townHall.uniqueId)["upgrade"]["upgrading"]);
+
+		EngineHost.SetApplicationPaused(false);
+		Assert.Empty(CALLALIONotifications.Scheduled);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
