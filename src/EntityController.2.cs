@@ -98,6 +98,11 @@ public partial class EntityController : MonoBehaviour
          this.m_gatherable.OnRemovedFromSimulation();
       }
 
+      if (this.m_huntable != null)
+      {
+         this.m_huntable.OnRemovedFromSimulation();
+      }
+
       if (this.m_terraCottaCamp != null)
       {
          this.m_terraCottaCamp.OnRemovedFromSimulation();
@@ -703,6 +708,7 @@ public partial class EntityController : MonoBehaviour
       if (m_wall != null) m_wall.FixedUpdate();
       if (m_gate != null) m_gate.FixedUpdate();
       if (m_gatherable != null) m_gatherable.FixedUpdate();
+      if (m_huntable != null) m_huntable.FixedUpdate();
       if (m_fauna != null) m_fauna.FixedUpdate();
       if (m_troopFactory != null) m_troopFactory.FixedUpdate();
       if (m_spellFactory != null) m_spellFactory.FixedUpdate();

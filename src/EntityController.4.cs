@@ -1791,6 +1791,9 @@ public partial class EntityController : MonoBehaviour
 		if (m_travelingMerchantDebris != null) m_travelingMerchantDebris.Select();
 		if (m_supplyDrop != null) m_supplyDrop.Select();
 		if (m_crownDock != null) m_crownDock.Select();
+		// A tap on a tree, debris or an animal sends citizens to it.
+		if (m_gatherable != null) m_gatherable.StartGather();
+		if (m_huntable != null && m_huntable.StartHunt() && m_fauna != null) m_fauna.StartHunt();
 		if (!reselect) ShowRangeRadiusGraphic();
 	}
 

@@ -73,7 +73,7 @@ public class GatherableHelper
 
 	public bool CanGather()
 	{
-		return !m_gathering && Main.GetInstance().citizenManager.GetNumCitizensAvailable() >= NumCitizensConsumed();
+		return !m_gathering && Main.GetInstance().IsAtPeacefulHome() && Main.GetInstance().citizenManager.GetNumCitizensAvailable() >= NumCitizensConsumed();
 	}
 
 	public void StartGather()
@@ -109,6 +109,7 @@ public class GatherableHelper
 		int amount = GetRewardAmount();
 		Analytics.Platform.EarnEvent("gather", "gatherable", string.Empty, resource, amount, amount, 0, 0, 0, Tag.GetStringFromTag(ec.entityId), ec.GetLevel(), 0, 1, ec.pm.GetTotalStat(resource), ec.pm.GetTotalMaxStat(resource));
 		ec.pm.SimAdd(resource, amount);
+		RailsMgr.Instance.OnFinishGather(amount);
 		Main.GetInstance().DeleteGameObject(ec);
 		Main.GetInstance().RemoveFromSimulation(ec);
 		Main.GetInstance().SavePlayerState();

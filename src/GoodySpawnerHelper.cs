@@ -91,6 +91,7 @@ public class GoodySpawnerHelper
 		}
 		EntityController goody = GameObjectFactory.CreateEntityByConfig(key, ec.pm);
 		goody.UpdatePositionAndWorldGrid(position);
+		goody.isobody.MarkPositionSafeForPersistence();
 		Main.GetInstance().AddToSimulation(goody);
 		Main.GetInstance().UpdateEntity(goody);
 	}

@@ -331,9 +331,12 @@ public class Main : MonoBehaviour
 
 	private bool LoadGameConfig()
 	{
+		// The server's supply drop event stays while the files are read again (the log-in brings it anew).
+		SupplyDropEventConfig supplyDropEvent = gameConfig != null ? gameConfig.supplyDropEventConfig : null;
 		try
 		{
 			gameConfig = GameConfig.Load(GameConfig.DefaultFolder);
+			gameConfig.supplyDropEventConfig = supplyDropEvent;
 		}
 		catch (Exception e)
 		{
@@ -370,6 +373,11 @@ public class Main : MonoBehaviour
 			if (reply != null && reply.TryGetValue("data", out value) && value != null)
 			{
 				pm.LoadData(value);
+			}
+			// The supply drop event running on the server comes with the log-in.
+			if (reply != null && reply.TryGetValue("supplyDropEvent", out value) && value is Dictionary<string, object>)
+			{
+				gameConfig.supplyDropEventConfig = SupplyDropEventConfig.GetByServer((Dictionary<string, object>)value);
 			}
 			if (reply != null && reply.TryGetValue("userId", out value) && value != null && pm.id.id <= 0)
 			{

@@ -52,6 +52,11 @@ public class MysteryBox
     {
         get
         {
+            // A box made without descriptions (a supply drop's) has none.
+            if (descriptions == null)
+            {
+                return string.Empty;
+            }
             string currentLocale = LocMgr.instance.GetCurrentLanguage();
             if (descriptions.ContainsKey(currentLocale))
             {
@@ -280,7 +285,7 @@ public class MysteryBox
 
 	/// <summary>
 	/// The box count equals the number of loot items in the drop. Missing sprite parts fall back to
-	/// the test box sprites. descriptions stays null, so reading description throws.
+	/// the test box sprites. descriptions stays null, so the box has no description.
 	/// </summary>
 	public static MysteryBox GetFromSupplyDropEvent(SupplyDropEventConfig eventConfig, SupplyDropLoot supplyDropLoot, string lootTableId)
 	{

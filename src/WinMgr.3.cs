@@ -1976,7 +1976,31 @@ public partial class WinMgr : MonoBehaviour
 	public void ShowMysteryBoxWinAsWonderChest(MysteryBox box, Action onClaimFinish) { ShowMysteryBox(box, null, onClaimFinish); }
 	public void ShowMysteryBoxWinAsPresent(MysteryBox box, Action onClaimStart, Action onClose, Action onClaimFinish) { ShowMysteryBox(box, onClaimStart, onClaimFinish); }
 	public void ShowMysteryBoxWinAsMuseumChest(MysteryBox box, Action onClaimStart, Action onClose, Action onClaimFinish) { ShowMysteryBox(box, onClaimStart, onClaimFinish); }
-	public void ShowMysteryBoxWinAsSupplyDropEvent(MysteryBox box, SupplyDropLoot loot, Action onClaimStart, Action onClaimFinish, Action onClose) { ShowMysteryBox(box, onClaimStart, onClaimFinish); }
+	/// <summary>
+	/// An event's drop is claimed on the server, and its loot paid, before onClaimFinish takes it off the map.
+	/// </summary>
+	public void ShowMysteryBoxWinAsSupplyDropEvent(MysteryBox box, SupplyDropLoot loot, Action onClaimStart, Action onClaimFinish, Action onClose)
+	{
+		if (string.IsNullOrEmpty(loot.eventHash))
+		{
+			ShowMysteryBox(box, onClaimStart, onClaimFinish);
+			return;
+		}
+		ShowMysteryBox(box, onClaimStart, delegate
+		{
+			Main.GetInstance().GetServer().ClaimSupplyDrop(loot.eventHash, loot.id, delegate(bool claimed)
+			{
+				if (claimed)
+				{
+					foreach (LootItem item in loot.loot)
+					{
+						Main.GetInstance().pm.SimAdd(Tag.GetTagFromString(item.key), item.amount);
+					}
+					onClaimFinish();
+				}
+			});
+		});
+	}
 
 	public void ShowLeaderboard() { ShowLeaderboard((int)LeaderboardWinController.leaderboardTypes.PLAYERS); }
 

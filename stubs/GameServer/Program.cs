@@ -314,6 +314,7 @@ namespace GameServerStub
 			case "inventory": return Reply.Ok(Inventory(call.UserId));
 			case "action": return ActionCall(call, parts[1]);
 			case "artifact": return ArtifactCall(call, parts[1]);
+			case "loot": return LootCall(call, parts[1]);
 			default:
 				// artifact, loot, recipe and debug calls: kept with the player and answered as done.
 				Remember(call, call.Path);
@@ -406,6 +407,7 @@ namespace GameServerStub
 			reply.Extra["session_id"] = session;
 			reply.Extra["userId"] = userId;
 			reply.Extra["name"] = (string)player["name"];
+			MapLifeLogin(player, reply);
 			return reply;
 		}
 
@@ -957,6 +959,7 @@ namespace GameServerStub
 			}
 			if (action == "worldWarData")
 			{
+				EndFinishedWars();
 				return Reply.Ok(alliance["war"]?.DeepClone() ?? new JsonObject { ["warId"] = -1, ["state"] = "NONE" });
 			}
 			alliance["war"] = new JsonObject
@@ -980,7 +983,8 @@ namespace GameServerStub
 			return Reply.Ok();
 		}
 
-		private const double WAR_DAY_SEC = 24 * 60 * 60;
+		// A war's day is a day, or the seconds GAME_SERVER_WAR_DAY sets.
+		private static double WAR_DAY_SEC => double.Parse(Environment.GetEnvironmentVariable("GAME_SERVER_WAR_DAY") ?? "86400", System.Globalization.CultureInfo.InvariantCulture);
 
 		/// <summary>
 		/// Two alliances go to war: the planning day starts now, the battle day follows it. Each
@@ -1542,7 +1546,9 @@ namespace GameServerStub
 			case "leagueBonusRewards":
 				return Reply.Ok(new JsonObject { ["rewards"] = new JsonArray() });
 			case "worldWarHistory":
-				return Reply.Ok(new JsonObject { ["history"] = new JsonArray() });
+				return WorldWarHistory(call);
+			case "supplyDrops":
+				return SupplyDrops(call);
 			case "worldWarData":
 			case "worldWarBeginSearch":
 				return WorldWarAction(call, action);
