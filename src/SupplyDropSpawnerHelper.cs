@@ -157,7 +157,7 @@ public class SupplyDropSpawnerHelper {
             }
         } else {
             double timeNow = Main.getTime();
-            double timeOfLastDrop = Main.ConvertToUnixEpochMilliSeconds(m_timeOfLastSpawn);
+            double timeOfLastDrop = Main.ConvertToUnixEpochSeconds(m_timeOfLastSpawn);
             double timeDiff = timeNow - timeOfLastDrop;
             double respawnRate = this.RespawnRate();
 
