@@ -32,10 +32,15 @@ namespace GameServerStub
 		}
 
 		/// <summary>
-		/// loot/table: a table of the config (lootTables), its guaranteed and possible items and how many rolls it gets.
+		/// loot/table: a table of the config (lootTables), its guaranteed and possible items and how many rolls it gets;
+		/// loot/supplydrop claims a supply drop.
 		/// </summary>
 		private Reply LootCall(Call call, string action)
 		{
+			if (action == "supplydrop")
+			{
+				return ClaimSupplyDrop(call);
+			}
 			if (action != "table")
 			{
 				Remember(call, call.Path);
