@@ -818,10 +818,9 @@ public class AdvisorModel
 			}
 		}
 
-		// When nothing in the category can be shown, this returns a placeholder with TagEnum.NULL
-		// and level -1 instead of null, so callers always get an element back.
-		AdvisorElement element = new AdvisorElement(TagEnum.NULL, category, (EAdvisorPriority)PriorityNormal, -1, -1);
-		return element;
+		// When nothing in the category can be shown, this returns null: the advisor window then asks
+		// for an age-up (or says that the player is fully upgraded) and the show-me tab hides the cell.
+		return null;
 	}
 
 	public bool GetShouldShowItem(EAdvisorCategory category, List<AdvisorElement> elementList, EntityController library, int index)
@@ -1175,7 +1174,7 @@ public class AdvisorModel
 		
 		// Starts at 1 so the enum's value 0 is skipped, assuming that value is None. Every other
 		// enum value gets one entry, which is either the first showable element of that category
-		// or a placeholder.
+		// or null.
 		for (int i = 1; i < System.Enum.GetNames(typeof(EAdvisorCategory)).Length; i++)
 		{
 			AdvisorElement element = Main.GetInstance().advisorModel.FindLatestItemAvailable((EAdvisorCategory)i, library);

@@ -62,6 +62,9 @@ public class HudWinController : MonoBehaviour
 
 		laypWin.Init();
 		actionWin.Init();
+		// The advisor panel is made through WinMgr (its Init) while the HUD is still hidden, so its
+		// slots stand before it shows.
+		AdvisorWinController advisorWin = WinMgr.GetInstance().AdvisorWin;
 		m_shieldEndTime = Main.GetInstance().player.GetPlayerStatusModel().shieldEndTime;
 		UpdateUI();
 	}
