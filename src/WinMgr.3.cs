@@ -1060,7 +1060,22 @@ public partial class WinMgr : MonoBehaviour
 	#endregion
 
 	#region Window visibility
-	public void HideAchieveGoalsWin() { if (m_achieveGoalsWin != null) SetActiveAnimated(m_achieveGoalsWin.gameObject, false); }
+	/// <summary>
+	/// The goals window is the quest window; while a claim's animation plays its close waits for the end of it.
+	/// </summary>
+	public void HideAchieveGoalsWin()
+	{
+		if (m_questWin == null)
+		{
+			return;
+		}
+		if (!m_questWin.CanClose())
+		{
+			m_questWin.RequestClose();
+			return;
+		}
+		SetActiveAnimated(m_questWin.gameObject, false);
+	}
 	public void HideAdvisor() { if (m_advisorWin != null) SetActiveAnimated(m_advisorWin.gameObject, false); }
 	public void HideAllianceBattleResultsWin() { if (m_allianceBattleResultsWin != null) SetActiveAnimated(m_allianceBattleResultsWin.gameObject, false); }
 	public void HideAllianceBattleWin() { if (m_allianceBattleWin != null) SetActiveAnimated(m_allianceBattleWin.gameObject, false); }
@@ -1106,7 +1121,7 @@ public partial class WinMgr : MonoBehaviour
 	public void HideWorldWar() { if (m_worldWarWin != null) SetActiveAnimated(m_worldWarWin.gameObject, false); }
 	public void HideWorldWarChooseParticipants() { if (m_worldWarChooseParticipants != null) SetActiveAnimated(m_worldWarChooseParticipants.gameObject, false); }
 	public void HideWorldWarDonateTroopsWin() { if (m_worldWarDonateTroopsWin != null) SetActiveAnimated(m_worldWarDonateTroopsWin.gameObject, false); }
-	public bool IsAchieveGoalsWinActive() { return m_achieveGoalsWin != null && m_achieveGoalsWin.gameObject.activeSelf; }
+	public bool IsAchieveGoalsWinActive() { return m_questWin != null && m_questWin.gameObject.activeSelf; }
 	public bool IsArtifactInventoryWinActive() { return m_artifactInventoryWin != null && m_artifactInventoryWin.gameObject.activeSelf; }
 	public bool IsArtifactModLevelUpWinActive() { return m_artifactModLevelUpWin != null && m_artifactModLevelUpWin.gameObject.activeSelf; }
 	public bool IsArtifactSelectWinActive() { return m_artifactSelectWin != null && m_artifactSelectWin.gameObject.activeSelf; }
@@ -1166,7 +1181,7 @@ public partial class WinMgr : MonoBehaviour
 		}
 	}
 
-	public void ShowAchieveGoalsWin(bool fromLayp = false) { SetActiveAnimated(achieveGoalsWin.gameObject, true); }
+	public void ShowAchieveGoalsWin(bool fromLayp = false) { SetActiveAnimated(questWin.gameObject, true); questWin.UpdateUI(); }
 	public void ShowChatWin(bool fromLayp = false) { SetActiveAnimated(chatWin.gameObject, true); }
 	public void ShowAddGeneralOnDefenseWin(EntityController castle) { SetActiveAnimated(addGeneralOnDefenseWin.gameObject, true); }
 
@@ -1305,11 +1320,54 @@ public partial class WinMgr : MonoBehaviour
 			{
 				GameObject go = GetOneFromPrefab("QuestWin", true);
 				m_questWin = go.GetComponent<QuestWinController>() ?? go.AddComponent<QuestWinController>();
+				GiveQuestRows(m_questWin);
 				m_registeredControllers.Add(m_questWin);
 				m_questWin.Init();
 			}
 			return m_questWin;
 		}
+	}
+
+	/// <summary>
+	/// The quest window has a row for each quest offered at once (QuestMgr.MAX_CURRENT_QUESTS); a template
+	/// that holds fewer has the rest made as copies of its first row's parts.
+	/// </summary>
+	private static void GiveQuestRows(QuestWinController quests)
+	{
+		quests.titleLabels = QuestRows(quests.titleLabels);
+		quests.bodyLabels = QuestRows(quests.bodyLabels);
+		quests.summaryLabels = QuestRows(quests.summaryLabels);
+		quests.summaryOilLabels = QuestRows(quests.summaryOilLabels);
+		quests.failureLabels = QuestRows(quests.failureLabels);
+		quests.progressLabels = QuestRows(quests.progressLabels);
+		quests.rewardLabels = QuestRows(quests.rewardLabels);
+		quests.rewardFlyout = QuestRows(quests.rewardFlyout);
+		quests.claimLabels = QuestRows(quests.claimLabels);
+		quests.claimOilLabels = QuestRows(quests.claimOilLabels);
+		quests.dismissLabels = QuestRows(quests.dismissLabels);
+		quests.claimButtons = QuestRows(quests.claimButtons);
+		quests.claimButtonsOil = QuestRows(quests.claimButtonsOil);
+		quests.dismissButtons = QuestRows(quests.dismissButtons);
+		quests.cheatButtons = QuestRows(quests.cheatButtons);
+	}
+
+	private static T[] QuestRows<T>(T[] row) where T : Component
+	{
+		if (row == null || row.Length == 0 || row.Length >= QuestMgr.MAX_CURRENT_QUESTS)
+		{
+			return row;
+		}
+		T[] rows = new T[QuestMgr.MAX_CURRENT_QUESTS];
+		for (int i = 0; i < rows.Length; i++)
+		{
+			rows[i] = i < row.Length ? row[i] : NGUITools.AddChild(row[0].transform.parent.gameObject, row[0].gameObject).GetComponent<T>();
+		}
+		return rows;
+	}
+
+	private static GameObject[] QuestRows(GameObject[] row)
+	{
+		return row == null ? null : Array.ConvertAll(QuestRows(Array.ConvertAll(row, go => go.transform)), part => part.gameObject);
 	}
 
 	public ArtifactInventoryWinController artifactInventoryWin

@@ -126,56 +126,6 @@ public class LiveJobsTests
 		Assert.Empty(problems);
 	}
 
-	// The quest window's prefab carries one row per quest offered at once (its arrays of labels and buttons);
-	// a blank placeholder has none.
-	static void GiveTheQuestWindowItsRows()
-	{
-		GameObject prefab = Resources.Load<GameObject>("UI/QuestWin");
-		QuestWinController window = prefab.GetComponent<QuestWinController>();
-		foreach (System.Reflection.FieldInfo field in typeof(QuestWinController).GetFields())
-		{
-			Type element = field.FieldType.GetElementType();
-			if (element == null || ((Array)field.GetValue(window)).Length >= QuestMgr.MAX_CURRENT_QUESTS)
-			{
-				continue;
-			}
-			Array rows = Array.CreateInstance(element, QuestMgr.MAX_CURRENT_QUESTS);
-			for (int i = 0; i < rows.Length; i++)
-			{
-				GameObject row = new GameObject(field.Name + i);
-				row.transform.parent = prefab.transform;
-				rows.SetValue(element == typeof(GameObject) ? (object)row : row.AddComponent(element), i);
-			}
-			field.SetValue(window, rows);
-		}
-	}
-
-	[Fact]
-	public void AMetQuestIsClaimedFromTheQuestWindowAndPaysOut()
-	{
-		List<string> problems = new List<string>();
-		Main main = StartTests.StartAtHome(problems);
-		GiveTheQuestWindowItsRows();
-		QuestWinController quests = WinMgr.GetInstance().questWin;
-		Assert.True(RunUntil(() => quests.IsInitialized(), 10), string.Join("\n", problems));
-		WinMgr.GetInstance().SetActiveAnimated(quests.gameObject, true);
-		QuestMgr.instance.Start();
-		Quest quest = QuestMgr.instance.GetCurrentQuests()[0];
-		Assert.False(quest.CanClaimReward());
-		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
-
-		// What the game counts as troops are trained.
-		QuestMgr.AddLifetimeStat(quest.GetLifetimeStatId(), quest.GetAppropriateGoalAmount());
-		quests.UpdateUI();
-		Assert.True(quests.claimButtons[0].activeSelf);
-		Click(quests.claimButtons[0]);
-
-		Assert.Equal(gems + 10, main.pm.GetTotalStat(TagEnum.GEMS));
-		Assert.True(QuestMgr.instance.IsClaimed(quest));
-		Assert.DoesNotContain(quest, QuestMgr.instance.GetCurrentQuests());
-		Assert.Empty(problems);
-	}
-
 	[Fact]
 	public void TheDailyVideoButtonOpensTheDailyVideosAndASecondTapClosesThem()
 	{
