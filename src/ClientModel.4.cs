@@ -364,10 +364,11 @@ public partial class ClientModel {
 	}
 
 	/// <summary>
-	/// While the free request cools down, a request can still be rushed with crowns.
+	/// A request can always be had for crowns: what is left of the free request's cooldown is paid,
+	/// nothing once it is over (the gate's donate icon is enabled by this, and asks for free first).
 	/// </summary>
 	public bool CanTroopRequestWithCrowns() {
-		return IsInAlliance() && GetTroopRequestTimeRemaining() > 0.0;
+		return IsInAlliance();
 	}
 
 	public string GetDonateMessage() {

@@ -48,6 +48,8 @@ public class StartTests
 		Thread.Sleep(300);
 
 		EngineHost.Reset();
+		// As in a new process, the game's pool of move arrows is empty (an earlier start's were destroyed with its engine).
+		((System.Collections.IDictionary)typeof(MovableArrows).GetField("m_arrowPool", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		Application.logMessageReceived += (text, stack, type) =>
 		{
 			if (type == LogType.Exception) problems.Add(text);
