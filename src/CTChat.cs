@@ -320,6 +320,12 @@ namespace Cyletix.Chat
 				challenge.isWorldWar = ReadString(json, "isWorldWar", "False").ToLower() == "true";
 				challenge.version = ReadString(json, "version", string.Empty);
 				return challenge;
+			case CoreMessage.Type.ALLIANCE_MESSAGE:
+				AllianceMessage allianceMessage = new AllianceMessage();
+				allianceMessage.message = core;
+				allianceMessage.messangerName = name;
+				allianceMessage.messageString = text;
+				return allianceMessage;
 			}
 			return null;
 		}

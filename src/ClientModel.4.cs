@@ -392,6 +392,20 @@ public partial class ClientModel {
 		});
 	}
 
+	/// <summary>
+	/// A leader's or co-leader's message to the whole alliance, posted in its chat room.
+	/// </summary>
+	public void SendOutAllianceMessage(string text) {
+		AllianceMessage message = new AllianceMessage();
+		message.message = NewCoreMessage(CoreMessage.Type.ALLIANCE_MESSAGE);
+		message.messangerName = id.name;
+		message.messageString = text;
+		Main.GetInstance().GetServer().SaveMessage(message, (success) => {
+			if (!success)
+				DBG.Log("Alliance message was not sent", DBG.LogSeverity.WARN, DBG.Category.Player);
+		});
+	}
+
 	public void DonateTroop(TroopRequestMessage trm, TagEnum troopType) {
 		TroopRequestFulfillmentModel model = new TroopRequestFulfillmentModel();
 		model.troopModel = new TroopModel(troopType, GetDonateLevel(troopType), GetNation(), 1);

@@ -13,6 +13,7 @@ public class CoreMessage
 		REPLAY,
 		CHALLENGE_BASE_ENTRY,
 		LEFT_MESSAGE,
+		ALLIANCE_MESSAGE,
 	}
 
 	public string id;
