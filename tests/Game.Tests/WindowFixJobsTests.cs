@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using Core.Enums;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Windows reached from home, driven as a player does from a game started through Main: the HUD's advisor panel,
+/// the show-me window's advisor tab, the quest window, the alliance gate's troop request, the alliance message.
+/// </summary>
+public class WindowFixJobsTests
+{
+	static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(5);
+	}
+
+	static bool RunUntil(Func<bool> done, int seconds)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+		return done();
+	}
+
+	static T Field<T>(object owner, string name)
+	{
+		return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+	}
+
+	// Another player of the same server, as the server knows him: a call of his own (logged in first when session is null).
+	static System.Text.Json.Nodes.JsonObject OtherPlayerCall(string session, string path, string body)
+	{
+		string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL") + path + (session != null ? "?session_id=" + session : string.Empty);
+		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+		{
+			string reply = http.PostAsync(url, new System.Net.Http.StringContent("data=" + body)).Result.Content.ReadAsStringAsync().Result;
+			return (System.Text.Json.Nodes.JsonObject)System.Text.Json.Nodes.JsonNode.Parse(reply);
+		}
+	}
+
+	// The messages of the alliance's chat room, as a member's game reads them from the server.
+	static List<string> RoomMessages(string session, int clanId, string type)
+	{
+		List<string> texts = new List<string>();
+		foreach (System.Text.Json.Nodes.JsonNode message in (System.Text.Json.Nodes.JsonArray)OtherPlayerCall(session, "chat/rooms/" + clanId + "/messages", "{}")["data"]["messages"])
+		{
+			if ((string)message["type"] == type) texts.Add((string)message["message"]);
+		}
+		return texts;
+	}
+
+	// The player founds an alliance through the alliance window's create view, and its chat connects.
+	static int FoundAlliance(Main main, List<string> problems, string name)
+	{
+		WinMgr winMgr = WinMgr.GetInstance();
+		main.pm.SimAdd(TagEnum.GOLD, GlobalVars.CreateAllianceCost);
+		Click(winMgr.hudWin.allianceButton);
+		Click(Field<GameObject>(winMgr.AllianceWin, "createAllianceTab"));
+		AllianceCreateController create = Field<GameObject>(winMgr.AllianceWin, "createAllianceView").GetComponent<AllianceCreateController>();
+		create.nameLabel.text = name;
+		Click(create.createButton);
+		Assert.True(RunUntil(() => main.pm.GetClanId2() != -1, 20), string.Join("\n", problems));
+		Click(Field<GameObject>(winMgr.AllianceWin, "closeButton"));
+		Assert.True(RunUntil(() => main.pm.cm.IsChatConnected(), 20), string.Join("\n", problems));
+		return main.pm.GetClanId2();
+	}
+
+	// The upgrade the advisor's buy button opens for a kind of building, confirmed and paid.
+	static void BuyFromTheAdvisor(Main main, AdvisorWinController advisor, TagEnum building)
+	{
+		EntityController one = main.tagQuery.GetOne(building);
+		main.pm.SimAdd(one.GetUpgradeType(false), one.GetUpgradeAmount(false));
+		Click(advisor.m_grid.transform.Find(building.ToString()).GetComponent<AdvisorSlotController>().buyButton);
+		Assert.False(advisor.gameObject.activeSelf);
+		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
+		// Its next level under way (a wall's is at once).
+		Assert.Contains(main.tagQuery.Get(building), b => b.IsUpgrading() || b.GetLevel() == 2);
+	}
+
+	[Fact]
+	public void TheHudsAdvisorPanelUpgradesTheFarmAndAWallFromItsBuyButtons()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		WinMgr winMgr = WinMgr.GetInstance();
+
+		// The HUD made its panel set up: one slot for each kind of recommendation.
+		AdvisorWinController advisor = winMgr.AdvisorWin;
+		Assert.True(advisor.gameObject.activeInHierarchy, string.Join("\n", problems));
+		AdvisorSlotController economy = advisor.m_grid.transform.Find("food_mine").GetComponent<AdvisorSlotController>();
+		Assert.Equal(EntityConfig.Get(TagEnum.food_mine).GetDisplayName((EntityController)null), economy.buildingLabel.text);
+		BuyFromTheAdvisor(main, advisor, TagEnum.food_mine);
+
+		// Shown again on the HUD (no first-commit code reopens it: its prefab's button would), it recommends the next ones.
+		NGUITools.SetActive(winMgr.hudWin.buildingRecWin, true);
+		EngineHost.RunFrames(2);
+		Assert.NotNull(advisor.m_grid.transform.Find("house"));
+		BuyFromTheAdvisor(main, advisor, TagEnum.wall);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheShowMeWindowsAdvisorTabShowsANewPlayersRecommendationsWithoutTheLibrarysOne()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		WinMgr winMgr = WinMgr.GetInstance();
+
+		// As the university's speed-up action opens it; then its advisor tab.
+		winMgr.ShowShowMeWin(false, false, true);
+		ShowMeWinController showMe = winMgr.showMeWin;
+		Click(showMe.advisorTab);
+
+		Assert.True(showMe.advisorTabActive.activeSelf);
+		List<string> shown = new List<string>();
+		foreach (ShowMeSlotController cell in showMe.scrollView.GetComponentsInChildren<ShowMeSlotController>())
+		{
+			shown.Add(cell.titleLabel.text);
+		}
+		// Economy, army and defences; the techs' cell is hidden, as a new player has no library.
+		Assert.Equal(3, shown.Count);
+		Assert.Contains(EntityConfig.Get(TagEnum.barracks).GetDisplayName((EntityController)null), shown);
+		Assert.False(showMe.noSlotsLabel.gameObject.activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AMetQuestIsClaimedFromTheQuestWindowThatTheQuestButtonOpens()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		WinMgr winMgr = WinMgr.GetInstance();
+		LAYPWinController layp = winMgr.laypWin;
+		Assert.True(RunUntil(() => layp.IsInitialized, 10));
+		GameObject questButton = Field<GameObject>(layp, "questButton");
+		Quest quest = QuestMgr.instance.GetCurrentQuests()[0];
+		// What the game counts as the troops are trained.
+		QuestMgr.AddLifetimeStat(quest.GetLifetimeStatId(), quest.GetAppropriateGoalAmount());
+		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
+
+		Click(questButton);
+		QuestWinController quests = winMgr.questWin;
+		Assert.True(quests.gameObject.activeInHierarchy, string.Join("\n", problems));
+		Assert.Equal(quest.config.GetDisplayName(), quests.titleLabels[0].text);
+		Assert.True(quests.claimButtons[0].activeSelf);
+		Click(quests.claimButtons[0]);
+
+		Assert.Equal(gems + 10, main.pm.GetTotalStat(TagEnum.GEMS));
+		Assert.True(QuestMgr.instance.IsClaimed(quest));
+		Assert.False(quests.claimButtons[0].activeSelf);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void TheAllianceGatesDonateIconSendsAFreeTroopRequest()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		int clanId = FoundAlliance(main, problems, "Gatekeepers");
+		WinMgr winMgr = WinMgr.GetInstance();
+		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
+
+		main.GameInput.OnHomeObjectTap(main.tagQuery.GetOne(TagEnum.alliance_gate));
+		EngineHost.RunFrames(5);
+		Transform grid = ActionWinController.GetInstance().grid.transform;
+		Transform donate = grid.GetChild(grid.childCount - 1);
+		Assert.Equal("action_donate", donate.GetComponent<ActionIconController>().GetId());
+		Click(donate.gameObject);
+		Assert.True(winMgr.inputWin.gameObject.activeSelf);
+		winMgr.inputWin.input.value = "Spearmen wanted";
+		Click(winMgr.inputWin.doButton);
+
+		Assert.False(main.pm.CanTroopRequest());
+		Assert.Equal(gems, main.pm.GetTotalStat(TagEnum.GEMS));
+		string member = (string)OtherPlayerCall(null, "player/login", "{}")["session_id"];
+		OtherPlayerCall(member, "alliance/join", "{\"allianceId\":" + clanId + "}");
+		Assert.True(RunUntil(() => RoomMessages(member, clanId, "TROOP_REQUEST").Contains("Spearmen wanted"), 10), string.Join("\n", problems));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
+	public void AnAllianceMessageSentFromTheAllianceViewIsReadByAnotherMemberAndShowsInTheChat()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		int clanId = FoundAlliance(main, problems, "Heralds");
+		WinMgr winMgr = WinMgr.GetInstance();
+		// The alliance gate repaired through its upgrade window, as the view's buttons need.
+		EntityController gate = main.tagQuery.GetOne(TagEnum.alliance_gate);
+		main.pm.SimAdd(TagEnum.GOLD, gate.GetUpgradeAmount(false));
+		winMgr.ShowUpgradeWin(gate);
+		Click(winMgr.okPurchaseWin.doButton);
+		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + gate.GetJobTimeLeft() + 5);
+		EngineHost.RunFrames(5);
+		string member = (string)OtherPlayerCall(null, "player/login", "{}")["session_id"];
+
+		// The leader's send-mail button in his alliance's view.
+		Click(winMgr.hudWin.allianceButton);
+		AllianceViewController view = Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
+		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Heralds" && view.sendMailButton.activeSelf, 20), string.Join("\n", problems));
+		Click(view.sendMailButton);
+		AllianceMessageWinController message = winMgr.allianceMessageWin;
+		Assert.True(message.gameObject.activeSelf);
+		message.input.value = "Muster at dawn";
+		Click(message.doButton);
+		Assert.False(message.gameObject.activeSelf);
+
+		Assert.True(RunUntil(() => RoomMessages(member, clanId, "ALLIANCE_MESSAGE").Contains("Muster at dawn"), 10), string.Join("\n", problems));
+		winMgr.CloseUIs();
+		winMgr.ShowChatWin();
+		Assert.True(RunUntil(delegate
+		{
+			foreach (ChatSlotController slot in winMgr.chatWin.slotGrid.GetComponentsInChildren<ChatSlotController>())
+			{
+				if (slot.messageLabel.text == "Muster at dawn") return true;
+			}
+			return false;
+		}, 30), string.Join("\n", problems));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+}
