@@ -364,10 +364,11 @@ public partial class ClientModel {
 	}
 
 	/// <summary>
-	/// While the free request cools down, a request can still be rushed with crowns.
+	/// A request can always be had for crowns: what is left of the free request's cooldown is paid,
+	/// nothing once it is over (the gate's donate icon is enabled by this, and asks for free first).
 	/// </summary>
 	public bool CanTroopRequestWithCrowns() {
-		return IsInAlliance() && GetTroopRequestTimeRemaining() > 0.0;
+		return IsInAlliance();
 	}
 
 	public string GetDonateMessage() {
@@ -388,6 +389,20 @@ public partial class ClientModel {
 		Main.GetInstance().GetServer().SaveMessage(request, (success) => {
 			if (!success)
 				DBG.Log("Troop request was not sent", DBG.LogSeverity.WARN, DBG.Category.Player);
+		});
+	}
+
+	/// <summary>
+	/// A leader's or co-leader's message to the whole alliance, posted in its chat room.
+	/// </summary>
+	public void SendOutAllianceMessage(string text) {
+		AllianceMessage message = new AllianceMessage();
+		message.message = NewCoreMessage(CoreMessage.Type.ALLIANCE_MESSAGE);
+		message.messangerName = id.name;
+		message.messageString = text;
+		Main.GetInstance().GetServer().SaveMessage(message, (success) => {
+			if (!success)
+				DBG.Log("Alliance message was not sent", DBG.LogSeverity.WARN, DBG.Category.Player);
 		});
 	}
 
