@@ -1,6 +1,7 @@
-// Stand-in for the engine's SystemInfo and the Android bridge: this machine's figures; no GPU and no Java side.
+// Stand-in for the engine's SystemInfo and the Android bridge: this machine's figures, no GPU; no Java side, the bridge reads a plain phone's settings.
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -39,8 +40,16 @@ namespace UnityEngine
 		public static bool supportsLocationService { get { return false; } }
 	}
 
-	// Without an Android runtime the bridge keeps only what is set on it; calls do nothing and answer the type's default
-	// (a plain bridge object where one is asked for).
+	// The phone behind the Android bridge, a plain one: the settings that its system services report, by property name.
+	// Its user may change them; an app's notifications are allowed until he turns them off.
+	public static class AndroidDevice
+	{
+		public static readonly Dictionary<string, object> settings = new Dictionary<string, object> { { "notificationsEnabled", true } };
+	}
+
+	// Without an Android runtime the bridge keeps only what is set on it; a getter (isX, areX, getX, no arguments)
+	// reads the phone's setting x, other calls do nothing and answer the type's default (a plain bridge object where
+	// one is asked for).
 	public class AndroidJavaObject : IDisposable
 	{
 		readonly Dictionary<string, object> m_fields = new Dictionary<string, object>();
@@ -72,9 +81,17 @@ namespace UnityEngine
 		}
 
 		public void Call(string methodName, params object[] args) { }
-		public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
+		public T Call<T>(string methodName, params object[] args) { return args.Length == 0 ? Setting<T>(methodName) : Answer<T>(methodName); }
 		public void CallStatic(string methodName, params object[] args) { }
-		public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
+		public T CallStatic<T>(string methodName, params object[] args) { return args.Length == 0 ? Setting<T>(methodName) : Answer<T>(methodName); }
+
+		static T Setting<T>(string getter)
+		{
+			Match m = Regex.Match(getter, "^(is|are|get)([A-Z])(.*)$");
+			object v;
+			if (m.Success && AndroidDevice.settings.TryGetValue(m.Groups[2].Value.ToLowerInvariant() + m.Groups[3].Value, out v) && v is T) return (T)v;
+			return Answer<T>(getter);
+		}
 
 		public T Get<T>(string fieldName)
 		{

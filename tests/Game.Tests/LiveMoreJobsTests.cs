@@ -143,28 +143,48 @@ public class LiveMoreJobsTests
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
+	// The settings' notification window as a player opens it from the HUD: its categories.
+	internal static List<NotificationSettingsSlotController> NotificationCategories()
+	{
+		WinMgr winMgr = WinMgr.GetInstance();
+		Click(winMgr.hudWin.settingsButton);
+		Assert.True(winMgr.settingsWin.notificationsButton.activeSelf);
+		Click(winMgr.settingsWin.notificationsButton);
+		Assert.True(winMgr.notificationSettingsWin.gameObject.activeSelf);
+		return Shown<NotificationSettingsSlotController>(winMgr.notificationSettingsWin.notifTable.gameObject);
+	}
+
 	[Fact]
-	public void TheSettingsNotificationButtonListsTheCategoriesWhichTheDeviceKeepsOff()
+	public void ACategoryOfTheSettingsNotificationWindowTurnsOnWhereThePhoneAllowsTheGamesNotificationsAndStaysOnAfterARestart()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		StartTests.FinishTheTutorial(main);
-		WinMgr winMgr = WinMgr.GetInstance();
-		Click(winMgr.hudWin.settingsButton);
-		SettingsWinController settings = winMgr.settingsWin;
-
-		Assert.True(settings.notificationsButton.activeSelf);
-		Click(settings.notificationsButton);
-		NotificationSettingsWinController notifications = winMgr.notificationSettingsWin;
-		Assert.True(notifications.gameObject.activeSelf);
-		List<NotificationSettingsSlotController> categories = Shown<NotificationSettingsSlotController>(notifications.notifTable.gameObject);
-		Assert.Equal(Main.gameConfig.notifConfig.categories.Count, categories.Count);
+		List<NotificationSettingsSlotController> categories = NotificationCategories();
 		Assert.Equal(new[] { "Troops", "Upgrades and Research", "Peace Treaty", "Events and Harvests" }, categories.Select(c => c.categoryTitle.text));
+		Assert.False(categories[0].checkMark.activeSelf);
 
-		// The device allows no notifications here, so a tap turns none on.
-		Click(categories[0].notifButton);
+		// The phone's user turned the game's notifications off: a tap turns none on.
+		AndroidDevice.settings["notificationsEnabled"] = false;
+		try
+		{
+			Click(categories[0].notifButton);
+		}
+		finally
+		{
+			AndroidDevice.settings["notificationsEnabled"] = true;
+		}
 		Assert.False(main.pm.HasNotificationSetting(TagEnum.notif_troops));
 		Assert.False(categories[0].checkMark.activeSelf);
+
+		// Allowed again, the tap turns the category on with its notifications, and the game keeps them.
+		Click(categories[0].notifButton);
+		Assert.True(categories[0].checkMark.activeSelf);
+		Assert.True(main.pm.HasNotificationSetting(TagEnum.notif_troop_factory));
+		ResearchJobsTests.Restart(main, problems);
+		Assert.True(main.pm.HasNotificationSetting(TagEnum.notif_troops) && main.pm.HasNotificationSetting(TagEnum.notif_troop_factory));
+		Assert.True(NotificationCategories()[0].checkMark.activeSelf);
+		Assert.False(main.pm.HasNotificationSetting(TagEnum.notif_upgrade));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }

@@ -132,6 +132,13 @@ public class SaveJobsTests
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		// The player asks for reminders of upgrades in the settings' notification window.
+		NotificationSettingsSlotController upgrades = LiveMoreJobsTests.NotificationCategories().Find(c => c.categoryTitle.text == "Upgrades and Research");
+		Click(upgrades.notifButton);
+		Assert.True(upgrades.checkMark.activeSelf);
+		Click(WinMgr.GetInstance().notificationSettingsWin.closeButton);
+		WinMgr.GetInstance().settingsWin.closeButton.GetComponent<InputHandler>().ProcessClicks();
 		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
 		townHall.LevelUp();
 		main.pm.SimAdd(TagEnum.GOLD, townHall.GetUpgradeAmount(false));
