@@ -144,15 +144,21 @@ public class LiveDataJobsTests
 		GameObject eventsButton = LaypButton("eventsButton");
 		Assert.False(eventsButton.activeSelf);
 
-		// A player of the fifth age, as the town hall's age up sets it (the config's town hall goes up to the third).
-		main.pm.attribs.attribs["AGE"] = "5";
-		main.SavePlayerModelImmediate();
+		// The player ages up to the fifth age through the town hall's upgrades and starts the game again.
+		while (main.pm.GetAge() < 5)
+		{
+			ResearchJobsTests.AgeUp(main);
+		}
 		ResearchJobsTests.Restart(main, problems);
 		Assert.True(RunUntil(() => WinMgr.GetInstance().laypWin.IsInitialized, 10));
 		EngineHost.RunFrames(5);
 		eventsButton = LaypButton("eventsButton");
 		Assert.True(eventsButton.activeSelf, string.Join("\n", problems));
 
+		// The first tap tells of events; tapped away, the next opens the event.
+		Click(eventsButton);
+		Assert.True(WinMgr.GetInstance().talkingHeadsWin.gameObject.activeSelf);
+		Click(WinMgr.GetInstance().talkingHeadsWin.continueButton);
 		Click(eventsButton);
 		EventWinController window = WinMgr.GetInstance().eventWin;
 		Assert.True(window.gameObject.activeSelf);
@@ -191,7 +197,10 @@ public class LiveDataJobsTests
 		videoButton = LaypButton("dailyRewardVidButton");
 		Assert.True(videoButton.activeSelf);
 
+		// The first tap also tells of the daily videos, tapped away.
 		Click(videoButton);
+		Assert.True(WinMgr.GetInstance().talkingHeadsWin.gameObject.activeSelf);
+		Click(WinMgr.GetInstance().talkingHeadsWin.continueButton);
 		DailyVideoWinController videos = (DailyVideoWinController)typeof(WinMgr).GetField("m_dailyVideoWin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(WinMgr.GetInstance());
 		Assert.True(videos.gameObject.activeSelf);
 		VideoRewardSlotController[] prizes = videos.slotGrid.GetComponentsInChildren<VideoRewardSlotController>(false);

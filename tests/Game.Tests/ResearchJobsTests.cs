@@ -146,11 +146,12 @@ public class ResearchJobsTests
 	internal static EntityController AgeUp(Main main)
 	{
 		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
+		int level = townHall.GetLevel();
 		main.pm.SimAdd(TagEnum.GOLD, townHall.GetUpgradeAmount(false));
 		WinMgr.GetInstance().ShowUpgradeWin(townHall);
 		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
 		PassTime(main, townHall.GetJobTimeLeft() + 5);
-		Assert.Equal(1, townHall.GetLevel());
+		Assert.Equal(level, townHall.GetLevel());
 		Assert.True(townHall.ShouldHarvestOnTap() && townHall.CanHarvest());
 
 		// What a tap on the town hall does (GameInputArbitrator.OnHomeObjectTap).
