@@ -1268,7 +1268,7 @@ public partial class EntityController : MonoBehaviour
 	public List<TagEnum> GetTroopsByTagEnum() { if (m_troopContainer != null) return m_troopContainer.GetTroopsByTagEnum(); return new List<TagEnum>(); }
 	public int GetUnavailableExpeditionCost() { if (m_port != null) return m_port.GetUnavailableExpeditionCost(); return 0; }
 	public double GetUnavailableExpeditionTime() { if (m_port != null) return m_port.GetUnavailableExpeditionTime(); return 0d; }
-	public UnitNodeCostData GetUnitNodeCostData() { if (m_troop != null) return m_troop.GetUnitNodeCostData(); return default(UnitNodeCostData); }
+	public UnitNodeCostData GetUnitNodeCostData() { if (m_troop != null) return m_troop.GetUnitNodeCostData(); if (m_fauna != null) return new UnitNodeCostData(FloodSearchManager.FloodSearchCategory.Invalid, m_fauna.GetFloodSearchGridCost); return default(UnitNodeCostData); }
 	public int GetUpgradeAmount(bool alternate = false) { if (m_upgrade != null) return m_upgrade.GetUpgradeAmount(alternate); return 0; }
 	public double GetUpgradeTime() { if (m_upgrade != null) return m_upgrade.GetUpgradeTime(); return 0d; }
 	public TagEnum GetUpgradeType(bool alternate = false) { if (m_upgrade != null) return m_upgrade.GetUpgradeType(alternate); return TagEnum.NULL; }

@@ -21,8 +21,9 @@ public static class GlobalVars
 
 	// --- world and ages
 	public static int NUM_AGES = 9;
-	public static int WorldWidth = 100;
-	public static int WorldHeight = 100;
+	// The world's grid, as World.Init's 60x66 and the flood search's 60 cells a side take it.
+	public static int WorldWidth = 60;
+	public static int WorldHeight = 66;
 	public static bool DoMapExpansion = true;
 	public static int BASE_MOVE_COST = 10;
 	public static float CAMERA_DEFAULT_ZOOM = 6f;

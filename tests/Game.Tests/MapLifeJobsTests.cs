@@ -97,13 +97,16 @@ public class MapLifeJobsTests
 	}
 
 	[Fact]
-	public void AnAnimalOfTheWildsTappedIsHuntedForItsFood()
+	public void AnAnimalOfTheWildsWandersAndTappedIsHuntedForItsFood()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		WaitForTheWilds(main, TagEnum.deer);
 		EntityController deer = main.tagQuery.GetOne(TagEnum.deer);
 		Assert.NotNull(deer);
+		// It grazes a while, then finds its way to another open spot and walks there.
+		Vector3 spawned = deer.isobody.position;
+		Assert.True(RunUntil(() => deer.isobody.position != spawned, 30), string.Join("\n", problems));
 		int food = main.pm.GetTotalStat(TagEnum.FOOD);
 
 		Tap(main, deer);
