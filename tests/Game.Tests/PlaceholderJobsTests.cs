@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Jobs that rest on the blank placeholders standing in for the prefabs as the code expects them and on the art and
@@ -15,16 +16,6 @@ public class PlaceholderJobsTests
 	{
 		UIEventListener.Get(button).onClick(button);
 		EngineHost.RunFrames(2);
-	}
-
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
 	}
 
 	[Fact]
@@ -104,7 +95,7 @@ public class PlaceholderJobsTests
 	}
 
 	[Fact]
-	public void TheTrainSettingsAndAllianceWindowsShowTextsNotKeys()
+	public void TheTrainSettingsAllianceAdvisorAndShowMeWindowsShowTextsNotKeys()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
@@ -116,6 +107,13 @@ public class PlaceholderJobsTests
 		AssertNoRawKeys(winMgr.settingsWin.gameObject);
 		Click(winMgr.hudWin.allianceButton);
 		AssertNoRawKeys(winMgr.AllianceWin.gameObject);
+		// The HUD's advisor panel, shown as its button shows it, and the show-me window.
+		NGUITools.SetActive(winMgr.hudWin.buildingRecWin, true);
+		EngineHost.RunFrames(2);
+		AssertNoRawKeys(winMgr.AdvisorWin.gameObject);
+		winMgr.ShowShowMeWin(false, false, true);
+		EngineHost.RunFrames(5);
+		AssertNoRawKeys(winMgr.showMeWin.gameObject);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
