@@ -68,8 +68,9 @@ public class HudWinController : MonoBehaviour
 		laypWin.Init();
 		actionWin.Init();
 		// The advisor panel is made through WinMgr (its Init) while the HUD is still hidden, so its
-		// slots stand before it shows.
+		// slots stand before it shows; a pop-up window, it stands hidden until the HUD shows it.
 		AdvisorWinController advisorWin = WinMgr.GetInstance().AdvisorWin;
+		WinMgr.GetInstance().HideAdvisor();
 		m_shieldEndTime = Main.GetInstance().player.GetPlayerStatusModel().shieldEndTime;
 		UpdateUI();
 	}

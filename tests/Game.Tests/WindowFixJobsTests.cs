@@ -89,14 +89,20 @@ public class WindowFixJobsTests
 		StartTests.FinishTheTutorial(main);
 		WinMgr winMgr = WinMgr.GetInstance();
 
-		// The HUD made its panel set up: one slot for each kind of recommendation.
+		// The HUD made its panel set up and hidden: a pop-up, it is no open window at home until it is shown.
 		AdvisorWinController advisor = winMgr.AdvisorWin;
-		Assert.True(advisor.gameObject.activeInHierarchy, string.Join("\n", problems));
+		Assert.False(advisor.gameObject.activeInHierarchy, string.Join("\n", problems));
+		Assert.False(winMgr.IsAnyWindowOpen);
+		// Shown on the HUD (no first-commit code shows it: the HUD prefab's button does), one slot for each kind of
+		// recommendation.
+		NGUITools.SetActive(winMgr.hudWin.buildingRecWin, true);
+		EngineHost.RunFrames(2);
+		Assert.True(winMgr.IsAnyWindowOpen);
 		AdvisorSlotController economy = advisor.m_grid.transform.Find("food_mine").GetComponent<AdvisorSlotController>();
 		Assert.Equal(EntityConfig.Get(TagEnum.food_mine).GetDisplayName((EntityController)null), economy.buildingLabel.text);
 		BuyFromTheAdvisor(main, advisor, TagEnum.food_mine);
 
-		// Shown again on the HUD (no first-commit code reopens it: its prefab's button would), it recommends the next ones.
+		// Shown again, it recommends the next ones.
 		NGUITools.SetActive(winMgr.hudWin.buildingRecWin, true);
 		EngineHost.RunFrames(2);
 		Assert.NotNull(advisor.m_grid.transform.Find("house"));
