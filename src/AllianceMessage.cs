@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// A chat message that a leader or co-leader sends to the whole alliance (the alliance message
-/// window): its sender and text. Equality and hash use the core message id, as for the other chat
-/// messages.
+/// window): its sender and text; the troop and speed-up requests are such messages with more to
+/// them. Equality and hash use the core message id, as for the other chat messages.
 /// </summary>
 public class AllianceMessage : IMessage, IEquatable<object>
 {
