@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Army jobs at home, driven as the game's windows drive them, from a game started through Main.
@@ -13,12 +14,6 @@ public class ArmyJobsTests
 	{
 		UIEventListener.Get(button).onClick(button);
 		EngineHost.RunFrames(2);
-	}
-
-	static void PassTime(Main main, double seconds)
-	{
-		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + seconds);
-		EngineHost.RunFrames(5);
 	}
 
 	static TrainTroopsWinController OpenTrainWindow(EntityController barracks)
@@ -208,23 +203,7 @@ public class ArmyJobsTests
 		PassTime(main, 30);
 		Assert.Equal(1, main.tagQuery.GetOne(TagEnum.troop_camp).GetTroopCount(TagEnum.archer));
 
-		main.SavePlayerState();
-		// The save reaches the server before the player starts the game again.
-		for (int i = 0; i < 20; i++)
-		{
-			EngineHost.RunFrame();
-			System.Threading.Thread.Sleep(20);
-		}
-		main.SoftReset();
-		EngineHost.RunFrame();
-		DateTime until = DateTime.UtcNow.AddSeconds(60);
-		while (!main.IsAtPeacefulHome() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-			System.Threading.Thread.Sleep(5);
-		}
-
-		Assert.True(main.IsAtPeacefulHome(), string.Join("\n", problems));
+		ResearchJobsTests.Restart(main, problems);
 		Assert.Equal(1, main.tagQuery.GetOne(TagEnum.troop_camp).GetTroopCount(TagEnum.archer));
 		Assert.True(main.troopMgr.HasTroops());
 		EngineHost.RunFrames(5);

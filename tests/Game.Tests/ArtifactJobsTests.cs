@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Artifact jobs as the museum's windows drive them, from a game started through Main: crafting, the inventory,
@@ -10,20 +11,9 @@ using Xunit;
 /// </summary>
 public class ArtifactJobsTests
 {
-	static void Click(GameObject button)
-	{
-		UIEventListener.Get(button).onClick(button);
-		EngineHost.RunFrames(5);
-	}
-
 	internal static bool RunUntil(Func<bool> done, int seconds)
 	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
+		return StartTests.RunUntil(done, seconds);
 	}
 
 	// A blank placeholder window's reference arrays are empty; the real prefab carries one part per modifier

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// A battle as the player fights it: started from home, troops dropped as the deploy input drops them, frames run
@@ -10,16 +11,6 @@ using Xunit;
 /// </summary>
 public class BattleJobsTests
 {
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
-	}
-
 	[Fact]
 	public void AnAttackFromHomeDestroysTheBaseWinsStarsAndGoesBackHome()
 	{
@@ -117,7 +108,7 @@ public class BattleJobsTests
 		return slots.Length > 0 ? slots[0] : null;
 	}
 
-	static void DropSoldiers(Main main, int count, Vector3 spot)
+	internal static void DropSoldiers(Main main, int count, Vector3 spot)
 	{
 		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
 		grant[TagEnum.soldier] = count;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// The campaign as the player plays it: its window, a level attacked with the trained army, the win kept on the
@@ -10,16 +11,6 @@ using Xunit;
 /// </summary>
 public class CampaignJobsTests
 {
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
-	}
-
 	static void Click(GameObject button)
 	{
 		UIEventListener.Get(button).onClick(button);
@@ -41,45 +32,15 @@ public class CampaignJobsTests
 		Assert.Same(dot, win.selectedDotController);
 	}
 
-	// The result window's star row carries one star (sprite and label) per victory star, as the real prefab does.
-	static void GiveStars(ResultVictoryStarsController stars)
-	{
-		stars.m_victoryObjects = new GameObject[GlobalVars.MAX_VICTORY_STARS];
-		for (int i = 0; i < stars.m_victoryObjects.Length; i++)
-		{
-			stars.m_victoryObjects[i] = NGUITools.AddChild(stars.gameObject);
-			GameObject sprite = NGUITools.AddChild(stars.m_victoryObjects[i]);
-			sprite.name = "VictorySprite";
-			sprite.AddComponent<UISprite>();
-			GameObject label = NGUITools.AddChild(stars.m_victoryObjects[i]);
-			label.name = "VictoryLabel";
-			label.AddComponent<UILabel>();
-		}
-	}
-
 	[Fact]
 	public void ACampaignLevelWonWithTheTrainedArmyKeepsItsStarsAndOpensTheNextLevel()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		StartTests.FinishTheTutorial(main);
-		GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
+		BattleJobsTests.GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
 		// The army, trained at the barracks.
-		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
-		EntityController camp = main.tagQuery.GetOne(TagEnum.troop_camp);
-		main.pm.SimAdd(TagEnum.FOOD, 1000);
-		WinMgr.GetInstance().ShowTrainTroops(barracks);
-		EngineHost.RunFrames(5);
-		GameObject buy = WinMgr.GetInstance().trainTroopsWin.FindTroopSlotController("soldier").buyButton;
-		int army = camp.GetTroopCapacity();
-		for (int i = 0; i < army; i++)
-		{
-			Click(buy);
-		}
-		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + 20 * army + 1);
-		EngineHost.RunFrames(5);
-		Assert.Equal(army, camp.GetTroopCount(TagEnum.soldier));
-		WinMgr.GetInstance().trainTroopsWin.gameObject.SetActive(false);
+		int army = ProgressJobsTests.TrainArmy(main);
 
 		// The campaign window opens on its map; the first level is picked.
 		CampaignWinController win = WinMgr.GetInstance().combatSelectWin;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Jobs at home, driven as the game's windows and taps drive them, from a game started through Main.
@@ -15,12 +16,6 @@ public class HomeJobsTests
 	}
 
 	// The game's clock moves on as its own time warp moves it (jobs run on the device clock).
-	static void PassTime(Main main, double seconds)
-	{
-		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + seconds);
-		EngineHost.RunFrames(5);
-	}
-
 	[Fact]
 	public void AHouseUpgradedThroughItsUpgradeWindowIsPaidForAndRisesALevel()
 	{
@@ -271,20 +266,7 @@ public class HomeJobsTests
 		Assert.NotEqual(from, placed);
 		Assert.Null(main.GameInput.SelectedObject);
 
-		main.SavePlayerState();
-		for (int i = 0; i < 20; i++)
-		{
-			EngineHost.RunFrame();
-			System.Threading.Thread.Sleep(20);
-		}
-		main.SoftReset();
-		EngineHost.RunFrame();
-		DateTime until = DateTime.UtcNow.AddSeconds(60);
-		while (!main.IsAtPeacefulHome() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-			System.Threading.Thread.Sleep(5);
-		}
+		ResearchJobsTests.Restart(main, problems);
 		List<Vector3> houses = new List<EntityController>(main.tagQuery.Get(TagEnum.house)).ConvertAll(h => h.isobody.position);
 		Assert.Contains(placed, houses);
 		Assert.DoesNotContain(from, houses);

@@ -6,6 +6,7 @@ using System.Text.Json.Nodes;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Live features as the game opens and drives them from home: leaderboards and league bonuses, quests, the
@@ -13,22 +14,6 @@ using Xunit;
 /// </summary>
 public class LiveJobsTests
 {
-	static void Click(GameObject button)
-	{
-		UIEventListener.Get(button).onClick(button);
-		EngineHost.RunFrames(5);
-	}
-
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
-	}
-
 	static List<GameObject> ActiveChildren(GameObject parent)
 	{
 		List<GameObject> children = new List<GameObject>();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Loot in an attack on another player: what his storages hold can be looted, a destroyed storage gives its loot to
@@ -10,16 +11,6 @@ using Xunit;
 /// </summary>
 public class LootJobsTests
 {
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
-	}
-
 	[Fact]
 	public void AnAttackerWhoDestroysTheDefendersGoldStorageTakesItsLootHome()
 	{
@@ -39,7 +30,7 @@ public class LootJobsTests
 		EngineHost.RunFrame();
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
 		Assert.NotEqual(defenderId, main.player.id.id);
-		GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
+		BattleJobsTests.GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
 		int goldBefore = main.pm.GetTotalStat(TagEnum.GOLD);
 		List<PlayerStatusModel> found = null;
 		PlayerStatusQuery.FindPeopleToAttack(new List<int>(), GlobalVars.matchmakingLowerStep, GlobalVars.matchmakingUpperStep, delegate(List<PlayerStatusModel> list) { found = list; });
@@ -55,19 +46,7 @@ public class LootJobsTests
 		Assert.Equal(storage.GetGoldAvailable() * GlobalVars.LOOT_PERCENT_STORAGE / 100, lootable);
 		Assert.True(lootable > 0);
 
-		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
-		grant[TagEnum.soldier] = 30;
-		main.troopMgr.GatherTroopsPredefined(grant, new Dictionary<TagEnum, int>(), false);
-		main.troopMgr.SetActiveTroopType(TagEnum.soldier);
-		for (int i = 0; i < 30; i++)
-		{
-			TroopRequest request = new TroopRequest();
-			request.model = main.troopMgr.RequestActiveTroop();
-			request.position = new Vector3(-24f, -20f, 0f);
-			main.QueueTroopRequest(request);
-			main.pm.OnTroopDeployed(request.model.troopType);
-			main.battleMgr.SetPlayerStartAttack();
-		}
+		BattleJobsTests.DropSoldiers(main, 30, new Vector3(-24f, -20f, 0f));
 		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
 		int looted = main.pm.GetResourceLooted(TagEnum.GOLD);
 		// The storage fell: all its loot is the attacker's.
@@ -96,21 +75,5 @@ public class LootJobsTests
 		Assert.Equal(defenderId, main.player.id.id);
 		Assert.Equal(defenderGold - looted, main.pm.GetTotalStat(TagEnum.GOLD));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
-	}
-
-	// The result window's star row carries one star (sprite and label) per victory star, as the real prefab does.
-	static void GiveStars(ResultVictoryStarsController stars)
-	{
-		stars.m_victoryObjects = new GameObject[GlobalVars.MAX_VICTORY_STARS];
-		for (int i = 0; i < stars.m_victoryObjects.Length; i++)
-		{
-			stars.m_victoryObjects[i] = NGUITools.AddChild(stars.gameObject);
-			GameObject sprite = NGUITools.AddChild(stars.m_victoryObjects[i]);
-			sprite.name = "VictorySprite";
-			sprite.AddComponent<UISprite>();
-			GameObject label = NGUITools.AddChild(stars.m_victoryObjects[i]);
-			label.name = "VictoryLabel";
-			label.AddComponent<UILabel>();
-		}
 	}
 }

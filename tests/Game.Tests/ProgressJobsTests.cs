@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Progress jobs from a game started through Main: the library tree's techs one after another, the ages up to
@@ -16,45 +17,18 @@ public class ProgressJobsTests
 		EngineHost.RunFrames(3);
 	}
 
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
-	}
-
-	static void PassTime(Main main, double seconds)
-	{
-		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + seconds);
-		EngineHost.RunFrames(5);
-	}
-
-	// The library tree's first leaf that can be started, its research button and the purchase popup's button.
-	static void StartATechInTheLibraryTree(EntityController library)
-	{
-		WinMgr.GetInstance().ShowLibraryWin(library);
-		EngineHost.RunFrames(5);
-		LibraryLeafController leaf = Array.Find(WinMgr.GetInstance().libraryWin.GetComponentsInChildren<LibraryLeafController>(), l => l.gameObject.activeInHierarchy && l.buttonState == LibraryLeafController.ACTIVE);
-		Click(leaf.researchButton);
-		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
-	}
-
 	[Fact]
 	public void TwoTechsAreResearchedOneAfterAnotherInTheLibraryTree()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		EntityController library = ResearchJobsTests.BuildOnHome(main, TagEnum.library, 2);
-		ResearchJobsTests.GiveLeavesTheirLevelPips();
 		List<string> learned = new List<string>();
 		for (int i = 0; i < 2; i++)
 		{
 			main.pm.SimAdd(TagEnum.GOLD, 2000);
 			main.pm.SimAdd(TagEnum.FOOD, 2000);
-			StartATechInTheLibraryTree(library);
+			ResearchJobsTests.StartATechInTheLibraryTree(library);
 			string tech = library.GetTechBeingResearched(true).id;
 			Assert.True(library.IsLibraryResearching(true));
 			PassTime(main, TechConfig.Get(tech).GetTime() + 5);
@@ -69,28 +43,8 @@ public class ProgressJobsTests
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
-	// The town hall's upgrade is bought, waited for and tapped when done; the research window's button advances
-	// the player's age.
-	static void AgeUp(Main main)
-	{
-		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
-		int age = main.pm.GetAge();
-		main.pm.SimAdd(TagEnum.GOLD, townHall.GetUpgradeAmount(false));
-		WinMgr.GetInstance().ShowUpgradeWin(townHall);
-		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
-		PassTime(main, townHall.GetJobTimeLeft() + 5);
-		Assert.True(townHall.ShouldHarvestOnTap() && townHall.CanHarvest());
-		townHall.DoHarvest();
-		EngineHost.RunFrames(3);
-		ResearchCompleteWinController complete = WinMgr.GetInstance().researchCompleteWin;
-		Assert.True(complete.gameObject.activeSelf);
-		complete.okButton.GetComponent<InputHandler>().ProcessClicks();
-		EngineHost.RunFrames(3);
-		Assert.Equal(age + 1, main.pm.GetAge());
-	}
-
 	// The army, trained at the barracks: the camp filled with soldiers.
-	static int TrainArmy(Main main)
+	internal static int TrainArmy(Main main)
 	{
 		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
 		EntityController camp = main.tagQuery.GetOne(TagEnum.troop_camp);
@@ -124,8 +78,8 @@ public class ProgressJobsTests
 		EngineHost.RunFrame();
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
 		StartTests.FinishTheTutorial(main);
-		AgeUp(main);
-		AgeUp(main);
+		ResearchJobsTests.AgeUp(main);
+		ResearchJobsTests.AgeUp(main);
 		Assert.Equal(3, main.pm.GetAge());
 		int army = TrainArmy(main);
 
@@ -240,8 +194,8 @@ public class ProgressJobsTests
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
-		AgeUp(main);
-		AgeUp(main);
+		ResearchJobsTests.AgeUp(main);
+		ResearchJobsTests.AgeUp(main);
 		EntityController wonder = BuyAndPlace(main, TagEnum.wonder_pyramid);
 		Assert.False(wonder.IsConstructed());
 		WonderHelper work = wonder.GetWonderHelper();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Research and progression jobs, driven as the game's windows drive them, from a game started through Main.
@@ -13,12 +14,6 @@ public class ResearchJobsTests
 	{
 		UIEventListener.Get(button).onClick(button);
 		EngineHost.RunFrames(3);
-	}
-
-	static void PassTime(Main main, double seconds)
-	{
-		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + seconds);
-		EngineHost.RunFrames(5);
 	}
 
 	// The university's requests wait for the server's answer before another may go out.
@@ -55,14 +50,14 @@ public class ResearchJobsTests
 		return placed;
 	}
 
-	// The library's tree window opens on the library; its first tech's research button and the purchase
-	// popup's button start the research.
-	static void StartFirstTechInTheLibraryTree(EntityController library)
+	// The library's tree window opens on the library; the research button of its first tech that can be started
+	// and the purchase popup's button start the research.
+	internal static void StartATechInTheLibraryTree(EntityController library)
 	{
 		GiveLeavesTheirLevelPips();
 		WinMgr.GetInstance().ShowLibraryWin(library);
 		EngineHost.RunFrames(5);
-		LibraryLeafController leaf = Array.Find(WinMgr.GetInstance().libraryWin.GetComponentsInChildren<LibraryLeafController>(), l => l.gameObject.activeInHierarchy);
+		LibraryLeafController leaf = Array.Find(WinMgr.GetInstance().libraryWin.GetComponentsInChildren<LibraryLeafController>(), l => l.gameObject.activeInHierarchy && l.buttonState == LibraryLeafController.ACTIVE);
 		Click(leaf.researchButton);
 		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
 	}
@@ -89,7 +84,7 @@ public class ResearchJobsTests
 		Assert.False(library.IsUpgrading());
 		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
 
-		StartFirstTechInTheLibraryTree(library);
+		StartATechInTheLibraryTree(library);
 
 		Assert.True(library.IsLibraryResearching(true));
 		Assert.Equal(gold - 500, main.pm.GetTotalStat(TagEnum.GOLD));
@@ -146,11 +141,13 @@ public class ResearchJobsTests
 	internal static EntityController AgeUp(Main main)
 	{
 		EntityController townHall = main.tagQuery.GetOne(TagEnum.town_hall);
+		int level = townHall.GetLevel();
+		int age = main.pm.GetAge();
 		main.pm.SimAdd(TagEnum.GOLD, townHall.GetUpgradeAmount(false));
 		WinMgr.GetInstance().ShowUpgradeWin(townHall);
 		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
 		PassTime(main, townHall.GetJobTimeLeft() + 5);
-		Assert.Equal(1, townHall.GetLevel());
+		Assert.Equal(level, townHall.GetLevel());
 		Assert.True(townHall.ShouldHarvestOnTap() && townHall.CanHarvest());
 
 		// What a tap on the town hall does (GameInputArbitrator.OnHomeObjectTap).
@@ -160,6 +157,7 @@ public class ResearchJobsTests
 		Assert.True(complete.gameObject.activeSelf);
 		complete.okButton.GetComponent<InputHandler>().ProcessClicks();
 		EngineHost.RunFrames(3);
+		Assert.Equal(age + 1, main.pm.GetAge());
 		return townHall;
 	}
 
@@ -184,7 +182,7 @@ public class ResearchJobsTests
 		Main main = StartTests.StartAtHome(problems);
 		EntityController library = BuildOnHome(main, TagEnum.library, 2);
 		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
-		StartFirstTechInTheLibraryTree(library);
+		StartATechInTheLibraryTree(library);
 		Assert.Equal(gold - 500, main.pm.GetTotalStat(TagEnum.GOLD));
 		PassTime(main, GlobalVars.FREE_CANCEL_BUFFER + 60);
 
@@ -201,6 +199,12 @@ public class ResearchJobsTests
 	internal static void Restart(Main main, List<string> problems)
 	{
 		main.SavePlayerState();
+		// The save reaches the server before the player starts the game again.
+		for (int i = 0; i < 20; i++)
+		{
+			EngineHost.RunFrame();
+			System.Threading.Thread.Sleep(20);
+		}
 		main.SoftReset();
 		EngineHost.RunFrame();
 		DateTime until = DateTime.UtcNow.AddSeconds(60);

@@ -3,18 +3,13 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Store, sales and settings jobs, driven as the game's windows drive them, from a game started through Main.
 /// </summary>
 public class ShopJobsTests
 {
-	static void Click(GameObject button)
-	{
-		UIEventListener.Get(button).onClick(button);
-		EngineHost.RunFrames(5);
-	}
-
 	static GameObject Slot(GameObject container, string name)
 	{
 		return container.transform.Find(name).gameObject;

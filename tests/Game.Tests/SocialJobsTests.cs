@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// The player's social jobs, driven as the game's windows drive them, from a game started through Main: the
@@ -16,23 +17,13 @@ public class SocialJobsTests
 		EngineHost.RunFrames(2);
 	}
 
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
-	}
-
 	internal static T Field<T>(object owner, string name)
 	{
 		return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 	}
 
 	// Another player of the same server, as the server knows him: logged in, then a call of his own.
-	static System.Text.Json.Nodes.JsonObject OtherPlayerCall(string session, string path, string body)
+	internal static System.Text.Json.Nodes.JsonObject OtherPlayerCall(string session, string path, string body)
 	{
 		string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL") + path + (session != null ? "?session_id=" + session : string.Empty);
 		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
@@ -75,7 +66,7 @@ public class SocialJobsTests
 	}
 
 	// The player founds an alliance through the alliance window's create view (the set-up of the jobs done in one).
-	static int FoundAlliance(Main main, List<string> problems, string name)
+	internal static int FoundAlliance(Main main, List<string> problems, string name)
 	{
 		WinMgr winMgr = WinMgr.GetInstance();
 		main.pm.SimAdd(TagEnum.GOLD, GlobalVars.CreateAllianceCost);

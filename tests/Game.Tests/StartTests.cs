@@ -98,6 +98,31 @@ public class StartTests
 		return pick;
 	}
 
+	// A tap on a button (its click delegate), then the frames that the window's answer takes.
+	internal static void Click(GameObject button)
+	{
+		UIEventListener.Get(button).onClick(button);
+		EngineHost.RunFrames(5);
+	}
+
+	// Frames run until done() holds or the seconds are up (the server stand-in answers on its own thread).
+	internal static bool RunUntil(Func<bool> done, int seconds)
+	{
+		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done() && DateTime.UtcNow < until)
+		{
+			EngineHost.RunFrame();
+		}
+		return done();
+	}
+
+	// Game time goes on (the player model's time warp), as the jobs' timers read it.
+	internal static void PassTime(Main main, double seconds)
+	{
+		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + seconds);
+		EngineHost.RunFrames(5);
+	}
+
 	[Fact]
 	public void TheGameStartsFromMainToThePlayersHome()
 	{

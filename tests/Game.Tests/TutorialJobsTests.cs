@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// The tutorial (rails) of a new player, from a game started through Main, taken as the player takes it.
@@ -12,16 +13,6 @@ public class TutorialJobsTests
 	static void Click(GameObject button)
 	{
 		UIEventListener.Get(button).onClick(button);
-	}
-
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
 	}
 
 	[Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Windows reached from home, driven as a player does from a game started through Main: the HUD's advisor panel,
@@ -10,63 +11,15 @@ using Xunit;
 /// </summary>
 public class WindowFixJobsTests
 {
-	static void Click(GameObject button)
-	{
-		UIEventListener.Get(button).onClick(button);
-		EngineHost.RunFrames(5);
-	}
-
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
-	}
-
-	static T Field<T>(object owner, string name)
-	{
-		return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
-	}
-
-	// Another player of the same server, as the server knows him: a call of his own (logged in first when session is null).
-	static System.Text.Json.Nodes.JsonObject OtherPlayerCall(string session, string path, string body)
-	{
-		string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL") + path + (session != null ? "?session_id=" + session : string.Empty);
-		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
-		{
-			string reply = http.PostAsync(url, new System.Net.Http.StringContent("data=" + body)).Result.Content.ReadAsStringAsync().Result;
-			return (System.Text.Json.Nodes.JsonObject)System.Text.Json.Nodes.JsonNode.Parse(reply);
-		}
-	}
-
 	// The messages of the alliance's chat room, as a member's game reads them from the server.
 	static List<string> RoomMessages(string session, int clanId, string type)
 	{
 		List<string> texts = new List<string>();
-		foreach (System.Text.Json.Nodes.JsonNode message in (System.Text.Json.Nodes.JsonArray)OtherPlayerCall(session, "chat/rooms/" + clanId + "/messages", "{}")["data"]["messages"])
+		foreach (System.Text.Json.Nodes.JsonNode message in (System.Text.Json.Nodes.JsonArray)SocialJobsTests.OtherPlayerCall(session, "chat/rooms/" + clanId + "/messages", "{}")["data"]["messages"])
 		{
 			if ((string)message["type"] == type) texts.Add((string)message["message"]);
 		}
 		return texts;
-	}
-
-	// The player founds an alliance through the alliance window's create view, and its chat connects.
-	static int FoundAlliance(Main main, List<string> problems, string name)
-	{
-		WinMgr winMgr = WinMgr.GetInstance();
-		main.pm.SimAdd(TagEnum.GOLD, GlobalVars.CreateAllianceCost);
-		Click(winMgr.hudWin.allianceButton);
-		Click(Field<GameObject>(winMgr.AllianceWin, "createAllianceTab"));
-		AllianceCreateController create = Field<GameObject>(winMgr.AllianceWin, "createAllianceView").GetComponent<AllianceCreateController>();
-		create.nameLabel.text = name;
-		Click(create.createButton);
-		Assert.True(RunUntil(() => main.pm.GetClanId2() != -1, 20), string.Join("\n", problems));
-		Click(Field<GameObject>(winMgr.AllianceWin, "closeButton"));
-		Assert.True(RunUntil(() => main.pm.cm.IsChatConnected(), 20), string.Join("\n", problems));
-		return main.pm.GetClanId2();
 	}
 
 	// The upgrade the advisor's buy button opens for a kind of building, confirmed and paid.
@@ -144,7 +97,7 @@ public class WindowFixJobsTests
 		WinMgr winMgr = WinMgr.GetInstance();
 		LAYPWinController layp = winMgr.laypWin;
 		Assert.True(RunUntil(() => layp.IsInitialized, 10));
-		GameObject questButton = Field<GameObject>(layp, "questButton");
+		GameObject questButton = SocialJobsTests.Field<GameObject>(layp, "questButton");
 		Quest quest = QuestMgr.instance.GetCurrentQuests()[0];
 		// What the game counts as the troops are trained.
 		QuestMgr.AddLifetimeStat(quest.GetLifetimeStatId(), quest.GetAppropriateGoalAmount());
@@ -169,7 +122,8 @@ public class WindowFixJobsTests
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		StartTests.FinishTheTutorial(main);
-		int clanId = FoundAlliance(main, problems, "Gatekeepers");
+		int clanId = SocialJobsTests.FoundAlliance(main, problems, "Gatekeepers");
+		Assert.True(RunUntil(() => main.pm.cm.IsChatConnected(), 20), string.Join("\n", problems));
 		WinMgr winMgr = WinMgr.GetInstance();
 		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
 
@@ -185,8 +139,8 @@ public class WindowFixJobsTests
 
 		Assert.False(main.pm.CanTroopRequest());
 		Assert.Equal(gems, main.pm.GetTotalStat(TagEnum.GEMS));
-		string member = (string)OtherPlayerCall(null, "player/login", "{}")["session_id"];
-		OtherPlayerCall(member, "alliance/join", "{\"allianceId\":" + clanId + "}");
+		string member = SocialJobsTests.OtherPlayerSession();
+		SocialJobsTests.OtherPlayerCall(member, "alliance/join", "{\"allianceId\":" + clanId + "}");
 		Assert.True(RunUntil(() => RoomMessages(member, clanId, "TROOP_REQUEST").Contains("Spearmen wanted"), 10), string.Join("\n", problems));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
@@ -197,7 +151,8 @@ public class WindowFixJobsTests
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		StartTests.FinishTheTutorial(main);
-		int clanId = FoundAlliance(main, problems, "Heralds");
+		int clanId = SocialJobsTests.FoundAlliance(main, problems, "Heralds");
+		Assert.True(RunUntil(() => main.pm.cm.IsChatConnected(), 20), string.Join("\n", problems));
 		WinMgr winMgr = WinMgr.GetInstance();
 		// The alliance gate repaired through its upgrade window, as the view's buttons need.
 		EntityController gate = main.tagQuery.GetOne(TagEnum.alliance_gate);
@@ -206,11 +161,11 @@ public class WindowFixJobsTests
 		Click(winMgr.okPurchaseWin.doButton);
 		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + gate.GetJobTimeLeft() + 5);
 		EngineHost.RunFrames(5);
-		string member = (string)OtherPlayerCall(null, "player/login", "{}")["session_id"];
+		string member = SocialJobsTests.OtherPlayerSession();
 
 		// The leader's send-mail button in his alliance's view.
 		Click(winMgr.hudWin.allianceButton);
-		AllianceViewController view = Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
+		AllianceViewController view = SocialJobsTests.Field<GameObject>(winMgr.AllianceWin, "allianceView").GetComponent<AllianceViewController>();
 		Assert.True(RunUntil(() => view.allianceNameLabel.text == "Heralds" && view.sendMailButton.activeSelf, 20), string.Join("\n", problems));
 		Click(view.sendMailButton);
 		AllianceMessageWinController message = winMgr.allianceMessageWin;

@@ -4,6 +4,7 @@ using System.Threading;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Jobs a player does from home: a window opened from the HUD, the home kept by the server across a restart,
@@ -11,12 +12,6 @@ using Xunit;
 /// </summary>
 public class WindowJobsTests
 {
-	static void Click(GameObject button)
-	{
-		UIEventListener.Get(button).onClick(button);
-		EngineHost.RunFrames(5);
-	}
-
 	[Fact]
 	public void EachHudButtonOpensItsWindowWhichThenCloses()
 	{
@@ -75,17 +70,7 @@ public class WindowJobsTests
 		int level = townHall.GetLevel();
 
 		townHall.LevelUp();
-		main.SavePlayerState();
-		main.SoftReset();
-		EngineHost.RunFrame();
-		DateTime until = DateTime.UtcNow.AddSeconds(60);
-		while (!main.IsAtPeacefulHome() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-			Thread.Sleep(5);
-		}
-
-		Assert.True(main.IsAtPeacefulHome(), string.Join("\n", problems));
+		ResearchJobsTests.Restart(main, problems);
 		Assert.Equal(level + 1, main.tagQuery.Get(TagEnum.town_hall)[0].GetLevel());
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
