@@ -1259,7 +1259,7 @@ public partial class EntityController : MonoBehaviour
 	public TagEnum GetSecondLibrarySlotCostType() { if (m_library != null) return m_library.GetSecondLibrarySlotCostType(); return TagEnum.NULL; }
 	public string GetShipmentName() { if (m_emissary != null) return m_emissary.GetShipmentName(); return string.Empty; }
 	public MasterySkillConfig GetShortestResearchSkill() { if (m_university != null) return m_university.GetShortestResearchSkill(); return null; }
-	public List<SpellBucket> GetSpellBuckets() { if (m_spellFactory != null) return m_spellFactory.GetSpellBuckets(); return new List<SpellBucket>(); }
+	public List<SpellBucket> GetSpellBuckets() { if (m_spellFactory != null) return m_spellFactory.GetSpellBuckets(); if (m_troopSpellContainer != null) return m_troopSpellContainer.GetStrongholdBuckets(); return new List<SpellBucket>(); }
 	public List<TagEnum> GetSpellTypes() { if (m_spellFactory != null) return m_spellFactory.GetSpellTypes(); return new List<TagEnum>(); }
 	public List<TroopBucket> GetTroopBuckets() { if (m_troopFactory != null) return m_troopFactory.GetTroopBuckets(); return new List<TroopBucket>(); }
 	public int GetTroopPopulation() { if (m_troopContainer != null) return m_troopContainer.GetTroopPopulation(); return 0; }
@@ -1292,7 +1292,7 @@ public partial class EntityController : MonoBehaviour
 	public void InstantResearch(TechConfig tech) { if (m_library != null) m_library.InstantResearch(tech.id); }
 	public bool IsAirHoverUnit() { if (m_troop != null) return m_troop.IsAirHoverUnit(); return false; }
 	public bool IsArmoryResearching(bool firstSlot) { if (m_armory != null) return m_armory.IsArmoryResearching(firstSlot); return false; }
-	public bool IsAtSpellCapacity() { if (m_spellFactory != null) return m_spellFactory.IsAtSpellCapacity(); return false; }
+	public bool IsAtSpellCapacity() { if (m_spellFactory != null) return m_spellFactory.IsAtSpellCapacity(); if (m_troopSpellContainer != null) return m_troopSpellContainer.IsAtTroopSpellCapacity(); return false; }
 	public bool IsBeingCleared() { if (m_expansion != null) return m_expansion.IsBeingCleared(); return false; }
 	public bool IsConstructed() { if (m_wonder != null) return m_wonder.IsConstructed(); return GetLevel() > 0; }
 	public bool IsDecoy() { if (m_troop != null) return m_troop.IsDecoy(); return false; }
@@ -1325,6 +1325,11 @@ public partial class EntityController : MonoBehaviour
 		return 0;
 	}
 	public int NumStagesComplete() { if (m_wonder != null) return m_wonder.NumStagesComplete(); return 0; }
+	/// <summary>
+	/// The home world is built anew (the game starts, the player comes home): the stronghold asks the server for its
+	/// troop spells.
+	/// </summary>
+	public void OnNewWorldWakeUp() { if (m_troopSpellContainer != null) m_troopSpellContainer.OnNewWorldWakeUp(); }
 	public void OnCompletePurchase() { if (m_specialDeal != null) m_specialDeal.OnCompletePurchase(); if (m_purchasedResource != null) m_purchasedResource.GiveResource(); }
 	/// <summary>
 	/// Ends the purchase of a placed entity: a piece from the stash or a free one costs nothing,
@@ -2606,6 +2611,7 @@ public partial class EntityController : MonoBehaviour
 
 	public void ForcePersistIfDirty() { Main.GetInstance().UpdateEntity(this); }
 	public void SortTroopSpellBuckets(int sortType, bool ascending) { if (m_troopSpellContainer != null) m_troopSpellContainer.SortSpellBuckets(sortType, ascending); }
+	public void UpdateTroopSpellsInStronghold() { if (m_troopSpellContainer != null) m_troopSpellContainer.UpdateTroopSpellsInStronghold(); }
 	/// <summary>
 	/// A camp gives one of its troops to a world war territory.
 	/// </summary>

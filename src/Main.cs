@@ -472,6 +472,10 @@ public class Main : MonoBehaviour
 					}
 				}
 			}
+			foreach (EntityController ec in entities)
+			{
+				ec.OnNewWorldWakeUp();
+			}
 			pm.LoadNonPersistentNationBonuses();
 			GlobalVars.isWorldFinishedPopulating = true;
 			onComplete();
@@ -1421,9 +1425,11 @@ public class Main : MonoBehaviour
 
 	public void SetMainCameraRender(bool render)
 	{
-		if (Camera.main != null)
+		// Camera.main is only an enabled camera, so the camera turned off is found again by its tag.
+		GameObject mainCamera = GameObject.FindWithTag("MainCamera");
+		if (mainCamera != null)
 		{
-			Camera.main.enabled = render;
+			mainCamera.GetComponent<Camera>().enabled = render;
 		}
 	}
 

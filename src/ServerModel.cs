@@ -857,7 +857,8 @@ public class ServerModel
 	}
 
 	/// <summary>
-	/// The stronghold's troop spells from the server: "spells" maps a spell tag to a count.
+	/// The stronghold's troop spells from the server: "spells" maps a spell tag to a count; the home's
+	/// stronghold shows them.
 	/// </summary>
 	public void LoadStrongholdTroopSpells(Dictionary<string, object> data)
 	{
@@ -872,6 +873,11 @@ public class ServerModel
 			m_strongholdTroopSpells[Tag.GetTagFromString(pair.Key)] = Convert.ToInt32(pair.Value);
 		}
 		Main.GetInstance().player.SetTroopSpellInventory(m_strongholdTroopSpells);
+		EntityController stronghold = Main.GetInstance().tagQuery.GetOne(TagEnum.stronghold);
+		if (stronghold != null && Main.GetInstance().IsAtPeacefulHome())
+		{
+			stronghold.UpdateTroopSpellsInStronghold();
+		}
 	}
 
 	#endregion

@@ -1590,6 +1590,7 @@ namespace Core.Enums
 		storage_building,
 		stronghold,
 		summon_spearmen,
+		summon_stronghold_spearmen,
 		summon_troops,
 		supplydrop,
 		supplydrop_spawner,

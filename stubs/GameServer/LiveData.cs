@@ -37,11 +37,12 @@ namespace GameServerStub
 
 		/// <summary>
 		/// The merchant comes for the config's hours at a time (travelingMerchant hours), each visit with the config's
-		/// stock; what the player bought of it is kept with the player for the visit. Null when the config has none.
+		/// stock (the items of every travelingMerchant section, by slot); what the player bought of it is kept with the
+		/// player for the visit. Null when the config has none.
 		/// </summary>
 		private JsonObject TravelingMerchant(int userId)
 		{
-			XElement stock = ConfigElements("travelingMerchant").FirstOrDefault();
+			XElement stock = ConfigElements("travelingMerchant").FirstOrDefault(s => s.Attribute("hours") != null);
 			if (stock == null)
 			{
 				return null;
@@ -50,7 +51,7 @@ namespace GameServerStub
 			long visit = (long)(Now() * 1000) / visitMs;
 			JsonObject bought = MerchantPurchases(userId, "visit_" + visit);
 			JsonArray items = new JsonArray();
-			foreach (XElement element in stock.Elements("item"))
+			foreach (XElement element in ConfigElements("travelingMerchant").SelectMany(s => s.Elements("item")).OrderBy(i => (int)i.Attribute("slotId")))
 			{
 				JsonObject item = Attributes(element);
 				JsonNode count = bought[item["slotId"].ToString()];
@@ -74,7 +75,8 @@ namespace GameServerStub
 		}
 
 		/// <summary>
-		/// A trade of the visit's slot: refused for a slot the merchant doesn't have or has sold out to the player.
+		/// A trade of the visit's slot: refused for a slot the merchant doesn't have or has sold out to the player. A spell
+		/// traded goes into the player's stronghold.
 		/// </summary>
 		private Reply MerchantPurchase(Call call)
 		{
@@ -91,6 +93,7 @@ namespace GameServerStub
 				return Reply.Fail(400, "sold out");
 			}
 			MerchantPurchases(call.UserId, (string)merchant["hash"])[slot] = (int)item["numPurchased"] + 1;
+			GiveTroopSpell(call.UserId, (string)item["tag"], (int?)item["quantity"] ?? 1);
 			return Reply.Ok();
 		}
 

@@ -534,6 +534,10 @@ namespace GameServerStub
 				{
 					ApplyUniversity(part, request);
 				}
+				else if (subType == "stronghold")
+				{
+					MoveTroopSpell(part, request);
+				}
 				else if (subType == "expeditions")
 				{
 					StartExpeditions(userId, request);

@@ -107,19 +107,47 @@ public class ArmyBuildingJobsTests
 	}
 
 	[Fact]
-	public void AStrongholdBoughtInTheMarketOpensItsTroopSpellsWithItsAction()
+	public void AStrongholdBoughtInTheMarketHoldsTheTacticTradedAtTheMerchantAndPutsItOnTheTroopTray()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
-		EntityController stronghold = ResearchJobsTests.BuildOnHome(main, TagEnum.stronghold, 2);
+		StartTests.FinishTheTutorial(main);
+
+		// The merchant's troop tactic: the server keeps it for the stronghold, bought next in the market, which has it
+		// when the game starts again.
+		EntityController merchant = main.tagQuery.GetOne(TagEnum.traveling_merchant);
+		main.GameInput.OnHomeObjectTap(merchant);
+		main.GameInput.OnHomeObjectTap(merchant);
+		EngineHost.RunFrames(5);
+		TravelingMerchantSaleItem tactic = Main.gameConfig.travelingMerchantConfig.saleItems.Find(i => i.tag == TagEnum.summon_stronghold_spearmen);
+		int index = Main.gameConfig.travelingMerchantConfig.saleItems.IndexOf(tactic);
+		main.pm.SimAdd(TagEnum.GOLD, 400);
+		Click(WinMgr.GetInstance().TravelingMerchantWin.saleGrid.GetComponentsInChildren<TravelingMerchantSlotController>()[index].tradeButton);
+		Click(WinMgr.GetInstance().okCancelWin.doButton);
+		Assert.True(ArtifactJobsTests.RunUntil(() => tactic.numPurchased == 1, 10), string.Join("\n", problems));
+		Click(WinMgr.GetInstance().TravelingMerchantWin.closeButton);
+		ResearchJobsTests.BuildOnHome(main, TagEnum.stronghold, 2);
+		ResearchJobsTests.Restart(main, problems);
+		EntityController stronghold = main.tagQuery.GetOne(TagEnum.stronghold);
+		Assert.True(ArtifactJobsTests.RunUntil(() => stronghold.GetAvailableCountByTroopSpell(TagEnum.summon_stronghold_spearmen) == 1, 10), string.Join("\n", problems));
 
 		TapAction(main, stronghold, "troop_tactics");
-
 		TrainArmySpellsWinController win = WinMgr.GetInstance().trainTroopSpellsWin;
 		Assert.True(win.gameObject.activeSelf, string.Join("\n", problems));
 		EngineHost.RunFrames(5);
 		Assert.Equal("Stronghold", win.titleLabel.text);
 		Assert.EndsWith(": 0/2", win.capacityLabel.text);
+		TrainSpellsSlotController slot = win.troopGrid.GetComponentInChildren<TrainSpellsSlotController>();
+		Assert.Equal(TagEnum.summon_stronghold_spearmen, slot.GetSpellType());
+
+		// Its add button puts it on the troop tray: it leaves the stronghold for the spells the army takes to battle.
+		Click(slot.buyButton);
+		Assert.True(ArtifactJobsTests.RunUntil(() => main.pm.GetSpellCount(TagEnum.summon_stronghold_spearmen) == 1, 10), string.Join("\n", problems));
+		Assert.EndsWith(": 1/2", win.capacityLabel.text);
+		Assert.Equal(0, stronghold.GetAvailableCountByTroopSpell(TagEnum.summon_stronghold_spearmen));
+		Assert.True(win.noTroopsLabel.gameObject.activeSelf);
+		// The server took it from the stronghold's spells too.
+		Assert.True(ArtifactJobsTests.RunUntil(() => main.player.GetInventoryCountByTroopSpellType(TagEnum.summon_stronghold_spearmen) == 0, 10));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 

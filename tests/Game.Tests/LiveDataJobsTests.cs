@@ -57,7 +57,7 @@ public class LiveDataJobsTests
 		Assert.True(main.pm.HasSeenCurrentTravelingMerchant);
 		Assert.False(merchant.ShouldHarvestOnTap());
 		TravelingMerchantSlotController[] slots = window.saleGrid.GetComponentsInChildren<TravelingMerchantSlotController>(false);
-		Assert.Equal(2, slots.Length);
+		Assert.Equal(3, slots.Length);
 		main.pm.SimAdd(TagEnum.GOLD, 300);
 		int gold = main.pm.GetTotalStat(TagEnum.GOLD);
 		int food = main.pm.GetTotalStat(TagEnum.FOOD);
