@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// The army buildings' jobs (barracks, battle prep, stronghold, war academy, castle, mercenary camp), driven as a
@@ -10,18 +11,6 @@ using Xunit;
 /// </summary>
 public class ArmyBuildingJobsTests
 {
-	static void Click(GameObject button)
-	{
-		UIEventListener.Get(button).onClick(button);
-		EngineHost.RunFrames(3);
-	}
-
-	static void PassTime(Main main, double seconds)
-	{
-		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + seconds);
-		EngineHost.RunFrames(5);
-	}
-
 	// A tap selects the building; its action with the id is tapped on the action bar.
 	static void TapAction(Main main, EntityController building, string id)
 	{
@@ -124,12 +113,12 @@ public class ArmyBuildingJobsTests
 		main.pm.SimAdd(TagEnum.GOLD, 400);
 		Click(WinMgr.GetInstance().TravelingMerchantWin.saleGrid.GetComponentsInChildren<TravelingMerchantSlotController>()[index].tradeButton);
 		Click(WinMgr.GetInstance().okCancelWin.doButton);
-		Assert.True(ArtifactJobsTests.RunUntil(() => tactic.numPurchased == 1, 10), string.Join("\n", problems));
+		Assert.True(RunUntil(() => tactic.numPurchased == 1, 10), string.Join("\n", problems));
 		Click(WinMgr.GetInstance().TravelingMerchantWin.closeButton);
 		ResearchJobsTests.BuildOnHome(main, TagEnum.stronghold, 2);
 		ResearchJobsTests.Restart(main, problems);
 		EntityController stronghold = main.tagQuery.GetOne(TagEnum.stronghold);
-		Assert.True(ArtifactJobsTests.RunUntil(() => stronghold.GetAvailableCountByTroopSpell(TagEnum.summon_stronghold_spearmen) == 1, 10), string.Join("\n", problems));
+		Assert.True(RunUntil(() => stronghold.GetAvailableCountByTroopSpell(TagEnum.summon_stronghold_spearmen) == 1, 10), string.Join("\n", problems));
 
 		TapAction(main, stronghold, "troop_tactics");
 		TrainArmySpellsWinController win = WinMgr.GetInstance().trainTroopSpellsWin;
@@ -142,12 +131,12 @@ public class ArmyBuildingJobsTests
 
 		// Its add button puts it on the troop tray: it leaves the stronghold for the spells the army takes to battle.
 		Click(slot.buyButton);
-		Assert.True(ArtifactJobsTests.RunUntil(() => main.pm.GetSpellCount(TagEnum.summon_stronghold_spearmen) == 1, 10), string.Join("\n", problems));
+		Assert.True(RunUntil(() => main.pm.GetSpellCount(TagEnum.summon_stronghold_spearmen) == 1, 10), string.Join("\n", problems));
 		Assert.EndsWith(": 1/2", win.capacityLabel.text);
 		Assert.Equal(0, stronghold.GetAvailableCountByTroopSpell(TagEnum.summon_stronghold_spearmen));
 		Assert.True(win.noTroopsLabel.gameObject.activeSelf);
 		// The server took it from the stronghold's spells too.
-		Assert.True(ArtifactJobsTests.RunUntil(() => main.player.GetInventoryCountByTroopSpellType(TagEnum.summon_stronghold_spearmen) == 0, 10));
+		Assert.True(RunUntil(() => main.player.GetInventoryCountByTroopSpellType(TagEnum.summon_stronghold_spearmen) == 0, 10));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 

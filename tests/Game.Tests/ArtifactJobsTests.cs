@@ -11,11 +11,6 @@ using static StartTests;
 /// </summary>
 public class ArtifactJobsTests
 {
-	internal static bool RunUntil(Func<bool> done, int seconds)
-	{
-		return StartTests.RunUntil(done, seconds);
-	}
-
 	// A blank placeholder window's reference arrays are empty; the real prefab carries one part per modifier
 	// (or star): its named blank children.
 	internal static T[] PrefabParts<T>(MonoBehaviour window, string name) where T : Component

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Live data from the game config and the server: the traveling merchant at home, the event above the
@@ -10,22 +11,6 @@ using Xunit;
 /// </summary>
 public class LiveDataJobsTests
 {
-	static void Click(GameObject button)
-	{
-		UIEventListener.Get(button).onClick(button);
-		EngineHost.RunFrames(5);
-	}
-
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
-	}
-
 	static string GlobalMessageText()
 	{
 		return WinMgr.GetInstance().globalMessageWin.GetComponentInChildren<UILabel>().text;

@@ -8,6 +8,7 @@ using System.Text.Json.Nodes;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// Live data that the game config and the server fill, as a player reaches it from home: the museum's supply box,
@@ -15,12 +16,6 @@ using Xunit;
 /// </summary>
 public class LiveMoreJobsTests
 {
-	static void Click(GameObject button)
-	{
-		UIEventListener.Get(button).onClick(button);
-		EngineHost.RunFrames(5);
-	}
-
 	static List<T> Shown<T>(GameObject parent) where T : Component
 	{
 		return parent.GetComponentsInChildren<T>(false).ToList();
@@ -69,7 +64,7 @@ public class LiveMoreJobsTests
 		MysteryBoxWinController box = winMgr.MysteryBoxWin;
 		Assert.True(box.gameObject.activeSelf);
 		Assert.Equal(main.miscMessagesMgr.GetWithLoc("museum_currency_box_title"), box.titleLabel.text);
-		Assert.True(ArtifactJobsTests.RunUntil(() => Shown<MysteryBoxWinSlotController>(box.itemGrid.gameObject).Count == 3, 10), string.Join("\n", problems));
+		Assert.True(RunUntil(() => Shown<MysteryBoxWinSlotController>(box.itemGrid.gameObject).Count == 3, 10), string.Join("\n", problems));
 
 		// Short of crowns, the claim is refused and nothing is paid.
 		Click(box.claimButton);
@@ -82,7 +77,7 @@ public class LiveMoreJobsTests
 		Click(winMgr.upgradeArtifactWin.upgradeButton);
 		Click(winMgr.okCancelWin.doButton);
 		Click(box.claimButton);
-		Assert.True(ArtifactJobsTests.RunUntil(() => winMgr.mysteryBoxRewardWin.gameObject.activeSelf, 10), string.Join("\n", problems));
+		Assert.True(RunUntil(() => winMgr.mysteryBoxRewardWin.gameObject.activeSelf, 10), string.Join("\n", problems));
 		Assert.Equal(0, main.pm.GetTotalStat(TagEnum.GEMS));
 		Assert.Equal(supplies + 100, main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES));
 		Assert.Contains(main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1) - blueprints, new[] { 50, 150 });
@@ -106,7 +101,7 @@ public class LiveMoreJobsTests
 
 		Click(winMgr.hudWin.transform.Find("LeaderboardButton").gameObject);
 		Assert.True(leaderboard.gameObject.activeSelf);
-		Assert.True(ArtifactJobsTests.RunUntil(() => Rows(leaderboard).Count == 2, 10), string.Join("\n", problems));
+		Assert.True(RunUntil(() => Rows(leaderboard).Count == 2, 10), string.Join("\n", problems));
 		List<LeaderboardSlotController> rows = Rows(leaderboard);
 		Assert.Equal((int)other["userId"], rows[0].playerID.id);
 		Assert.Equal("900", rows[0].playerMedalsLabel.text);
@@ -134,7 +129,7 @@ public class LiveMoreJobsTests
 
 		Artifact artifact = ArtifactJobsTests.Craft(main);
 
-		Assert.True(ArtifactJobsTests.RunUntil(() => museumActions().Count == 1, 10), string.Join("\n", problems));
+		Assert.True(RunUntil(() => museumActions().Count == 1, 10), string.Join("\n", problems));
 		JsonNode sent = museumActions()[0];
 		Assert.Equal("create", (string)sent["action"]);
 		Assert.Equal(main.pm.id.id.ToString(), (string)sent["uid"]);

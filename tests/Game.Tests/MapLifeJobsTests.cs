@@ -6,6 +6,7 @@ using System.Text.Json.Nodes;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// The home map's life, from a game started through Main: trees, debris and animals gathered, cleared and hunted by
@@ -14,29 +15,7 @@ using Xunit;
 /// </summary>
 public class MapLifeJobsTests
 {
-	static void Click(GameObject button)
-	{
-		UIEventListener.Get(button).onClick(button);
-		EngineHost.RunFrames(3);
-	}
-
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-		}
-		return done();
-	}
-
 	// The game's clock moves on as its own time warp moves it.
-	static void PassTime(Main main, double seconds)
-	{
-		main.pm.UpdateTimeWarpTime(main.pm.GetTimeWarpTime() + seconds);
-		EngineHost.RunFrames(5);
-	}
-
 	static void Tap(Main main, EntityController picked)
 	{
 		main.GameInput.OnHomeObjectTap(picked);

@@ -4,29 +4,13 @@ using System.Text.Json.Nodes;
 using Core.Enums;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 /// <summary>
 /// What the game keeps when it starts again and when the player leaves it, from a game started through Main.
 /// </summary>
 public class SaveJobsTests
 {
-	static void Click(GameObject button)
-	{
-		UIEventListener.Get(button).onClick(button);
-		EngineHost.RunFrames(3);
-	}
-
-	static bool RunUntil(Func<bool> done, int seconds)
-	{
-		DateTime until = DateTime.UtcNow.AddSeconds(seconds);
-		while (!done() && DateTime.UtcNow < until)
-		{
-			EngineHost.RunFrame();
-			System.Threading.Thread.Sleep(5);
-		}
-		return done();
-	}
-
 	// The game saves, the save reaches the server, and the game starts again by its own soft reset.
 	static void SaveAndStartAgain(Main main, List<string> problems)
 	{
