@@ -1327,9 +1327,15 @@ public partial class EntityController : MonoBehaviour
 	public int NumStagesComplete() { if (m_wonder != null) return m_wonder.NumStagesComplete(); return 0; }
 	/// <summary>
 	/// The home world is built anew (the game starts, the player comes home): the stronghold asks the server for its
-	/// troop spells.
+	/// troop spells, the port, the university and the museum take up their state.
 	/// </summary>
-	public void OnNewWorldWakeUp() { if (m_troopSpellContainer != null) m_troopSpellContainer.OnNewWorldWakeUp(); }
+	public void OnNewWorldWakeUp()
+	{
+		if (m_troopSpellContainer != null) m_troopSpellContainer.OnNewWorldWakeUp();
+		if (m_port != null) m_port.OnNewWorldWakeUp();
+		if (m_university != null) m_university.OnNewWorldWakeUp();
+		if (m_museum != null) m_museum.OnNewWorldWakeUp();
+	}
 	public void OnCompletePurchase() { if (m_specialDeal != null) m_specialDeal.OnCompletePurchase(); if (m_purchasedResource != null) m_purchasedResource.GiveResource(); }
 	/// <summary>
 	/// Ends the purchase of a placed entity: a piece from the stash or a free one costs nothing,
