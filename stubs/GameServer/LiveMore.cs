@@ -109,7 +109,9 @@ namespace GameServerStub
 
 		private static int Trophies(JsonNode row)
 		{
-			return row["trophies"] != null ? (int)(double)row["trophies"] : 0;
+			// A row the game sent holds its number as read from JSON; one built here for a player who sent none, an int.
+			JsonValue trophies = row["trophies"] as JsonValue;
+			return trophies == null ? 0 : trophies.TryGetValue(out int whole) ? whole : (int)trophies.GetValue<double>();
 		}
 
 		/// <summary>

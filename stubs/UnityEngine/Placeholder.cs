@@ -14,6 +14,11 @@ namespace UnityEngine
 		// and a slot template in a window's sub-window one more).
 		const int MaxDepth = 3;
 
+		// How many blank elements an inspector array of references holds: the real prefab's rows are not empty, and the
+		// longest row that the windows index holds five (a craft's modifiers, an artifact's or a result's stars, a library
+		// leaf's level pips).
+		const int RowLength = 5;
+
 		// A blank placeholder prefab asset: what Resources.Load<GameObject> gives for a path with no file.
 		internal static GameObject CreateAsset(string name)
 		{
@@ -103,7 +108,7 @@ namespace UnityEngine
 
 		// Fills each null field of the component that the engine would serialize (public or [SerializeField], not
 		// [NonSerialized], not static/readonly) with a blank reference: GameObject/Transform/component on a new blank child
-		// named after the field; arrays of those with one, lists empty; a [Serializable] class of the game's a new one, its own
+		// named after the field; arrays of those with a row of them, lists empty; a [Serializable] class of the game's a new one, its own
 		// references filled the same way. Called once, when a component is added to a placeholder.
 		internal static void Fill(Component c, bool asked = false)
 		{
@@ -123,10 +128,10 @@ namespace UnityEngine
 				if (f.GetValue(target) != null) continue;
 				if (IsReferenceList(ft))
 				{
-					// An inspector array holds one blank element, as the real prefab's array is not empty; lists stay empty.
-					Array one = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), IsReference(ft.GetElementType()) ? 1 : 0) : null;
-					if (one != null && one.Length == 1) one.SetValue(Blank(go, prefix + f.Name, ft.GetElementType()), 0);
-					f.SetValue(target, ft.IsArray ? one : Activator.CreateInstance(ft));
+					// An inspector array holds a row of blank elements, as the real prefab's array is not empty; lists stay empty.
+					Array row = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), IsReference(ft.GetElementType()) ? RowLength : 0) : null;
+					for (int i = 0; row != null && i < row.Length; i++) row.SetValue(Blank(go, prefix + f.Name, ft.GetElementType()), i);
+					f.SetValue(target, ft.IsArray ? row : Activator.CreateInstance(ft));
 					continue;
 				}
 				if (IsSerializableClass(ft))

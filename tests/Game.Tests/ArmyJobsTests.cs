@@ -150,9 +150,7 @@ public class ArmyJobsTests
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		EntityController barracks = main.tagQuery.GetOne(TagEnum.barracks);
-		// The navigation stays hidden until a train window opens it, as its prefab is kept.
 		TrainNavWinController nav = WinMgr.GetInstance().trainNavWin;
-		nav.gameObject.SetActive(false);
 		TrainTroopsWinController win = OpenTrainWindow(barracks);
 
 		Assert.True(nav.gameObject.activeSelf);

@@ -11,18 +11,6 @@ using static StartTests;
 /// </summary>
 public class ArtifactJobsTests
 {
-	// A blank placeholder window's reference arrays are empty; the real prefab carries one part per modifier
-	// (or star): its named blank children.
-	internal static T[] PrefabParts<T>(MonoBehaviour window, string name) where T : Component
-	{
-		T[] parts = new T[5];
-		for (int i = 0; i < parts.Length; i++)
-		{
-			parts[i] = window.transform.Find(name + i).GetComponent<T>();
-		}
-		return parts;
-	}
-
 	static List<Artifact> Inventory(Main main)
 	{
 		return main.pm.sm.GetArtifactInventory(ArtifactCategory.ALL, ArtifactRegion.ALL, MuseumWing.ALL);
@@ -34,7 +22,6 @@ public class ArtifactJobsTests
 		WinMgr winMgr = WinMgr.GetInstance();
 		int before = Inventory(main).Count;
 		main.pm.sm.SimAdd(TagEnum.ARTIFACT_SUPPLIES, Main.gameConfig.artifactCraftingConfig.craftableCategories[0].cost);
-		winMgr.craftArtifactAnimWin.modifiers = PrefabParts<UILabel>(winMgr.craftArtifactAnimWin, "Modifier");
 		winMgr.ShowArtifactInventoryWin();
 		Click(winMgr.artifactInventoryWin.craftButton);
 		GameObject single = winMgr.craftArtifactWin.grid.transform.Find("btn_craft_random").GetComponent<CraftArtifactWinSlotController>().craftButton;
@@ -87,7 +74,6 @@ public class ArtifactJobsTests
 		main.pm.sm.SimAdd(TagEnum.ARTIFACT_SUPPLIES, cost);
 		int supplies = main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES);
 
-		winMgr.craftArtifactAnimWin.modifiers = PrefabParts<UILabel>(winMgr.craftArtifactAnimWin, "Modifier");
 		winMgr.ShowArtifactInventoryWin();
 		Click(winMgr.artifactInventoryWin.craftButton);
 		Assert.True(winMgr.IsCraftArtifactWinActive());
@@ -99,6 +85,8 @@ public class ArtifactJobsTests
 		Assert.Equal(5, artifact.modifiers.Count);
 		Assert.False(string.IsNullOrEmpty(artifact.displayName));
 		Assert.True(winMgr.craftArtifactAnimWin.gameObject.activeSelf);
+		// The craft animation shows each of its modifiers.
+		Assert.All(winMgr.craftArtifactAnimWin.modifiers, label => Assert.False(string.IsNullOrEmpty(label.text)));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
@@ -187,8 +175,6 @@ public class ArtifactJobsTests
 		winMgr.ShowArtifactInventoryWin();
 		Click(FirstSlot().gameObject);
 
-		winMgr.upgradeArtifactWin.upgradedStarsFilled = Array.ConvertAll(PrefabParts<Transform>(winMgr.upgradeArtifactWin, "Star"), t => t.gameObject);
-		winMgr.upgradeArtifactWin.m_modSlotControllers = PrefabParts<ArtifactModifierSlotController>(winMgr.upgradeArtifactWin, "ModifierSlot");
 		Click(winMgr.artifactWin.upgradeButton);
 		Assert.True(winMgr.upgradeArtifactWin.gameObject.activeSelf);
 		// The first upgrade window starts the upgrade tutorial; its message is tapped away.
@@ -198,7 +184,6 @@ public class ArtifactJobsTests
 		Assert.Equal(supplies - artifact.GetUpgradeShardCost(), main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES));
 		Assert.False(winMgr.upgradeArtifactWin.gameObject.activeSelf);
 
-		winMgr.upgradeArtifactAnimWin.modifiers = PrefabParts<UILabel>(winMgr.upgradeArtifactAnimWin, "Modifier");
 		main.pm.SimAdd(TagEnum.GEMS, BuyoutCalculator.ConvertTimeToGems(artifact.GetRemainingUpgradeTimeSeconds()));
 		Click(winMgr.artifactWin.finishUpgradeButton);
 		Click(winMgr.okCancelWin.doButton);
@@ -310,8 +295,6 @@ public class ArtifactJobsTests
 		int cost = artifact.modifiers[0].GetLevelCost(costType);
 		int blueprintCost = Main.gameConfig.artifactLevelingConfig.GetNextLevelResourceCost(level);
 		main.pm.sm.SimAdd(TagEnum.ARTIFACT_LEVELUP1, blueprintCost);
-		winMgr.artifactModLevelUpWin.upgradedStarsFilled = Array.ConvertAll(PrefabParts<Transform>(winMgr.artifactModLevelUpWin, "Star"), t => t.gameObject);
-		winMgr.artifactModLevelUpAnimWin.activeStars = Array.ConvertAll(PrefabParts<Transform>(winMgr.artifactModLevelUpAnimWin, "Star"), t => t.gameObject);
 		winMgr.ShowArtifactInventoryWin();
 		Click(FirstSlot().gameObject);
 

@@ -17,7 +17,6 @@ public class BattleJobsTests
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		Assert.True(main.IsAtPeacefulHome(), string.Join("\n", problems));
-		GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
 
 		// The campaign window's start, with predefined troops.
 		Dictionary<TagEnum, int> grant = new Dictionary<TagEnum, int>();
@@ -78,22 +77,6 @@ public class BattleJobsTests
 		UIEventListener.Get(button).onClick(button);
 	}
 
-	// The result windows' star row carries one star (sprite and label) per victory star, as the real prefab does.
-	internal static void GiveStars(ResultVictoryStarsController stars)
-	{
-		stars.m_victoryObjects = new GameObject[GlobalVars.MAX_VICTORY_STARS];
-		for (int i = 0; i < stars.m_victoryObjects.Length; i++)
-		{
-			stars.m_victoryObjects[i] = NGUITools.AddChild(stars.gameObject);
-			GameObject sprite = NGUITools.AddChild(stars.m_victoryObjects[i]);
-			sprite.name = "VictorySprite";
-			sprite.AddComponent<UISprite>();
-			GameObject label = NGUITools.AddChild(stars.m_victoryObjects[i]);
-			label.name = "VictoryLabel";
-			label.AddComponent<UILabel>();
-		}
-	}
-
 	// As the game opens the battle log: the window shows, its history tab is picked and the log is loaded.
 	static AttackHistorySlotController OpenAttackHistory(Main main)
 	{
@@ -144,8 +127,6 @@ public class BattleJobsTests
 		int attackerId = main.player.id.id;
 		Assert.NotEqual(defenderId, attackerId);
 		main.pm.SetNation(TagEnum.FRANCE, true);
-		GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
-		GiveStars(WinMgr.GetInstance().replayResultWin.resultVictoryStars);
 
 		// What the matchmaker does: ask the server for opponents, then attack the one it picks.
 		List<PlayerStatusModel> found = null;

@@ -38,7 +38,6 @@ public class CampaignJobsTests
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
 		StartTests.FinishTheTutorial(main);
-		BattleJobsTests.GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
 		// The army, trained at the barracks.
 		int army = ProgressJobsTests.TrainArmy(main);
 

@@ -28,18 +28,19 @@ public class LiveJobsTests
 	}
 
 	[Fact]
-	public void TheLeaderboardShowsThePlayersOwnRowOnEachTab()
+	public void TheLeaderboardListsPlayersWhoNeverOpenedItAndTheLeagueTabThePlayersOwnRow()
 	{
 		List<string> problems = new List<string>();
 		Main main = StartTests.StartAtHome(problems);
+		// Another player, signed in, who never opened his leaderboard.
+		SocialJobsTests.OtherPlayerSession();
 
 		// What a tap on the league dock does.
 		WinMgr.GetInstance().ShowLeaderboard();
-		EngineHost.RunFrames(5);
 		LeaderboardWinController leaderboard = WinMgr.GetInstance().leaderboardWin;
 		Assert.True(leaderboard.gameObject.activeSelf);
-		LeaderboardSlotController row = Assert.Single(leaderboard.leaderboardGrid.GetComponentsInChildren<LeaderboardSlotController>(false));
-		Assert.Equal(main.pm.id.id, row.playerID.id);
+		Assert.True(RunUntil(() => leaderboard.leaderboardGrid.GetComponentsInChildren<LeaderboardSlotController>(false).Length == 2, 10));
+		LeaderboardSlotController row = Array.Find(leaderboard.leaderboardGrid.GetComponentsInChildren<LeaderboardSlotController>(false), r => r.playerID.id == main.pm.id.id);
 		Assert.Equal(main.pm.GetLevel(main.pm.GetTotalStat(TagEnum.XP)).ToString(), row.playerLevelLabel.text);
 
 		Click(leaderboard.leagueTabButton);
@@ -355,9 +356,7 @@ public class LiveJobsTests
 		EntityController port = ResearchJobsTests.BuildOnHome(main, TagEnum.port, 2);
 		WinMgr winMgr = WinMgr.GetInstance();
 
-		// The window's prefab holds no port (SetPort hands it on); a blank placeholder fills the field.
 		ExpeditionWinController expeditions = winMgr.expeditionWin;
-		UnityEngine.Object.DestroyImmediate(expeditions.m_port.gameObject);
 
 		// What the port's explore action does.
 		winMgr.ShowExpeditionWin(port);

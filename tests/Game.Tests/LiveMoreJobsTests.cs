@@ -51,8 +51,6 @@ public class LiveMoreJobsTests
 		main.pm.sm.SimSub(TagEnum.ARTIFACT_SUPPLIES, main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES));
 		int supplies = main.pm.GetTotalStat(TagEnum.ARTIFACT_SUPPLIES);
 		int blueprints = main.pm.GetTotalStat(TagEnum.ARTIFACT_LEVELUP1);
-		winMgr.upgradeArtifactWin.upgradedStarsFilled = Array.ConvertAll(ArtifactJobsTests.PrefabParts<Transform>(winMgr.upgradeArtifactWin, "Star"), t => t.gameObject);
-		winMgr.upgradeArtifactWin.m_modSlotControllers = ArtifactJobsTests.PrefabParts<ArtifactModifierSlotController>(winMgr.upgradeArtifactWin, "ModifierSlot");
 		winMgr.ShowArtifactInventoryWin();
 		Click(ArtifactJobsTests.FirstSlot().gameObject);
 		Click(winMgr.artifactWin.upgradeButton);

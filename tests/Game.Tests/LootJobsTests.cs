@@ -30,7 +30,6 @@ public class LootJobsTests
 		EngineHost.RunFrame();
 		Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
 		Assert.NotEqual(defenderId, main.player.id.id);
-		BattleJobsTests.GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
 		int goldBefore = main.pm.GetTotalStat(TagEnum.GOLD);
 		List<PlayerStatusModel> found = null;
 		PlayerStatusQuery.FindPeopleToAttack(new List<int>(), GlobalVars.matchmakingLowerStep, GlobalVars.matchmakingUpperStep, delegate(List<PlayerStatusModel> list) { found = list; });

@@ -83,7 +83,6 @@ public class ProgressJobsTests
 		Assert.Equal(3, main.pm.GetAge());
 		int army = TrainArmy(main);
 
-		BattleJobsTests.GiveStars(WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().resultVictoryStars);
 		main.pm.SimAdd(TagEnum.GOLD, main.pm.GetNextMatchCost());
 		Click(WinMgr.GetInstance().hudWin.battleButton);
 		Assert.True(RunUntil(() => main.IsInRealMultiplayerPlayerAttack(), 10), string.Join("\n", problems));

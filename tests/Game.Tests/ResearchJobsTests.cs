@@ -54,25 +54,11 @@ public class ResearchJobsTests
 	// and the purchase popup's button start the research.
 	internal static void StartATechInTheLibraryTree(EntityController library)
 	{
-		GiveLeavesTheirLevelPips();
 		WinMgr.GetInstance().ShowLibraryWin(library);
 		EngineHost.RunFrames(5);
 		LibraryLeafController leaf = Array.Find(WinMgr.GetInstance().libraryWin.GetComponentsInChildren<LibraryLeafController>(), l => l.gameObject.activeInHierarchy && l.buttonState == LibraryLeafController.ACTIVE);
 		Click(leaf.researchButton);
 		Click(WinMgr.GetInstance().okPurchaseWin.doButton);
-	}
-
-	// The tree window's prefab carries five level pips on each leaf; the blank placeholder has none.
-	internal static void GiveLeavesTheirLevelPips()
-	{
-		LibraryLeafController leafTemplate = WinMgr.GetInstance().libraryWin.branchTemplate.GetComponent<LibraryBranchController>().leafTemplate.GetComponent<LibraryLeafController>();
-		leafTemplate.levelSprites = new GameObject[LibraryLeafController.MAX_LEVEL];
-		for (int i = 0; i < leafTemplate.levelSprites.Length; i++)
-		{
-			leafTemplate.levelSprites[i] = new GameObject("Level" + i);
-			leafTemplate.levelSprites[i].AddComponent<UISprite>();
-			leafTemplate.levelSprites[i].transform.parent = leafTemplate.transform;
-		}
 	}
 
 	[Fact]

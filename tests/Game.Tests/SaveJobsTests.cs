@@ -30,8 +30,6 @@ public class SaveJobsTests
 		StartTests.FinishTheTutorial(main);
 		WinMgr winMgr = WinMgr.GetInstance();
 		EntityController port = ResearchJobsTests.BuildOnHome(main, TagEnum.port, 2);
-		// The expedition window's prefab holds no port (SetPort hands it on); a blank placeholder fills the field.
-		UnityEngine.Object.DestroyImmediate(winMgr.expeditionWin.m_port.gameObject);
 		winMgr.ShowExpeditionWin(port);
 		Assert.True(RunUntil(() => main.pm.sm.GetCurrentExpeditions().Count > 0 && !main.pm.sm.GetExpeditionRequestInFlight(0), 10));
 		Click(winMgr.expeditionWin.expeditions[0].exploreButton);
