@@ -45,6 +45,7 @@ public class StartTests
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + port + "/");
 		Environment.SetEnvironmentVariable("GAME_CDN_URL", "http://127.0.0.1:" + port + "/cdn/");
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(work, "data"));
+		Environment.SetEnvironmentVariable("GAME_RESOURCES_DIR", Path.Combine(root, "Resources"));
 		Thread.Sleep(300);
 
 		// A new process: the selection arrows' static pool of an earlier game goes with its objects.
