@@ -137,6 +137,30 @@ public class ArtifactJobsTests
 	}
 
 	[Fact]
+	public void AnArtifactsFirstBreakFromItsWindowShowsItsTutorialAndTheNextBreaksIt()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		WinMgr winMgr = WinMgr.GetInstance();
+		Artifact artifact = Craft(main);
+		int fragments = main.pm.GetTotalStat(TagEnum.MYSTERIOUS_FRAGMENT);
+		winMgr.ShowArtifactInventoryWin();
+		Click(FirstSlot().gameObject);
+
+		Click(winMgr.artifactWin.breakDownButton);
+		Assert.Equal("Artifact_BreakSingle", RailsMgr.Instance.RailId);
+		Assert.True(winMgr.talkingHeadsWin.gameObject.activeSelf);
+		Click(winMgr.talkingHeadsWin.continueButton);
+		Click(winMgr.artifactWin.breakDownButton);
+		Click(winMgr.okCancelWin.doButton);
+
+		Assert.True(RunUntil(() => Inventory(main).Count == 0, 20), string.Join("\n", problems));
+		Assert.Equal(fragments + artifact.renown, main.pm.GetTotalStat(TagEnum.MYSTERIOUS_FRAGMENT));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
 	public void AnArtifactPlacedInTheMuseumFromItsWindowLeavesTheInventoryAndItsBuffApplies()
 	{
 		List<string> problems = new List<string>();
@@ -190,6 +214,8 @@ public class ArtifactJobsTests
 		Assert.True(RunUntil(() => winMgr.IsUpgradeArtifactAnimActive(), 20), string.Join("\n", problems));
 		Assert.Equal(quality + 1, artifact.quality);
 		Assert.False(artifact.IsUpgrading());
+		Click(winMgr.upgradeArtifactAnimWin.inputCollider);
+		Assert.Equal("Museum_ArtifactUpgrade", RailsMgr.Instance.RailId);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
