@@ -342,4 +342,43 @@ public class ArtifactJobsTests
 		Assert.Equal("x2", slot.amountLabel.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void ABuiltMuseumsIntroMarkerShowsAfterARestartAndItsTapRunsTheIntroOnceThenTheMuseumOffersItsActions()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		int id = GiveMuseum(main).uniqueId;
+
+		// The level-1 museum readies its intro's marker when the game starts again.
+		ResearchJobsTests.Restart(main, problems);
+		EntityController museum = main.pm.GetObjectByUniqueId(id);
+		Assert.True(RunUntil(() => museum.IsFTUEReady(), 5), string.Join("\n", problems));
+		main.GameInput.OnHomeObjectTap(museum);
+		EngineHost.RunFrames(5);
+		Assert.Equal("Museum_ArtifactInventory", RailsMgr.Instance.RailId);
+		Click(WinMgr.GetInstance().talkingHeadsWin.continueButton);
+		Assert.True(RunUntil(() => !RailsMgr.Instance.IsEnabled(), 5), string.Join("\n", problems));
+		Assert.Equal(1, main.pm.GetTotalStat(TagEnum.STAT_FTUE_MUSEUM));
+		Assert.False(museum.IsFTUEReady());
+
+		ResearchJobsTests.Restart(main, problems);
+		museum = main.pm.GetObjectByUniqueId(id);
+		EngineHost.RunFrames(5);
+		Assert.False(museum.IsFTUEReady());
+		// The museum comes back full of fragments (the server stand-in keeps no last harvest): the first tap
+		// collects them, the next selects it.
+		main.GameInput.OnHomeObjectTap(museum);
+		EngineHost.RunFrames(5);
+		main.GameInput.OnHomeObjectTap(museum);
+		EngineHost.RunFrames(5);
+		List<string> actions = new List<string>();
+		foreach (Transform icon in ActionWinController.GetInstance().grid.transform)
+		{
+			actions.Add(icon.GetComponent<ActionIconController>().GetId());
+		}
+		Assert.Contains("action_museum", actions);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
