@@ -78,6 +78,16 @@ public class LiveDataJobsTests
 		EngineHost.RunFrames(10);
 		EntityController dock = main.tagQuery.GetOne(TagEnum.crown_dock);
 
+		// A new player's dock carries the crown pass's intro: the first tap runs it, tapped away it is seen.
+		main.GameInput.OnHomeObjectTap(dock);
+		EngineHost.RunFrames(5);
+		Assert.Equal("CrownPass_Intro", RailsMgr.Instance.RailId);
+		Assert.True(WinMgr.GetInstance().talkingHeadsWin.gameObject.activeSelf);
+		Click(WinMgr.GetInstance().talkingHeadsWin.continueButton);
+		Assert.False(RailsMgr.Instance.IsEnabled());
+		Assert.Equal(1, main.pm.GetTotalStat(TagEnum.STAT_FTUE_CROWN_PASS_INTRO));
+
+		// The next tap gives the dock's actions.
 		main.GameInput.OnHomeObjectTap(dock);
 		EngineHost.RunFrames(5);
 		ActionWinController actions = ActionWinController.GetInstance();
