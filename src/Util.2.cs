@@ -2142,7 +2142,7 @@ public static partial class Util
     // Entity markers and effects
     public static GuitarPickController AttachGuitarpickToGameObject(EntityController ec, GuitarPick.Icon icon)
     {
-        return GuitarPickController.InstantiateGuitarPick(ec, icon);
+        return GameObjectFactory.GetGuitarPick(ec, icon).GetComponent<GuitarPickController>();
     }
 
     public static GameObject AttachRangeRadiusToGameObject(EntityController ec)

@@ -381,13 +381,15 @@ public class ArtifactJobsTests
 		ResearchJobsTests.Restart(main, problems);
 		EntityController museum = main.pm.GetObjectByUniqueId(id);
 		Assert.True(RunUntil(() => museum.IsFTUEReady(), 5), string.Join("\n", problems));
-		main.GameInput.OnHomeObjectTap(museum);
-		EngineHost.RunFrames(5);
+		EngineHost.RunFrames(2);
+		GameObject marker = museum.transform.Find("overlay_top_anchor/GuitarPick_FTUE").gameObject;
+		Assert.True(marker.activeInHierarchy);
+		Click(marker);
 		Assert.Equal("Museum_ArtifactInventory", RailsMgr.Instance.RailId);
 		Click(WinMgr.GetInstance().talkingHeadsWin.continueButton);
 		Assert.True(RunUntil(() => !RailsMgr.Instance.IsEnabled(), 5), string.Join("\n", problems));
 		Assert.Equal(1, main.pm.GetTotalStat(TagEnum.STAT_FTUE_MUSEUM));
-		Assert.False(museum.IsFTUEReady());
+		Assert.False(marker.activeSelf);
 
 		ResearchJobsTests.Restart(main, problems);
 		museum = main.pm.GetObjectByUniqueId(id);

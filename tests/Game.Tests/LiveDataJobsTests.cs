@@ -78,9 +78,10 @@ public class LiveDataJobsTests
 		EngineHost.RunFrames(10);
 		EntityController dock = main.tagQuery.GetOne(TagEnum.crown_dock);
 
-		// A new player's dock carries the crown pass's intro: the first tap runs it, tapped away it is seen.
-		main.GameInput.OnHomeObjectTap(dock);
-		EngineHost.RunFrames(5);
+		// A new player's dock shows the crown pass's intro marker: its tap runs the intro, tapped away it is seen.
+		GameObject marker = dock.transform.Find("overlay_top_anchor/GuitarPick_FTUE").gameObject;
+		Assert.True(marker.activeInHierarchy);
+		Click(marker);
 		Assert.Equal("CrownPass_Intro", RailsMgr.Instance.RailId);
 		Assert.True(WinMgr.GetInstance().talkingHeadsWin.gameObject.activeSelf);
 		Click(WinMgr.GetInstance().talkingHeadsWin.continueButton);
