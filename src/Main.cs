@@ -349,7 +349,13 @@ public class Main : MonoBehaviour
 			return false;
 		}
 		miscMessagesMgr.Load();
-		m_purchaseMgr = new IAPPurchaseMgr();
+		// Purchasing starts once: a restart keeps the manager, whose billing events stay hooked.
+		if (m_purchaseMgr == null)
+		{
+			m_purchaseMgr = new IAPPurchaseMgr();
+			m_purchaseMgr.Init(delegate { }, delegate { });
+			m_purchaseMgr.GetAllItemsFromStore();
+		}
 		EventSplashManager = new SplashManager(IOUtil.PersistentDataPath + "splash");
 		return true;
 	}

@@ -1571,7 +1571,7 @@ namespace GameServerStub
 				return Leaderboard(call);
 			case "merchantPurchase": return MerchantPurchase(call);
 			case "treasurePassInfo": return TreasurePassInfo();
-			case "artifactIncreaseCap": return MuseumCall(call, action);
+			case "artifactIncreaseCap": case "museumUpgrade": case "museumHarvest": return MuseumCall(call, action);
 			default:
 				Remember(call, action);
 				return Reply.Ok();

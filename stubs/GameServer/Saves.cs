@@ -44,7 +44,7 @@ namespace GameServerStub
 			return new JsonObject
 			{
 				["invCap"] = player["museumInventoryCap"] != null ? (int)player["museumInventoryCap"] : MUSEUM_INVENTORY_CAP,
-				["lastHarvest"] = 0,
+				["lastHarvest"] = player["museumLastHarvest"] != null ? (double)player["museumLastHarvest"] : 0,
 				["artInv"] = inventory,
 				["artAct"] = active,
 			};
@@ -61,7 +61,8 @@ namespace GameServerStub
 
 		/// <summary>
 		/// Keeps what the museum's windows change: an artifact put on display (in place of another), taken off it,
-		/// or broken down, and the inventory made larger by the config's step up to its most.
+		/// or broken down, the inventory made larger by the config's step up to its most, and the last harvest (the
+		/// museum's level-up and harvest both start its fragments from now).
 		/// </summary>
 		private Reply MuseumCall(Call call, string action)
 		{
@@ -87,6 +88,10 @@ namespace GameServerStub
 				System.Xml.Linq.XElement craft = ConfigElements("craftConfig").First();
 				int cap = player["museumInventoryCap"] != null ? (int)player["museumInventoryCap"] : MUSEUM_INVENTORY_CAP;
 				player["museumInventoryCap"] = Math.Min((int)craft.Attribute("maxInventoryCap"), cap + (int)craft.Attribute("inventoryUpgradeAmount"));
+				break;
+			case "museumUpgrade":
+			case "museumHarvest":
+				player["museumLastHarvest"] = Now();
 				break;
 			}
 			return Reply.Ok();

@@ -395,10 +395,6 @@ public class ArtifactJobsTests
 		museum = main.pm.GetObjectByUniqueId(id);
 		EngineHost.RunFrames(5);
 		Assert.False(museum.IsFTUEReady());
-		// The museum comes back full of fragments (the server stand-in keeps no last harvest): the first tap
-		// collects them, the next selects it.
-		main.GameInput.OnHomeObjectTap(museum);
-		EngineHost.RunFrames(5);
 		main.GameInput.OnHomeObjectTap(museum);
 		EngineHost.RunFrames(5);
 		List<string> actions = new List<string>();
