@@ -180,7 +180,7 @@ public class Achievement
   }
 
   /// <summary>
-  /// Each tier's number must be a key in the data, or the indexer throws.
+  /// Tiers whose number is not a key in the data keep their current state.
   /// </summary>
   public void LoadData(object obj)
   {
@@ -192,7 +192,11 @@ public class Achievement
 
     foreach (AchievementTier tier in tiers)
     {
-      tier.LoadData(data[tier.GetNumber().ToString()]);
+      object tierData;
+      if (data.TryGetValue(tier.GetNumber().ToString(), out tierData))
+      {
+        tier.LoadData(tierData);
+      }
     }
   }
 }
