@@ -37,6 +37,15 @@ public class AchievementMgr
                 ach.Update();
             }
         }
+        // A later tier may track a stat other than the one indexed at init.
+        foreach (var ach in achievements)
+        {
+            if (!ach.GetIsStreak() && TagEnumComparer.Instance.Equals(ach.GetLifetimeStat(), counter)
+                && !(m_achievementsByCounter.ContainsKey(counter) && m_achievementsByCounter[counter].Contains(ach)))
+            {
+                ach.Update();
+            }
+        }
     }
 
     public void Init(List<AchievementConfig> achConfigs)
