@@ -155,9 +155,9 @@ public class ActionWinController : MonoBehaviour
 
 	private IEnumerator DelayUpdateUI(List<ActionIconData> iconData)
 	{
-		// Only the first rebuild in a fixed-update step goes ahead; others requested in the same
-		// step are dropped.
-		int frame = Main.GetInstance().GetFixedUpdateCount();
+		// Only the first rebuild in a rendered frame goes ahead; others requested in the same
+		// frame are dropped.
+		int frame = Time.frameCount;
 		if (this.m_lastUpdateFrame == frame)
 		{
 			yield break;
