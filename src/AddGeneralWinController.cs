@@ -27,6 +27,13 @@ public class AddGeneralWinController : MonoBehaviour
 
 	public void Init()
 	{
+		if (m_slots != null)
+		{
+			foreach (AddGeneralSlotController oldSlot in m_slots)
+			{
+				if (oldSlot != null) { NGUITools.Destroy(oldSlot.gameObject); }
+			}
+		}
 		m_slots = new List<AddGeneralSlotController>();
 
 		EntityController castle = Main.GetInstance().tagQuery.GetOne(TagEnum.fort);
