@@ -679,7 +679,7 @@ public class AdvisorModel
 			element.m_resourceCost = 0;
 		}
 
-		if(element.m_entityID == TagEnum.house)
+		else if(element.m_entityID == TagEnum.house)
 		{
 			int extraModifier = 1;
 
