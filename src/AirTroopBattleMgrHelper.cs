@@ -155,7 +155,7 @@ public class AirTroopBattleMgrHelper
 		}
 
 		// Every unit that left the tray is counted as spent, whether it survived or not.
-		int troopsOut = max - MinTrayCount;
+		int troopsOut = Mathf.Max(0, max - MinTrayCount);
 		TroopModel troop = new TroopModel(m_troopType, Main.GetInstance().battleMgr.GetAttackerModel().GetTroopLevel(m_troopType), Main.GetInstance().battleMgr.GetAttackerModel().GetNation(), troopsOut, 0);
         Main.GetInstance().battleMgr.GetAttackerModel().cm.battleConsumptionHistory.SetTroopsConsumed(troop);
 
