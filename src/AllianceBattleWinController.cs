@@ -1171,8 +1171,7 @@ public class AllianceBattleWinController : MonoBehaviour
 
 
 
-		// War flags are checked over numLayouts, assuming the war sprite list is at least that
-		// long.
+		// Home flags are checked over numLayouts and war flags over numWorldWarLayouts.
 		for (int i = 0; i < GlobalVars.numLayouts; i++)
 
 		{
@@ -1185,7 +1184,13 @@ public class AllianceBattleWinController : MonoBehaviour
 
 			}
 
+		}
 
+
+
+		for (int i = 0; i < GlobalVars.numWorldWarLayouts; i++)
+
+		{
 
 			if (IsWarLayoutValid(i) == false)
 
