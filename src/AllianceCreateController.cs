@@ -371,8 +371,9 @@ public class AllianceCreateController : MonoBehaviour
 		StartPendingRequest();
 
 		// Gold is subtracted locally and persisted before the request is sent. A failed save
-		// (newid == -1) does not refund it here.
-		if(Main.GetInstance().pm.GetAllianceRank() != AllianceRank.LEADER)
+		// (newid == -1) refunds it.
+		bool chargeGold = Main.GetInstance().pm.GetAllianceRank() != AllianceRank.LEADER;
+		if(chargeGold)
 		{
 			Main.GetInstance().pm.SimSubtract(TagEnum.GOLD, GlobalVars.CreateAllianceCost);
 			Main.GetInstance().SavePlayerState();
@@ -497,6 +498,11 @@ public class AllianceCreateController : MonoBehaviour
 				}
 				else
 				{
+					if(chargeGold)
+					{
+						Main.GetInstance().pm.SimAdd(TagEnum.GOLD, GlobalVars.CreateAllianceCost);
+						Main.GetInstance().SavePlayerState();
+					}
 					GlobalMessage.Add(UIMarkup.errorColor + Main.GetInstance().miscMessagesMgr.GetWithLoc("alliance_cant_happen"));
 				}
 
