@@ -61,9 +61,9 @@ public class AllianceGiftInfiniteScrollController : MonoBehaviour
 		// Activate our visible slots 
 		for(int index = startIndex; index < (startIndex + m_listSize); ++index)
 		{
-			// Only indices below listSize are activated, so with a nonzero startIndex the window
+			// Only indices that exist in the data are activated, so near the data end the window
 			// can show fewer than m_listSize rows.
-			if(index < listSize)
+			if(index < m_giftData.Count)
 				ActivateGiftSlot(index);
 		}
 
