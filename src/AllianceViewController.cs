@@ -737,17 +737,18 @@ public class AllianceViewController : MonoBehaviour {
 				// The clan data is captured when the request is made, so the local alliance data
 				// uses what was shown when the button was pressed.
 				Clan2 clanToJoin = currentClan;
-				Main.GetInstance().pm.JoinAlliance(currentClanId, string.Empty, delegate (bool success) {
+				int clanIdToJoin = currentClanId;
+				Main.GetInstance().pm.JoinAlliance(clanIdToJoin, string.Empty, delegate (bool success) {
 					if (success) {
 						// OPEN alliance, join directly
 						Main.GetInstance().pm.Alliance = clanToJoin; // this is a hack to rid the need for a new call
-						Main.GetInstance().pm.SetClanId2(currentClanId);
+						Main.GetInstance().pm.SetClanId2(clanIdToJoin);
 						Main.GetInstance().pm.SetAllianceNameAndCrest(clanToJoin.clanName, clanToJoin.crest);
-						Analytics.GetEvent<AllianceUserEvent>().Join(currentClanId);
+						Analytics.GetEvent<AllianceUserEvent>().Join(clanIdToJoin);
 						QuestMgr.AddLifetimeStat(TagEnum.alliances_joined, 1);
 						WinMgr.GetInstance().AllianceWin.SetBackButtonInactive();
 						WinMgr.GetInstance().AllianceWin.UpdateUI();
-						WinMgr.GetInstance().AllianceWin.RefreshAllianceView(currentClanId);
+						WinMgr.GetInstance().AllianceWin.RefreshAllianceView(clanIdToJoin);
 
 
 						// Track attribution event for adjust
