@@ -751,9 +751,9 @@ public class Artifact
 		data[1]  = mgr;  // Per mod 6bits for level
 
 		int peace = (isPeace ? 1 : 0);
-		// The low 16 bits hold locId and bit 16 holds the peace flag. shaderNum and rerolledModNum
-		// are read back from higher bits on load but are not written here.
-		data[2]  = locId + (peace << 16);  // id
+		// The low 16 bits hold locId and bit 16 holds the peace flag. shaderNum takes the next 4
+		// bits and rerolledModNum the 3 bits after that, matching the layout read on load.
+		data[2]  = locId + (peace << 16) + ((shaderNum & 0xF) << 17) + ((rerolledModNum & 0x7) << 21);  // id
 		data[3]  = createTimeSeconds;
 		// Truncated to whole seconds, and -1 round-trips unchanged.
 		data[4]  = (int)upgradeEndTimeSeconds;
