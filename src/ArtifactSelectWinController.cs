@@ -108,8 +108,8 @@ public class ArtifactSelectWinController : MonoBehaviour
 		Util.WaitForUI(() => infScroller.Update(true));
 
 		// Selects the first cell, which is the blank remove slot whenever an original artifact is
-		// given. This indexes [0] without a count check, so the list must not be empty here.
-		SetSelected(GetArtifacts()[0]);
+		// given. An empty list leaves nothing selected.
+		SetSelected(artifacts.Count > 0 ? artifacts[0] : null);
 
 		// show upgrade anim win if upgraded artifact
 		if(Main.GetInstance().pm.sm.GetUpgradedArtifacts().Count > 0)
