@@ -376,6 +376,11 @@ public class ArtifactWinController : MonoBehaviour
         // The UI List reverses the order of it's children, so if we want the order to be the order 
         // listed in the museum archive, we need to add modifiers in reverse.
         int j = m_artifact.modifiers.Count - 1;
+        for(int k = 0; k < m_modControllers.Count; k++)
+        {
+            NGUITools.SetActive(m_modControllers[k].gameObject, k < m_artifact.modifiers.Count);
+        }
+        modSlotContainer.GetComponent<UIGrid>().Reposition();
         // Modifier i goes into slot Count-1-i, so the first modifier fills the highest slot.
         // Example: with 3 modifiers, modifier 0 goes to slot 2 and modifier 2 to slot 0. Slots at
         // or past Count are never initialized here, and a Count above MAX_MODIFIER_COUNT would
@@ -662,6 +667,7 @@ public class ArtifactWinController : MonoBehaviour
                     if(m_fullRefund && (m_artifact.GetUpgradeTimeSeconds() - m_artifact.GetRemainingUpgradeTimeSeconds() > GlobalVars.FREE_CANCEL_BUFFER))
                     {
                         m_fullRefund       = false;
+                        bodyKey            = (rareType != TagEnum.NULL) ? "artifact_upgrade_cancel_refund_half_double" : "artifact_upgrade_cancel_refund_half_single";
                         // Integer division rounds down. Example: a 7-shard cost shows 3 shards
                         // once the full-refund window has passed.
                         artifactShards    /= 2;
