@@ -309,9 +309,9 @@ public static class AssetBundleDownloader
             catch (Exception exception)
             {
                 DBG.Log("Unable to delete " + LOCAL_ASSET_BUNDLE_WITH_DEVICE_COMPRESSION_PATH + "\n\n" + exception, DBG.LogSeverity.ERROR);
-                // The download still goes ahead after this failure. onFailure can fire and be
-                // followed by onSuccess.
+                // The download does not go ahead after this failure.
                 onFailure(Error.FAILED_TO_NUKE_ASSET_BUNDLES, exception);
+                return;
             }
         }
         AssetBundleCache.Initialize();
@@ -656,9 +656,16 @@ public static class AssetBundleDownloader
 		Exception ex = CALLALIOTransferUtility.Download(LOCAL_XML_PATH + ".gz", remotePath, source, 5);
 		if (ex == null)
 		{
-			byte[] input = File.ReadAllBytes(LOCAL_XML_PATH + ".gz");
-			byte[] bytes = Util.DecompressGZIP(input);
-			File.WriteAllBytes(LOCAL_XML_PATH, bytes);
+			try
+			{
+				byte[] input = File.ReadAllBytes(LOCAL_XML_PATH + ".gz");
+				byte[] bytes = Util.DecompressGZIP(input);
+				File.WriteAllBytes(LOCAL_XML_PATH, bytes);
+			}
+			catch (Exception decompressException)
+			{
+				return decompressException;
+			}
 			// The binary index is rebuilt every time the text index is replaced, so the two stay
 			// in step.
 			ex = GenerateBXmlFile(LOCAL_XML_PATH, LOCAL_BXML_PATH);
