@@ -97,8 +97,8 @@ public class AttackHistoryLoginWinController: MonoBehaviour
 	
 	public void ClearSlots()
 	{
-		// Stops before index 0, so the container's first child is never destroyed.
-		for(int i = attackHistoryLoginSlotContainer.transform.childCount - 1; i > 0; i --) 
+		// Destroys every child of the container, down to index 0.
+		for(int i = attackHistoryLoginSlotContainer.transform.childCount - 1; i >= 0; i --) 
 		{
 			NGUITools.Destroy(attackHistoryLoginSlotContainer.transform.GetChild(i).gameObject);
 		}
