@@ -428,6 +428,10 @@ public class AttackHistorySlotController : MonoBehaviour
 	/// </summary>
 	private void ClaimButtonDelegate(GameObject go)
 	{
+		if (m_ahd.redeemed)
+		{
+			return;
+		}
 		PlayerModel pm = Main.GetInstance().pm;
 		int num = m_ahd.defenseReward;
 		TagEnum tagEnum = TagEnum.GEMS;
@@ -970,8 +974,8 @@ public class AttackHistorySlotController : MonoBehaviour
 
 	/// <summary>
 	/// Summon spells show the first summoned troop's sprite inside the flag container; other spells
-	/// use the spell sprite at their recorded level, and that level must exist in tacticsUsedLevels
-	/// or the lookup throws.
+	/// use the spell sprite at their recorded level, or level 1 when none is recorded in
+	/// tacticsUsedLevels.
 	/// </summary>
 	private GameObject CreateSlotSpell(TagEnum spell_type)
 	{
@@ -996,7 +1000,11 @@ public class AttackHistorySlotController : MonoBehaviour
 		{
 			gameObject2.SetActive(false);
 			component.gameObject.SetActive(true);
-			int level = m_ahd.tacticsUsedLevels[spell_type];
+			int level = 1;
+			if (m_ahd.tacticsUsedLevels.ContainsKey(spell_type))
+			{
+				level = m_ahd.tacticsUsedLevels[spell_type];
+			}
 			base.name = Util.GetSpellSpriteName(spell_type, level);
 			component.SetUISpriteNameUsingXmlId(base.name);
 			WinMgr.MakePixelPerfectTimesPercent(component, 0.9f);
