@@ -127,11 +127,10 @@ public class AttackerWinController:MonoBehaviour
 	private void UpdateFoodInfo(int targetFood)
 	{
 		// Each step moves the shown value a fraction 10 * deltaTime of the way to the target; at a
-		// 0.02 s step that is 20%, so 0 to 1000 shows 200, then 360. Rounding can stall a step
-		// close to the target, because a fraction of a gap of 1 or 2 may round back to the current
-		// value.
+		// 0.02 s step that is 20%, so 0 to 1000 shows 200, then 360. Rounding is toward the target,
+		// so a step close to the target still moves at least one unit.
 		float tempFood = Mathf.Lerp(m_currentFood, targetFood, interpolationValue * Time.deltaTime);
-		m_currentFood = Mathf.RoundToInt(tempFood);
+		m_currentFood = targetFood > m_currentFood ? Mathf.CeilToInt(tempFood) : Mathf.FloorToInt(tempFood);
 		
 		currentFoodLabel.text = NumericFormatter.ToDelimitedString(m_currentFood);
 		
@@ -145,7 +144,7 @@ public class AttackerWinController:MonoBehaviour
 	private void UpdateGoldInfo(int targetGold)
 	{
 		float tempGold = Mathf.Lerp(m_currentGold, targetGold, interpolationValue * Time.deltaTime);
-		m_currentGold = Mathf.RoundToInt(tempGold);
+		m_currentGold = targetGold > m_currentGold ? Mathf.CeilToInt(tempGold) : Mathf.FloorToInt(tempGold);
 		
 		currentGoldLabel.text = NumericFormatter.ToDelimitedString(m_currentGold);
 		
@@ -171,7 +170,7 @@ public class AttackerWinController:MonoBehaviour
 				oilContainer.gameObject.SetActive(true);
 			
 			float tempOil = Mathf.Lerp(m_currentOil, targetOil, interpolationValue * Time.deltaTime);
-			m_currentOil = Mathf.RoundToInt(tempOil);
+			m_currentOil = targetOil > m_currentOil ? Mathf.CeilToInt(tempOil) : Mathf.FloorToInt(tempOil);
 			
 			currentOilLabel.text = NumericFormatter.ToDelimitedString(m_currentOil);
 			
