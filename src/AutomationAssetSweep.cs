@@ -89,7 +89,9 @@ public class AutomationAssetSweep : MonoBehaviour
 		BuildPositionsList();
 		PreparePermutations();
 
-		Main.GetInstance().StartCoroutine(masterObject.GetComponent<AutomationAssetSweep>().Start());
+		AutomationAssetSweep sweep = masterObject.GetComponent<AutomationAssetSweep>();
+		sweep.enabled = false; // Start runs only through the coroutine below, not also from the engine.
+		Main.GetInstance().StartCoroutine(sweep.Start());
 	}
 	
 
