@@ -343,8 +343,8 @@ public class AutomationBlobCycle : MonoBehaviour
 			return true;
 		}
 		
-		// If InventoryWin cannot be found, the button is clicked once and the step ends.
-		if (invWin != null && !invWin.activeInHierarchy)
+		// If InventoryWin cannot be found or is not active, the button is clicked to open it.
+		if (invWin == null || !invWin.activeInHierarchy)
 		{
 			UIEventListener l = UIEventListener.Get(inventoryButton);
 			l.onClick(inventoryButton);
@@ -410,14 +410,13 @@ public class AutomationBlobCycle : MonoBehaviour
 		if(m_achievementCollect.Count > 0)
 		{
 			GameObject button2 = m_achievementCollect[0];
-			// An inactive button is neither clicked nor removed. The step then returns false each
-			// time without advancing while it stays inactive.
+			// An inactive button is not clicked, but it is removed like an active one.
 			if(button2.activeInHierarchy)
 			{
 				UIEventListener l = UIEventListener.Get(button2);
 				l.onClick(button2);
-				m_achievementCollect.RemoveAt(0);
 			}
+			m_achievementCollect.RemoveAt(0);
 
 			return false;
 		}
