@@ -41,6 +41,9 @@ public class AutomationBuildingSweep : MonoBehaviour {
 
     static GameObject masterObject;
 
+    // Set once the sweep coroutine for this component has begun, so only one pass runs.
+    private bool m_sweepStarted;
+
     /// <summary>
     /// Loads the sweep world, attaches this component to a new object and runs the sweep as a
     /// coroutine on Main.
@@ -63,6 +66,12 @@ public class AutomationBuildingSweep : MonoBehaviour {
     // Use this for initialization
     public IEnumerator Start()
     {
+        if (m_sweepStarted)
+        {
+            yield break;
+        }
+        m_sweepStarted = true;
+
         // Tracks the entity created in the previous pass so it can be destroyed at the top of the
         // next one.
         EntityController ec = null;
