@@ -28,6 +28,10 @@ public abstract class AutomationStateMachine : MonoBehaviour {
     public AutomationStateMachine()
     {
         m_states = new Dictionary<int, Delegate>();
+    }
+
+    private void Awake()
+    {
         m_lastFrame = Time.frameCount;
     }
 
