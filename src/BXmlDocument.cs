@@ -53,13 +53,13 @@ public class BXmlDocument
 
 	public void Load(XmlDocument source)
 	{
-		Reset(source.FirstChild.Name);
+		Reset(source.DocumentElement.Name);
 
 		int nodeCount = 0, attributeCount = 0;
-		BXmlHelper.XmlStats(source.FirstChild, ref nodeCount, ref attributeCount, ref nodeCount);
+		BXmlHelper.XmlStats(source.DocumentElement, ref nodeCount, ref attributeCount, ref nodeCount);
 		nodeTable.EnsureCapacity(nodeCount+10, attributeCount+10);
 
-		BXmlHelper.LoadXmlNodeRecursive(Root, source.FirstChild);
+		BXmlHelper.LoadXmlNodeRecursive(Root, source.DocumentElement);
 		nodeTable.VerifySizes();
 	}
 
