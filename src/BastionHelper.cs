@@ -192,7 +192,8 @@ public class BastionHelper
             {
                 // Member positions are added to the entity position, so they act as offsets. Add
                 // throws if two members land on the same point.
-                walls.Add(ec.isobody.position + group[i].isobody.position, group[i]);
+                Vector3 wallGamePos = ec.isobody.position + group[i].isobody.position;
+                walls.Add(new Vector2(Main.GetInstance().m_world.GamePosToWorldPosX(wallGamePos), Main.GetInstance().m_world.GamePosToWorldPosY(wallGamePos)), group[i]);
             }
         }
        
