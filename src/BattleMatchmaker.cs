@@ -74,7 +74,7 @@ public class BattleMatchmaker
 		GlobalVars.noOpponentFound = false;
 		// A fresh search, not a retry within the current one, starts with no exclusions and no
 		// cached candidates.
-		if (!GlobalVars.inFindingNextMatch) 
+		if (first || !GlobalVars.inFindingNextMatch) 
 		{
 			m_excludedPlayers.Clear();
 			m_possibleMatches.Clear();
