@@ -545,7 +545,7 @@ public class BattleResultWinController : UnityEngine.MonoBehaviour
 				bonusCount++;
 			}
 			
-			if (!battleMgr.GetDefensiveBonus() && battleMgr.GetGoldBonus() && battleMgr.GetFoodBonus())
+			if (bonusCount == 0)
 			{
 				GetBonusTitle(bonusCount).text = Main.GetInstance().miscMessagesMgr.GetWithLoc("battle_results_none");
 				GetBonusTitle(bonusCount).gameObject.SetActive(true);
