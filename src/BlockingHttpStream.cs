@@ -32,6 +32,8 @@ public class BlockingHttpStream : Stream
 
     private int LastReceiveTime;
 
+    private volatile bool Finished;
+
     public BlockingHttpStream()
     {
         this.Data = new Queue<byte[]>();
@@ -56,6 +58,8 @@ public class BlockingHttpStream : Stream
         this.TotalSize = request.DownloadLength;
 
         List<byte[]> fragments = response.GetStreamedFragments();
+        if (fragments == null && request.State == HTTPRequestStates.Finished)
+            this.Finished = true;
         if (fragments == null)
         {
             return;                        
@@ -72,6 +76,8 @@ public class BlockingHttpStream : Stream
                 this.TotalReceived += fragment.Length;
                 count += fragment.Length;
             }
+            if (request.State == HTTPRequestStates.Finished)
+                this.Finished = true;
         }
 
         LastReceiveTime = Environment.TickCount;
@@ -99,6 +105,8 @@ public class BlockingHttpStream : Stream
                         this.CurrentFragment = this.Data.Dequeue();
                         continue; // The continue will make sure this.CurrentFragment won't be null, and forces a lock on this.Data
                     }
+                    if (this.Finished)
+                        return -1;
                 }
             }
             else
@@ -125,13 +133,16 @@ public class BlockingHttpStream : Stream
     }
 
     /// <summary>
-    /// Always fills exactly count bytes, blocking as needed; it never returns a short read.
+    /// Fills count bytes, blocking as needed; it returns a short read only once the download has finished.
     /// </summary>
     public override int Read(byte[] buffer, int offset, int count)
     {
 		for( int i = 0; i < count; i++)
 		{
-			buffer[offset + i] = (byte)ReadByte();
+			int b = ReadByte();
+			if (b < 0)
+				return i;
+			buffer[offset + i] = (byte)b;
 		}
         
         return count;
