@@ -139,6 +139,10 @@ public class BonusBar
 		float progressDelta = 0f;
 		for (int j = 0; j < newCompletes; j++)
 		{
+			if (OnComboComplete != null)
+			{
+				OnComboComplete();
+			}
 			if (j == 0)
 			{
 				progressDelta = 1f - percentComplete;
