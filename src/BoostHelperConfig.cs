@@ -298,7 +298,7 @@ public class BoostHelperConfig
 
     public bool HasEffect(TagEnum tag, int level = 1)
     {
-        return this.GetEffect(tag, 1) != null;
+        return this.GetEffect(tag, level) != null;
     }
 
     /// <summary>
