@@ -50,9 +50,9 @@ public class BrazeMgr
 
 	private BrazeMgr()  
 	{  
-		// Starts with the do-nothing implementation, so calls are safe until another one is
-		// assigned.
-		sdk = new DefaultBrazeSDK();
+		// Uses the Android implementation on an Android player, and the do-nothing
+		// implementation elsewhere so calls stay safe.
+		sdk = Application.platform == RuntimePlatform.Android ? (IBrazeSDK)new BrazeSDKAndroid() : new DefaultBrazeSDK();
 	}
 
 	public static BrazeMgr GetInstance()  
