@@ -186,8 +186,8 @@ public class CampaignMgr
 
     public void RevertToPreviousCampaign()
     {
-        // Allows the index to reach 0; with levels numbered from 1 that index has no level config.
-        if (m_currentCampaignIndex > 0)
+        // Moves back only when a level config exists for the previous index.
+        if (HasPreviousCampaign())
         {
             m_currentCampaignIndex--;
         }
