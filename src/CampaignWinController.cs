@@ -25,6 +25,7 @@ public class CampaignWinController : MonoBehaviour
     List<CampaignDotController> m_campaignDotControllers;
     GameObject campaignDotPrefab;
     public static bool firstCrash = false;
+    bool m_attackClickSubscribed = false;
     bool m_isInitializing = false;
 	
 	//---------------------------------------------------------------------------
@@ -58,32 +59,36 @@ public class CampaignWinController : MonoBehaviour
             {
                 inputHandler = attackButton.AddComponent<InputHandler>();
             }
-            // Init runs on every OnEnable and the attack button keeps its InputHandler, so each
-            // enable adds another subscription to this event.
-            inputHandler.OnClickEventCallback += delegate()
+            // Init runs on every OnEnable and the attack button keeps its InputHandler, so this
+            // event is subscribed only once per instance.
+            if (!m_attackClickSubscribed)
             {
-                // The handler stays subscribed while the window is hidden, so clicks on an
-                // inactive window are dropped here.
-                if (!gameObject.activeInHierarchy) return;
-                if(!Main.GetInstance().troopMgr.HasTroops())
+                m_attackClickSubscribed = true;
+                inputHandler.OnClickEventCallback += delegate()
                 {
-                    GlobalMessage.Add(UIMarkup.errorColor + Main.GetInstance().miscMessagesMgr.GetWithLoc("global_build_troops"));
-                } else
-                {
-                    Analytics.Platform.BattleFunnelPveEvent("attack", selectedDotController.GetDot().mapFile);
-                    DBG.AddEventHistory("campaign_win_attack_click");
-                    WinMgr.GetInstance().combatSelectWin.Hide();
-                    m_campaignMgr.StartAttack(selectedDotController.GetDot());
-                    Main.GetInstance().StartPredefinedSingleplayMapAttack_PredefinedTroops(selectedDotController.GetDot().mapFile, false, selectedDotController.GetDot().ftue);
-                }
-            };
+                    // The handler stays subscribed while the window is hidden, so clicks on an
+                    // inactive window are dropped here.
+                    if (!gameObject.activeInHierarchy) return;
+                    if(!Main.GetInstance().troopMgr.HasTroops())
+                    {
+                        GlobalMessage.Add(UIMarkup.errorColor + Main.GetInstance().miscMessagesMgr.GetWithLoc("global_build_troops"));
+                    } else
+                    {
+                        Analytics.Platform.BattleFunnelPveEvent("attack", selectedDotController.GetDot().mapFile);
+                        DBG.AddEventHistory("campaign_win_attack_click");
+                        WinMgr.GetInstance().combatSelectWin.Hide();
+                        m_campaignMgr.StartAttack(selectedDotController.GetDot());
+                        Main.GetInstance().StartPredefinedSingleplayMapAttack_PredefinedTroops(selectedDotController.GetDot().mapFile, false, selectedDotController.GetDot().ftue);
+                    }
+                };
+            }
 
             inputHandler = winButton.GetComponent<InputHandler>();
             if (inputHandler == null)
             {
                 inputHandler = winButton.AddComponent<InputHandler>();
             }
-            // Like the attack handler, this is added again on each Init, so one click may call
+            // Unlike the attack handler, this is added again on each Init, so one click may call
             // Conquer more than once.
             inputHandler.OnClickEventCallback += delegate ()
             {
