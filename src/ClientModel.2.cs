@@ -6,9 +6,12 @@ using UnityEngine;
 
 public partial class ClientModel
 {
+    private int m_chatLoopGeneration;
+
     IEnumerator UpdateChatLoop()
     {
-        while (true)
+        int generation = m_chatLoopGeneration;
+        while (generation == m_chatLoopGeneration)
         {
             // Chat is polled only when every gate holds: player loaded, not resetting or waking,
             // in a clan, at home in peace, world populated, chat library ready, and no init
@@ -136,7 +139,7 @@ public partial class ClientModel
     public void EndChatUpdates()
     {
         DBG.Log("Ending current chat updates if exists", DBG.LogSeverity.INFO, DBG.Category.Player);
-        Main.GetInstance().StopCoroutine(UpdateChatLoop());
+        m_chatLoopGeneration++;
         Main.GetInstance().GetServer().CloseChat();
         if (WinMgr.GetInstance().HasChatWinBeenOpened())
         {
@@ -543,7 +546,7 @@ public partial class ClientModel
 
     public void StopChatUpdates()
     {
-        Main.GetInstance().StopCoroutine(UpdateChatLoop());
+        m_chatLoopGeneration++;
     }
 
     public void GatherHomeResourcesForBattle()
