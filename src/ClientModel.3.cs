@@ -1216,12 +1216,15 @@ public partial class ClientModel {
 				continue;
 			}
 
-			// Walks every UTF-16 index. A low surrogate on its own makes ConvertToUtf32 throw
+			// Walks every code point, stepping over the low half of a valid surrogate pair. A low
+			// surrogate on its own makes ConvertToUtf32 throw
 			// ArgumentException, so a bad pair leaves the last error message in result for this
 			// key.
 			for (int i = 0, length = val.Length; i < length; ++i) {
 				try {
 					Char.ConvertToUtf32(val, i).ToString("X4");
+					if (Char.IsSurrogatePair(val, i))
+						++i;
 				} catch (ArgumentNullException e) {
 					result = "[TestSerializeAndReturn] failed to convert value " + val +
 						" to Utf32; value was null.";
