@@ -524,7 +524,14 @@ public class CollectionRowController : MonoBehaviour
 
         if (m_trade.GetTagComponent().HasTag(TagEnum.mercenary_camp))
         {
-            m_mercWinController.UpdateUI();
+            if (m_mercWinController != null)
+            {
+                m_mercWinController.UpdateUI();
+            }
+            else
+            {
+                m_collectionsWinController.UpdateUI();
+            }
             Main.GetInstance().pm.InvalidateRetrainMercenaries();
             Main.GetInstance().SavePlayerModel();
             WinMgr.GetInstance().UpdateNavgrid();
