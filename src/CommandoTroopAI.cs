@@ -205,8 +205,13 @@ public class CommandoTroopAI : TroopAI
             OnComplete();
             return;
         }
+        Reset();
         m_isRallying = true;
-        SetAttackTarget(target);
+        m_targetSelector.FindPathToTarget(target, delegate(TargetSelectorSearchResult searchResult)
+        {
+            OnTargetSelectionComplete(searchResult);
+            m_isRallying = true;
+        });
     }
 
     public override bool IsAttacking(TagEnum tag)
