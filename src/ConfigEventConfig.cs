@@ -280,12 +280,13 @@ public class ConfigEventConfig
 			}
 		}
 
+		var originalOrder = new List<ShowMeItem>(validTargets);
 		validTargets.Sort((x, y) => {
 			int costCompare = y.costAmount.CompareTo(x.costAmount);
 
 			if (costCompare == 0)
 			{
-				return validTargets.IndexOf(x).CompareTo(validTargets.IndexOf(y));
+				return originalOrder.IndexOf(x).CompareTo(originalOrder.IndexOf(y));
 			}
 			else
 			{
