@@ -76,16 +76,21 @@ public class CraftArtifactAnimWinController : MonoBehaviour
 		continueLabel.text = string.Empty;
 		continueLabel.gameObject.SetActive(false);
 		// This runs when the current clip finishes. After the base clip it starts the quality
-		// clip. After a quality clip it calls PlayQualityAnim again, which restarts the reveal for
-		// the same artifact.
+		// clip. After a quality clip it shows the close and break buttons.
 		craftAnim.GetComponent<UIAnimationController>().Init(delegate
 		{
 			if (m_curArtifact != null)
 			{
-				PlayQualityAnim(m_curArtifact);
-				continueLabel.text = string.Empty;
-				closeButton.SetActive(true);
-				ShowSellButton(m_curArtifact);
+				if (craftAnim.clip != null && craftAnim.clip.name == BASE_ANIM)
+				{
+					PlayQualityAnim(m_curArtifact);
+				}
+				else
+				{
+					continueLabel.text = string.Empty;
+					closeButton.SetActive(true);
+					ShowSellButton(m_curArtifact);
+				}
 			}
 		});
 		UIEventListener.Get(closeButton).onClick = delegate
@@ -271,13 +276,13 @@ public class CraftArtifactAnimWinController : MonoBehaviour
 			craftAnim.Play("MuseumCraftBaseAnim");
 			m_curNumPlayed++;
 		}
-		m_allowClickAnywhere = true;
 		Artifact artifact = artifacts[0];
 		artifacts.RemoveAt(0);
 		Show(artifact, delegate
 		{
 			ShowMultiple(artifacts, onComplete);
 		}, lastOne: false);
+		m_allowClickAnywhere = true;
 	}
 
 	private void PlayQualityAnim(Artifact artifact)
