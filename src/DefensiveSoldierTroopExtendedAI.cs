@@ -463,6 +463,7 @@ public class DefensiveSoldierTroopExtendedAI : TroopAI
 		{
 			this.m_isAttacking = true;
 			Vector3 targetPosition = this.m_currentTarget.isobody.position;
+			float baseCooldown = this.m_attackSpeed;
 			this.attackHelper.attackTarget = this.m_currentTarget;
 			this.attackCooldown = this.troop.GetAttackSpeedWithBonuses();
 			if (this.troop.castOnAttackCount > 0 && !this.HasSpecialAttacks)
@@ -491,7 +492,7 @@ public class DefensiveSoldierTroopExtendedAI : TroopAI
 					this.m_isAttacking = false;
 					if (this.troop.burstAttacksRemaining > 0)
 					{
-						this.attackCooldown = this.troop.burstAttackCooldown;
+						baseCooldown = this.troop.burstAttackCooldown;
 					}
 					else
 					{
@@ -522,10 +523,10 @@ public class DefensiveSoldierTroopExtendedAI : TroopAI
 				this.mMultiAttackCount = 0;
 				this.mVolleyTarget = targetPosition;
 			}
-			// This overwrites every cooldown set above, including the burst cooldown, with
-			// m_attackSpeed scaled by the active effects. A ConvertReduction of 0.2 turns 1.0 s
+			// This overwrites every cooldown set above with m_attackSpeed, or the burst cooldown
+			// mid-burst, scaled by the active effects. A ConvertReduction of 0.2 turns 1.0 s
 			// into 1.2 s.
-			this.attackCooldown = this.m_attackSpeed;
+			this.attackCooldown = baseCooldown;
 			if (this.ec.IsBerserk())
 			{
 				this.attackCooldown *= this.ec.BerserkAttackSpeedBonus();
