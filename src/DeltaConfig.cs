@@ -21,12 +21,11 @@ public class DeltaConfig
 
 	/// <summary>
 	/// Gives the rounded-down discount from originalAmount, e.g. amount 75 and original 100 give
-	/// 25. It gives 0 when the amount is not below the original, so an originalAmount of 0 never
-	/// reaches the division.
+	/// 25. It gives 0 when the amount is not below the original or when originalAmount is 0.
 	/// </summary>
 	public int GetAmountPercentDiscount()
 	{
-		if (this.GetAmount() < this.originalAmount)
+		if (this.originalAmount != 0 && this.GetAmount() < this.originalAmount)
 		{
 			return 100 - (int)((float)this.GetAmount() / (float)this.originalAmount * 100f);
 		}
