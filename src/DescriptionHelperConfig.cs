@@ -22,17 +22,14 @@ public class DescriptionHelperConfig
 		weaknessDescID = Util.BXmlLocID(config, "weaknessDesc", "weaknessDescID");
 		displayNamesIDs = new List<LocID>();
 		descriptionIDs = new List<LocID>();
-		// Every displayName child adds a name, but a text is added only when present, so
-		// descriptionIDs can be shorter than displayNamesIDs.
+		// Every displayName child adds a name and a text entry (EMPTY when absent), so
+		// descriptionIDs stays aligned with displayNamesIDs.
 		foreach (BXmlNode config2 in config.FindChildren("displayName"))
 		{
 			LocID item = Util.BXmlLocID(config2, "name", "nameID");
 			LocID item2 = Util.BXmlLocID(config2, "text", "textID");
 			displayNamesIDs.Add(item);
-			if (item2 != LocID.EMPTY)
-			{
-				descriptionIDs.Add(item2);
-			}
+			descriptionIDs.Add(item2);
 		}
 	}
 
@@ -65,13 +62,17 @@ public class DescriptionHelperConfig
 	}
 
 	/// <summary>
-	/// The level indexes descriptionIDs directly, and this list may be shorter than the name list.
+	/// The level indexes descriptionIDs directly; a level without text falls back to the single text.
 	/// </summary>
 	public string GetDescription(EntityController ec = null)
 	{
 		if (descriptionIDs.Count > 0 && ec != null)
 		{
-			return LocMgr.instance.Get(descriptionIDs[ec.GetLevel()]);
+			LocID levelDescID = descriptionIDs[ec.GetLevel()];
+			if (levelDescID != LocID.EMPTY)
+			{
+				return LocMgr.instance.Get(levelDescID);
+			}
 		}
 		return LocMgr.instance.Get(descriptionID);
 	}
