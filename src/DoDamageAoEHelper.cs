@@ -344,6 +344,11 @@ public class DoDamageAoEHelper
 	{
 		this.ec.SetTarget(null);
 		this.m_lockdown = false;
+		if (this.m_suppressed)
+		{
+			this.m_suppressed = false;
+			this.ec.StopParticle(TagEnum.building_suppressed);
+		}
 		this.m_attackTime = 0;
 		this.m_sigmaDelta = 0;
 
