@@ -74,6 +74,10 @@ public class DraggablePlacementHelper
 
 	private void InternalOnConfirmationClick()
 	{
+		if (!m_anchorPositionReady && !Util.BuildingPlacementAllowed(ec))
+		{
+			return;
+		}
 		if (Util.BuildingPlacementAllowed(ec))
 		{
 			if (!m_anchorPositionReady)
