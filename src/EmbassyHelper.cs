@@ -140,6 +140,7 @@ public class EmbassyHelper
         var coalitions = GetCoalitions();
         if (coalitions.Contains(coalition))
         {
+            CreateOrSetCoalitionIfNull(coalition, newLevel);
             foreach (EntityController ec in m_coalitionFlags)
             {
                 if (ec.entityId == coalition)
