@@ -248,9 +248,14 @@ public class EmissaryHelper
                 }
             }
 
-            // When no drop matches this emissary's age, onComplete is not called and no chest data
-            // is stored.
-            if (drop == null) return;
+            // When no drop matches this emissary's age, no chest data is stored and a pending
+            // harvest drops the other rewards without a chest.
+            if (drop == null)
+            {
+                if (onComplete != null)
+                    DropRewards(() => { m_stateMachine.nextState = STATE_FINISHED; });
+                return;
+            }
             m_supplyDropData = SupplyDropLoot.LoadFromEmissaryServer(drop);
 
             if (onComplete != null)
