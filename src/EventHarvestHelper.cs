@@ -230,7 +230,11 @@ public class EventHarvestHelper
     {
         EventHarvestBonus bonus = GetBonus();
         InfoBarData iwd = new InfoBarData();
-        // bonus can be null here, unlike in DoHarvest, and this line would then throw.
+        // bonus can be null here, as in DoHarvest, and then no entry is added.
+        if (bonus == null)
+        {
+            return;
+        }
         iwd.subtitle = LocMgr.instance.Get(bonus.DescriptionID);
         iwd.title = bonus.GetAmount(mEC.pm).ToString();
 
