@@ -113,7 +113,7 @@ public class EventPresentWorkshopV2Helper
 	public void TryToBuyPresent()
 	{
 		int cost = GetCurrentPresent().cost.Value.Get(ref Present.presentCoefficients);
-		if (ec.pm.GetTotalStat(TagEnum.GEMS) < cost)
+		if (ec.pm.GetTotalStat(GetCurrentPresent().cost.Key) < cost)
 		{
 			WinMgr.GetInstance().NotEnoughCrowns(null, false, null);
 			return;
