@@ -667,6 +667,13 @@ public class ExpeditionData
                                     info.state = "COMPLETE";
                                 }
                             }
+                            else if (this.m_currentExpeditions[slotId].requestInFlight && (this.m_currentExpeditions[slotId].state == "LOADING") && (info.state == "COMPLETE"))
+                            {
+                                // A claim still in flight keeps the slot LOADING over a stale
+                                // COMPLETE, so the expedition cannot be claimed twice.
+                                info.requestInFlight = true;
+                                info.state = "LOADING";
+                            }
                             // The merged copy replaces the old entry, so the dirty flag is cleared
                             // unless a request is still in flight.
                             this.m_currentExpeditions[slotId] = info;
