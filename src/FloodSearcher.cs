@@ -431,11 +431,11 @@ public class FloodSearcher
                 // improves on it; cost functions must keep sums from overflowing.
                 int gCost = bestNode.costFromStart + nodeCost;
 
-                int hCost = ec.ApproximateCostToTarget( exploreNode, m_endX, m_endY );
+                int hCost = m_stopAtDestination ? ec.ApproximateCostToTarget( exploreNode, m_endX, m_endY ) : 0;
 
                 //compute landmark heuristic - this should always return a higher number than the approximate cost. if so, use it
                 //since it's an admissible heuristic, ie it never overestimates the actual cost between two nodes
-                if(landmarkSet != null)
+                if(m_stopAtDestination && landmarkSet != null)
                 {
                     for(int i = 0; i < FloodSearcher.NUM_LANDMARKS; ++i)
                     {
