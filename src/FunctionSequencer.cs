@@ -69,6 +69,9 @@ using System;
             {
                 yield return new WaitForSeconds(m_minTimeBetweenCalls);
 
+                if (m_enabled == false)
+                    yield break;
+
                 (m_actions[m_currentActionIdx] as Action).Invoke();
 
                 // With a positive delay the sequence drives itself; with no delay, the next step
