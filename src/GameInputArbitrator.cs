@@ -84,6 +84,9 @@ public class GameInputArbitrator {
         IsFTUESelectionLocked = false;
         m_touchDownObject = null;
         m_validMoveLocation = false;
+        if (m_isLocked && GlobalVars.inputEnabled) {
+            GestureObserver.Swiped += OnSwipe;
+        }
         m_isLocked = false;
         GlobalVars.lastInputTime = Main.GetLocalTime();
     }
@@ -103,7 +106,9 @@ public class GameInputArbitrator {
             FingerObserver.FingerPlaced += OnFingerPlaced;
             FingerObserver.FingerActive += OnFingerActive;
             FingerObserver.FingerLifted += OnFingerLifted;
-            GestureObserver.Swiped += OnSwipe;
+            if (!m_isLocked) {
+                GestureObserver.Swiped += OnSwipe;
+            }
             GestureObserver.Pinched += OnPinch;
             MouseObserver.Scrolled += OnMouseScrolled;
             GlobalVars.inputEnabled = true;
