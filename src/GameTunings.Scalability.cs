@@ -240,7 +240,7 @@ public static class ScalabilityMgr
 		bool isLoadingWinActive = winMgr.IsLoadingWinActive();
 		bool isLoadingGlobeWinActive = winMgr.IsLoadingGlobeWinActive();
 
-		if( GlobalVars.isWorldFinishedPopulating &&  isLoadingWinActive  && isLoadingGlobeWinActive && UnityEngine.Time.deltaTime < ( UnityEngine.Time.deltaTime * 4 ) )
+		if( GlobalVars.isWorldFinishedPopulating &&  !isLoadingWinActive  && !isLoadingGlobeWinActive && UnityEngine.Time.deltaTime < ( UnityEngine.Time.deltaTime * 4 ) )
 		{
 			++m_numFrames;
 			m_curTime += UnityEngine.Time.deltaTime;
