@@ -346,6 +346,7 @@ public class GarrisonedDefenderHelper {
 					defEnt.SetLevel(ec.pm.GetTroopLevel(genId));
 					defEnt.ChangeDisplayState(TagEnum.idle, TagEnum.se);
 					defEnt.display.HideGeneralGlow();
+					m_generalsCreated++;
 				}
 				else {
 					return;
