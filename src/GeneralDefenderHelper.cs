@@ -75,6 +75,7 @@ public class GeneralDefenderHelper
 		m_spawnDefenders = false;
 		m_defenders.Clear();
 		m_hasPopulatedGenerals = false;
+		m_generalsToSpawn = null;
 		ec.GetOverlayComponent().SetProgressBarActive(false, TagEnum.progress_bar_defender);
 		if (m_guitarPick != null)
 		{
