@@ -758,7 +758,7 @@ public class GoodyHutHelper
 		{
 			Main.GetInstance().UpdateEntity(ec);
 		}
-		TagEnum rewardType = GetRewardType();
+		TagEnum rewardType = (m_numExplorations < Config().rampingRewards.Count) ? GetRewardType() : TagEnum.NULL;
 		if (rewardType == TagEnum.COLLECTIBLE)
 		{
 			int rewardAmount = GetRewardAmount();
@@ -977,9 +977,9 @@ public class GoodyHutHelper
 			};
 			infoBarDataList.Add(item5);
 		}
-		// Shipments also get an extra reward summary. This assumes explorations remain, or
-		// GetRewardType throws.
-		if (!ec.HasTag(TagEnum.shipment))
+		// Shipments also get an extra reward summary, shown only while a ramping reward remains
+		// for the current exploration.
+		if (!ec.HasTag(TagEnum.shipment) || m_numExplorations >= Config().rampingRewards.Count)
 		{
 			return;
 		}
