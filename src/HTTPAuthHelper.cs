@@ -134,6 +134,7 @@ public class HTTPAuthHelper
 			this.m_authInfo[username] = authData;
 		}
 		HTTPAuthHelper.AuthData authData2 = this.m_authInfo[username];
+		authData2.password = password;
 		if (!authData2.valid)
 		{
 			return;
