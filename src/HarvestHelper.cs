@@ -946,7 +946,7 @@ public class HarvestHelper
 				{
 					num2 += entityController4.GetLotusTempleBoostAmount(this.Config().resourceKey);
 				}
-				else if (Util.AttackerRangeCheck(this.ec, entityController4, (float)entityController4.GetRange()) && (this.ec.HasTag(TagEnum.caravan) || !this.ec.HasTag(TagEnum.boost_caravan_harvest_time)))
+				else if (Util.AttackerRangeCheck(this.ec, entityController4, (float)entityController4.GetRange()) && (this.ec.HasTag(TagEnum.caravan) || !entityController4.HasTag(TagEnum.boost_caravan_harvest_time)))
 				{
 					num += entityController4.GetBoostAmount(TagEnum.boost_harvest_gold, TagEnum.NULL);
 				}
