@@ -129,7 +129,7 @@ public class InfiniteHorizontalScrollingGridHelper {
                 m_curXAbs = m_bufferedCells.Last.Value.maxX;
             }
             UpdateBufferBounds(cell, i);
-            cellObj.transform.localPosition = new UnityEngine.Vector3((float)cell.maxX, 0f, 0f);
+            cellObj.transform.localPosition = new UnityEngine.Vector3((float)cell.minX, 0f, 0f);
             m_bufferedObjs.AddLast(cellObj);
         }
         // Runs only when neither bound was met while building, for example when numTotalCells is
@@ -263,7 +263,7 @@ public class InfiniteHorizontalScrollingGridHelper {
         initialized = true;
     }
     private double GetCurScrollViewEnd() {
-        return m_curXAbs - m_scrollView.panel.width + (float)END_PADDING;
+        return m_curXAbs + m_scrollView.panel.width + (float)END_PADDING;
     }
     private void UpdateScrollBar() {
         UIScrollBar scrollBar = m_scrollView.horizontalScrollBar as UIScrollBar;
@@ -330,11 +330,11 @@ public class InfiniteHorizontalScrollingGridHelper {
     }
     public void OnRemove(int index, bool resetToOriginOnFirst = false) {
         lockFlag = true;
-        // Removing an earlier item, or the last item, moves the current item one place left. The
-        // index is then kept at 0 or above for an empty or one-item list.
+        // Removing an earlier item, or the current item when it is the last, moves the current
+        // item one place left. The index is then kept at 0 or above for an empty or one-item list.
         if (index < m_curCellIndex) {
             m_curCellIndex--;
-        } else if (index == numTotalCells - 1) {
+        } else if (index == m_curCellIndex && index == numTotalCells - 1) {
             m_curCellIndex--;
         }
         m_curCellIndex = System.Math.Max(m_curCellIndex, 0);
@@ -490,6 +490,7 @@ public class InfiniteHorizontalScrollingGridHelper {
             NGUITools.SetActive(curObjNode.Value, false);
         }
         m_curCellNode = curCellNode;
+        m_curCellNode.Value = ComputeCurCell(curObjNode.Value);
         UpdateBufferBounds(m_curCellNode.Value, m_curCellIndex);
         curObjNode.Value.transform.localPosition = new UnityEngine.Vector3((float)m_curCellNode.Value.minX, 0f, 0f);
         curValidLeftCellNode = m_curCellNode;
