@@ -195,10 +195,14 @@ public class InfoWinController : MonoBehaviour, IUpgradeWinSource {
             WinMgr.GetInstance().upgradeWin.gameObject.SetActive(true);
             m_wasUpgradeWin = false;
         }
-        // The gift close callback runs every time the window is disabled. It is never cleared, so
-        // a later window close invokes the last callback that SetGift stored.
+        // The gift close callback runs once when the window is disabled and is then cleared, so
+        // a later window close does not invoke it again.
         if (m_onClose != null)
-            m_onClose();
+        {
+            Action onClose = m_onClose;
+            m_onClose = null;
+            onClose();
+        }
 
         WinMgr.GetInstance().RemoveOpenedWindow(gameObject);
     }
