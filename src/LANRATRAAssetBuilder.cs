@@ -55,18 +55,31 @@ public class LANRATRAAssetBuilder {
 	}
 
 	private static LANRATRAAsset CreateTextureAsset(Texture2D texture) {
-		return new LANRATRATextureAsset
+		Texture2D source = texture;
+		if (texture.format != TextureFormat.RGBA32 && GetLANRATRAFormat(texture.format) == LANRATRATextureAsset.TextureFormat.RGBA32) {
+			source = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, texture.mipmapCount > 1);
+			int mips = Math.Min(source.mipmapCount, texture.mipmapCount);
+			for (int mip = 0; mip < mips; mip++) {
+				source.SetPixels32(texture.GetPixels32(mip), mip);
+			}
+			source.Apply(false);
+		}
+		LANRATRATextureAsset ret = new LANRATRATextureAsset
 		{
 			Name = texture.name != null ? texture.name : "",
 			Type = LANRATRAAsset.AssetType.Texture,
 			Width = texture.width,
 			Height = texture.height,
-			MipLevels = texture.mipmapCount,
+			MipLevels = source.mipmapCount,
 			Format = GetLANRATRAFormat(texture.format),
 			FilterMode = GetLANRATRAFilterMode(texture.filterMode),
 			WrapMode = GetLANRATRAWrapMode(texture.wrapMode),
-			Data = texture.GetRawTextureData()
+			Data = source.GetRawTextureData()
 		};
+		if (source != texture) {
+			UnityEngine.Object.DestroyImmediate(source);
+		}
+		return ret;
 	}
 
 	private static LANRATRAAsset CreateComplexAtlasAsset(tk2dSpriteCollectionData collection) {
@@ -235,7 +248,7 @@ public class LANRATRAAssetBuilder {
 		case TextureFormat.PVRTC_RGBA4:
 			return LANRATRATextureAsset.TextureFormat.PVRTC_RGBA4;
 		default:
-			// Unlisted formats are labelled RGBA32 while the raw data keeps its real layout.
+			// Unlisted formats are labelled RGBA32; CreateTextureAsset converts their data to match.
 			return LANRATRATextureAsset.TextureFormat.RGBA32;
 		}
 	}

@@ -200,6 +200,8 @@ namespace UnityEngine
 		public void SetPixel(int x, int y, Color color) { }
 		public Color[] GetPixels() { return new Color[m_width * m_height]; }
 		public void SetPixels(Color[] colors) { }
+		public Color32[] GetPixels32(int miplevel) { return new Color32[Math.Max(1, m_width >> miplevel) * Math.Max(1, m_height >> miplevel)]; }
+		public void SetPixels32(Color32[] colors, int miplevel) { }
 
 		public static Texture2D whiteTexture { get { return new Texture2D(4, 4) { name = "UnityWhite" }; } }
 		public static Texture2D blackTexture { get { return new Texture2D(4, 4) { name = "UnityBlack" }; } }
