@@ -42,7 +42,7 @@ public static class LANRATRAAssetLoader {
 			UnityEngine.Object obj = Objects[id];
 			Objects.Remove(id);
 			// Destroy is deferred by the engine until the end of the frame.
-			UnityEngine.Object.Destroy(obj);
+			UnityEngine.Object.Destroy(obj is Component ? ((Component)obj).gameObject : obj);
 		}
 	}
 
@@ -65,7 +65,7 @@ public static class LANRATRAAssetLoader {
 
 	public static void DestroyCache() {
 		foreach (UnityEngine.Object obj in Objects.Values) {
-			UnityEngine.Object.Destroy(obj);
+			UnityEngine.Object.Destroy(obj is Component ? ((Component)obj).gameObject : obj);
 		}
 		Objects.Clear();
 	}
@@ -165,12 +165,12 @@ public static class LANRATRAAssetLoader {
 		// This throws if the texture was not found in the bundle.
 		material.name = texture.name;
 		if (asset.ShaderName.EndsWith("_SeparateAlpha")) {
-			// A fixed alpha name is tried first; otherwise the name is built from the texture name
-			// with "_SD" removed.
-			Texture2D alpha = Load<Texture2D>(bundle, "atlas0_SeparateAlpha");
+			// The name is built from the texture name with "_SD" removed; otherwise a fixed alpha
+			// name is tried.
+			string diffuseName = asset.TextureName.Replace("_SD", string.Empty);
+			Texture2D alpha = Load<Texture2D>(bundle, diffuseName + "_SeparateAlpha");
 			if (alpha == null) {
-				string diffuseName = asset.TextureName.Replace("_SD", string.Empty);
-				alpha = Load<Texture2D>(bundle, diffuseName + "_SeparateAlpha");
+				alpha = Load<Texture2D>(bundle, "atlas0_SeparateAlpha");
 			}
 
 			material.SetTexture("_SepAlphaTex", alpha);
