@@ -124,6 +124,12 @@ public class LinkDeviceWinController : MonoBehaviour {
                         string alias = SocialNetworkMgr.instance.GetSocialName(networkToLink);
                         Main.GetInstance().GetServer().GetDeviceLinkUser(Main.GetInstance().player.id.id, networkToLink, networkUID, alias, code,
                             delegate(bool success) {
+                                if (success) {
+                                    WinMgr.GetInstance().HideLinkDeviceWin();
+                                }
+                                else {
+                                    GlobalMessage.Add(Main.GetInstance().miscMessagesMgr.GetWithLoc("link_error"));
+                                }
                             }
                         );
                     }
