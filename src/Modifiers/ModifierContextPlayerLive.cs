@@ -41,8 +41,7 @@ namespace Modifiers
         }
 
         /// <summary>
-        /// TechID defaults to an empty string; IsTechType indexes its first char and throws on an
-        /// empty string.
+        /// TechID defaults to an empty string; IsTechType returns false for an empty string.
         /// </summary>
         public static ModifierContextPlayerLive Factory(PlayerModel pm, string techID, int masterySkillID)
         {
@@ -91,6 +90,8 @@ namespace Modifiers
         {
             // The tech category comes from the first letter of the ID: 'e' economy, 'd' defensive,
             // 'm' army.
+            if (string.IsNullOrEmpty(TechID))
+                return false;
             char firstLetterOfTechName = TechID[0];
             if (type == TagEnum.economy && firstLetterOfTechName == 'e')
                 return true;
@@ -148,7 +149,7 @@ namespace Modifiers
         {
             // In world war, coalitions come from the modifiers cache keyed by player ID instead of
             // the embassy on the map.
-            if (Main.GetInstance().battleMgr.IsWorldWar()) {
+            if (Main.GetInstance().battleMgr != null && Main.GetInstance().battleMgr.IsWorldWar()) {
                 using (new ScopeProfiler("Modifier_ContextPlayerLive_HasCoalition", ProfileCategory.GamePlay, true,
                     ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud)) {
                     return Main.gameConfig.modifiersManager.Cache.HasCachedCoalitionAtLevel(mRefPlayerModel.id.id, coalitionName, level);
