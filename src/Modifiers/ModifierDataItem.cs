@@ -256,7 +256,7 @@ namespace Modifiers
                                 return;
                             }
                             // target_tiles and target_resources
-                            if (skill.Value.target == item.BuffTag) {
+                            if (item.Source.SkillID == ModifierDefaults.DEFAULT_SKILLID && skill.Value.target == item.BuffTag) {
                                 item.LinkedMathType = skill.Value.mathType;
                                 item.LinkedNumericID = skill.Value.id;
                                 item.LinkedAmount = (int)skill.Value.GetLevelBonus(item.AgeLevel);
