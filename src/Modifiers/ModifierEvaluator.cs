@@ -90,8 +90,9 @@ namespace Modifiers {
 
 				foreach(ModifierDataNode node in Extensions._foreach(modifiers)) {
 
-					// The per-node meta fields are reset here, but metaAmountFlat is not, so flat
-					// meta bonuses carry over into every later node in the same pass.
+					// The per-node meta fields are reset here, including metaAmountFlat, so meta
+					// bonuses apply only to the node they modify.
+					helper.metaAmountFlat = 0.0f;
 					helper.metaAmountPercentAdd = 0.0f;
 					helper.metaAmountPercentMultiply = 0.0f;
 					helper.metaAmountPercent = 0.0f;
