@@ -34,6 +34,8 @@ public class MysteryBoxWinSlotController : MonoBehaviour
 		m_currentBox = currentBox;
 		string str = string.Empty;
 		amountLabel.text = "x" + NumericFormatter.ToDelimitedString(item.amount);
+		troopFlagContainer.SetActive(false);
+		itemSprite.gameObject.SetActive(true);
 		// Branch order matters: mystery boxes, artifacts and museum currency are tested by key
 		// before the key is parsed as a tag in the final branch.
 		if (Util.IsMysteryBox(item.key))
