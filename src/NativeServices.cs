@@ -338,12 +338,13 @@ public static class NativeServices
 		m_noCallback = null;
 	}
 	/// <summary>
-	/// Leaves m_alertButtonOne set, so after a two-button alert is cancelled, new alerts are
-	/// refused until WipeNativePrompts runs.
+	/// Always wipes the prompt state, so a new alert can be shown after a two-button alert is
+	/// cancelled.
 	/// </summary>
 	static void PromptCancelled(){
 		UnregisterPromptCallbacks();
 		// This is called if the user taps outside of the native dialog
+		WipeNativePrompts();
 	}
 
 	static void RegisterPromptCallbacks(){
