@@ -297,7 +297,7 @@ public class NinjaCampHelper
     
     /// <summary>
     /// Saved as a string so the double round-trips through the save dictionary. LoadObject parses
-    /// it back with the current culture.
+    /// it back whichever decimal separator, comma or point, the saving device's culture wrote.
     /// </summary>
     public object GetSaveObject()
     {
@@ -312,6 +312,6 @@ public class NinjaCampHelper
         Dictionary<string, object> dict = obj as Dictionary<string, object>;
         
         if (dict.ContainsKey("m_spawnStartTime"))
-            this.m_spawnStartTime = Double.Parse((string)dict["m_spawnStartTime"]);
+            this.m_spawnStartTime = Double.Parse(((string)dict["m_spawnStartTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
     }
 }
