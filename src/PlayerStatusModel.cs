@@ -100,9 +100,9 @@ public class PlayerStatusModel
 		if (dict.ContainsKey("current_attacker_time"))
 		{
 			var timeObj = dict["current_attacker_time"];
-			// Only a double is accepted here; an integer value from the parser is silently ignored
-			// and the old time kept.
-			if (timeObj is double)
+			// A double or an integer value from the parser is accepted; any other type keeps
+			// the old time.
+			if (timeObj is double || timeObj is Int32 || timeObj is Int64)
 			{
 				currentAttackerTime = Convert.ToDouble(timeObj);
 			}
