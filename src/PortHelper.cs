@@ -153,6 +153,7 @@ public class PortHelper
                 }
                 else
                 {
+                    EnsureShortestExpedition();
                     double timeLeft = GetExpeditionTimeLeft(m_shortestExpedition); //countdown
                     double expTime = GetExpeditionTime(m_shortestExpedition);
                     if (expTime > 0)
