@@ -362,7 +362,7 @@ public class PowerPlantHelper
 	/// </summary>
 	public void UpdateDefenseUses()
 	{
-		if(Main.GetInstance().IsAttackingRealPerson() && Main.GetInstance().ShouldSaveInBattle())
+		if(m_isBoosted && Main.GetInstance().IsAttackingRealPerson() && Main.GetInstance().ShouldSaveInBattle())
 		{
 			m_defenseUses++;
 			if(GetMaxDefenseUses() > 0 && m_defenseUses >= GetMaxDefenseUses())
