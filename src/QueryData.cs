@@ -26,7 +26,7 @@ public class QueryData
 	public bool HasKeyOfType(string key, Type typeToCheck)
 	{
 		// Compares the exact runtime type, so subclasses and null values return false.
-		return this.HasKey(key) && this.m_data[key].GetType() == typeToCheck;
+		return this.HasKey(key) && this.m_data[key] != null && this.m_data[key].GetType() == typeToCheck;
 	}
 
 	public void Add<T>(string key, T val)
