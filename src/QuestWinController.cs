@@ -395,6 +395,7 @@ public class QuestWinController : MonoBehaviour
                 progressLabels[i].gameObject.SetActive(false);
 
                 UpdateClaimButton(i, false);
+                dismissButtons[i].SetActive(false);
 
                 cheatButtons[i].SetActive(false);
             }
