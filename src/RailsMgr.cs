@@ -186,7 +186,7 @@ public class RailsMgr : MonoBehaviour
         else
         {
             this.m_railId = railId;
-            if (!Main.GetInstance().inputHandler.IsFTUESelectionLocked)
+            if (Main.GetInstance().inputHandler.IsFTUESelectionLocked)
             {
                 Main.GetInstance().GameInput.FTUEUnlockSelection();
             }
