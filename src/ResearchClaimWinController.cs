@@ -99,8 +99,8 @@ public class ResearchClaimWinController : MonoBehaviour
 				}
 			}
 			// This check is separate from the research one, and only this branch carries the else.
-			// When just the research animation is playing, the research branch skips it, and then
-			// this else runs onClick in the same tap.
+			// The else also checks the research animation, which still counts as playing after a
+			// skip, so a skipping tap does not run onClick.
 			if (libraryClaimAnim.isPlaying)
 			{
 				foreach(AnimationState state in libraryClaimAnim)
@@ -113,7 +113,7 @@ public class ResearchClaimWinController : MonoBehaviour
 					closeButton.SetActive(true);
 				}				
 			}
-			else if (onClick != null)
+			else if (onClick != null && !researchAnim.isPlaying)
 			{
 				onClick();
 			}
