@@ -371,7 +371,8 @@ public class ResearchSlotController : MonoBehaviour
                     text3 = Main.GetInstance().miscMessagesMgr.GetWithLoc("embassy_postfix");
                     if (!this.IsCoalitionUnlocked(this.m_type))
                     {
-                        text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_required"), this.GetCoalitionUnlockRequirement(this.m_type), text3);
+                        int coalitionReq = (Main.GetInstance().tagQuery.GetOne(TagEnum.embassy) == null) ? num : this.GetCoalitionUnlockRequirement(this.m_type);
+                        text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_required"), coalitionReq, text3);
                     }
                     else
                     {
