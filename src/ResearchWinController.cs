@@ -983,14 +983,14 @@ public class ResearchWinController : MonoBehaviour, IUpgradeWinSource
 			aircraftBackingSprite.color = new Color(1f, 1f, 1f, 1f);
 			aircraftUpgradingWin.SetActive(false);
 		}
-		if (coalition)
+		if (coalition && coalitionButtonLabel != null)
 		{
 			coalitionButtonLabel.color = new Color(0f, 0.27f, 0.03f, 1f);
 			coalitionButtonSprite.color = new Color(0.03f, 0.25f, 0.04f, 0.77f);
 			coalitionBackingSprite.color = new Color(0.45f, 1f, 0.5f, 1f);
 			coalitionUpgradingWin.SetActive(true);
 		}
-		else
+		else if (coalitionButtonLabel != null)
 		{
 			coalitionButtonLabel.color = new Color(0.35f, 0.26f, 0.19f, 1f);
 			coalitionButtonSprite.color = new Color(0.35f, 0.26f, 0.19f, 0.78f);
