@@ -131,9 +131,8 @@ public partial class ServerNXMREST
 			txlos = jsonOuter["LossELO"] as int[];
 		}
 		else {
-			// matches is dereferenced here before the null check further down. A reply without
-			// "matches" that also lacks "LossELO" throws at this point.
-			txlos = new int[matches.Length];
+			// A reply without "matches" that also lacks "LossELO" gets an empty loss array here.
+			txlos = new int[matches != null ? matches.Length : 0];
 			for (int i = 0; i < txlos.Length; ++i) {
 				// Without a "LossELO" array, each match's loss value falls back to the third entry
 				// of its five-entry block in "ELO"; e.g. match 2 takes elos[12].
@@ -344,9 +343,8 @@ public partial class ServerNXMREST
 		
 	public void TroopRequestFulfillmentSave(TroopRequestFulfillmentModel model, PlayerModel pm, System.Action<Dictionary<string, object>> OnComplete)
 	{
-		// This variant inserts the donor name unencoded, so a name containing a quote produces
-		// invalid JSON.
-		string str = "{\"name\":\"" + model.donaterName + "\",\"nation\":\"" + model.troopModel.nation + "\",\"level\":\"" + model.troopModel.level + "\",\"troopType\":\"" + model.troopModel.troopType.ToString () + "\",\"numTroops\":\"" + model.troopModel.numTroops.ToString () + "\"}";
+		// This variant inserts the donor name as escaped JSON text rather than base64-encoded.
+		string str = "{\"name\":\"" + EscapeJsonText(model.donaterName) + "\",\"nation\":\"" + model.troopModel.nation + "\",\"level\":\"" + model.troopModel.level + "\",\"troopType\":\"" + model.troopModel.troopType.ToString () + "\",\"numTroops\":\"" + model.troopModel.numTroops.ToString () + "\"}";
 		CTChat.AddFulfillment(model.requesterId.ToString(), model.requesterTime.ToString(), pm.GetClanId2().ToString(), CoreMessage.Type.TROOP_REQUEST.ToString(), model.troopModel.numTroops.ToString(), str, delegate (Dictionary<string, object> requestStatus) {
 
 			OnComplete(requestStatus);
@@ -366,10 +364,17 @@ public partial class ServerNXMREST
 	public void EntitySpeedUpFulfillmentSave(EntitySpeedUpFulfillmentModel model, PlayerModel pm, System.Action<Dictionary<string, object>> OnComplete)
 	{
 		// A speed-up fulfilment always counts as one unit, hence the fixed "1".
-		string json = "{\"name\":\"" + model.fulfillerName + "\",\"entity\":\"" + model.entity +"\"}";
+		string json = "{\"name\":\"" + EscapeJsonText(model.fulfillerName) + "\",\"entity\":\"" + model.entity +"\"}";
 		CTChat.AddFulfillment(model.requesterId.ToString(), model.requesterTime.ToString(), pm.GetClanId2().ToString(), CoreMessage.Type.SPEED_UP_REQUEST.ToString(), "1", json, delegate (Dictionary<string, object> requestStatus) {
 			OnComplete(requestStatus);
 		});
+	}
+
+	string EscapeJsonText(string text)
+	{
+		if (text == null)
+			return text;
+		return text.Replace("\\", "\\\\").Replace("\"", "\\\"");
 	}
 
 	public void GetSpeedUpFulfillments(SpeedUpRequestMessage message, double fromTime, System.Action<List<EntitySpeedUpFulfillmentModel>> OnComplete)
@@ -598,8 +603,8 @@ public partial class ServerNXMREST
 
 	/// <summary>
 	/// The URL is passed as the literal "null", so the bad-JSON popup cannot show which call
-	/// failed. A null jsonOuter gets status -2, which goes to the default branch. That branch then
-	/// calls TryGetValue on null and throws.
+	/// failed. A null jsonOuter gets status -2, which goes to the default branch, where the error
+	/// lookup is skipped.
 	/// </summary>
 	bool CheckStatus(Dictionary<string, object> jsonOuter)
 	{
@@ -637,8 +642,9 @@ public partial class ServerNXMREST
 		case 1000:
 			return false;
 		default:
-			object objWrapper;
-			jsonOuter.TryGetValue("error", out objWrapper);
+			object objWrapper = null;
+			if (jsonOuter != null)
+				jsonOuter.TryGetValue("error", out objWrapper);
 
 			string error = string.Empty;
 
@@ -674,7 +680,7 @@ public partial class ServerNXMREST
 		responseCallbacks.dataReturnedCallback = delegate (ServerTransportData data) {
 
 			// The initial dictionary is replaced by the out parameter. On a failed status
-			// OnComplete is never called, and no failedCallback is set.
+			// OnComplete gets the empty list, and no failedCallback is set.
 			Dictionary< string, object> root = new Dictionary<string, object>();
 			
 			if (CheckStatusAndGetData(data, out root))
@@ -711,6 +717,10 @@ public partial class ServerNXMREST
 					}
 				}
 
+				OnComplete(attacks);
+			}
+			else
+			{
 				OnComplete(attacks);
 			}
 
