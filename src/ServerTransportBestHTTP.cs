@@ -95,6 +95,10 @@ public class ServerTransportBestHTTP : IServerTransport
 	{
 		data.AbsolutePath = true;
 		data.callbacks = callbacks;
+		if (data.QueueType == ServerTransportQueueType.NULL)
+		{
+			data.QueueType = ServerTransportQueueType.GAME_ACTIONS;
+		}
 		this.EnqueueRequest(data);
 	}
 	public void EnqueueRequest(ServerTransportData data, ServerCallbacks callbacks)
@@ -448,10 +452,19 @@ public class ServerTransportBestHTTP : IServerTransport
 		}
 		else if (response.StatusCode == 401)
 		{
-			// A 401 triggers a fresh send with a new digest header without counting as a retry, so
-			// repeated 401s re-send without limit.
+			// A 401 triggers a fresh send with a new digest header. The server's challenge to a
+			// request sent without one is answered at once; a request whose header was refused
+			// goes through the retry path, so repeated 401s are delayed and count against the
+			// retry limit.
 			this.m_helper.authHelper.GenerateAuthHeaderBestHTTP(data.Username, response);
-			this.SendRequest(data);
+			if (request.HasHeader("Authorization"))
+			{
+				this.RetryRequest(request, data);
+			}
+			else
+			{
+				this.SendRequest(data);
+			}
 		}
 		else
 		{

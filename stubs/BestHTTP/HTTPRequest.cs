@@ -102,6 +102,11 @@ namespace BestHTTP
 			m_headers.Add(new KeyValuePair<string, string>(name, value));
 		}
 
+		public bool HasHeader(string name)
+		{
+			return m_headers.Exists(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase));
+		}
+
 		public HTTPRequest Send()
 		{
 			m_state = HTTPRequestStates.Queued;
