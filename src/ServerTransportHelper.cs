@@ -101,18 +101,18 @@ public class ServerTransportHelper
 						}
 						break;
 					}
-					// The returned content type includes the "Content-Type: " prefix, and that
-					// whole string is used as the header value.
+					// The returned content type is the bare value, without the "Content-Type: "
+					// prefix, and is used as the header value.
 					switch (data.BinaryDataFormatPost)
 					{
 					case BinaryDataFormat.Json:
-						text = "Content-Type: application/octet-stream-lanratra-json";
+						text = "application/octet-stream-lanratra-json";
 						break;
 					case BinaryDataFormat.JsonGZipBase64:
-						text = "Content-Type: application/octet-stream-lanratra-json-gzip-base64";
+						text = "application/octet-stream-lanratra-json-gzip-base64";
 						break;
 					case BinaryDataFormat.JsonGZip:
-						text = "Content-Type: application/octet-stream-lanratra-json-gzip";
+						text = "application/octet-stream-lanratra-json-gzip";
 						break;
 					default:
 						// Unreachable while the first switch accepts the same three formats; a new
