@@ -435,7 +435,7 @@ public class ShowMeSlotController : MonoBehaviour
 		}
 		else
 		{
-			iconSpriteTK.gameObject.SetActive(true);
+			iconSprite.gameObject.SetActive(true);
 			iconTexture.gameObject.SetActive(false);
 
 			iconSprite.SetUISpriteNameUsingXmlId(artifact.spriteName);
