@@ -690,6 +690,12 @@ public class SoldierTargetSelector {
                 splunkSent = true;
                 Util.ForceSplunkLog(e.Message, true, DBG.LogSeverity.SEVERE);
             }
+
+            if (m_isSearching && m_searcher != null) {
+                using (var result = TargetSelectorSearchResult.GetOne()) {
+                    SearchDone(result);
+                }
+            }
         }
     }
 
@@ -786,8 +792,8 @@ public class SoldierTargetSelector {
         }
 
         // This replaces the last waypoint with the exact requested point, because the grid tile
-        // only approximates it. It assumes the path is not empty.
-        if (m_forceFinalPosition) {
+        // only approximates it. An empty path is left as it is.
+        if (m_forceFinalPosition && path.Count > 0) {
             path[path.Count - 1] = m_finalPosition;
         }
 
