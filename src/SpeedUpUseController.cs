@@ -119,9 +119,9 @@ public class SpeedUpUseController : MonoBehaviour
 
 	private void CreateVideoSlot(int index)
 	{
-		// Reuses an existing slot at the given index when there are spare pooled slots; an
-		// out-of-range index leaves the video slot unchanged and shown as it was.
-		if (slotCount < m_slotControllers.Count)
+		// Reuses the pooled slot at the given index, else adds one; a negative index leaves the
+		// video slot unchanged and shown as it was.
+		if (index < m_slotControllers.Count)
 		{
 			if (index >= m_slotControllers.Count || index < 0)
 			{
@@ -224,7 +224,7 @@ public class SpeedUpUseController : MonoBehaviour
 			grid.Reposition();
 			scrollview.ResetPosition();
 		}
-		((Component)noSpeedupsLabel).gameObject.SetActive(one == null || list.Count < 1);
+		((Component)noSpeedupsLabel).gameObject.SetActive(one == null || slotCount < 1);
 		string text = m_target.GetDisplayName();
 		if (m_target.IsTech())
 		{
@@ -265,8 +265,8 @@ public class SpeedUpUseController : MonoBehaviour
 			}
 			else
 			{
-				((Component)itemSpriteTK).gameObject.SetActive(true);
-				// This branch activates itemSpriteTK but sets the name and size on itemSprite.
+				((Component)itemSprite).gameObject.SetActive(true);
+				// This branch activates itemSprite and sets its name and size.
 				itemSprite.SetUISpriteNameUsingXmlId(m_target.artifact.spriteName);
 				WinMgr.MakePixelPerfectTimesPercent(itemSprite, 1.5f);
 			}
