@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class SpellCastReplayCommand : IReplayCommand
@@ -45,8 +46,8 @@ public class SpellCastReplayCommand : IReplayCommand
 
     public Dictionary<string, object> GetSaveObject()
     {
-        // Positions are saved as text and the id as an int. ToString and float.Parse both use the
-        // current culture, so saving and loading need to happen under the same culture.
+        // Positions are saved as text in the current culture and the id as an int. LoadObject reads
+        // a comma or a point as the decimal separator, so a replay loads under any culture.
         return new Dictionary<string, object>()
         {
             {"type", TYPE},
@@ -66,8 +67,8 @@ public class SpellCastReplayCommand : IReplayCommand
         m_castSpellConfig = new SpellMgr.CastSpellConfig()
         {
             spellToCast = Tag.GetTagFromString(data["spell"] as string),
-            posX = float.Parse(data["posX"] as string),
-            posY = float.Parse(data["posY"] as string)
+            posX = float.Parse((data["posX"] as string).Replace(',', '.'), CultureInfo.InvariantCulture),
+            posY = float.Parse((data["posY"] as string).Replace(',', '.'), CultureInfo.InvariantCulture)
         };
     }
 
