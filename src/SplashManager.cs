@@ -82,6 +82,7 @@ public class SplashManager
         splashUrls = urls;
         splashSizes = sizes;
         total = splashUrls.Length;
+        progress = 0;
         // Every permission starts false, so nothing downloads until ChangePermission(true) is
         // called.
         downloadControl = new BundleDownloader.DownloadControl(1, OnSplashDownloaded, OnSplashFailed, new bool[splashUrls.Length]);
@@ -143,18 +144,18 @@ public class SplashManager
     public bool GetJob(string url, Action<string, BundleDownloader.Job> onComplete, out BundleDownloader.Job job)
     {
         job = null;
-        int index = Array.IndexOf(splashUrls, url);
-        if (splashJobs != null && index >= 0 && splashJobs.Length > index && splashJobs[index] != null && splashJobs[index].IsComplete)
-        {
-            job = splashJobs[index];
-            return true;
-        }
-        else
-        {
-            if (callbacks == null)
-                callbacks = new Dictionary<string, List<Action<string, BundleDownloader.Job>>>();
+        int index = splashUrls != null ? Array.IndexOf(splashUrls, url) : -1;
+        if (callbacks == null)
+            callbacks = new Dictionary<string, List<Action<string, BundleDownloader.Job>>>();
 
-            lock (callbacks)
+        lock (callbacks)
+        {
+            if (splashJobs != null && index >= 0 && splashJobs.Length > index && splashJobs[index] != null && splashJobs[index].IsComplete)
+            {
+                job = splashJobs[index];
+                return true;
+            }
+            else
             {
                 List<Action<string, BundleDownloader.Job>> callbackList;
                 if (callbacks.ContainsKey(url))
