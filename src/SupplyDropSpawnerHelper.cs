@@ -88,7 +88,7 @@ public class SupplyDropSpawnerHelper {
     private void GetSupplyDropsCallback(Dictionary<string, object> supplyDropData) {
         // last_drop is in milliseconds from Main.epochStart. When it is absent or null, the
         // previous spawn time stays.
-        if (supplyDropData["last_drop"] != null) {
+        if (supplyDropData.ContainsKey("last_drop") && supplyDropData["last_drop"] != null) {
             m_timeOfLastSpawn = Main.epochStart.AddMilliseconds(Convert.ToInt64(supplyDropData["last_drop"]));
         }
 
