@@ -248,6 +248,9 @@ public class ThreatHelper
     {
         ResetThreatLevel();
 
+        hasReachedWarningThreshold = false;
+        hasReachedActiveThreshold = false;
+
         m_warningThreshold = Config().warningThreshold;
         m_activeThreshold = Config().activeThreshold;
 
