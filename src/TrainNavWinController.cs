@@ -240,8 +240,10 @@ public class TrainNavWinController : MonoBehaviour
 		{
 			// Wraps around: with 4 factories, index 3 goes to 0. Upgrading buildings are skipped.
 			int next = GetCurrentFactoryIndex () < m_troopFactories.Count - 1 ? GetCurrentFactoryIndex () + 1 : 0;
+			int steps = 0;
 			while(m_troopFactories[next].IsUpgrading())
 			{
+				if(++steps >= m_troopFactories.Count) return;
 				next = next < m_troopFactories.Count - 1 ? next + 1 : 0;
 			}
 			// Do not go the the same building
@@ -272,8 +274,10 @@ public class TrainNavWinController : MonoBehaviour
 
 			// Wraps backwards: index 0 goes to Count - 1.
 			int next = GetCurrentFactoryIndex () > 0 ? GetCurrentFactoryIndex () - 1 : m_troopFactories.Count - 1;
+			int steps = 0;
 			while(m_troopFactories[next].IsUpgrading())
 			{
+				if(++steps >= m_troopFactories.Count) return;
 				next = next > 0 ? next - 1 : m_troopFactories.Count - 1;
 			}
 			// Do not go the the same building
