@@ -769,6 +769,13 @@ public class TrainTroopsWinController : MonoBehaviour, IUpgradeWinSource, IUIWin
             }
           });
       }
+      else
+      {
+        if (onFinished != null)
+        {
+          onFinished();
+        }
+      }
     }
 
     public void SlideLeftOn(System.Action onFinished = null)
@@ -785,6 +792,13 @@ public class TrainTroopsWinController : MonoBehaviour, IUpgradeWinSource, IUIWin
               onFinished();
             }
           });
+      }
+      else
+      {
+        if (onFinished != null)
+        {
+          onFinished();
+        }
       }
     }
 
