@@ -261,13 +261,14 @@ public class TravelingMerchantSlotController : MonoBehaviour
                         saleItemName = GetSaleItem().artifact.displayName;
                     }
 
-                    if (Util.IsMysteryBox(requirementKey))
+                    TravelingMerchantSaleItem requirementItem = GetRequirementSaleItem(requirementKey, requirementLevel);
+                    if (Util.IsMysteryBox(requirementKey) && requirementItem != null && requirementItem.mysteryBox != null)
                     {
-                        requirementDisplayName = GetSaleItem().mysteryBox.displayName;
+                        requirementDisplayName = requirementItem.mysteryBox.displayName;
                     }
-                    else if (Util.IsArtifact(requirementKey))
+                    else if (Util.IsArtifact(requirementKey) && requirementItem != null && requirementItem.artifact != null)
                     {
-                        requirementDisplayName = GetSaleItem().artifact.displayName;
+                        requirementDisplayName = requirementItem.artifact.displayName;
                     }
 
                     // Every requirement line uses the same m_reqNumLeft, which is the remaining
@@ -1012,10 +1013,6 @@ public class TravelingMerchantSlotController : MonoBehaviour
         {
             QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, GetSaleItem().amount * GlobalVars.EVENT_OIL_COLLECT_MULTIPLIER);
         }
-        if (GetSaleItem().tag == TagEnum.GOLD)
-        {
-            QuestMgr.AddLifetimeStat(TagEnum.event_collect_food, GetSaleItem().amount);
-        }
     }
 
     /// <summary>
@@ -1077,5 +1074,17 @@ public class TravelingMerchantSlotController : MonoBehaviour
     private TravelingMerchantSaleItem GetSaleItem()
     {
         return Main.gameConfig.travelingMerchantConfig.GetSaleItem(m_slotId);
+    }
+
+    private TravelingMerchantSaleItem GetRequirementSaleItem(string key, int level)
+    {
+        foreach (TravelingMerchantSaleItem item in Main.gameConfig.travelingMerchantConfig.saleItems)
+        {
+            if (item.key == key && item.level == level)
+            {
+                return item;
+            }
+        }
+        return null;
     }
 }
