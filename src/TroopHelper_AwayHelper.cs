@@ -241,13 +241,13 @@ public class TroopHelper_AwayHelper : ITroopHelperHelper {
             !(m_AI is DefensiveSoldierTroopExtendedAI) &&
             !(m_AI is DefensiveHelicopterTroopAI))
         {
-            // Here the extended soldier tag is checked before heli, the reverse of
-            // InitDefensiveAI, so a troop with both tags gets the extended soldier defence on this
+            // Here heli is checked before the extended soldier tag, the same order as
+            // InitDefensiveAI, so a troop with both tags gets the helicopter defence on this
             // path.
-            if (m_troop.ec.HasTag (TagEnum.uses_extended_soldier_ai)) {
-				m_AI = new DefensiveSoldierTroopExtendedAI (m_troop, m_attackHelper);
-			} else if (m_troop.ec.HasTag (TagEnum.heli)) {
-                m_AI = new DefensiveHelicopterTroopAI(m_troop, m_attackHelper);
+            if (m_troop.ec.HasTag (TagEnum.heli)) {
+				m_AI = new DefensiveHelicopterTroopAI (m_troop, m_attackHelper);
+			} else if (m_troop.ec.HasTag (TagEnum.uses_extended_soldier_ai)) {
+                m_AI = new DefensiveSoldierTroopExtendedAI(m_troop, m_attackHelper);
             }else {
 				m_AI = new DefensiveSoldierTroopAI (m_troop, m_attackHelper);
 			}
