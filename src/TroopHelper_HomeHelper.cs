@@ -195,10 +195,11 @@ public class TroopHelper_HomeHelper : ITroopHelperHelper
             ec.isobody.direction = new Vector3(0f, -1f, 0f);
             if (m_onPathToComplete != null)
             {
-                m_onPathToComplete();
-                // Cleared after the call, so a callback that starts a new PathTo has its new
-                // callback cleared as well.
+                Action onComplete = m_onPathToComplete;
+                // Cleared before the call, so a callback that starts a new PathTo keeps its new
+                // callback.
                 m_onPathToComplete = null;
+                onComplete();
             }
         }
 
