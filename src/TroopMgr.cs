@@ -22,6 +22,7 @@ public class TroopMgr
 				m_troops.Clear ();
 				m_spentTroops.Clear ();
 				m_broughtTroops.Clear ();
+				m_generals.Clear ();
 
 				foreach (var troopConfig in Main.gameConfig.troops.Values) 
 				{
@@ -32,9 +33,9 @@ public class TroopMgr
 						m_spentTroops.Add (troopConfig.entityId, 0);
 						m_broughtTroops.Add (troopConfig.entityId, FuzzedInt.Create(ref troopCountCoefficients, 0));
 						
-						// Only the type tagged general itself is recorded. m_generals is not
-						// cleared here, so calling Init again appends duplicates.
-						if (troopConfig.entityId == TagEnum.general) 
+						// Every troop type whose type is general is recorded. m_generals is
+						// cleared above, so calling Init again does not append duplicates.
+						if (TroopConfig.GetType (troopConfig.entityId) == TagEnum.general) 
 						{
 								m_generals.Add (troopConfig.entityId);
 						}
@@ -42,8 +43,7 @@ public class TroopMgr
 		}
 
 		/// <summary>
-		/// Reset just reinitialises. It does not clear m_preloadedTroops, m_activeTroopType or
-		/// m_generals.
+		/// Reset just reinitialises. It does not clear m_preloadedTroops or m_activeTroopType.
 		/// </summary>
 		public void Reset ()
 		{
@@ -649,9 +649,9 @@ public class TroopMgr
 		
 		public static void CleanupWorldWarOffensiveCoalitionArmySpells(PlayerModel pm)
 		{
-			// The loop condition reads the home player's spell count while the removal acts on pm.
+			// The loop condition reads pm's spell count and the removal acts on pm.
 			// It only ends once that count drops.
-			while( Main.GetInstance().pm.GetSpellCount(GlobalVars.COALITION_SUMMON_ARMY_SPELL) > 0 )
+			while( pm.GetSpellCount(GlobalVars.COALITION_SUMMON_ARMY_SPELL) > 0 )
 			{
 				pm.RemoveSpell(GlobalVars.COALITION_SUMMON_ARMY_SPELL);
 			}
