@@ -336,10 +336,10 @@ public class TroopSpellContainerHelper {
 					bucket.count--;
 
 					// Removal is deferred into OnComplete so the bucket stays until the server
-					// call returns; the captured i assumes the list is unchanged by then.
+					// call returns; the captured bucket is removed by reference, not by index.
 					if (bucket.count <= 0) {
 						Action myAction = () => { 
-							m_spellBuckets.RemoveAt(i);
+							m_spellBuckets.Remove(bucket);
 							if (WinMgr.GetInstance().IsTrainTroopSpellWinActive()) {
 								WinMgr.GetInstance().trainTroopSpellsWin.ResetInfScroller();
 								wasRemoved = true;
