@@ -80,14 +80,14 @@ public class TweenHandles : MonoBehaviour
     }
 
     /// <summary>
-    /// The getter reads the local y, but the setter writes the world y, so on a child of a moved or
-    /// scaled parent the two differ.
+    /// The getter reads the world y and the setter writes the world y, as BubbleText tweens it to a
+    /// world height.
     /// </summary>
     public float y
     {
         get
         {
-            return this.transform.localPosition.y;
+            return this.transform.position.y;
         }
         set
         {
