@@ -87,6 +87,7 @@ public class UIDynamicGrid : UIWidget {
         if (trans != null) {
             var l = GetChildList();
             l.Add(trans);
+            trans.parent = transform;
             repositionRequired = true;
         }
     }
@@ -98,6 +99,8 @@ public class UIDynamicGrid : UIWidget {
             }
             var l = GetChildList();
             l.Insert(index, trans);
+            trans.parent = transform;
+            trans.SetSiblingIndex(index);
             repositionRequired = true;
         }
     }
@@ -107,6 +110,7 @@ public class UIDynamicGrid : UIWidget {
         if (index < l.size) {
             var e = l[index];
             l.RemoveAt(index);
+            e.parent = null;
             repositionRequired = true;
             return e;
         }
@@ -116,6 +120,7 @@ public class UIDynamicGrid : UIWidget {
     public bool RemoveChild(Transform t) {
         var l = GetChildList();
         if (l.Remove(t)) {
+            t.parent = null;
             repositionRequired = true;
             return true;
         }
@@ -199,7 +204,7 @@ public class UIDynamicGrid : UIWidget {
         } else {
             // Within the limits, the whole grid scales by the container ratio.
             scale = fraction;
-            elementCount = Mathf.RoundToInt(realContainerSize / (scale * preferedElementSize) + 0.5f);
+            elementCount = Mathf.RoundToInt(realContainerSize / (scale * preferedElementSize));
         }
     }
 
@@ -209,7 +214,7 @@ public class UIDynamicGrid : UIWidget {
 
         Vector2 gridPivotOffset = NGUIMath.GetPivotOffset(gridPivot);
 
-        Vector2Int pivotOffset_101 = new Vector2Int(Mathf.RoundToInt((gridPivotOffset.x - 0.5f) / 0.5f + 0.5f), Mathf.RoundToInt((gridPivotOffset.y - 0.5f) / 0.5f + 0.5f));
+        Vector2Int pivotOffset_101 = new Vector2Int(Mathf.RoundToInt((gridPivotOffset.x - 0.5f) / 0.5f), Mathf.RoundToInt((gridPivotOffset.y - 0.5f) / 0.5f));
         Vector2 realContainerSize = new Vector2(mWidth, mHeight);
 
         Vector3 ls = this.transform.lossyScale;
