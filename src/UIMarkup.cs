@@ -278,8 +278,7 @@ public class UIMarkup
     }
 
     /// <summary>
-    /// Returns the localization id for a resource; any key not listed, including collectible_type2,
-    /// falls through to "xp".
+    /// Returns the localization id for a resource; any key not listed falls through to "xp".
     /// </summary>
     public static string GetResourceXmlId(TagEnum resourceKey)
     {
@@ -330,6 +329,10 @@ public class UIMarkup
         if (resourceKey == TagEnum.collectible_type1)
         {
             return "collectible_type1";
+        }
+        if (resourceKey == TagEnum.collectible_type2)
+        {
+            return "collectible_type2";
         }
         if (resourceKey == TagEnum.collectible_type3)
         {
