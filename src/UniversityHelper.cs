@@ -307,9 +307,15 @@ public class UniversityHelper
 
     public bool IsResearching ()
     {
-        // True if the summed time left across all research is positive. An overdue skill adds a
-        // negative amount to that sum.
-        return GetResearchTimeLeftAll() > 0;
+        // True if any running research still has time left. An overdue skill does not count.
+        foreach (int id in GetCurrentSkillsBeingResearched())
+        {
+            if (GetResearchTimeLeft(MasterySkillConfig.Get(id)) > 0)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     public int GetNumCurrentResearch ()
@@ -852,7 +858,7 @@ public class UniversityHelper
         double diff = Main.getUnwarpedTime() - ec.pm.sm.GetResearchStartTime(config.id);
         if (diff < 0)
             diff = 0;
-        double timeLeft = GetResearchTime(config) - diff;
+        double timeLeft = GetResearchTimeWithBonus(config) - diff;
         return timeLeft;
     }
 
@@ -1119,8 +1125,7 @@ public class UniversityHelper
 
         double timeLeft = GetResearchTimeLeft(config);
         double researchTime = GetResearchTimeWithBonus (config);
-        // Elapsed time is measured against the bonus-adjusted research time, while time left is
-        // measured against the base time. The two differ whenever a bonus applies.
+        // Elapsed time and time left are both measured against the bonus-adjusted research time.
         double timeCompleted = researchTime - timeLeft;
 
         if (timeCompleted < GlobalVars.FREE_CANCEL_BUFFER)
@@ -1190,7 +1195,7 @@ public class UniversityHelper
 
         // If every running skill was bought out, the building goes idle; otherwise research
         // continues on the rest.
-        if (m_skillsForCitizenFreeUp.Count >= GetCurrentSkillsBeingResearched().Count)
+        if (GetCurrentSkillsBeingResearched().Count == 0)
         {
             ec.GetOverlayComponent().SetProgressBarActive(false, TagEnum.progress_bar_university);
             m_stateMachine.nextState = STATE_IDLE;
