@@ -203,6 +203,7 @@ public class UpgradeArtifactAnimWinController : MonoBehaviour
         else
         {
             // An empty queue completes immediately without showing anything.
+            m_isRecursivelyPlaying = false;
             onComplete();
         }
     }
