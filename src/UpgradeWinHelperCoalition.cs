@@ -210,13 +210,13 @@ public class UpgradeWinHelperCoalition
                     //Level
                     newValue = config2.level;
                     oldValue = config1.level;
-                    // The change is computed from the two troop config levels, while the row title
-                    // below shows the research level.
+                    // The change is computed from the two troop config levels, and the row title
+                    // below shows the current troop level.
                     int changed_level = newValue - oldValue;
 
                     InfoBarData unitLevelInfoBarData = new InfoBarData();
                     unitLevelInfoBarData.subtitle = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("coalition_troop_level_title"), type_name2);
-                    unitLevelInfoBarData.title = NumericFormatter.ToDelimitedString(currentLevel);
+                    unitLevelInfoBarData.title = NumericFormatter.ToDelimitedString(oldValue);
                     if (changed_level > 0)
                     {
                         unitLevelInfoBarData.changedAmount = NumericFormatter.ToDelimitedString(changed_level);
