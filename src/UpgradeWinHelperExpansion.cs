@@ -29,9 +29,9 @@ public class UpgradeWinHelperExpansion
         TagEnum costType = ec.GetRampingCostType();
         int numResourcesNeeded = ec.GetRampingCostAmount() - ec.pm.GetTotalStat(costType);
         int resourceCost = BuyoutCalculator.ConvertResourcesToGems(numResourcesNeeded, costType);
-        // The time price here passes false for the free flag, while the window and confirmation
-        // use FreeUnderFive, so the charge may differ from the quoted price.
-        int researchCost = BuyoutCalculator.ConvertTimeToGems(ec.GetJobTimeTotal(1), false);
+        // The time price here uses FreeUnderFive, as the window and confirmation do, so the charge
+        // matches the quoted price.
+        int researchCost = BuyoutCalculator.ConvertTimeToGems(ec.GetJobTimeTotal(1), ec.FreeUnderFive());
         int crownCost = resourceCost + researchCost;
         int oldCrowns = ec.pm.GetTotalStat(TagEnum.GEMS);
         int oldCrownsEarned = 0;
@@ -296,7 +296,7 @@ public class UpgradeWinHelperExpansion
 
             if (numClears >= ec.GetAgeLimit(myAge))
             {
-                if (myAge == GlobalVars.NUM_AGES)
+                if (myAge == GlobalVars.NUM_AGES || Util.GetCurrentWorldTownHall() == null)
                 {
                     GlobalMessage.Add(UIMarkup.errorColor + Main.GetInstance().miscMessagesMgr.GetWithLoc("upgrade_cant_expand") + UIMarkup.endMarkup);
                 }
