@@ -189,8 +189,8 @@ public static partial class Util
 
             EntityController castle = null;
 
-            // Event castles are skipped. If only event castles exist, castle stays null and the
-            // loop below dereferences it.
+            // Event castles are skipped. If only event castles exist, castle stays null and no
+            // generals are made.
             foreach (EntityController castle_candidate in Main.GetInstance().tagQuery.Get(TagEnum.castle))
             {
                 if (!castle_candidate.IsEventBuilding())
@@ -207,7 +207,7 @@ public static partial class Util
                 num_generals_already_active = castle.GetActiveGenerals().Count;
             }
 
-            List<TagEnum> retrain = pm.GetRetrainGenerals();
+            List<TagEnum> retrain = castle != null ? pm.GetRetrainGenerals() : new List<TagEnum>();
 
             //base off of our current active generals
 
@@ -260,8 +260,11 @@ public static partial class Util
             }
 
             // We need to delete them first so the FillGarrison will be able to properly add them all back
-            castle.RemoveAllGarrisonedDefenders();
-            castle.FillGarrisonWithDefenders();
+            if (castle != null)
+            {
+                castle.RemoveAllGarrisonedDefenders();
+                castle.FillGarrisonWithDefenders();
+            }
 
             // Process Gem cost after we calculated the time.
             if (food_cost.Get(ref RetrainArmyWinController.retrainCoefficients) > 0 && food_cost.Get(ref RetrainArmyWinController.retrainCoefficients) > pm.GetTotalStat(TagEnum.FOOD))
