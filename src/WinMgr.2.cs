@@ -117,7 +117,7 @@ public partial class WinMgr : MonoBehaviour
 					m_registeredControllers.Add(m_battleWin);
 					m_battleWin.Init();
 				}
-				else if (!m_battleWin.IsInitialized() && m_battleWin.IsInitializing())
+				else if (!m_battleWin.IsInitialized() && !m_battleWin.IsInitializing())
 				{
 					m_battleWin.Init();
 				}
@@ -140,7 +140,7 @@ public partial class WinMgr : MonoBehaviour
 					m_registeredControllers.Add(m_replayHud);
 					m_replayHud.Init();
 				}
-				else if (!m_replayHud.IsInitialized() && m_replayHud.IsInitializing())
+				else if (!m_replayHud.IsInitialized() && !m_replayHud.IsInitializing())
 				{
 					m_replayHud.Init();
 				}
