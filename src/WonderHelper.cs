@@ -2168,7 +2168,7 @@ int GetResourceAmountInRange(WonderBonus wb) {
 			wonder.StartChange();
 			// Progress carries over to the new wonder in whole stages, measured at the new
 			// wonder's per-stage amount.
-			wonder.SetContributedResources(ec.NumStagesComplete() * ec.GetContributionAmount());
+			wonder.SetContributedResources(ec.NumStagesComplete() * wonder.GetContributionAmount());
 		}
 		Main.GetInstance().AddToSimulation(wonder);
 		Main.GetInstance().InsertEntity(wonder);
