@@ -1290,9 +1290,9 @@ public partial class World {
 	}
 
 	/// <summary>
-	/// Keeps a reference count per cell. The code and the active list change only on the 0-to-1
-	/// step and when the count reaches zero or below. With negativeWeight the count may stay
-	/// negative, so later additions must first bring it back up.
+	/// Keeps a reference count per cell. The code and the active list change only when the count
+	/// rises from zero or below to one or more, and when it reaches zero or below. With
+	/// negativeWeight the count may stay negative, so later additions must first bring it back up.
 	/// </summary>
 	private void SetNoTroopZoneInArea(Vector3 gameCenter, Vector3 size, bool onOff, int weight, bool negativeWeight = false) {
 		int startx, endx, starty, endy;
@@ -1305,10 +1305,11 @@ public partial class World {
 				}
 
 				if (onOff) {
+					int previousCount = m_gridData[areahort, areavert].NoTroopZoneCount;
 					m_gridData[areahort, areavert].NoTroopZoneCount += weight;
-					// The check uses equality with 1, so a weight above 1 that jumps past 1 never
-					// marks the cell.
-					if (m_gridData[areahort, areavert].NoTroopZoneCount == 1) {
+					// The cell is marked when the count rises from zero or below to one or more,
+					// whatever the weight.
+					if (previousCount < 1 && m_gridData[areahort, areavert].NoTroopZoneCount >= 1) {
 						m_activeNoTroopCells.Add(ConvertXYToIndex(areahort, areavert));
 						SetCode(areahort, areavert, GridCode.NoTroopZone, true);
 					}
