@@ -59,13 +59,15 @@ public class WorldWarCombatantListController : MonoBehaviour
 		{
 			List<int> warParticipants = Main.GetInstance().worldWarMgr.GetWarParticipants();
 			clanMembers = new List<ClanMember>();
-			// Assumes the reply and alliance.members are non-null, unlike the picker window, which
-			// checks both.
-			foreach (ClanMember member in alliance.members)
+			// A missing reply or member list leaves the list empty, as the picker window does.
+			if (alliance != null && alliance.members != null)
 			{
-				if (warParticipants.Contains(member.id.id))
+				foreach (ClanMember member in alliance.members)
 				{
-					clanMembers.Add(member);
+					if (warParticipants.Contains(member.id.id))
+					{
+						clanMembers.Add(member);
+					}
 				}
 			}
 			clanMembers.Sort(delegate(ClanMember a, ClanMember b)
