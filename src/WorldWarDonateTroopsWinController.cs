@@ -693,8 +693,7 @@ public class WorldWarDonateTroopsWinController : MonoBehaviour
                 int pendingCount;
 
                 // The spell is taken from the inventory before the request is sent, and it is
-                // given back only on a failure seen at the peaceful home, so failures elsewhere
-                // are not returned.
+                // given back on any failure.
                 Main.GetInstance().player.DoDonateTroopSpell(troopType);
 
                 var warId = m_worldWarMgr.GetWarID();
@@ -753,8 +752,8 @@ public class WorldWarDonateTroopsWinController : MonoBehaviour
                                          SpellConfig.Get(sb.spellType).GetDisplayName()) + statusMsg);
 
                                 }
-                                Main.GetInstance().player.UndoDonateTroopSpell(sb.spellType);
                             }
+                            Main.GetInstance().player.UndoDonateTroopSpell(sb.spellType);
                         }
 
                         // Slots are redrawn after every reply so the pending counter that was just
