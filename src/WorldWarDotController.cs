@@ -1008,7 +1008,7 @@ public class WorldWarDotController : MonoBehaviour
 		}
 		// With <=, the loop runs once more after reaching m_dot.stars. Afterwards the count is one
 		// above the data, so PlayUpdateSequence will not start again until the stars grow past it.
-		while (m_currentStarCount <= m_dot.stars)
+		while (m_dot != null && m_currentStarCount <= m_dot.stars)
 		{
 			yield return new WaitForSeconds(0.9f);
 			UpdateUI();
