@@ -64,9 +64,11 @@ public class tk2DAnimMgr : MonoBehaviour
 	
 	public void InvalidateCache()
 	{
+		int numEntries = m_numCacheEntries;
+		m_numCacheEntries = 0;
 		// Each call evicts one entry. Passing -1 matches no material hash, so buckets that become
 		// empty are removed as well.
-		for ( int i = 0; i < m_numCacheEntries; i++ )
+		for ( int i = 0; i < numEntries; i++ )
 		{
 			RemoveCacheEntry(-1);			
 		}
