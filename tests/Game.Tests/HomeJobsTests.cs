@@ -75,6 +75,22 @@ public class HomeJobsTests
 		Assert.Empty(problems);
 	}
 
+	// A slow phone runs several fixed steps in one rendered frame while the action bar waits to build its icons.
+	[Fact]
+	public void ATapOnABuildingOnASlowPhoneShowsEachOfItsActionsOnce()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController farm = main.tagQuery.GetOne(TagEnum.food_mine);
+		EngineHost.FrameStep = 0.1f;
+
+		main.GameInput.OnHomeObjectTap(farm);
+		EngineHost.RunFrames(5);
+
+		Assert.Equal(farm.GetActionIconDataList().Count, ActionWinController.GetInstance().grid.transform.childCount);
+		Assert.Empty(problems);
+	}
+
 	[Fact]
 	public void ATapOnAFullFarmHarvestsItIntoThePlayersFoodAndEmptiesIt()
 	{
