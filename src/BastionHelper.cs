@@ -176,13 +176,8 @@ public class BastionHelper
 
     private bool CanPlaceNearGate(EntityController gate)
     {
-        // Blocked coordinates are converted to game coordinates so they can be compared with the
-        // adjacent points below.
-        List<Vector2> blockedLocations = new List<Vector2>();
-        foreach (Vector2 location in ec.GetBlockedCoordinates())
-        {
-            blockedLocations.Add(new Vector2(Main.GetInstance().m_world.WorldPosToGamePosX(location), Main.GetInstance().m_world.WorldPosToGamePosY(location)));
-        }
+        // Blocked coordinates are tiles already, as the adjacent points below are.
+        List<Vector2> blockedLocations = ec.GetBlockedCoordinates();
 
         Dictionary<Vector2, EntityController> walls = new Dictionary<Vector2, EntityController>();
         List<EntityController> group = ec.GetGroupObjects();
