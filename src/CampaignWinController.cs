@@ -26,6 +26,7 @@ public class CampaignWinController : MonoBehaviour
     GameObject campaignDotPrefab;
     public static bool firstCrash = false;
     bool m_attackClickSubscribed = false;
+    bool m_winClickSubscribed = false;
     bool m_isInitializing = false;
 	
 	//---------------------------------------------------------------------------
@@ -88,15 +89,18 @@ public class CampaignWinController : MonoBehaviour
             {
                 inputHandler = winButton.AddComponent<InputHandler>();
             }
-            // Unlike the attack handler, this is added again on each Init, so one click may call
-            // Conquer more than once.
-            inputHandler.OnClickEventCallback += delegate ()
+            // Like the attack handler, this is subscribed only once per instance.
+            if (!m_winClickSubscribed)
             {
-                if (!gameObject.activeInHierarchy) return;
-                DBG.AddEventHistory("campaign_win_win_click");
-                m_campaignMgr.Conquer(selectedDotController.GetDot());
-                UpdateUI();
-            };
+                m_winClickSubscribed = true;
+                inputHandler.OnClickEventCallback += delegate ()
+                {
+                    if (!gameObject.activeInHierarchy) return;
+                    DBG.AddEventHistory("campaign_win_win_click");
+                    m_campaignMgr.Conquer(selectedDotController.GetDot());
+                    UpdateUI();
+                };
+            }
 
             m_campaignDotControllers = new List<CampaignDotController>();
             bool first = true;
