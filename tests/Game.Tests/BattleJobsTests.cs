@@ -72,6 +72,29 @@ public class BattleJobsTests
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 
+	[Fact]
+	public void AWonAttacksResultWindowShowsItsGoldAndFoodBonusesWithoutANoneRow()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.StartPredefinedSingleplayMapAttack_PredefinedTroops("home", false, null);
+		EngineHost.RunFrames(5);
+		DropSoldiers(main, 30, new Vector3(-24f, -20f, 0f));
+		Assert.True(RunUntil(() => main.battleMgr.IsFinishingBattle(), 60));
+		Assert.True(main.battleMgr.GetVictoryCount() >= 1);
+
+		UILabel[] titles = WinMgr.GetInstance().battleResultWin.GetComponent<BattleResultWinController>().bonusTitle;
+		List<string> shown = new List<string>();
+		foreach (UILabel title in titles)
+		{
+			if (title.gameObject.activeSelf) shown.Add(title.text);
+		}
+		Assert.Contains(main.miscMessagesMgr.GetWithLoc("battle_results_gold"), shown);
+		Assert.Contains(main.miscMessagesMgr.GetWithLoc("battle_results_food"), shown);
+		Assert.DoesNotContain(main.miscMessagesMgr.GetWithLoc("battle_results_none"), shown);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
 	static void Click(GameObject button)
 	{
 		UIEventListener.Get(button).onClick(button);
