@@ -198,16 +198,12 @@ public class EventPresentWorkshopHelper
 		}
 	}
 
-	/// <summary>
-	/// Checks gems against the cost, yet the deduction in the callback uses cost.Key, which the
-	/// check assumes is the gem stat.
-	/// </summary>
 	public void StartRecipeDelivery()
 	{
 		string currentRecipeName = GetCurrentRecipeName();
 		Shipment shipment = GetShipment(currentRecipeName);
 		int cost = shipment.cost.Value.Get(ref Shipment.shipmentCoefficients);
-		if (ec.pm.GetTotalStat(TagEnum.GEMS) < cost)
+		if (ec.pm.GetTotalStat(shipment.cost.Key) < cost)
 		{
 			WinMgr.GetInstance().NotEnoughCrowns(null, false, null);
 		}
