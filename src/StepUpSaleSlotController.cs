@@ -195,7 +195,9 @@ public class StepUpSaleSlotController : MonoBehaviour {
 		featuredMysteryBoxItemSprite.gameObject.SetActive(false);
 		oldPriceLabel.gameObject.SetActive(false);
 		infoLabel.gameObject.SetActive(false);
-		requiresLabel.gameObject.SetActive(false);
+		if (requiresLabel != null) {
+			requiresLabel.gameObject.SetActive(false);
+		}
 		expirationLabel.gameObject.SetActive(false);
 		featuredItemSprite.gameObject.SetActive(true);
 		includesLabel.gameObject.SetActive(true);
