@@ -174,6 +174,7 @@ public class HTTPAuthHelper
 		}
 		UnityEngine.Debug.Log(" FILL HEADER UNIWEB1 : " + user);
 		HTTPAuthHelper.AuthData authData2 = this.m_authInfo[user];
+		authData2.password = pw;
 		if (!authData2.valid)
 		{
 			return;
