@@ -113,7 +113,7 @@ public class TendHelper
 		if (data["m_numTends"] is string)
 		{
 			m_data.m_numTends = Int32.Parse((string)data["m_numTends"]);
-			m_data.m_lastSpeedUpRequestTime = Double.Parse((string)data["m_lastSpeedUpRequestTime"]);
+			m_data.m_lastSpeedUpRequestTime = Double.Parse(((string)data["m_lastSpeedUpRequestTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 			object currMessageId;
 			if (data.TryGetValue("m_currentmessageId", out currMessageId)) {
 				string messageIdString = (string)currMessageId;
