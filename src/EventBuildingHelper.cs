@@ -149,7 +149,7 @@ public class EventBuildingHelper
         Dictionary<string, object> d = obj as Dictionary<string, object>;
 
         if (d.ContainsKey("startTime")) {
-			m_startTime = double.Parse((string)d["startTime"]);
+			m_startTime = double.Parse(((string)d["startTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 		}
 
         if (d.ContainsKey("duration")) {
