@@ -307,7 +307,7 @@ public class EventSpellFactoryHelper
 			m_stateMachine.nextState = (string)dictionary["nextState"];
 		}
 		// m_startTime must be present in the save; it is stored as text and parsed back here.
-		m_startTime = double.Parse((string)dictionary["m_startTime"]);
+		m_startTime = double.Parse(((string)dictionary["m_startTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 		// A stored "empty" state is treated as ready.
 		if (m_stateMachine.nextState == "empty")
 		{
