@@ -430,8 +430,8 @@ public class GoodyCampHelper
 	{
 		Dictionary<string, object> dictionary = new Dictionary<string, object>();
 		dictionary["nextState"] = m_stateMachine.nextState;
-		// The start time is stored as a string and read back with double.Parse in LoadObject, so
-		// both sides depend on the current culture's number format.
+		// The start time is stored as a string in the current culture's number format. LoadObject
+		// reads a comma or a point as its decimal separator, so the save reads back under any locale.
 		dictionary["m_startTime"] = m_startTime.ToString();
 		return dictionary;
 	}
@@ -449,7 +449,7 @@ public class GoodyCampHelper
 	{
 		Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
 		m_stateMachine.nextState = (string)dictionary["nextState"];
-		m_startTime = double.Parse((string)dictionary["m_startTime"]);
+		m_startTime = double.Parse(((string)dictionary["m_startTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 		// A saved "empty" state is mapped to idle, since it is not one of the registered states.
 		if (m_stateMachine.nextState == "empty")
 		{
