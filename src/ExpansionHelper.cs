@@ -911,7 +911,7 @@ public class ExpansionHelper
 		// Re-entering the state reruns its enter hook, which shows the progress bar or the pick
 		// icon.
 		m_stateMachine.ReenterCurrentState();
-		m_startTime = double.Parse((string)dictionary["m_startTime"]);
+		m_startTime = double.Parse(((string)dictionary["m_startTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 		if (dictionary.ContainsKey("m_paid"))
 		{
 			m_paid = FuzzedInt.Create(ref paidCoefficients, int.Parse((string)dictionary["m_paid"]));
@@ -933,7 +933,7 @@ public class ExpansionHelper
 		{
 			if (dictionary.ContainsKey("m_timeScale"))
 			{
-				m_timeScale = double.Parse((string)dictionary["m_timeScale"]);
+				m_timeScale = double.Parse(((string)dictionary["m_timeScale"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 			}
 			if (dictionary.ContainsKey("m_citizenUsed"))
 			{
