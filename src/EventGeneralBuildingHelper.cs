@@ -903,7 +903,7 @@ public class EventGeneralBuildingHelper
         Dictionary<string, System.Object> dict = obj as Dictionary<string, System.Object>;
         if (dict.ContainsKey("m_bonusStartTime"))
         {
-            m_bonusStartTime = Double.Parse((string)dict["m_bonusStartTime"]);
+            m_bonusStartTime = Double.Parse(((string)dict["m_bonusStartTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
         }
         if (dict.ContainsKey("m_shouldDefend"))
         {
