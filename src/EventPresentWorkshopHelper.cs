@@ -451,7 +451,7 @@ public class EventPresentWorkshopHelper
 	public void LoadObject(object obj)
 	{
 		Dictionary<string, object> dict = obj as Dictionary<string, object>;
-		m_startTime = double.Parse((string)dict["m_startTime"]);
-		m_bonusStartTime = double.Parse((string)dict["m_bonusStartTime"]);
+		m_startTime = double.Parse(((string)dict["m_startTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+		m_bonusStartTime = double.Parse(((string)dict["m_bonusStartTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 	}
 }
