@@ -750,7 +750,7 @@ public class BoostHelper
 		Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
 		// m_startTime is required; the other keys are optional and keep current values when
 		// absent.
-		m_startTime = double.Parse((string)dictionary["m_startTime"]);
+		m_startTime = double.Parse(((string)dictionary["m_startTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 		if (dictionary.ContainsKey("m_defenseUses"))
 		{
 			m_defenseUses = int.Parse((string)dictionary["m_defenseUses"]);
