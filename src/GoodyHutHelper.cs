@@ -1076,7 +1076,7 @@ public class GoodyHutHelper
 	{
 		Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
 		m_stateMachine.nextState = (string)dictionary["nextState"];
-		m_startTime = double.Parse((string)dictionary["m_startTime"]);
+		m_startTime = double.Parse(((string)dictionary["m_startTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 		m_numExplorations = int.Parse((string)dictionary["m_numExplorations"]);
 		// Older or blank saves use "empty", which is mapped to idle.
 		if (m_stateMachine.nextState == "empty")
