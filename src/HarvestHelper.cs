@@ -820,8 +820,8 @@ public class HarvestHelper
 	public object GetSaveObject()
 	{
 		Dictionary<string, object> dictionary = new Dictionary<string, object>();
-		// Saved as a string and read back with double.Parse, which depends on the current
-		// culture's number format.
+		// Saved as a string in the current culture's number format; LoadObject reads a comma or a
+		// point as its decimal separator, so the save reads back under any locale.
 		dictionary["m_lastTimeHarvested"] = this.m_lastTimeHarvested.ToString();
 		dictionary["m_storedResources"] = this.m_storedResources;
 		return dictionary;
@@ -830,7 +830,7 @@ public class HarvestHelper
 	public void LoadObject(object obj)
 	{
 		Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
-		this.m_lastTimeHarvested = double.Parse(dictionary["m_lastTimeHarvested"] as string);
+		this.m_lastTimeHarvested = double.Parse((dictionary["m_lastTimeHarvested"] as string).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 		// Older saves may lack this key; the value stays at whatever it held before loading.
 		if (dictionary.ContainsKey("m_storedResources"))
 		{
