@@ -142,4 +142,36 @@ public class SaveJobsTests
 		Assert.Empty(CALLALIONotifications.Scheduled);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	// The player harvests a farm; the save reaches the server, and the player sets the phone to a language that writes a
+	// decimal comma before the game starts again.
+	[Fact]
+	public void AFarmHarvestedGoesOnFillingAfterTheGameStartsAgainUnderALocaleWithADecimalComma()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		EntityController farm = main.tagQuery.GetOne(TagEnum.food_mine);
+		int farmId = farm.uniqueId;
+		PassTime(main, 4 * 3600);
+		main.GameInput.OnHomeObjectTap(farm);
+		EngineHost.RunFrames(5);
+		Assert.False(farm.CanHarvest());
+		main.SavePlayerState();
+		RunUntil(() => false, 1);
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			main.SoftReset();
+			Assert.True(RunUntil(() => main.IsAtPeacefulHome(), 60), string.Join("\n", problems));
+			farm = new List<EntityController>(main.tagQuery.Get(TagEnum.food_mine)).Find(f => f.uniqueId == farmId);
+			PassTime(main, 4 * 3600);
+			Assert.True(farm.CanHarvest());
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
