@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -64,8 +65,8 @@ public class DropMercenariesReplayCommand : IReplayCommand
         Dictionary<string, object> data = _data as Dictionary<string,object>;
 
         m_pos = new Vector3();
-        m_pos.x = (float)Convert.ToDouble(data["posX"] as string);
-        m_pos.y = (float)Convert.ToDouble(data["posY"] as string);
+        m_pos.x = (float)Convert.ToDouble(data["posX"] is string ? ((string)data["posX"]).Replace(',', '.') : null, CultureInfo.InvariantCulture);
+        m_pos.y = (float)Convert.ToDouble(data["posY"] is string ? ((string)data["posY"]).Replace(',', '.') : null, CultureInfo.InvariantCulture);
     }
 
     public string GetCommandType() 
