@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -63,10 +64,10 @@ public class DropDonatedTroopsReplayCommand : IReplayCommand
         Dictionary<string, object> data = _data as Dictionary<string,object>;
 
         this.m_pos = new Vector3();
-        // Parsed with the current culture, as ToString wrote it; throws if a key is missing or not
-        // a string.
-        this.m_pos.x = float.Parse(data [ "posX" ] as string);
-        this.m_pos.y = float.Parse(data [ "posY" ] as string);
+        // ToString wrote the current culture's decimal separator; a comma or a point is read, so a
+        // replay loads under any culture. Throws if a key is missing or not a string.
+        this.m_pos.x = float.Parse((data [ "posX" ] as string).Replace(',', '.'), CultureInfo.InvariantCulture);
+        this.m_pos.y = float.Parse((data [ "posY" ] as string).Replace(',', '.'), CultureInfo.InvariantCulture);
     }
 
     public string GetCommandType()
