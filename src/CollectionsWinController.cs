@@ -385,7 +385,7 @@ public class CollectionsWinController : MonoBehaviour, IUpgradeWinSource
 		}
 	}
 	/// <summary>
-	/// With no tweens the off-slides call onFinished at once; the on-slides never call it.
+	/// With no tweens every slide calls onFinished at once.
 	/// </summary>
 	public void SlideRightOff(Action onFinished = null)
 	{
@@ -425,6 +425,13 @@ public class CollectionsWinController : MonoBehaviour, IUpgradeWinSource
 				}
 			});
 		}
+		else
+		{
+			if (onFinished != null)
+			{
+				onFinished();
+			}
+		}
 	}
 
 	public void SlideLeftOn(Action onFinished = null)
@@ -440,6 +447,13 @@ public class CollectionsWinController : MonoBehaviour, IUpgradeWinSource
 					onFinished();
 				}
 			});
+		}
+		else
+		{
+			if (onFinished != null)
+			{
+				onFinished();
+			}
 		}
 	}
 	public void SlideLeftOff(Action onFinished = null)
