@@ -355,7 +355,7 @@ public class TrainArmySpellsWinController: MonoBehaviour
 	}
 
 	/// <summary>
-	/// Unlike the two Off methods, the On methods never call onFinished when there are no tweens.
+	/// As with the two Off methods, the On methods call onFinished at once when there are no tweens.
 	/// </summary>
 	public void SlideRightOn(System.Action onFinished = null)
 	{
@@ -370,6 +370,13 @@ public class TrainArmySpellsWinController: MonoBehaviour
 					onFinished();
 				}
 			}));	
+		}
+		else
+		{
+			if (onFinished != null)
+			{
+				onFinished();
+			}
 		}
 	}
 
@@ -386,6 +393,13 @@ public class TrainArmySpellsWinController: MonoBehaviour
 					onFinished();
 				}
 			}));	
+		}
+		else
+		{
+			if (onFinished != null)
+			{
+				onFinished();
+			}
 		}
 	}
 
