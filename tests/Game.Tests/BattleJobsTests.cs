@@ -132,6 +132,20 @@ public class BattleJobsTests
 	}
 
 	[Fact]
+	public void ASearchForOpponentsWithNobodyElseOnTheServerAnswersWithNone()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+
+		// What the matchmaker does; the server knows no other player, so its list of matches is empty.
+		List<PlayerStatusModel> found = null;
+		PlayerStatusQuery.FindPeopleToAttack(new List<int>(), GlobalVars.matchmakingLowerStep, GlobalVars.matchmakingUpperStep, delegate(List<PlayerStatusModel> list) { found = list; });
+		Assert.True(RunUntil(() => found != null, 10), string.Join("\n", problems));
+		Assert.Empty(found);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
 	public void AnAttackOnAnotherPlayerFoundThroughTheServerIsLoggedWithAReplayThatPlaysBackToTheSameResult()
 	{
 		List<string> problems = new List<string>();
