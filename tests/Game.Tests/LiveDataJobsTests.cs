@@ -70,6 +70,31 @@ public class LiveDataJobsTests
 	}
 
 	[Fact]
+	public void GoldTradedFromTheMerchantCountsAsCollectedGoldAndNotAsFood()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		StartTests.FinishTheTutorial(main);
+		EngineHost.RunFrames(10);
+		EntityController merchant = main.tagQuery.GetOne(TagEnum.traveling_merchant);
+		main.GameInput.OnHomeObjectTap(merchant);
+		main.GameInput.OnHomeObjectTap(merchant);
+		EngineHost.RunFrames(5);
+		TravelingMerchantSlotController[] slots = WinMgr.GetInstance().TravelingMerchantWin.saleGrid.GetComponentsInChildren<TravelingMerchantSlotController>(false);
+		main.pm.SimAdd(TagEnum.GEMS, 20);
+		int gold = main.pm.GetLifetimeQuestStat(TagEnum.event_collect_gold);
+		int food = main.pm.GetLifetimeQuestStat(TagEnum.event_collect_food);
+
+		// The second slot sells 1000 gold for 20 crowns; the event's food quest must not move.
+		Click(slots[1].tradeButton);
+		Click(WinMgr.GetInstance().okCancelWin.doButton);
+		Assert.True(RunUntil(() => Main.gameConfig.travelingMerchantConfig.GetSaleItem(2).numPurchased == 1, 10), string.Join("\n", problems));
+		Assert.Equal(gold + 1000, main.pm.GetLifetimeQuestStat(TagEnum.event_collect_gold));
+		Assert.Equal(food, main.pm.GetLifetimeQuestStat(TagEnum.event_collect_food));
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
+
+	[Fact]
 	public void TheCrownDocksActionOpensTheCrownPassWindowOnThePassesOnSale()
 	{
 		List<string> problems = new List<string>();
