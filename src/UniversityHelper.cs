@@ -627,7 +627,7 @@ public class UniversityHelper
 
     public bool CanBuyThroughAll()
     {
-        if (GetResearchTimeLeftAll() > 0)
+        if (IsResearching())
         {
             return GetBuyThroughCostAll() <= ec.pm.GetTotalStat(TagEnum.GEMS);
         }
