@@ -270,7 +270,7 @@ public class EventHarvestHelper
         Dictionary<string, object> dict = obj as Dictionary<string, object>;
         // Both keys are required here, so missing data throws. An unknown state name leaves
         // nextState unchanged.
-        mStartTime = Double.Parse((string)dict["mStartTime"]);
+        mStartTime = Double.Parse(((string)dict["mStartTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
         switch (dict["nextState"] as string)
         {
             case STATE_IDLE:
