@@ -275,7 +275,7 @@ public class EventPresentWorkshopV2Helper
 	public void LoadObject(object obj)
 	{
 		Dictionary<string, object> dict = obj as Dictionary<string, object>;
-		m_lastClaimedTime = double.Parse((string)dict["m_lastClaimedTime"]);
+		m_lastClaimedTime = double.Parse(((string)dict["m_lastClaimedTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 		m_buyThrough = bool.Parse((string)dict["m_buyThrough"]);
 	}
 }
