@@ -2085,16 +2085,16 @@ int GetResourceAmountInRange(WonderBonus wb) {
 		if(dict.ContainsKey("m_resourcesContributed")) {
 			m_resourcesContributed = FuzzedInt.Create(ref contributedCoefficients, Convert.ToInt32(dict["m_resourcesContributed"]));
 		}
-		m_startTime = double.Parse((string)dict["m_startTime"]);
-		m_bonusStartTime = double.Parse((string)dict["m_bonusStartTime"]);
+		m_startTime = double.Parse(((string)dict["m_startTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+		m_bonusStartTime = double.Parse(((string)dict["m_bonusStartTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 		if (dict.ContainsKey("m_tempBonusEndTime")) {
-			m_tempBonusEndTime = double.Parse((string)dict["m_tempBonusEndTime"]);
+			m_tempBonusEndTime = double.Parse(((string)dict["m_tempBonusEndTime"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 		}
 		// The time scale and citizen count are only saved and restored while the time-citizen
 		// config is on. With it off, they keep their current values.
 		if (GlobalVars.TimeCitizenConfigEnabled) {
 			if (dict.ContainsKey("m_timeScale")) {
-				m_timeScale = double.Parse((string)dict["m_timeScale"]);
+				m_timeScale = double.Parse(((string)dict["m_timeScale"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 			}
 			if (dict.ContainsKey("m_citizenUsed")) {
 				m_citizenUsed = int.Parse((string)dict["m_citizenUsed"]);
