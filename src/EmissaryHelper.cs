@@ -441,7 +441,7 @@ public class EmissaryHelper
         m_stateMachine.ReenterCurrentState();
 
         // This throws if the key is missing, because it is read without checking.
-        m_unpackCooldown = Convert.ToDouble((string)d["m_unpackCooldown"]);
+        m_unpackCooldown = Convert.ToDouble(((string)d["m_unpackCooldown"]).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
         if (d.ContainsKey("m_finalDestinationX"))
         {
             m_finalDestination = new Vector3((float)Convert.ToDouble(d["m_finalDestinationX"]), (float)Convert.ToDouble(d["m_finalDestinationY"]), 0);
