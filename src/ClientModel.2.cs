@@ -464,7 +464,7 @@ public partial class ClientModel
     {
         if (this.attribs.attribs.ContainsKey(subTab.ToString()))
         {
-            return double.Parse(this.attribs.attribs[subTab.ToString()]);
+            return double.Parse(this.attribs.attribs[subTab.ToString()].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         return 0.0;
