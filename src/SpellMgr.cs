@@ -1097,7 +1097,7 @@ public class SpellMgr {
     }
 
     /*
-     * Computes the discount percent, displayed as a savings badge over the troop image BUGS-29790
+     * Computes the discount percent, displayed as a savings badge over the troop image
      */
     public int GetUpgradePercentDiscount(TagEnum spellName) {
         int discountPercent = 0;

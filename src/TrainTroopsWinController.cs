@@ -290,7 +290,7 @@ public class TrainTroopsWinController : MonoBehaviour, IUpgradeWinSource, IUIWin
         slot.SetActive( false );
       }
 
-      // because of navgrid added widget, need to reposition and relocate the win github#1432
+      // because of navgrid added widget, need to reposition and relocate the win
       troopGrid.GetComponent<UIGrid>().repositionNow = true;
 
       troopWin.GetComponent<UIScrollView>().ResetPosition();
