@@ -116,7 +116,7 @@ public class SaveJobsTests
 		Main main = StartTests.StartAtHome(problems);
 		StartTests.FinishTheTutorial(main);
 		// The player asks for reminders of upgrades in the settings' notification window.
-		NotificationSettingsSlotController upgrades = LiveMoreJobsTests.NotificationCategories().Find(c => c.categoryTitle.text == "Upgrades and Research");
+		NotificationSettingsSlotController upgrades = SupplyBoxAndLeaderboardJobsTests.NotificationCategories().Find(c => c.categoryTitle.text == "Upgrades and Research");
 		Click(upgrades.notifButton);
 		Assert.True(upgrades.checkMark.activeSelf);
 		Click(WinMgr.GetInstance().notificationSettingsWin.closeButton);

@@ -14,7 +14,7 @@ using static StartTests;
 /// Live data that the game config and the server fill, as a player reaches it from home: the museum's supply box,
 /// the leaderboards, analytics, the notification settings.
 /// </summary>
-public class LiveMoreJobsTests
+public class SupplyBoxAndLeaderboardJobsTests
 {
 	static List<T> Shown<T>(GameObject parent) where T : Component
 	{

@@ -9,7 +9,7 @@ using static StartTests;
 /// Windows reached from home, driven as a player does from a game started through Main: the HUD's advisor panel,
 /// the show-me window's advisor tab, the quest window, the alliance gate's troop request, the alliance message.
 /// </summary>
-public class WindowFixJobsTests
+public class AdvisorQuestAndAllianceJobsTests
 {
 	// The messages of the alliance's chat room, as a member's game reads them from the server.
 	static List<string> RoomMessages(string session, int clanId, string type)
@@ -46,7 +46,7 @@ public class WindowFixJobsTests
 		AdvisorWinController advisor = winMgr.AdvisorWin;
 		Assert.False(advisor.gameObject.activeInHierarchy, string.Join("\n", problems));
 		Assert.False(winMgr.IsAnyWindowOpen);
-		// Shown on the HUD (no first-commit code shows it: the HUD prefab's button does), one slot for each kind of
+		// Shown on the HUD (no code shows it: the HUD prefab's button does), one slot for each kind of
 		// recommendation.
 		NGUITools.SetActive(winMgr.hudWin.buildingRecWin, true);
 		EngineHost.RunFrames(2);
