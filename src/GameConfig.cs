@@ -1090,17 +1090,12 @@ public class GameConfig
 	}
 
 	/// <summary>
-	/// XML text to BXml; what stands before the root element (declaration, comments) is dropped, since
-	/// BXmlDocument.Load takes the first child as the root.
+	/// XML text to BXml.
 	/// </summary>
 	public static BXmlDocument LoadDocument(string path)
 	{
 		XmlDocument xmlDocument = new XmlDocument();
 		xmlDocument.Load(path);
-		while (xmlDocument.FirstChild != null && xmlDocument.FirstChild.NodeType != XmlNodeType.Element)
-		{
-			xmlDocument.RemoveChild(xmlDocument.FirstChild);
-		}
 		BXmlDocument bXmlDocument = new BXmlDocument();
 		bXmlDocument.Load(xmlDocument);
 		return bXmlDocument;
