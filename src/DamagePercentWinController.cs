@@ -37,7 +37,7 @@ public class DamagePercentWinController : MonoBehaviour
 
 	private void UpdateUI()
 	{
-		int percent = (int)m_battleMgr.GetDamagePercent();
+		int percent = m_battleMgr.GetDamagePercent();
 		if (percent == m_shownPercent)
 		{
 			return;

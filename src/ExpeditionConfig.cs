@@ -57,7 +57,7 @@ public class ExpeditionConfig
 	public double GetTimeInSecWithBonus(PlayerModel pm)
 	{
 		int bonus = pm.GetTotalStat(TagEnum.TECH_SHIPPING_EXPEDITION_TIME_BONUS);
-		return (double)timeSec * (double)(100 - bonus) / 100.0;
+		return (double)timeSec * (100 - bonus) / 100.0;
 	}
 
 	public string GetRewardSpriteName(int index)

@@ -814,7 +814,7 @@ public class Main : MonoBehaviour
 
 	public long GetCurrentReplayId()
 	{
-		return m_replayAHD != null ? (long)m_replayAHD.replayId : 0L;
+		return m_replayAHD != null ? m_replayAHD.replayId : 0L;
 	}
 
 	public void TryShareReplay(AttackHistoryData ahd)

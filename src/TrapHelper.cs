@@ -296,7 +296,7 @@ public class TrapHelper
 
 	public void FillNextLevelDataList(List<InfoBarData> infoBarDataList)
 	{
-		AddBar(infoBarDataList, TagEnum.DAMAGE, "action_sub_damage", "icon_action_dps", (int)ec.GetNextLevelAmount(TagEnum.DAMAGE));
+		AddBar(infoBarDataList, TagEnum.DAMAGE, "action_sub_damage", "icon_action_dps", ec.GetNextLevelAmount(TagEnum.DAMAGE));
 	}
 
 	private void AddBar(List<InfoBarData> infoBarDataList, TagEnum stat, string subtitleKey, string spriteId, int change)
