@@ -15,9 +15,9 @@ public class ExpeditionRewardConfig
 	/// </summary>
 	public static FuzzingCoefficients erCoefficients = new FuzzingCoefficients
 	{
-		random = 123456789,
-		xor1 = 2791548713u,
-		xor2 = 1475902093u
+		random = FAKE_RANDOM,
+		xor1 = XOR1,
+		xor2 = XOR2
 	};
 
 	public TagEnum item;

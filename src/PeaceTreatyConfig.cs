@@ -19,7 +19,7 @@ public class PeaceTreatyConfig
 	/// </summary>
 	public double GetTreatyLength(PlayerModel pm, bool withBonus)
 	{
-		double seconds = lengthHours * 3600.0;
+		double seconds = lengthHours * Consts.SECONDS_PER_HOUR;
 		if (withBonus && pm != null)
 		{
 			seconds = seconds * (100.0 + Util.GetPeaceTreatyBonus(pm)) / 100.0;

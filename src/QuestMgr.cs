@@ -16,9 +16,9 @@ public class QuestMgr
 
 	private const int QUEST_DISMISSED = 2;
 
-	private const double EVENT_PROGRESS_NOTICE = 24.0 * 60.0 * 60.0;
+	private const double EVENT_PROGRESS_NOTICE = Main.SECONDS_IN_A_DAY;
 
-	private const double EVENT_END_NOTICE = 60.0 * 60.0;
+	private const double EVENT_END_NOTICE = Consts.SECONDS_PER_HOUR;
 
 	public static QuestMgr instance;
 

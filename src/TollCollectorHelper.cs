@@ -33,7 +33,7 @@ public class TollCollectorHelper
 		{
 			ec.pm.ResetTollCollectTime();
 		}
-		double hours = (Main.getTime() - ec.pm.GetTollCollectTime()) / 3600.0;
+		double hours = (Main.getTime() - ec.pm.GetTollCollectTime()) / Consts.SECONDS_PER_HOUR;
 		int ratePerHour = 0;
 		foreach (EntityController generator in Main.GetInstance().tagQuery.Get(TagEnum.toll_generator))
 		{
