@@ -135,29 +135,29 @@ public class AttackHistorySlotController : MonoBehaviour
 		SetStars();
 		// Trophy change is shown from the viewer's side: the defender delta when this slot is a
 		// defense entry, otherwise the attacker delta.
-		int num = ((!defense) ? ahd.attackerRatingDelta : ahd.defenderRatingDelta);
+		int trophyChange = ((!defense) ? ahd.attackerRatingDelta : ahd.defenderRatingDelta);
 		// When both per-side deltas are zero the single ratingDelta is used instead, negated for a
 		// defense, so ratingDelta 12 shows as -12 to the defender.
 		if (ahd.defenderRatingDelta == 0 && ahd.attackerRatingDelta == 0)
 		{
-			num = ((!defense) ? ahd.ratingDelta : (ahd.ratingDelta * -1));
+			trophyChange = ((!defense) ? ahd.ratingDelta : (ahd.ratingDelta * -1));
 		}
 		// Zero counts as a loss and is drawn in the error color with no sign; only strictly
 		// positive values get the green "+" prefix.
-		if (num <= 0)
+		if (trophyChange <= 0)
 		{
-			trophiesLabel.text = UIMarkup.errorColor + string.Empty + num;
+			trophiesLabel.text = UIMarkup.errorColor + string.Empty + trophyChange;
 		}
 		else
 		{
-			trophiesLabel.text = UIMarkup.darkGreenColor + "+" + num;
+			trophiesLabel.text = UIMarkup.darkGreenColor + "+" + trophyChange;
 		}
 		// Elapsed seconds since the battle; a zero or negative value leaves the time label blank
 		// and is only logged, never formatted.
-		double num2 = Main.getUnwarpedTime() - ahd.attackTime;
-		if (num2 > 0.0)
+		double timeSinceAttack = Main.getUnwarpedTime() - ahd.attackTime;
+		if (timeSinceAttack > 0.0)
 		{
-			timeLabel.text = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("attack_history_time"), UIMarkup.GetTimeString(num2));
+			timeLabel.text = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("attack_history_time"), UIMarkup.GetTimeString(timeSinceAttack));
 		}
 		else
 		{
@@ -180,13 +180,13 @@ public class AttackHistorySlotController : MonoBehaviour
 		UIEventListener.Get(replayButton).onClick = ReplayButtonDelegate;
 		UIEventListener.Get(claimButton).onClick = ClaimButtonDelegate;
 		double replayDataVersion = GlobalVars.ReplayDataVersion;
-		int result = 0;
-		// A gameDataVersion that does not parse leaves result at 0, which never exceeds the replay
+		int attackDataVersion = 0;
+		// A gameDataVersion that does not parse leaves attackDataVersion at 0, which never exceeds the replay
 		// data version, so it never hides the revenge button by itself.
-		int.TryParse(ahd.gameDataVersion, out result);
+		int.TryParse(ahd.gameDataVersion, out attackDataVersion);
 		// Revenge is offered only on a defense entry that is not itself a revenge, has not already
 		// been revenged, and whose data version is not newer than this client's.
-		if (m_ahd.isRevengeAttack || ahd.revenged || !defense || replayDataVersion < (double)result)
+		if (m_ahd.isRevengeAttack || ahd.revenged || !defense || replayDataVersion < attackDataVersion)
 		{
 			revengeButton.gameObject.SetActive(false);
 		}
@@ -199,17 +199,17 @@ public class AttackHistorySlotController : MonoBehaviour
 		// RevengeButtonDelegate then shows the matchmaking-down popup instead of attacking.
 		if (GlobalVars.matchmakingUnavailable)
 		{
-			UISprite uISprite = revengeButton.transform.Find("BackgroundGradient").GetComponent<UISprite>();
-			if (uISprite != null)
+			UISprite gradientSprite = revengeButton.transform.Find("BackgroundGradient").GetComponent<UISprite>();
+			if (gradientSprite != null)
 			{
-				uISprite.spriteName = "ButtonDEAD";
+				gradientSprite.spriteName = "ButtonDEAD";
 			}
-			UIButton component = revengeButton.GetComponent<UIButton>();
-			if (component != null)
+			UIButton button = revengeButton.GetComponent<UIButton>();
+			if (button != null)
 			{
-				component.normalSprite = "ButtonDEAD";
-				component.hoverSprite = "ButtonDEAD";
-				component.pressedSprite = "ButtonDEAD";
+				button.normalSprite = "ButtonDEAD";
+				button.hoverSprite = "ButtonDEAD";
+				button.pressedSprite = "ButtonDEAD";
 			}
 		}
 		// A replay recorded with another replay data version gets its button moved to z -100
@@ -233,9 +233,9 @@ public class AttackHistorySlotController : MonoBehaviour
 			DBG.AddEventHistory("ahd_inspect_click");
 			// Visibility is read before HideInfoWins closes every slot's window, so a second click
 			// on the same slot closes it instead of reopening it.
-			bool activeSelf = infoWindow.activeSelf;
+			bool wasOpen = infoWindow.activeSelf;
 			WinMgr.GetInstance().attackHistoryWin.HideInfoWins();
-			if (!activeSelf)
+			if (!wasOpen)
 			{
 				EnableInfoWindow();
 			}
@@ -391,9 +391,9 @@ public class AttackHistorySlotController : MonoBehaviour
 			// confirmation first; a hidden shield skips the prompt.
 			if (playerStatusModel.shieldEndTime - Main.getTime() > 0.0 && !playerStatusModel.shieldHidden)
 			{
-				string withLoc = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_treaty_title");
-				string withLoc2 = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_treaty_cancel");
-				WinMgr.GetInstance().ShowYesNoPopup(withLoc, withLoc2, delegate
+				string treatyTitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_treaty_title");
+				string treatyBody = Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_treaty_cancel");
+				WinMgr.GetInstance().ShowYesNoPopup(treatyTitle, treatyBody, delegate
 				{
 					Analytics.Platform.BattleFunnelPvpEvent("revenge", m_ahd.attacker.id);
 					if (GlobalVars.battlePrepScreenForNormalBattleEnabled)
@@ -433,42 +433,42 @@ public class AttackHistorySlotController : MonoBehaviour
 			return;
 		}
 		PlayerModel pm = Main.GetInstance().pm;
-		int num = m_ahd.defenseReward;
-		TagEnum tagEnum = TagEnum.GEMS;
+		int amount = m_ahd.defenseReward;
+		TagEnum resource = TagEnum.GEMS;
 		// Each currency is added locally and logged to analytics before the server call; the
 		// server is told once, after all grants.
-		pm.SimAdd(tagEnum, num);
-		int totalStat = pm.GetTotalStat(tagEnum);
-		int totalMaxStat = pm.GetTotalMaxStat(tagEnum);
-		Analytics.Platform.EarnEvent("defend", "battle", m_ahd.attacker.id.ToString(), tagEnum, num, 0, 0, 0, 0, "pvp", m_ahd.troopsDestroyed, 0, 0, totalStat, totalMaxStat);
+		pm.SimAdd(resource, amount);
+		int totalStat = pm.GetTotalStat(resource);
+		int totalMaxStat = pm.GetTotalMaxStat(resource);
+		Analytics.Platform.EarnEvent("defend", "battle", m_ahd.attacker.id.ToString(), resource, amount, 0, 0, 0, 0, "pvp", m_ahd.troopsDestroyed, 0, 0, totalStat, totalMaxStat);
 		if (m_ahd.boost_storage_refund > 0)
 		{
-			num = (int)((float)m_ahd.boost_storage_refund / 100f * (float)m_ahd.goldStolen);
-			if (num > 0)
+			amount = (int)(m_ahd.boost_storage_refund / 100f * m_ahd.goldStolen);
+			if (amount > 0)
 			{
-				tagEnum = TagEnum.GOLD;
-				pm.SimAdd(tagEnum, num);
-				totalStat = pm.GetTotalStat(tagEnum);
-				totalMaxStat = pm.GetTotalMaxStat(tagEnum);
-				Analytics.Platform.EarnEvent("defend", "battle", m_ahd.attacker.id.ToString(), tagEnum, num, 0, 0, 0, 0, "pvp", m_ahd.boost_storage_refund, 0, 0, totalStat, totalMaxStat);
+				resource = TagEnum.GOLD;
+				pm.SimAdd(resource, amount);
+				totalStat = pm.GetTotalStat(resource);
+				totalMaxStat = pm.GetTotalMaxStat(resource);
+				Analytics.Platform.EarnEvent("defend", "battle", m_ahd.attacker.id.ToString(), resource, amount, 0, 0, 0, 0, "pvp", m_ahd.boost_storage_refund, 0, 0, totalStat, totalMaxStat);
 			}
-			num = (int)((float)m_ahd.boost_storage_refund / 100f * (float)m_ahd.foodStolen);
-			if (num > 0)
+			amount = (int)(m_ahd.boost_storage_refund / 100f * m_ahd.foodStolen);
+			if (amount > 0)
 			{
-				tagEnum = TagEnum.FOOD;
-				pm.SimAdd(tagEnum, num);
-				totalStat = pm.GetTotalStat(tagEnum);
-				totalMaxStat = pm.GetTotalMaxStat(tagEnum);
-				Analytics.Platform.EarnEvent("defend", "battle", m_ahd.attacker.id.ToString(), tagEnum, num, 0, 0, 0, 0, "pvp", m_ahd.boost_storage_refund, 0, 0, totalStat, totalMaxStat);
+				resource = TagEnum.FOOD;
+				pm.SimAdd(resource, amount);
+				totalStat = pm.GetTotalStat(resource);
+				totalMaxStat = pm.GetTotalMaxStat(resource);
+				Analytics.Platform.EarnEvent("defend", "battle", m_ahd.attacker.id.ToString(), resource, amount, 0, 0, 0, 0, "pvp", m_ahd.boost_storage_refund, 0, 0, totalStat, totalMaxStat);
 			}
-			num = (int)((float)m_ahd.boost_storage_refund / 100f * (float)m_ahd.oilStolen);
-			if (num > 0)
+			amount = (int)(m_ahd.boost_storage_refund / 100f * m_ahd.oilStolen);
+			if (amount > 0)
 			{
-				tagEnum = TagEnum.OIL;
-				pm.SimAdd(tagEnum, num);
-				totalStat = pm.GetTotalStat(tagEnum);
-				totalMaxStat = pm.GetTotalMaxStat(tagEnum);
-				Analytics.Platform.EarnEvent("defend", "battle", m_ahd.attacker.id.ToString(), tagEnum, num, 0, 0, 0, 0, "pvp", m_ahd.boost_storage_refund, 0, 0, totalStat, totalMaxStat);
+				resource = TagEnum.OIL;
+				pm.SimAdd(resource, amount);
+				totalStat = pm.GetTotalStat(resource);
+				totalMaxStat = pm.GetTotalMaxStat(resource);
+				Analytics.Platform.EarnEvent("defend", "battle", m_ahd.attacker.id.ToString(), resource, amount, 0, 0, 0, 0, "pvp", m_ahd.boost_storage_refund, 0, 0, totalStat, totalMaxStat);
 			}
 		}
 		// Marked redeemed before saving so the claim panel stays hidden after a reload and the
@@ -495,35 +495,35 @@ public class AttackHistorySlotController : MonoBehaviour
 			{
 				outcomeLabel.text = UIMarkup.errorColor + Main.GetInstance().miscMessagesMgr.GetWithLoc("attack_history_defeat");
 			}
-			string text = UIMarkup.darkGreenColor;
-			text += UIMarkup.goldIcon + NumericFormatter.ToDelimitedString(ahd.goldStolen);
-			text = text + "  " + UIMarkup.foodIcon + NumericFormatter.ToDelimitedString(ahd.foodStolen);
+			string resourcesText = UIMarkup.darkGreenColor;
+			resourcesText += UIMarkup.goldIcon + NumericFormatter.ToDelimitedString(ahd.goldStolen);
+			resourcesText = resourcesText + "  " + UIMarkup.foodIcon + NumericFormatter.ToDelimitedString(ahd.foodStolen);
 			// Gold and food are always listed, even at 0; oil, fragments and trade goods appear
 			// only when present.
 			if (ahd.oilStolen > 0)
 			{
-				text = text + "  " + UIMarkup.oilIcon + NumericFormatter.ToDelimitedString(ahd.oilStolen);
+				resourcesText = resourcesText + "  " + UIMarkup.oilIcon + NumericFormatter.ToDelimitedString(ahd.oilStolen);
 			}
 			if (Util.HasActiveMuseum() && ahd.fragmentsAwarded > 0)
 			{
-				text = text + " " + UIMarkup.GetResourceTextIcon(TagEnum.MYSTERIOUS_FRAGMENT) + NumericFormatter.ToDelimitedString(ahd.fragmentsAwarded);
+				resourcesText = resourcesText + " " + UIMarkup.GetResourceTextIcon(TagEnum.MYSTERIOUS_FRAGMENT) + NumericFormatter.ToDelimitedString(ahd.fragmentsAwarded);
 			}
-			foreach (KeyValuePair<TagEnum, int> item in ahd.tradeGoodsStolen._foreach())
+			foreach (KeyValuePair<TagEnum, int> tradeGood in ahd.tradeGoodsStolen._foreach())
 			{
-				text = text + " " + UIMarkup.GetResourceTextIcon(item.Key) + NumericFormatter.ToDelimitedString(item.Value);
+				resourcesText = resourcesText + " " + UIMarkup.GetResourceTextIcon(tradeGood.Key) + NumericFormatter.ToDelimitedString(tradeGood.Value);
 			}
 			if (ahd.awardedNatTradeGood.Value > 0)
 			{
-				text = text + " " + UIMarkup.GetResourceTextIcon(ahd.awardedNatTradeGood.Key) + NumericFormatter.ToDelimitedString(ahd.awardedNatTradeGood.Value);
-				int totalStat = Main.GetInstance().pm.GetTotalStat(TagEnum.TECH_LEADER_MOCTEZUMA);
+				resourcesText = resourcesText + " " + UIMarkup.GetResourceTextIcon(ahd.awardedNatTradeGood.Key) + NumericFormatter.ToDelimitedString(ahd.awardedNatTradeGood.Value);
+				int moctezumaStat = Main.GetInstance().pm.GetTotalStat(TagEnum.TECH_LEADER_MOCTEZUMA);
 				// A bonus national trade good shows on attacks only if the player has the
 				// TECH_LEADER_MOCTEZUMA stat; defense entries show it whenever the key is set.
-				if (ahd.bonusNatTradeGood.Key != 0 && totalStat > 0)
+				if (ahd.bonusNatTradeGood.Key != 0 && moctezumaStat > 0)
 				{
-					text = text + " " + UIMarkup.GetResourceTextIcon(ahd.bonusNatTradeGood.Key) + NumericFormatter.ToDelimitedString(ahd.bonusNatTradeGood.Value);
+					resourcesText = resourcesText + " " + UIMarkup.GetResourceTextIcon(ahd.bonusNatTradeGood.Key) + NumericFormatter.ToDelimitedString(ahd.bonusNatTradeGood.Value);
 				}
 			}
-			resourcesTakenLabel.text = text;
+			resourcesTakenLabel.text = resourcesText;
 			claimPanel.SetActive(false);
 			// In a friendly battle the attacker's own name and alliance are shown; otherwise the
 			// opponent is the attackee.
@@ -556,23 +556,23 @@ public class AttackHistorySlotController : MonoBehaviour
 			{
 				outcomeLabel.text = UIMarkup.errorColor + Main.GetInstance().miscMessagesMgr.GetWithLoc("attack_history_defeat");
 			}
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
+			int goldRefund = 0;
+			int foodRefund = 0;
+			int oilRefund = 0;
 			// These refunds must match the amounts ClaimButtonDelegate grants, so the panel never
 			// promises a reward the claim would not give.
 			if (m_ahd.boost_storage_refund > 0)
 			{
-				num = (int)((float)m_ahd.boost_storage_refund / 100f * (float)m_ahd.goldStolen);
-				num2 = (int)((float)m_ahd.boost_storage_refund / 100f * (float)m_ahd.foodStolen);
+				goldRefund = (int)(m_ahd.boost_storage_refund / 100f * m_ahd.goldStolen);
+				foodRefund = (int)(m_ahd.boost_storage_refund / 100f * m_ahd.foodStolen);
 				if (m_ahd.oilStolen > 0)
 				{
-					num3 = (int)((float)m_ahd.boost_storage_refund / 100f * (float)m_ahd.oilStolen);
+					oilRefund = (int)(m_ahd.boost_storage_refund / 100f * m_ahd.oilStolen);
 				}
 			}
 			// The claim panel appears only for unredeemed entries with at least one non-zero
 			// reward.
-			if (!m_ahd.redeemed && (m_ahd.defenseReward > 0 || num > 0 || num2 > 0 || num3 > 0))
+			if (!m_ahd.redeemed && (m_ahd.defenseReward > 0 || goldRefund > 0 || foodRefund > 0 || oilRefund > 0))
 			{
 				claimPanel.SetActive(true);
 				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
@@ -580,17 +580,17 @@ public class AttackHistorySlotController : MonoBehaviour
 				{
 					stringBuilder.Append(NumericFormatter.ToDelimitedString(ahd.defenseReward)).Append("[crown] ");
 				}
-				if (num > 0)
+				if (goldRefund > 0)
 				{
-					stringBuilder.Append(NumericFormatter.ToDelimitedString(num)).Append(UIMarkup.GetResourceTextIcon(TagEnum.GOLD)).Append(" ");
+					stringBuilder.Append(NumericFormatter.ToDelimitedString(goldRefund)).Append(UIMarkup.GetResourceTextIcon(TagEnum.GOLD)).Append(" ");
 				}
-				if (num2 > 0)
+				if (foodRefund > 0)
 				{
-					stringBuilder.Append(NumericFormatter.ToDelimitedString(num2)).Append(UIMarkup.GetResourceTextIcon(TagEnum.FOOD)).Append(" ");
+					stringBuilder.Append(NumericFormatter.ToDelimitedString(foodRefund)).Append(UIMarkup.GetResourceTextIcon(TagEnum.FOOD)).Append(" ");
 				}
-				if (num3 > 0)
+				if (oilRefund > 0)
 				{
-					stringBuilder.Append(NumericFormatter.ToDelimitedString(num3)).Append(UIMarkup.GetResourceTextIcon(TagEnum.OIL)).Append(" ");
+					stringBuilder.Append(NumericFormatter.ToDelimitedString(oilRefund)).Append(UIMarkup.GetResourceTextIcon(TagEnum.OIL)).Append(" ");
 				}
 				claimAmountLabel.text = stringBuilder.ToString();
 				if (ahd.troopsDestroyed > 0)
@@ -606,30 +606,30 @@ public class AttackHistorySlotController : MonoBehaviour
 			{
 				claimPanel.SetActive(false);
 			}
-			string text2 = UIMarkup.errorColor;
-			text2 += UIMarkup.goldIcon + NumericFormatter.ToDelimitedString(ahd.goldStolen);
-			text2 = text2 + "  " + UIMarkup.foodIcon + NumericFormatter.ToDelimitedString(ahd.foodStolen);
+			string resourcesText = UIMarkup.errorColor;
+			resourcesText += UIMarkup.goldIcon + NumericFormatter.ToDelimitedString(ahd.goldStolen);
+			resourcesText = resourcesText + "  " + UIMarkup.foodIcon + NumericFormatter.ToDelimitedString(ahd.foodStolen);
 			if (ahd.oilStolen > 0)
 			{
-				text2 = text2 + "  " + UIMarkup.oilIcon + NumericFormatter.ToDelimitedString(ahd.oilStolen);
+				resourcesText = resourcesText + "  " + UIMarkup.oilIcon + NumericFormatter.ToDelimitedString(ahd.oilStolen);
 			}
 			if (Util.HasActiveMuseum() && ahd.fragmentsAwarded > 0)
 			{
-				text2 = text2 + UIMarkup.GetResourceTextIcon(TagEnum.MYSTERIOUS_FRAGMENT) + NumericFormatter.ToDelimitedString(ahd.fragmentsAwarded);
+				resourcesText = resourcesText + UIMarkup.GetResourceTextIcon(TagEnum.MYSTERIOUS_FRAGMENT) + NumericFormatter.ToDelimitedString(ahd.fragmentsAwarded);
 			}
-			foreach (KeyValuePair<TagEnum, int> item2 in ahd.tradeGoodsStolen._foreach())
+			foreach (KeyValuePair<TagEnum, int> tradeGood in ahd.tradeGoodsStolen._foreach())
 			{
-				text2 = text2 + " " + UIMarkup.GetResourceTextIcon(item2.Key) + NumericFormatter.ToDelimitedString(item2.Value);
+				resourcesText = resourcesText + " " + UIMarkup.GetResourceTextIcon(tradeGood.Key) + NumericFormatter.ToDelimitedString(tradeGood.Value);
 			}
 			if (ahd.awardedNatTradeGood.Value > 0)
 			{
-				text2 = text2 + " " + UIMarkup.GetResourceTextIcon(ahd.awardedNatTradeGood.Key) + NumericFormatter.ToDelimitedString(ahd.awardedNatTradeGood.Value);
+				resourcesText = resourcesText + " " + UIMarkup.GetResourceTextIcon(ahd.awardedNatTradeGood.Key) + NumericFormatter.ToDelimitedString(ahd.awardedNatTradeGood.Value);
 				if (ahd.bonusNatTradeGood.Key != 0)
 				{
-					text2 = text2 + " " + UIMarkup.GetResourceTextIcon(ahd.bonusNatTradeGood.Key) + NumericFormatter.ToDelimitedString(ahd.bonusNatTradeGood.Value);
+					resourcesText = resourcesText + " " + UIMarkup.GetResourceTextIcon(ahd.bonusNatTradeGood.Key) + NumericFormatter.ToDelimitedString(ahd.bonusNatTradeGood.Value);
 				}
 			}
-			resourcesTakenLabel.text = text2;
+			resourcesTakenLabel.text = resourcesText;
 			attackerNameLabel.text = Util.TotallyUnEscape(ahd.attacker.name);
 			if (ahd.attackerAllianceName == string.Empty)
 			{
@@ -651,18 +651,16 @@ public class AttackHistorySlotController : MonoBehaviour
 		// both reveal and dismiss it.
 		if (claimPanel.activeInHierarchy)
 		{
-			UITweener[] array = claimTweens;
-			foreach (UITweener uITweener in array)
+			foreach (UITweener tween in claimTweens)
 			{
-				uITweener.PlayForward();
+				tween.PlayForward();
 			}
 		}
 		else
 		{
-			UITweener[] array2 = claimTweens;
-			foreach (UITweener uITweener2 in array2)
+			foreach (UITweener tween in claimTweens)
 			{
-				uITweener2.PlayReverse();
+				tween.PlayReverse();
 			}
 		}
 	}
@@ -767,174 +765,173 @@ public class AttackHistorySlotController : MonoBehaviour
 		// entry.
 		Util.DestroyChildren(troopsGrid.gameObject);
 		m_slotSpriteModelsByName = new Dictionary<string, HistorySlotUnitSpriteModel>();
-		foreach (TroopModel item in m_ahd.troopsUsed)
+		foreach (TroopModel troop in m_ahd.troopsUsed)
 		{
-			if (Util.IsHiddenInAttackHistory(item.troopType))
+			if (Util.IsHiddenInAttackHistory(troop.troopType))
 			{
 				continue;
 			}
 			// The static cache key joins type, level and lowercased nation, so the same unit from
 			// two nations resolves separately. The cache lives for the whole process.
-			string key = item.troopType.ToString() + item.level + item.nation.ToString().ToLower();
-			string value;
-			if (!m_spriteNameCache.ContainsKey(key))
+			string cacheKey = troop.troopType.ToString() + troop.level + troop.nation.ToString().ToLower();
+			string spriteName;
+			if (!m_spriteNameCache.ContainsKey(cacheKey))
 			{
-				value = Util.GetUnitSpriteName(item.troopType, item.level, item.nation.ToString().ToLower());
-				m_spriteNameCache[key] = value;
+				spriteName = Util.GetUnitSpriteName(troop.troopType, troop.level, troop.nation.ToString().ToLower());
+				m_spriteNameCache[cacheKey] = spriteName;
 			}
 			else
 			{
-				value = m_spriteNameCache[key];
+				spriteName = m_spriteNameCache[cacheKey];
 			}
 			// Troops sharing a sprite merge into one slot, and the first model seen stands for the
 			// group.
-			if (!m_slotSpriteModelsByName.ContainsKey(value))
+			if (!m_slotSpriteModelsByName.ContainsKey(spriteName))
 			{
-				m_slotSpriteModelsByName[value] = new HistorySlotUnitSpriteModel();
-				m_slotSpriteModelsByName[value].amount = 0;
-				m_slotSpriteModelsByName[value].spriteName = value;
-				m_slotSpriteModelsByName[value].troopModel = item;
+				m_slotSpriteModelsByName[spriteName] = new HistorySlotUnitSpriteModel();
+				m_slotSpriteModelsByName[spriteName].amount = 0;
+				m_slotSpriteModelsByName[spriteName].spriteName = spriteName;
+				m_slotSpriteModelsByName[spriteName].troopModel = troop;
 			}
 			// Air units take the largest numOffset seen rather than counting each entry; other
 			// troops add 1 per entry.
-			if (Util.IsAirUnit(item.troopType))
+			if (Util.IsAirUnit(troop.troopType))
 			{
-				m_slotSpriteModelsByName[value].amount = Mathf.Max(m_slotSpriteModelsByName[value].amount, item.numOffset);
+				m_slotSpriteModelsByName[spriteName].amount = Mathf.Max(m_slotSpriteModelsByName[spriteName].amount, troop.numOffset);
 			}
 			else
 			{
-				m_slotSpriteModelsByName[value].amount++;
+				m_slotSpriteModelsByName[spriteName].amount++;
 			}
 		}
-		Dictionary<string, GameObject> dictionary = new Dictionary<string, GameObject>();
-		foreach (KeyValuePair<string, HistorySlotUnitSpriteModel> item2 in m_slotSpriteModelsByName)
+		Dictionary<string, GameObject> slotsByName = new Dictionary<string, GameObject>();
+		foreach (KeyValuePair<string, HistorySlotUnitSpriteModel> entry in m_slotSpriteModelsByName)
 		{
-			string key2 = item2.Key;
-			HistorySlotUnitSpriteModel value2 = item2.Value;
-			GameObject gameObject = CreateSlot(key2);
+			string spriteName = entry.Key;
+			HistorySlotUnitSpriteModel slotModel = entry.Value;
+			GameObject slot = CreateSlot(spriteName);
 			// The unknown army slot has no troop model to show, so it keeps only its sprite.
-			if (key2 != "event_summon_unknown_army")
+			if (spriteName != "event_summon_unknown_army")
 			{
-				gameObject.GetComponent<InfoWinTroopController>().InitTroopModel(value2.troopModel);
+				slot.GetComponent<InfoWinTroopController>().InitTroopModel(slotModel.troopModel);
 			}
-			GameObject gameObject2 = gameObject.transform.Find("GeneralLevel").gameObject;
-			if (Util.IsGeneral(value2.troopModel.troopType))
+			GameObject generalLevel = slot.transform.Find("GeneralLevel").gameObject;
+			if (Util.IsGeneral(slotModel.troopModel.troopType))
 			{
-				gameObject2.SetActive(true);
-				UILabel component = gameObject2.transform.Find("LevelLabel").GetComponent<UILabel>();
-				component.text = value2.troopModel.level.ToString();
+				generalLevel.SetActive(true);
+				UILabel generalLevelLabel = generalLevel.transform.Find("LevelLabel").GetComponent<UILabel>();
+				generalLevelLabel.text = slotModel.troopModel.level.ToString();
 			}
 			else
 			{
-				gameObject2.SetActive(false);
+				generalLevel.SetActive(false);
 			}
-			dictionary.Add(key2, gameObject);
-			UILabel component2 = gameObject.transform.Find("AmountLabel").GetComponent<UILabel>();
-			component2.gameObject.SetActive(true);
-			component2.text = value2.amount.ToString();
+			slotsByName.Add(spriteName, slot);
+			UILabel amountLabel = slot.transform.Find("AmountLabel").GetComponent<UILabel>();
+			amountLabel.gameObject.SetActive(true);
+			amountLabel.text = slotModel.amount.ToString();
 		}
-		Dictionary<TagEnum, int> dictionary2 = new Dictionary<TagEnum, int>();
-		foreach (TagEnum item3 in m_ahd.tacticsUsed)
+		Dictionary<TagEnum, int> airMercCounts = new Dictionary<TagEnum, int>();
+		foreach (TagEnum tactic in m_ahd.tacticsUsed)
 		{
 			// Tag 0, perpetual_rally and unknown_army are left out of normal spell slots;
 			// unknown_army gets a shared generic slot below.
-			if (item3 != 0 && item3 != TagEnum.perpetual_rally && item3 != TagEnum.unknown_army)
+			if (tactic != 0 && tactic != TagEnum.perpetual_rally && tactic != TagEnum.unknown_army)
 			{
-				string stringFromTag = Tag.GetStringFromTag(item3);
+				string tacticName = Tag.GetStringFromTag(tactic);
 				// A tactic whose tag string matches an existing slot name bumps that slot's count
 				// instead of adding a new one.
-				if (dictionary.ContainsKey(stringFromTag))
+				if (slotsByName.ContainsKey(tacticName))
 				{
-					GameObject slot = dictionary[stringFromTag];
-					UpdateSlotCount(slot, item3);
+					GameObject slot = slotsByName[tacticName];
+					UpdateSlotCount(slot, tactic);
 					continue;
 				}
 				// Stronghold air mercenaries are counted here and drawn later as troop slots, one
 				// per type with the total amount.
-				if (Util.IsStrongholdAirMerc(item3))
+				if (Util.IsStrongholdAirMerc(tactic))
 				{
-					if (dictionary2.ContainsKey(item3))
+					if (airMercCounts.ContainsKey(tactic))
 					{
-						dictionary2[item3]++;
+						airMercCounts[tactic]++;
 					}
 					else
 					{
-						dictionary2[item3] = 1;
+						airMercCounts[tactic] = 1;
 					}
 					continue;
 				}
-				TagEnum tactic = item3;
-				GameObject gameObject3 = CreateSlotSpell(tactic);
+				GameObject spellSlot = CreateSlotSpell(tactic);
 				// A tactic without a recorded level is shown at level 1.
 				int level = 1;
 				if (m_ahd.tacticsUsedLevels.ContainsKey(tactic))
 				{
 					level = m_ahd.tacticsUsedLevels[tactic];
 				}
-				gameObject3.GetComponent<InfoWinTroopController>().InitSpell(stringFromTag, level);
-				dictionary.Add(stringFromTag, gameObject3);
+				spellSlot.GetComponent<InfoWinTroopController>().InitSpell(tacticName, level);
+				slotsByName.Add(tacticName, spellSlot);
 			}
-			else if (item3 == TagEnum.unknown_army)
+			else if (tactic == TagEnum.unknown_army)
 			{
-				string text = "event_summon_unknown_army";
-				if (dictionary.ContainsKey(text))
+				string unknownArmyName = "event_summon_unknown_army";
+				if (slotsByName.ContainsKey(unknownArmyName))
 				{
-					GameObject slot2 = dictionary[text];
-					UpdateSlotCount(slot2, item3);
+					GameObject slot = slotsByName[unknownArmyName];
+					UpdateSlotCount(slot, tactic);
 					continue;
 				}
-				GameObject value3 = CreateSlot(text);
-				dictionary.Add(text, value3);
+				GameObject unknownArmySlot = CreateSlot(unknownArmyName);
+				slotsByName.Add(unknownArmyName, unknownArmySlot);
 			}
 		}
-		foreach (KeyValuePair<TagEnum, int> item4 in dictionary2)
+		foreach (KeyValuePair<TagEnum, int> entry in airMercCounts)
 		{
-			TagEnum key3 = item4.Key;
-			int value4 = item4.Value;
-			int level2 = 1;
-			if (m_ahd.tacticsUsedLevels.ContainsKey(key3))
+			TagEnum mercType = entry.Key;
+			int mercCount = entry.Value;
+			int mercLevel = 1;
+			if (m_ahd.tacticsUsedLevels.ContainsKey(mercType))
 			{
-				level2 = m_ahd.tacticsUsedLevels[key3];
+				mercLevel = m_ahd.tacticsUsedLevels[mercType];
 			}
-			TroopModel troopModel = new TroopModel(key3, level2, TagEnum.DEFAULT, value4);
+			TroopModel troopModel = new TroopModel(mercType, mercLevel, TagEnum.DEFAULT, mercCount);
 			string unitSpriteName = Util.GetUnitSpriteName(troopModel.troopType, troopModel.level, string.Empty);
-			GameObject gameObject4 = CreateSlot(unitSpriteName);
-			gameObject4.GetComponent<InfoWinTroopController>().InitTroopModel(troopModel);
-			UILabel component3 = gameObject4.transform.Find("AmountLabel").GetComponent<UILabel>();
-			component3.gameObject.SetActive(true);
-			component3.text = value4.ToString();
+			GameObject mercSlot = CreateSlot(unitSpriteName);
+			mercSlot.GetComponent<InfoWinTroopController>().InitTroopModel(troopModel);
+			UILabel amountLabel = mercSlot.transform.Find("AmountLabel").GetComponent<UILabel>();
+			amountLabel.gameObject.SetActive(true);
+			amountLabel.text = mercCount.ToString();
 		}
-		foreach (TagEnum item5 in m_ahd.blessingsUsed)
+		foreach (TagEnum blessing in m_ahd.blessingsUsed)
 		{
 			// Boosts that did not affect anything in this battle are not shown.
-			if (!ConsumedInBattle(item5, m_ahd.troopsUsed, m_ahd.tacticsUsed))
+			if (!ConsumedInBattle(blessing, m_ahd.troopsUsed, m_ahd.tacticsUsed))
 			{
 				continue;
 			}
-			if (item5 != 0 && item5 != TagEnum.unknown_army)
+			if (blessing != 0 && blessing != TagEnum.unknown_army)
 			{
-				string stringFromTag2 = Tag.GetStringFromTag(item5);
-				if (dictionary.ContainsKey(stringFromTag2))
+				string blessingName = Tag.GetStringFromTag(blessing);
+				if (slotsByName.ContainsKey(blessingName))
 				{
-					GameObject slot3 = dictionary[stringFromTag2];
-					UpdateSlotCount(slot3, item5);
+					GameObject slot = slotsByName[blessingName];
+					UpdateSlotCount(slot, blessing);
 					continue;
 				}
-				GameObject gameObject5 = CreateSlot(stringFromTag2);
-				gameObject5.GetComponent<InfoWinTroopController>().InitBlessing(item5, null, m_ahd.attacker.id == Main.GetInstance().player.id.id);
-				dictionary.Add(stringFromTag2, gameObject5);
+				GameObject blessingSlot = CreateSlot(blessingName);
+				blessingSlot.GetComponent<InfoWinTroopController>().InitBlessing(blessing, null, m_ahd.attacker.id == Main.GetInstance().player.id.id);
+				slotsByName.Add(blessingName, blessingSlot);
 			}
-			else if (item5 == TagEnum.unknown_army)
+			else if (blessing == TagEnum.unknown_army)
 			{
-				string text2 = "event_summon_unknown_army";
-				if (dictionary.ContainsKey(text2))
+				string unknownArmyName = "event_summon_unknown_army";
+				if (slotsByName.ContainsKey(unknownArmyName))
 				{
-					GameObject slot4 = dictionary[text2];
-					UpdateSlotCount(slot4, item5);
+					GameObject slot = slotsByName[unknownArmyName];
+					UpdateSlotCount(slot, blessing);
 					continue;
 				}
-				GameObject value5 = CreateSlot(text2);
-				dictionary.Add(text2, value5);
+				GameObject unknownArmySlot = CreateSlot(unknownArmyName);
+				slotsByName.Add(unknownArmyName, unknownArmySlot);
 			}
 		}
 		// Deferred reposition, since slots were created this frame.
@@ -947,29 +944,29 @@ public class AttackHistorySlotController : MonoBehaviour
 	/// </summary>
 	private void UpdateSlotCount(GameObject slot, TagEnum key)
 	{
-		UILabel component = slot.transform.Find("AmountLabel").GetComponent<UILabel>();
+		UILabel amountLabel = slot.transform.Find("AmountLabel").GetComponent<UILabel>();
 		SpellConfig spellConfig = SpellConfig.Get(key);
 		if (spellConfig != null)
 		{
-			component.gameObject.SetActive(!spellConfig.recursiveCast);
+			amountLabel.gameObject.SetActive(!spellConfig.recursiveCast);
 		}
 		// Convert.ToInt32 throws if the label text is not numeric.
-		int num = Convert.ToInt32(component.text);
-		component.text = (num + 1).ToString();
+		int count = Convert.ToInt32(amountLabel.text);
+		amountLabel.text = (count + 1).ToString();
 	}
 
 	private GameObject CreateSlot(string spriteName)
 	{
-		GameObject gameObject = NGUITools.AddChild(troopsGrid.gameObject, troopSlot);
-		gameObject.SetActive(true);
-		NGUITools.SetActive(gameObject, true);
-		UISprite component = gameObject.transform.Find("ClippingWin/FrontSprite").GetComponent<UISprite>();
-		component.SetUISpriteNameUsingXmlId(spriteName);
-		Transform transform = gameObject.transform.Find("AmountLabel");
-		transform.gameObject.SetActive(true);
-		transform.GetComponent<UILabel>().text = "1";
-		WinMgr.MakePixelPerfectTimesPercent(gameObject.transform.Find("ClippingWin/FrontSprite").GetComponent<UISprite>(), 0.9f);
-		return gameObject;
+		GameObject slot = NGUITools.AddChild(troopsGrid.gameObject, troopSlot);
+		slot.SetActive(true);
+		NGUITools.SetActive(slot, true);
+		UISprite frontSprite = slot.transform.Find("ClippingWin/FrontSprite").GetComponent<UISprite>();
+		frontSprite.SetUISpriteNameUsingXmlId(spriteName);
+		Transform amountTransform = slot.transform.Find("AmountLabel");
+		amountTransform.gameObject.SetActive(true);
+		amountTransform.GetComponent<UILabel>().text = "1";
+		WinMgr.MakePixelPerfectTimesPercent(slot.transform.Find("ClippingWin/FrontSprite").GetComponent<UISprite>(), 0.9f);
+		return slot;
 	}
 
 	/// <summary>
@@ -979,41 +976,41 @@ public class AttackHistorySlotController : MonoBehaviour
 	/// </summary>
 	private GameObject CreateSlotSpell(TagEnum spell_type)
 	{
-		GameObject gameObject = NGUITools.AddChild(troopsGrid.gameObject, troopSlot);
-		gameObject.SetActive(true);
-		NGUITools.SetActive(gameObject, true);
-		UISprite component = gameObject.transform.Find("ClippingWin/FrontSprite").GetComponent<UISprite>();
-		UISprite component2 = gameObject.transform.Find("ClippingWin/TroopFlagContainer/TroopSprite").GetComponent<UISprite>();
-		GameObject gameObject2 = gameObject.transform.Find("ClippingWin/TroopFlagContainer").gameObject;
+		GameObject slot = NGUITools.AddChild(troopsGrid.gameObject, troopSlot);
+		slot.SetActive(true);
+		NGUITools.SetActive(slot, true);
+		UISprite frontSprite = slot.transform.Find("ClippingWin/FrontSprite").GetComponent<UISprite>();
+		UISprite troopSprite = slot.transform.Find("ClippingWin/TroopFlagContainer/TroopSprite").GetComponent<UISprite>();
+		GameObject troopFlagContainer = slot.transform.Find("ClippingWin/TroopFlagContainer").gameObject;
 		if (Util.ShouldShowTroopFlagContainer(spell_type))
 		{
-			gameObject2.SetActive(true);
-			component.gameObject.SetActive(false);
+			troopFlagContainer.SetActive(true);
+			frontSprite.gameObject.SetActive(false);
 			SpellEffectConfig summonTroopEffect = SpellConfig.GetSummonTroopEffect(spell_type);
 			// Writes this component's GameObject name, not the new slot's.
 			base.name = Tag.GetStringFromTag(spell_type);
 			string unitSpriteName = Util.GetUnitSpriteName(summonTroopEffect.summonedTroopKeys[0], summonTroopEffect.summonedTroopLevels[0].Get(ref SpellEffectConfig.spellEffectConfigCoefficients), Tag.GetStringFromTag(summonTroopEffect.summonedTroopNations[0]));
-			component2.SetUISpriteNameUsingXmlId(unitSpriteName);
-			WinMgr.MakePixelPerfectTimesPercent(component2, 0.7f);
+			troopSprite.SetUISpriteNameUsingXmlId(unitSpriteName);
+			WinMgr.MakePixelPerfectTimesPercent(troopSprite, 0.7f);
 		}
 		else
 		{
-			gameObject2.SetActive(false);
-			component.gameObject.SetActive(true);
+			troopFlagContainer.SetActive(false);
+			frontSprite.gameObject.SetActive(true);
 			int level = 1;
 			if (m_ahd.tacticsUsedLevels.ContainsKey(spell_type))
 			{
 				level = m_ahd.tacticsUsedLevels[spell_type];
 			}
 			base.name = Util.GetSpellSpriteName(spell_type, level);
-			component.SetUISpriteNameUsingXmlId(base.name);
-			WinMgr.MakePixelPerfectTimesPercent(component, 0.9f);
+			frontSprite.SetUISpriteNameUsingXmlId(base.name);
+			WinMgr.MakePixelPerfectTimesPercent(frontSprite, 0.9f);
 		}
-		Transform transform = gameObject.transform.Find("AmountLabel");
+		Transform amountTransform = slot.transform.Find("AmountLabel");
 		SpellConfig spellConfig = SpellConfig.Get(spell_type);
-		transform.gameObject.SetActive(!spellConfig.recursiveCast);
-		transform.GetComponent<UILabel>().text = "1";
-		return gameObject;
+		amountTransform.gameObject.SetActive(!spellConfig.recursiveCast);
+		amountTransform.GetComponent<UILabel>().text = "1";
+		return slot;
 	}
 
 	private void Revenge()
@@ -1034,14 +1031,14 @@ public class AttackHistorySlotController : MonoBehaviour
 			{
 				// Revenge is refused for a target under a shield or one that has played within
 				// OFFLINE_TIMEOUT; the shield check comes first.
-				double num = Main.getUnwarpedTime() - psm.lastTimePlayed;
-				double num2 = psm.shieldEndTime - Main.getUnwarpedTime();
-				if (num2 > 0.0)
+				double timeSinceLastPlayed = Main.getUnwarpedTime() - psm.lastTimePlayed;
+				double shieldTimeLeft = psm.shieldEndTime - Main.getUnwarpedTime();
+				if (shieldTimeLeft > 0.0)
 				{
 					GlobalMessage.Add(UIMarkup.errorColor + string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("attack_unable_treaty"), Util.TotallyUnEscape(m_player.name)));
 					WinMgr.GetInstance().SetLoadingWinActive(false);
 				}
-				else if (num < (double)GlobalVars.OFFLINE_TIMEOUT)
+				else if (timeSinceLastPlayed < GlobalVars.OFFLINE_TIMEOUT)
 				{
 					GlobalMessage.Add(UIMarkup.errorColor + string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("attack_unable_online"), Util.TotallyUnEscape(m_player.name)));
 					WinMgr.GetInstance().SetLoadingWinActive(false);
@@ -1066,8 +1063,7 @@ public class AttackHistorySlotController : MonoBehaviour
 								playerStatusModel.shieldEndTime = Main.getTime();
 								PlayerStatusQuery.Update(playerStatusModel, false, false);
 								Analytics.Platform.ShieldEvent("off", "attack");
-								HudWinController hudWin = WinMgr.GetInstance().hudWin;
-								hudWin.SetShieldEndTime(playerStatusModel.shieldEndTime);
+								WinMgr.GetInstance().hudWin.SetShieldEndTime(playerStatusModel.shieldEndTime);
 							}
 							Main.GetInstance().StartPlayerAttack(m_player, psm.rating_delta, psm, true, psm.loss_rating_delta);
 						}
