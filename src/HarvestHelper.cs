@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using UnityEngine;
 
 /// <summary>
@@ -138,12 +137,12 @@ public class HarvestHelper
 	{
 		// Seconds of production since the last harvest. In attack or replay, time is frozen at the
 		// original battle start so loot does not keep growing during the fight.
-		double num = Main.getTime() - this.m_lastTimeHarvested;
+		double deltaTime = Main.getTime() - this.m_lastTimeHarvested;
 		if (Main.GetInstance().IsInAttackState() || Main.GetInstance().IsInReplay())
 		{
-			num = Main.GetOriginalBattleStartTime() - this.m_lastTimeHarvested;
+			deltaTime = Main.GetOriginalBattleStartTime() - this.m_lastTimeHarvested;
 		}
-		return num;
+		return deltaTime;
 	}
 
 	public int GetHarvestResourceAvailable()
@@ -155,11 +154,11 @@ public class HarvestHelper
 		// Hours elapsed times the boosted hourly rate, added to the carried-over amount, floored
 		// and capped at storage. Example: 1800 s at 200 per hour with 10 stored gives 110.
 		double harvestDeltaTime = this.GetHarvestDeltaTime();
-		float num = (float)harvestDeltaTime / 3600f;
-		float num2 = num * this.GetMaxResourceRate();
+		float hoursElapsed = (float)harvestDeltaTime / 3600f;
+		float produced = hoursElapsed * this.GetMaxResourceRate();
 		// Clamped at zero because StealResource can push m_storedResources negative.
-		float num3 = Mathf.Max(0f, (float)this.m_storedResources + num2);
-		return (int)Mathf.Min(Mathf.Floor(num3), (float)this.GetMaxResourceAmount());
+		float available = Mathf.Max(0f, (float)this.m_storedResources + produced);
+		return (int)Mathf.Min(Mathf.Floor(available), (float)this.GetMaxResourceAmount());
 	}
 
 	public double GetTimeUntilCap()
@@ -170,9 +169,9 @@ public class HarvestHelper
 		// Seconds to fill an empty store at the full rate, less elapsed time. The carried-over
 		// m_storedResources is not counted, so the result can be later than the real cap; it goes
 		// negative once past the cap, and a zero rate gives a float infinity.
-		double num = (double)(maxResourceAmount / maxResourceRate * 3600f);
-		num -= harvestDeltaTime;
-		return num;
+		double secondsUntilCap = maxResourceAmount / maxResourceRate * 3600f;
+		secondsUntilCap -= harvestDeltaTime;
+		return secondsUntilCap;
 	}
 
 	/// <summary>
@@ -186,10 +185,10 @@ public class HarvestHelper
 			return 0f;
 		}
 		double harvestDeltaTime = this.GetHarvestDeltaTime();
-		float num = (float)harvestDeltaTime / 3600f;
-		float num2 = num * this.GetBaseMaxResourceRate();
-		float num3 = Mathf.Max(0f, (float)this.m_storedResources + num2);
-		return Mathf.Min(Mathf.Floor(num3), (float)this.GetMaxResourceAmount());
+		float hoursElapsed = (float)harvestDeltaTime / 3600f;
+		float produced = hoursElapsed * this.GetBaseMaxResourceRate();
+		float available = Mathf.Max(0f, (float)this.m_storedResources + produced);
+		return Mathf.Min(Mathf.Floor(available), (float)this.GetMaxResourceAmount());
 	}
 
 	private float GetTechHarvestResourceAvailable()
@@ -199,14 +198,14 @@ public class HarvestHelper
 			return 0f;
 		}
 		double harvestDeltaTime = this.GetHarvestDeltaTime();
-		float num = (float)harvestDeltaTime / 3600f;
-		float num2 = num * this.GetTechMaxResourceRate();
+		float hoursElapsed = (float)harvestDeltaTime / 3600f;
+		float techShare = hoursElapsed * this.GetTechMaxResourceRate();
 		// Only the tech share is cut when base plus tech would pass storage; base keeps priority.
-		if (this.GetBaseHarvestResourceAvailable() + num2 > (float)this.GetMaxResourceAmount())
+		if (this.GetBaseHarvestResourceAvailable() + techShare > (float)this.GetMaxResourceAmount())
 		{
 			return (float)this.GetMaxResourceAmount() - this.GetBaseHarvestResourceAvailable();
 		}
-		return num2;
+		return techShare;
 	}
 
 	private float GetArtifactHarvestResourceAvailable()
@@ -216,13 +215,13 @@ public class HarvestHelper
 			return 0f;
 		}
 		double harvestDeltaTime = this.GetHarvestDeltaTime();
-		float num = (float)harvestDeltaTime / 3600f;
-		float num2 = num * this.GetArtifactMaxResourceRate();
-		if (this.GetBaseHarvestResourceAvailable() + this.GetTechHarvestResourceAvailable() + num2 > (float)this.GetMaxResourceAmount())
+		float hoursElapsed = (float)harvestDeltaTime / 3600f;
+		float artifactShare = hoursElapsed * this.GetArtifactMaxResourceRate();
+		if (this.GetBaseHarvestResourceAvailable() + this.GetTechHarvestResourceAvailable() + artifactShare > (float)this.GetMaxResourceAmount())
 		{
 			return (float)this.GetMaxResourceAmount() - (this.GetBaseHarvestResourceAvailable() + this.GetTechHarvestResourceAvailable());
 		}
-		return num2;
+		return artifactShare;
 	}
 
 	private float GetBoostHarvestResourceAvailable()
@@ -232,13 +231,13 @@ public class HarvestHelper
 			return 0f;
 		}
 		double harvestDeltaTime = this.GetHarvestDeltaTime();
-		float num = (float)harvestDeltaTime / 3600f;
-		float num2 = num * this.GetBoostMaxResourceRate();
-		if (this.GetBaseHarvestResourceAvailable() + this.GetTechHarvestResourceAvailable() + this.GetArtifactHarvestResourceAvailable() + num2 > (float)this.GetMaxResourceAmount())
+		float hoursElapsed = (float)harvestDeltaTime / 3600f;
+		float boostShare = hoursElapsed * this.GetBoostMaxResourceRate();
+		if (this.GetBaseHarvestResourceAvailable() + this.GetTechHarvestResourceAvailable() + this.GetArtifactHarvestResourceAvailable() + boostShare > (float)this.GetMaxResourceAmount())
 		{
 			return (float)this.GetMaxResourceAmount() - (this.GetBaseHarvestResourceAvailable() + this.GetTechHarvestResourceAvailable() + this.GetArtifactHarvestResourceAvailable());
 		}
-		return num2;
+		return boostShare;
 	}
 
 	public void ResetHarvestTime()
@@ -286,72 +285,71 @@ public class HarvestHelper
 			// Cleared before SimAdd so a full harvest leaves nothing carried over; the remainder
 			// is put back below when storage rejected part of it.
 			this.m_storedResources = 0;
-			// SimAdd returns the amount that did not fit; num is what was actually added to the
-			// player's stock. Example: 500 available, 120 rejected, so num is 380.
-			int num = harvestResourceAvailable - this.ec.pm.SimAdd(this.Config().resourceKey, harvestResourceAvailable);
-			int num2 = ((int)this.GetBaseHarvestResourceAvailable() <= num) ? ((int)this.GetBaseHarvestResourceAvailable()) : num;
+			// SimAdd returns the amount that did not fit; harvested is what was actually added to the
+			// player's stock. Example: 500 available, 120 rejected, so harvested is 380.
+			int harvested = harvestResourceAvailable - this.ec.pm.SimAdd(this.Config().resourceKey, harvestResourceAvailable);
+			int baseShare = ((int)this.GetBaseHarvestResourceAvailable() <= harvested) ? ((int)this.GetBaseHarvestResourceAvailable()) : harvested;
 			// Each share is clamped so the running sum never exceeds what was actually added
-			// (num), handing any shortfall to the later shares in order base, tech, artifact,
+			// (harvested), handing any shortfall to the later shares in order base, tech, artifact,
 			// boost.
-			int num3 = (((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() <= num) ? ((int)this.GetTechHarvestResourceAvailable()) : ((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() - num));
-			int num4 = (((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() + (int)this.GetArtifactHarvestResourceAvailable() <= num) ? ((int)this.GetArtifactHarvestResourceAvailable()) : ((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() + (int)this.GetArtifactHarvestResourceAvailable() - num));
-			int num5 = (((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() + (int)this.GetArtifactHarvestResourceAvailable() + (int)this.GetBoostHarvestResourceAvailable() <= num) ? ((int)this.GetBoostHarvestResourceAvailable()) : ((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() + (int)this.GetArtifactHarvestResourceAvailable() + (int)this.GetBoostHarvestResourceAvailable() - num));
-			Analytics.Platform.EarnEvent("harvest", "building", "economy", this.Config().resourceKey, num2 + num3 + num4 + num5, num2, num3, num4, num5, Tag.GetStringFromTag(this.ec.entityId), (int)this.ec.GetLevel(), 0, 1, totalStat, totalMaxStat);
+			int techShare = (((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() <= harvested) ? ((int)this.GetTechHarvestResourceAvailable()) : ((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() - harvested));
+			int artifactShare = (((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() + (int)this.GetArtifactHarvestResourceAvailable() <= harvested) ? ((int)this.GetArtifactHarvestResourceAvailable()) : ((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() + (int)this.GetArtifactHarvestResourceAvailable() - harvested));
+			int boostShare = (((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() + (int)this.GetArtifactHarvestResourceAvailable() + (int)this.GetBoostHarvestResourceAvailable() <= harvested) ? ((int)this.GetBoostHarvestResourceAvailable()) : ((int)this.GetBaseHarvestResourceAvailable() + (int)this.GetTechHarvestResourceAvailable() + (int)this.GetArtifactHarvestResourceAvailable() + (int)this.GetBoostHarvestResourceAvailable() - harvested));
+			Analytics.Platform.EarnEvent("harvest", "building", "economy", this.Config().resourceKey, baseShare + techShare + artifactShare + boostShare, baseShare, techShare, artifactShare, boostShare, Tag.GetStringFromTag(this.ec.entityId), this.ec.GetLevel(), 0, 1, totalStat, totalMaxStat);
 			// Food boost income is also reported as a pyramid wonder bonus.
-			if (this.Config().resourceKey == TagEnum.FOOD && num5 > 0)
+			if (this.Config().resourceKey == TagEnum.FOOD && boostShare > 0)
 			{
-				Analytics.Platform.EarnEvent("bonus", "wonder", string.Empty, this.Config().resourceKey, num5, num5, 0, 0, 0, Tag.GetStringFromTag(TagEnum.wonder_pyramid), 1, 0, 1, totalStat, totalMaxStat);
+				Analytics.Platform.EarnEvent("bonus", "wonder", string.Empty, this.Config().resourceKey, boostShare, boostShare, 0, 0, 0, Tag.GetStringFromTag(TagEnum.wonder_pyramid), 1, 0, 1, totalStat, totalMaxStat);
 			}
 			using (new ScopeProfiler("AddLifetimeStat", ProfileCategory.General, true, ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
 			{
 				if (this.Config().resourceKey == TagEnum.GOLD)
 				{
-					QuestMgr.AddLifetimeStat(TagEnum.event_collect_gold, num);
-					QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, num);
+					QuestMgr.AddLifetimeStat(TagEnum.event_collect_gold, harvested);
+					QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, harvested);
 				}
 				if (this.Config().resourceKey == TagEnum.FOOD)
 				{
-					QuestMgr.AddLifetimeStat(TagEnum.event_collect_food, num);
-					QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, num);
+					QuestMgr.AddLifetimeStat(TagEnum.event_collect_food, harvested);
+					QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, harvested);
 				}
 				if (this.Config().resourceKey == TagEnum.OIL)
 				{
 					// Oil counts only toward the combined quest stat, scaled by a global
 					// multiplier.
-					QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, num * GlobalVars.EVENT_OIL_COLLECT_MULTIPLIER);
+					QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, harvested * GlobalVars.EVENT_OIL_COLLECT_MULTIPLIER);
 				}
 			}
-			if (num != harvestResourceAvailable)
+			if (harvested != harvestResourceAvailable)
 			{
 				// The part the player could not hold stays in the building, so the next harvest
 				// starts from it instead of losing it.
-				int num6 = harvestResourceAvailable - num;
-				this.m_storedResources = num6;
+				this.m_storedResources = harvestResourceAvailable - harvested;
 			}
 			using (new ScopeProfiler("FireParticles", ProfileCategory.General, true, ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
 			{
 				if (this.Config().resourceKey == TagEnum.GOLD)
 				{
-					Util.fireGoldParticles(this.ec, num);
+					Util.fireGoldParticles(this.ec, harvested);
 				}
 				else if (this.Config().resourceKey == TagEnum.OIL)
 				{
-					Util.fireOilParticles(this.ec, num);
+					Util.fireOilParticles(this.ec, harvested);
 				}
 				else
 				{
-					Util.fireFruitParticles(this.ec, num);
+					Util.fireFruitParticles(this.ec, harvested);
 				}
 			}
 			using (new ScopeProfiler("AddBubleText", ProfileCategory.General, true, ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
 			{
-				string text = string.Empty;
+				string bubbleText = string.Empty;
 				if (this.HasBonus())
 				{
-					text += UIMarkup.bonusColor;
+					bubbleText += UIMarkup.bonusColor;
 				}
-				text = text + NumericFormatter.ToDelimitedString(num) + UIMarkup.endMarkup + UIMarkup.GetResourceTextIcon(this.Config().resourceKey);
-				this.ec.AddBubbleText(text);
+				bubbleText = bubbleText + NumericFormatter.ToDelimitedString(harvested) + UIMarkup.endMarkup + UIMarkup.GetResourceTextIcon(this.Config().resourceKey);
+				this.ec.AddBubbleText(bubbleText);
 			}
 			using (new ScopeProfiler("HarvestIconThreshold", ProfileCategory.General, true, ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
 			{
@@ -360,9 +358,9 @@ public class HarvestHelper
 				if (this.AtHarvestIconThreshold())
 				{
 					// The collectible roll chance scales with the fraction actually collected. If
-					// storage took nothing, num is zero and the roll can only pass on a draw of
+					// storage took nothing, harvested is zero and the roll can only pass on a draw of
 					// exactly zero.
-					float p = (float)num / (float)harvestResourceAvailable;
+					float p = (float)harvested / (float)harvestResourceAvailable;
 					if (Util.RandomFloatBetween(0f, 1f) <= p)
 					{
 						KeyValuePair<TagEnum, int> keyValuePair = Collectible.CollectibleRoll(this.ec, false, false);
@@ -370,7 +368,7 @@ public class HarvestHelper
 						{
 							int totalStat2 = this.ec.pm.GetTotalStat(keyValuePair.Key);
 							int totalMaxStat2 = this.ec.pm.GetTotalMaxStat(TagEnum.COLLECTIBLE);
-							Analytics.Platform.EarnEvent("harvest", "building", "economy", keyValuePair.Key, keyValuePair.Value, keyValuePair.Value, 0, 0, 0, Tag.GetStringFromTag(this.ec.entityId), (int)this.ec.GetLevel(), 0, 1, totalStat2, totalMaxStat2);
+							Analytics.Platform.EarnEvent("harvest", "building", "economy", keyValuePair.Key, keyValuePair.Value, keyValuePair.Value, 0, 0, 0, Tag.GetStringFromTag(this.ec.entityId), this.ec.GetLevel(), 0, 1, totalStat2, totalMaxStat2);
 						}
 					}
 				}
@@ -379,10 +377,9 @@ public class HarvestHelper
 			{
 				// Every wonder gets the amount actually collected, not the amount that was
 				// available.
-				ReadOnlyCollection<EntityController> readOnlyCollection = Main.GetInstance().tagQuery.Get(TagEnum.wonder);
-				foreach (EntityController entityController in readOnlyCollection)
+				foreach (EntityController wonder in Main.GetInstance().tagQuery.Get(TagEnum.wonder))
 				{
-					entityController.ProcessWonderPower(new WonderHelper.IncomingData(TagEnum.wonder_harvest, this.Config().resourceKey, num));
+					wonder.ProcessWonderPower(new WonderHelper.IncomingData(TagEnum.wonder_harvest, this.Config().resourceKey, harvested));
 				}
 			}
 			using (new ScopeProfiler("AddHarvestSave", ProfileCategory.General, true, ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
@@ -397,23 +394,22 @@ public class HarvestHelper
 
 	private bool AtHarvestIconThreshold()
 	{
-		int num = this.GetHarvestResourceAvailable();
-		float num2 = (float)this.GetMaxResourceAmount();
-		if ((int)num2 == 0)
+		int available = this.GetHarvestResourceAvailable();
+		float capacity = this.GetMaxResourceAmount();
+		if ((int)capacity == 0)
 		{
 			return false;
 		}
-		double num3 = this.GetHarvestDeltaTime();
 		// Converts seconds to minutes to match harvest_icon_time_threshold.
-		double num4 = num3 / 60.0;
+		double minutesSinceHarvest = this.GetHarvestDeltaTime() / 60.0;
 		// The icon shows once the store passes a fraction of its capacity, or after a minutes
 		// threshold if more than a minimum amount is waiting. Capacity zero never shows it.
-		return num >= GlobalVars.harvest_icon_storage_threshold * num2 || (num4 >= GlobalVars.harvest_icon_time_threshold && num > GlobalVars.harvest_icon_min_cap_threshold);
+		return available >= GlobalVars.harvest_icon_storage_threshold * capacity || (minutesSinceHarvest >= GlobalVars.harvest_icon_time_threshold && available > GlobalVars.harvest_icon_min_cap_threshold);
 	}
 
 	public float GetMaxResourceRate()
 	{
-		int num = this.ec.GetMaxStats().Get(this.Config().resourceRate);
+		int baseRate = this.ec.GetMaxStats().Get(this.Config().resourceRate);
 		TagEnum key = TagEnum.HARVEST_OIL_BONUS;
 		if (this.Config().resourceKey == TagEnum.FOOD)
 		{
@@ -423,29 +419,29 @@ public class HarvestHelper
 		{
 			key = TagEnum.HARVEST_GOLD_BONUS;
 		}
-		int totalStat = this.ec.pm.GetTotalStat(key);
-		int num2 = 0;
+		int techBonus = this.ec.pm.GetTotalStat(key);
+		int artifactBonus = 0;
 		if (this.Config().resourceKey == TagEnum.FOOD)
 		{
-			num2 += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_Farm);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_Farm);
 		}
 		else if (this.Config().resourceKey == TagEnum.GOLD)
 		{
-			num2 += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_GoldCaravan);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_GoldCaravan);
 		}
 		else if (this.Config().resourceKey == TagEnum.OIL)
 		{
-			num2 += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_OilWell);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_OilWell);
 		}
 		int boostAmount = 0;
 		int wonderAmount = 0;
 		this.GetBoostHarvestAmounts(out boostAmount, out wonderAmount);
 		// All bonuses are percentage points added to 100. Example: rate 200 with +20 tech, +10
 		// boost, +0 wonder and +5 artifact gives 200*135/100 = 270 per hour.
-		int num3 = 100 + totalStat + boostAmount + wonderAmount + num2;
+		int totalPercent = 100 + techBonus + boostAmount + wonderAmount + artifactBonus;
 		// Integer multiply and divide, so fractional output is truncated before the float cast;
 		// rate*percent can overflow int for very large values.
-		return (float)(num * num3 / 100);
+		return (float)(baseRate * totalPercent / 100);
 	}
 
 	public float GetBaseMaxResourceRate()
@@ -456,7 +452,7 @@ public class HarvestHelper
 
 	private float GetTechMaxResourceRate()
 	{
-		int num = this.ec.GetMaxStats().Get(this.Config().resourceRate);
+		int baseRate = this.ec.GetMaxStats().Get(this.Config().resourceRate);
 		TagEnum key = TagEnum.HARVEST_OIL_BONUS;
 		if (this.Config().resourceKey == TagEnum.FOOD)
 		{
@@ -466,38 +462,38 @@ public class HarvestHelper
 		{
 			key = TagEnum.HARVEST_GOLD_BONUS;
 		}
-		int totalStat = this.ec.pm.GetTotalStat(key);
+		int techBonus = this.ec.pm.GetTotalStat(key);
 		// The tech share of the rate, using the same integer truncation. The four shares can total
 		// slightly less than GetMaxResourceRate.
-		return (float)(num * totalStat / 100);
+		return (float)(baseRate * techBonus / 100);
 	}
 
 	private float GetArtifactMaxResourceRate()
 	{
-		int num = this.ec.GetMaxStats().Get(this.Config().resourceRate);
-		int num2 = 0;
+		int baseRate = this.ec.GetMaxStats().Get(this.Config().resourceRate);
+		int artifactBonus = 0;
 		if (this.Config().resourceKey == TagEnum.FOOD)
 		{
-			num2 += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_Farm);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_Farm);
 		}
 		else if (this.Config().resourceKey == TagEnum.GOLD)
 		{
-			num2 += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_GoldCaravan);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_GoldCaravan);
 		}
 		else if (this.Config().resourceKey == TagEnum.OIL)
 		{
-			num2 += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_OilWell);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_OilWell);
 		}
-		return (float)(num * num2 / 100);
+		return (float)(baseRate * artifactBonus / 100);
 	}
 
 	private float GetBoostMaxResourceRate()
 	{
-		int num = this.ec.GetMaxStats().Get(this.Config().resourceRate);
-		int num2 = 0;
-		int num3 = 0;
-		this.GetBoostHarvestAmounts(out num2, out num3);
-		return (float)(num * num2 / 100);
+		int baseRate = this.ec.GetMaxStats().Get(this.Config().resourceRate);
+		int boostBonus = 0;
+		int wonderBonus = 0;
+		this.GetBoostHarvestAmounts(out boostBonus, out wonderBonus);
+		return (float)(baseRate * boostBonus / 100);
 	}
 
 	private bool HasBonus()
@@ -511,26 +507,26 @@ public class HarvestHelper
 		{
 			key = TagEnum.HARVEST_GOLD_BONUS;
 		}
-		int totalStat = this.ec.pm.GetTotalStat(key);
-		int num = 0;
+		int techBonus = this.ec.pm.GetTotalStat(key);
+		int artifactBonus = 0;
 		if (this.Config().resourceKey == TagEnum.FOOD)
 		{
-			num += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_Farm);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_Farm);
 		}
 		else if (this.Config().resourceKey == TagEnum.GOLD)
 		{
-			num += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_GoldCaravan);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_GoldCaravan);
 		}
 		else if (this.Config().resourceKey == TagEnum.OIL)
 		{
-			num += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_OilWell);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_OilWell);
 		}
-		int num2 = 0;
-		int num3 = 0;
-		this.GetBoostHarvestAmounts(out num2, out num3);
+		int boostBonus = 0;
+		int wonderBonus = 0;
+		this.GetBoostHarvestAmounts(out boostBonus, out wonderBonus);
 		// True when any tech, boost or artifact percentage applies. The wonder share is ignored
 		// here.
-		return totalStat + num2 + num > 0;
+		return techBonus + boostBonus + artifactBonus > 0;
 	}
 
 	public int GetMaxResourceAmountUnBoosted()
@@ -540,14 +536,14 @@ public class HarvestHelper
 
 	public int GetMaxResourceAmount()
 	{
-		int num = 0;
+		int capacityBonus = 0;
 		if (this.Config().resourceKey == TagEnum.OIL)
 		{
-			num = this.ec.pm.GetTotalStat(TagEnum.TECH_OIL_WELL_CAPACITY_BONUS);
+			capacityBonus = this.ec.pm.GetTotalStat(TagEnum.TECH_OIL_WELL_CAPACITY_BONUS);
 		}
 		// Rounds to the nearest integer after the percentage bonus. Only oil wells get a research
 		// capacity bonus.
-		return (int)((float)this.ec.GetMaxStats().Get(this.Config().maxResourceKey) * ((100 + num) / 100f) + 0.5f);
+		return (int)((float)this.ec.GetMaxStats().Get(this.Config().maxResourceKey) * ((100 + capacityBonus) / 100f) + 0.5f);
 	}
 
 	public void Reset()
@@ -636,7 +632,7 @@ public class HarvestHelper
 		infoBarDataList.Add(infoBarData);
 		InfoBarData infoBarData2 = new InfoBarData();
 		infoBarData2.max = 1f;
-		infoBarData2.current = (float)this.GetMaxResourceRate();
+		infoBarData2.current = this.GetMaxResourceRate();
 		infoBarData2.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_production_rate");
 		string text = NumericFormatter.ToDelimitedString(infoBarData2.current) + " " + Main.GetInstance().miscMessagesMgr.GetWithLoc("action_per_hour");
 		infoBarData2.title = text;
@@ -651,10 +647,10 @@ public class HarvestHelper
 		{
 			key = TagEnum.HARVEST_GOLD_BONUS;
 		}
-		int totalStat = this.ec.pm.GetTotalStat(key);
-		if (totalStat > 0)
+		int techBonus = this.ec.pm.GetTotalStat(key);
+		if (techBonus > 0)
 		{
-			text = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(totalStat) + "%" + UIMarkup.endMarkup;
+			text = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(techBonus) + "%" + UIMarkup.endMarkup;
 			infoBarData2 = new InfoBarData();
 			infoBarData2.max = 1f;
 			infoBarData2.current = 0f;
@@ -663,12 +659,12 @@ public class HarvestHelper
 			infoBarData2.spriteId = "icon_action_" + this.Config().resourceKey.ToString();
 			infoBarDataList.Add(infoBarData2);
 		}
-		int num = 0;
-		int num2 = 0;
-		this.GetBoostHarvestAmounts(out num, out num2);
-		if (num > 0)
+		int boostBonus = 0;
+		int wonderBonus = 0;
+		this.GetBoostHarvestAmounts(out boostBonus, out wonderBonus);
+		if (boostBonus > 0)
 		{
-			text = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(num) + "%" + UIMarkup.endMarkup;
+			text = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(boostBonus) + "%" + UIMarkup.endMarkup;
 			infoBarData2 = new InfoBarData();
 			infoBarData2.max = 1f;
 			infoBarData2.current = 0f;
@@ -677,9 +673,9 @@ public class HarvestHelper
 			infoBarData2.spriteId = "icon_action_" + this.Config().resourceKey.ToString();
 			infoBarDataList.Add(infoBarData2);
 		}
-		if (num2 > 0)
+		if (wonderBonus > 0)
 		{
-			text = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(num2) + "%" + UIMarkup.endMarkup;
+			text = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(wonderBonus) + "%" + UIMarkup.endMarkup;
 			infoBarData2 = new InfoBarData();
 			infoBarData2.max = 1f;
 			infoBarData2.current = 0f;
@@ -688,22 +684,22 @@ public class HarvestHelper
 			infoBarData2.spriteId = "icon_action_" + this.Config().resourceKey.ToString();
 			infoBarDataList.Add(infoBarData2);
 		}
-		int num3 = 0;
+		int artifactBonus = 0;
 		if (this.Config().resourceKey == TagEnum.FOOD)
 		{
-			num3 += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_Farm);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_Farm);
 		}
 		else if (this.Config().resourceKey == TagEnum.GOLD)
 		{
-			num3 += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_GoldCaravan);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_GoldCaravan);
 		}
 		else if (this.Config().resourceKey == TagEnum.OIL)
 		{
-			num3 += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_OilWell);
+			artifactBonus += this.ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedResources_OilWell);
 		}
-		if (num3 > 0)
+		if (artifactBonus > 0)
 		{
-			text = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(num3) + "%" + UIMarkup.endMarkup;
+			text = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(artifactBonus) + "%" + UIMarkup.endMarkup;
 			infoBarData2 = new InfoBarData();
 			infoBarData2.max = 1f;
 			infoBarData2.current = 0f;
@@ -730,7 +726,7 @@ public class HarvestHelper
 		infoBarDataList.Add(infoBarData);
 		InfoBarData infoBarData2 = new InfoBarData();
 		infoBarData2.max = (float)this.ec.GetMaxLevelAmount(this.Config().resourceRate);
-		infoBarData2.current = (float)this.GetMaxResourceRate();
+		infoBarData2.current = this.GetMaxResourceRate();
 		infoBarData2.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_production_rate");
 		infoBarData2.title = NumericFormatter.ToDelimitedString(infoBarData2.current);
 		nextLevelAmount = this.ec.GetNextLevelAmount(this.Config().resourceRate);
@@ -811,10 +807,10 @@ public class HarvestHelper
 
 	public int GetFillPercent()
 	{
-		float num = (float)this.GetHarvestResourceAvailable();
-		float num2 = (float)this.GetMaxResourceAmount();
+		float available = this.GetHarvestResourceAvailable();
+		float capacity = this.GetMaxResourceAmount();
 		// A storage capacity of zero divides by zero; the float result is then cast to int.
-		return (int)(100f * num / num2);
+		return (int)(100f * available / capacity);
 	}
 
 	public object GetSaveObject()
@@ -848,26 +844,26 @@ public class HarvestHelper
 
 	public LocalNotif GetFarmCapNotification()
 	{
-		string @string = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_farm_title");
-		string text = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_farm_body");
-		text = string.Format(text, this.ec.GetDisplayName());
-		return LocalNotificationFactory.Instance.CreateNotification(@string, text, this.GetTimeUntilCap());
+		string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_farm_title");
+		string body = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_farm_body");
+		body = string.Format(body, this.ec.GetDisplayName());
+		return LocalNotificationFactory.Instance.CreateNotification(title, body, this.GetTimeUntilCap());
 	}
 
 	public LocalNotif GetOilWellCapNotification()
 	{
-		string @string = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_oilwell_title");
-		string text = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_oilwell_body");
-		text = string.Format(text, this.ec.GetDisplayName());
-		return LocalNotificationFactory.Instance.CreateNotification(@string, text, this.GetTimeUntilCap());
+		string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_oilwell_title");
+		string body = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_oilwell_body");
+		body = string.Format(body, this.ec.GetDisplayName());
+		return LocalNotificationFactory.Instance.CreateNotification(title, body, this.GetTimeUntilCap());
 	}
 
 	public LocalNotif GetGoldCapNotification()
 	{
-		string @string = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_gold_title");
-		string text = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_gold_body");
-		text = string.Format(text, this.ec.GetDisplayName());
-		return LocalNotificationFactory.Instance.CreateNotification(@string, text, this.GetTimeUntilCap());
+		string title = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_gold_title");
+		string body = Main.GetInstance().miscMessagesMgr.GetWithLoc("notification_max_gold_body");
+		body = string.Format(body, this.ec.GetDisplayName());
+		return LocalNotificationFactory.Instance.CreateNotification(title, body, this.GetTimeUntilCap());
 	}
 
 	/// <summary>
@@ -877,35 +873,35 @@ public class HarvestHelper
 	/// </summary>
 	private void GetBoostHarvestAmounts(out int boostHarvestAmount, out int wonderHarvestAmount)
 	{
-		HashSet<EntityController> hashSet = new HashSet<EntityController>();
-		hashSet.UnionWith(Main.GetInstance().tagQuery.Get(TagEnum.boost));
-		hashSet.UnionWith(Main.GetInstance().tagQuery.Get(TagEnum.player_boost));
-		int num = 0;
-		int num2 = 0;
+		HashSet<EntityController> boosters = new HashSet<EntityController>();
+		boosters.UnionWith(Main.GetInstance().tagQuery.Get(TagEnum.boost));
+		boosters.UnionWith(Main.GetInstance().tagQuery.Get(TagEnum.player_boost));
+		int boostTotal = 0;
+		int wonderTotal = 0;
 		if (this.Config().resourceKey == TagEnum.FOOD)
 		{
-			foreach (EntityController entityController in hashSet)
+			foreach (EntityController booster in boosters)
 			{
 				// The lotus temple applies without a range check; every other booster must be
 				// within its own range of this building.
-				if (entityController.entityId == TagEnum.wonder_lotus_temple)
+				if (booster.entityId == TagEnum.wonder_lotus_temple)
 				{
-					num2 += entityController.GetLotusTempleBoostAmount(this.Config().resourceKey);
+					wonderTotal += booster.GetLotusTempleBoostAmount(this.Config().resourceKey);
 				}
-				else if (Util.AttackerRangeCheck(this.ec, entityController, (float)entityController.GetRange()))
+				else if (Util.AttackerRangeCheck(this.ec, booster, booster.GetRange()))
 				{
-					if (entityController.GetTagComponent().HasTag(TagEnum.wonder))
+					if (booster.GetTagComponent().HasTag(TagEnum.wonder))
 					{
-						num2 += entityController.GetBoostAmount(TagEnum.boost_harvest_time, TagEnum.NULL);
+						wonderTotal += booster.GetBoostAmount(TagEnum.boost_harvest_time, TagEnum.NULL);
 					}
 					else
 					{
-						num += entityController.GetBoostAmount(TagEnum.boost_harvest_time, TagEnum.NULL);
+						boostTotal += booster.GetBoostAmount(TagEnum.boost_harvest_time, TagEnum.NULL);
 						// A farm-only booster adds its food bonus only when this building is a
 						// food_mine.
-						if (this.ec.HasTag(TagEnum.food_mine) || !entityController.HasTag(TagEnum.boost_farm_harvest_time))
+						if (this.ec.HasTag(TagEnum.food_mine) || !booster.HasTag(TagEnum.boost_farm_harvest_time))
 						{
-							num += entityController.GetBoostAmount(TagEnum.boost_harvest_food, TagEnum.NULL);
+							boostTotal += booster.GetBoostAmount(TagEnum.boost_harvest_food, TagEnum.NULL);
 						}
 					}
 				}
@@ -913,21 +909,21 @@ public class HarvestHelper
 		}
 		if (this.Config().resourceKey == TagEnum.OIL)
 		{
-			foreach (EntityController entityController2 in hashSet)
+			foreach (EntityController booster in boosters)
 			{
-				if (entityController2.entityId == TagEnum.wonder_lotus_temple)
+				if (booster.entityId == TagEnum.wonder_lotus_temple)
 				{
-					num2 += entityController2.GetLotusTempleBoostAmount(this.Config().resourceKey);
+					wonderTotal += booster.GetLotusTempleBoostAmount(this.Config().resourceKey);
 				}
-				else if (Util.AttackerRangeCheck(this.ec, entityController2, (float)entityController2.GetRange()))
+				else if (Util.AttackerRangeCheck(this.ec, booster, booster.GetRange()))
 				{
-					if (entityController2.GetTagComponent().HasTag(TagEnum.wonder))
+					if (booster.GetTagComponent().HasTag(TagEnum.wonder))
 					{
-						num2 += entityController2.GetBoostAmount(TagEnum.boost_oil_harvest_time, TagEnum.NULL);
+						wonderTotal += booster.GetBoostAmount(TagEnum.boost_oil_harvest_time, TagEnum.NULL);
 					}
 					else
 					{
-						num += entityController2.GetBoostAmount(TagEnum.boost_oil_harvest_time, TagEnum.NULL);
+						boostTotal += booster.GetBoostAmount(TagEnum.boost_oil_harvest_time, TagEnum.NULL);
 					}
 				}
 			}
@@ -935,24 +931,23 @@ public class HarvestHelper
 		if (this.Config().resourceKey == TagEnum.GOLD)
 		{
 			// Gold harvest wonders apply globally, with no range check.
-			ReadOnlyCollection<EntityController> readOnlyCollection = Main.GetInstance().tagQuery.Get(TagEnum.wonder_harvest);
-			foreach (EntityController entityController3 in readOnlyCollection)
+			foreach (EntityController wonder in Main.GetInstance().tagQuery.Get(TagEnum.wonder_harvest))
 			{
-				num2 += entityController3.GetWonderHarvestBonus();
+				wonderTotal += wonder.GetWonderHarvestBonus();
 			}
-			foreach (EntityController entityController4 in hashSet)
+			foreach (EntityController booster in boosters)
 			{
-				if (entityController4.entityId == TagEnum.wonder_lotus_temple)
+				if (booster.entityId == TagEnum.wonder_lotus_temple)
 				{
-					num2 += entityController4.GetLotusTempleBoostAmount(this.Config().resourceKey);
+					wonderTotal += booster.GetLotusTempleBoostAmount(this.Config().resourceKey);
 				}
-				else if (Util.AttackerRangeCheck(this.ec, entityController4, (float)entityController4.GetRange()) && (this.ec.HasTag(TagEnum.caravan) || !entityController4.HasTag(TagEnum.boost_caravan_harvest_time)))
+				else if (Util.AttackerRangeCheck(this.ec, booster, booster.GetRange()) && (this.ec.HasTag(TagEnum.caravan) || !booster.HasTag(TagEnum.boost_caravan_harvest_time)))
 				{
-					num += entityController4.GetBoostAmount(TagEnum.boost_harvest_gold, TagEnum.NULL);
+					boostTotal += booster.GetBoostAmount(TagEnum.boost_harvest_gold, TagEnum.NULL);
 				}
 			}
 		}
-		boostHarvestAmount = num;
-		wonderHarvestAmount = num2;
+		boostHarvestAmount = boostTotal;
+		wonderHarvestAmount = wonderTotal;
 	}
 }
