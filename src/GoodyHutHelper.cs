@@ -234,11 +234,11 @@ public class GoodyHutHelper
 		// cancel button.
 		if (m_stateMachine.nextState == "state_collecting" && !ec.HasTag(TagEnum.shipment))
 		{
-			ActionIconData actionIconData2 = new ActionIconData();
-			actionIconData2.id = "action_cancel";
-			actionIconData2.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_cancel");
-			actionIconData2.icon = "cancel";
-			actionIconData2.action = delegate
+			ActionIconData cancelAction = new ActionIconData();
+			cancelAction.id = "action_cancel";
+			cancelAction.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_cancel");
+			cancelAction.icon = "cancel";
+			cancelAction.action = delegate
 			{
 				string header;
 				string body;
@@ -256,21 +256,21 @@ public class GoodyHutHelper
 				// cancel after completion.
 				WinMgr.GetInstance().ShowYesNoPopup(header, body, true, (float)ec.GetJobTimeLeft() - 1f, CancelExplore);
 			};
-			actionIconDataList.Add(actionIconData2);
+			actionIconDataList.Add(cancelAction);
 		}
 		if (m_stateMachine.nextState == "decoration")
 		{
-			ActionIconData actionIconData3 = new ActionIconData();
-			actionIconData3.id = "action_sell";
-			actionIconData3.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sell");
-			actionIconData3.icon = GetIcon(Config().sellResource, false);
-			actionIconData3.action = delegate
+			ActionIconData sellAction = new ActionIconData();
+			sellAction.id = "action_sell";
+			sellAction.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sell");
+			sellAction.icon = GetIcon(Config().sellResource, false);
+			sellAction.action = delegate
 			{
 				string header = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_ruins_sell"), ec.GetDisplayName());
 				string body = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("popup_ruins_sell_body"), NumericFormatter.ToDelimitedString(Config().sellPrice), UIMarkup.GetResourceTextIcon(Config().sellResource));
 				WinMgr.GetInstance().ShowYesNoPopup(header, body, SellRuins);
 			};
-			actionIconDataList.Add(actionIconData3);
+			actionIconDataList.Add(sellAction);
 		}
 	}
 
@@ -302,7 +302,7 @@ public class GoodyHutHelper
 	public bool CanCollect()
 	{
 		TagEnum rewardType = GetRewardType();
-		bool flag = true;
+		bool hasRoom = true;
 		// Mystery huts skip the storage-space check, since their reward is chosen later by
 		// FinishCollectSpecial.
 		if (!Config().isMystery && (rewardType == TagEnum.FOOD || rewardType == TagEnum.GOLD || rewardType == TagEnum.OIL))
@@ -311,10 +311,10 @@ public class GoodyHutHelper
 			int totalStat = ec.pm.GetTotalStat(GetRewardType());
 			if ((float)totalMaxStat < (float)totalStat + GlobalVars.SHIPMENT_RANDOMNESS)
 			{
-				flag = false;
+				hasRoom = false;
 			}
 		}
-		return Main.GetInstance().citizenManager.GetNumCitizensAvailable() >= NumCitizensConsumed() && ec.GetAge() >= Config().ageRequirement && flag;
+		return Main.GetInstance().citizenManager.GetNumCitizensAvailable() >= NumCitizensConsumed() && ec.GetAge() >= Config().ageRequirement && hasRoom;
 	}
 
 	public void StartCollect()
@@ -336,7 +336,7 @@ public class GoodyHutHelper
 		else
 		{
 			TagEnum rewardType = GetRewardType();
-			int num = GetRewardAmount();
+			int rewardAmount = GetRewardAmount();
 			if (rewardType == TagEnum.FOOD || rewardType == TagEnum.GOLD || rewardType == TagEnum.OIL)
 			{
 				if (!IsFixedAmount())
@@ -344,26 +344,26 @@ public class GoodyHutHelper
 					// Randomizes the amount within ±SHIPMENT_RANDOMNESS percent. Example: 200 with
 					// randomness 10 gives a range of 180 to 220, with int truncation on both
 					// bounds.
-					num = Util.RandomRange((int)((float)num * (100f - GlobalVars.SHIPMENT_RANDOMNESS) / 100f), (int)((float)num * (100f + GlobalVars.SHIPMENT_RANDOMNESS) / 100f));
+					rewardAmount = Util.RandomRange((int)((float)rewardAmount * (100f - GlobalVars.SHIPMENT_RANDOMNESS) / 100f), (int)((float)rewardAmount * (100f + GlobalVars.SHIPMENT_RANDOMNESS) / 100f));
 				}
 				if (rewardType == TagEnum.FOOD || rewardType == TagEnum.GOLD)
 				{
-					QuestMgr.AddLifetimeStat(TagEnum.event_foodGold_stolen, num);
+					QuestMgr.AddLifetimeStat(TagEnum.event_foodGold_stolen, rewardAmount);
 				}
 			}
-			int num2 = 0;
+			int oilSpillBonus = 0;
 			// The oil spill bonus is added after randomization, so it is never scaled by the
 			// randomness range.
 			if (ec.HasTag(TagEnum.OilSpill))
 			{
-				num2 += ec.pm.GetTotalStat(TagEnum.OIL_SPILL_BONUS);
+				oilSpillBonus += ec.pm.GetTotalStat(TagEnum.OIL_SPILL_BONUS);
 			}
-			num += num2;
+			rewardAmount += oilSpillBonus;
 			if (rewardType == TagEnum.COLLECTIBLE)
 			{
 				// Each unit grants a separate random collectible, so the amount is a count of
 				// items, not a quantity of one item.
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < rewardAmount; i++)
 				{
 					Collectible.GiveRandomCollectible(true, ec);
 					QuestMgr.AddLifetimeStat(TagEnum.trade_good_collected, 1);
@@ -371,7 +371,7 @@ public class GoodyHutHelper
 			}
 			else if (rewardType == TagEnum.COALITION)
 			{
-				for (int j = 0; j < num; j++)
+				for (int j = 0; j < rewardAmount; j++)
 				{
 					Collectible.GiveRandomCollectible(true, ec, true);
 					QuestMgr.AddLifetimeStat(TagEnum.trade_good_collected, 1);
@@ -380,29 +380,29 @@ public class GoodyHutHelper
 			}
 			else if (GlobalVars.tradeGoodTypes.Contains(rewardType))
 			{
-				Collectible.GiveCollectible(rewardType, ec, true, true, num);
+				Collectible.GiveCollectible(rewardType, ec, true, true, rewardAmount);
 			}
 			else
 			{
-				FireParticles(rewardType, num);
-				string floatieText = NumericFormatter.ToDelimitedString(num) + UIMarkup.GetResourceTextIcon(rewardType);
+				FireParticles(rewardType, rewardAmount);
+				string floatieText = NumericFormatter.ToDelimitedString(rewardAmount) + UIMarkup.GetResourceTextIcon(rewardType);
 				ec.AddBubbleText(floatieText);
 				int totalStat2 = ec.pm.GetTotalStat(rewardType);
 				int totalMaxStat = ec.pm.GetTotalMaxStat(rewardType);
-				Analytics.Platform.EarnEvent("gather", "expansion_item", string.Empty, rewardType, num, num, 0, 0, 0, Tag.GetStringFromTag(ec.entityId), 0, 0, 1, totalStat2, totalMaxStat);
+				Analytics.Platform.EarnEvent("gather", "expansion_item", string.Empty, rewardType, rewardAmount, rewardAmount, 0, 0, 0, Tag.GetStringFromTag(ec.entityId), 0, 0, 1, totalStat2, totalMaxStat);
 				if (rewardType == TagEnum.FOOD || rewardType == TagEnum.GOLD || rewardType == TagEnum.OIL)
 				{
 					PlayerModel pm = ec.pm;
-					int num3 = pm.GetTotalStat(rewardType) + num;
+					int totalAfterReward = pm.GetTotalStat(rewardType) + rewardAmount;
 					int totalMaxStat2 = pm.GetTotalMaxStat(rewardType);
 					// Only a warning: the full amount is still passed to SimAdd. Any capping is
 					// left to the player model.
-					if (num3 >= totalMaxStat2)
+					if (totalAfterReward >= totalMaxStat2)
 					{
 						Util.ResourceCapacityErrorMessage(rewardType);
 					}
 				}
-				ec.pm.SimAdd(rewardType, num);
+				ec.pm.SimAdd(rewardType, rewardAmount);
 			}
 			// Bonus collectibles are granted on every non-mystery finish, on top of the main
 			// reward.
@@ -418,21 +418,21 @@ public class GoodyHutHelper
 			Main.GetInstance().citizenManager.StopCitizenJob(ec);
 			if (rewardType == TagEnum.GOLD)
 			{
-				QuestMgr.AddLifetimeStat(TagEnum.event_collect_gold, num);
-				QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, num);
+				QuestMgr.AddLifetimeStat(TagEnum.event_collect_gold, rewardAmount);
+				QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, rewardAmount);
 				if (!ec.HasTag(TagEnum.shipment))
 				{
-					QuestMgr.AddLifetimeStat(TagEnum.explore_gold, num);
+					QuestMgr.AddLifetimeStat(TagEnum.explore_gold, rewardAmount);
 				}
 			}
 			else if (rewardType == TagEnum.FOOD)
 			{
-				QuestMgr.AddLifetimeStat(TagEnum.event_collect_food, num);
-				QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, num);
+				QuestMgr.AddLifetimeStat(TagEnum.event_collect_food, rewardAmount);
+				QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, rewardAmount);
 			}
 			else if (rewardType == TagEnum.OIL)
 			{
-				QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, num * GlobalVars.EVENT_OIL_COLLECT_MULTIPLIER);
+				QuestMgr.AddLifetimeStat(TagEnum.event_collect_food_gold_oil, rewardAmount * GlobalVars.EVENT_OIL_COLLECT_MULTIPLIER);
 			}
 		}
 		AudioMgr.Play(TagEnum.item_explored);
@@ -482,23 +482,23 @@ public class GoodyHutHelper
 		// Copies the list so CheckMysterySelection, which is given the list, works on the copy and
 		// not on the config.
 		List<global::RampingReward> rampingRewards = new List<global::RampingReward>(Config().rampingRewards);
-		int num = 0;
+		int attempts = 0;
 		if (Config().hasWeights)
 		{
-			int num2 = 0;
-			foreach (global::RampingReward item in rampingRewards)
+			int totalWeight = 0;
+			foreach (global::RampingReward reward in rampingRewards)
 			{
 				// The weight total is computed once, so the weighted pick stays consistent across
 				// retries.
-				num2 += item.weight;
+				totalWeight += reward.weight;
 			}
-			while (num < rampingRewards.Count)
+			while (attempts < rampingRewards.Count)
 			{
-				int num3 = Util.PickRandomWeightedIndex(rampingRewards, num2);
-				num++;
-				TagEnum type = rampingRewards[num3].type;
-				int amount = rampingRewards[num3].amount;
-				if (Util.CheckMysterySelection(ec, type, amount, rampingRewards, num3, true))
+				int index = Util.PickRandomWeightedIndex(rampingRewards, totalWeight);
+				attempts++;
+				TagEnum type = rampingRewards[index].type;
+				int amount = rampingRewards[index].amount;
+				if (Util.CheckMysterySelection(ec, type, amount, rampingRewards, index, true))
 				{
 					FireParticles(type, amount);
 					break;
@@ -507,22 +507,22 @@ public class GoodyHutHelper
 		}
 		else
 		{
-			while (num < rampingRewards.Count)
+			while (attempts < rampingRewards.Count)
 			{
 				int index = Util.RandomRange(0, rampingRewards.Count);
-				num++;
-				TagEnum type2 = rampingRewards[index].type;
-				int amount2 = rampingRewards[index].amount;
-				if (Util.CheckMysterySelection(ec, type2, amount2, rampingRewards, index, true))
+				attempts++;
+				TagEnum type = rampingRewards[index].type;
+				int amount = rampingRewards[index].amount;
+				if (Util.CheckMysterySelection(ec, type, amount, rampingRewards, index, true))
 				{
-					FireParticles(type2, amount2);
+					FireParticles(type, amount);
 					break;
 				}
 			}
 		}
-		// The loop stops with num equal to Count, so this condition cannot hold when every attempt
+		// The loop stops with attempts equal to Count, so this condition cannot hold when every attempt
 		// fails.
-		if (num > rampingRewards.Count)
+		if (attempts > rampingRewards.Count)
 		{
 			DBG.Log("Hit max attempts in giving appropriate mystery reward.", DBG.LogSeverity.WARN);
 		}
@@ -622,9 +622,9 @@ public class GoodyHutHelper
 		List<EntityController> citizensOnJob = Main.GetInstance().citizenManager.GetCitizensOnJob(ec);
 		if (citizensOnJob.Count > 0)
 		{
-			foreach (EntityController item in citizensOnJob)
+			foreach (EntityController citizen in citizensOnJob)
 			{
-				item.WaitWhileJobTargetMoving();
+				citizen.WaitWhileJobTargetMoving();
 			}
 		}
 	}
@@ -638,9 +638,9 @@ public class GoodyHutHelper
 		List<EntityController> citizensOnJob = Main.GetInstance().citizenManager.GetCitizensOnJob(ec);
 		if (citizensOnJob.Count > 0)
 		{
-			foreach (EntityController item in citizensOnJob)
+			foreach (EntityController citizen in citizensOnJob)
 			{
-				item.RushToMovedJobTarget();
+				citizen.RushToMovedJobTarget();
 			}
 		}
 	}
@@ -664,14 +664,14 @@ public class GoodyHutHelper
 
 	private void UpdateProgressBar()
 	{
-		double num = Main.getTime() - m_startTime;
-		double num2 = (m_stateMachine.nextState == "state_collecting") ? GetCollectTime() : GetCooldownTime();
+		double elapsed = Main.getTime() - m_startTime;
+		double duration = (m_stateMachine.nextState == "state_collecting") ? GetCollectTime() : GetCooldownTime();
 		// Skipped for a zero duration to avoid dividing by zero. The slider is clamped to 1 by
 		// Math.Min.
-		if (!(num2 <= 0.0))
+		if (!(duration <= 0.0))
 		{
-			m_overlay.UpdateProgressBarText(UIMarkup.GetTimeString(Math.Round(num2 - num), false));
-			m_overlay.UpdateProgressBarSlider((float)(Math.Min(num, num2) / num2));
+			m_overlay.UpdateProgressBarText(UIMarkup.GetTimeString(Math.Round(duration - elapsed), false));
+			m_overlay.UpdateProgressBarSlider((float)(Math.Min(elapsed, duration) / duration));
 		}
 	}
 
@@ -762,27 +762,27 @@ public class GoodyHutHelper
 		if (rewardType == TagEnum.COLLECTIBLE)
 		{
 			int rewardAmount = GetRewardAmount();
-			TagEnum tagEnum = TagEnum.NULL;
+			TagEnum lootedCollectible = TagEnum.NULL;
 			for (int i = 0; i < rewardAmount; i++)
 			{
-				tagEnum = Collectible.GetRandomCollectibleForBattle();
-				Main.GetInstance().battleMgr.GetAttackerModel().OnResourceLooted(tagEnum, 1);
-				Main.GetInstance().battleMgr.OnCollectibleLooted(tagEnum);
-				string resourceTextIcon = UIMarkup.GetResourceTextIcon(tagEnum);
+				lootedCollectible = Collectible.GetRandomCollectibleForBattle();
+				Main.GetInstance().battleMgr.GetAttackerModel().OnResourceLooted(lootedCollectible, 1);
+				Main.GetInstance().battleMgr.OnCollectibleLooted(lootedCollectible);
+				string resourceTextIcon = UIMarkup.GetResourceTextIcon(lootedCollectible);
 				ec.AddBubbleText(resourceTextIcon);
 			}
 		}
 		else if (rewardType == TagEnum.COALITION)
 		{
-			int rewardAmount2 = GetRewardAmount();
-			TagEnum tagEnum2 = TagEnum.NULL;
-			for (int j = 0; j < rewardAmount2; j++)
+			int rewardAmount = GetRewardAmount();
+			TagEnum lootedCollectible = TagEnum.NULL;
+			for (int j = 0; j < rewardAmount; j++)
 			{
-				tagEnum2 = Collectible.GetRandomCoalitionCollectibleForBattle();
-				Main.GetInstance().battleMgr.GetAttackerModel().OnResourceLooted(tagEnum2, 1);
-				Main.GetInstance().battleMgr.OnCollectibleLooted(tagEnum2);
-				string resourceTextIcon2 = UIMarkup.GetResourceTextIcon(tagEnum2);
-				ec.AddBubbleText(resourceTextIcon2);
+				lootedCollectible = Collectible.GetRandomCoalitionCollectibleForBattle();
+				Main.GetInstance().battleMgr.GetAttackerModel().OnResourceLooted(lootedCollectible, 1);
+				Main.GetInstance().battleMgr.OnCollectibleLooted(lootedCollectible);
+				string resourceTextIcon = UIMarkup.GetResourceTextIcon(lootedCollectible);
+				ec.AddBubbleText(resourceTextIcon);
 			}
 		}
 	}
@@ -888,7 +888,7 @@ public class GoodyHutHelper
 		{
 			if (m_numExplorations < GetExplorations())
 			{
-				InfoBarData item = new InfoBarData
+				InfoBarData explorationsBar = new InfoBarData
 				{
 					current = m_numExplorations,
 					max = GetExplorations(),
@@ -896,18 +896,18 @@ public class GoodyHutHelper
 					title = m_numExplorations + " / " + GetExplorations(),
 					spriteId = "icon_action_" + GetRewardType().ToString()
 				};
-				infoBarDataList.Add(item);
+				infoBarDataList.Add(explorationsBar);
 			}
 			else
 			{
-				InfoBarData item2 = new InfoBarData
+				InfoBarData explorationsBar = new InfoBarData
 				{
 					current = m_numExplorations,
 					max = GetExplorations(),
 					subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_exploration_finished") + "!",
 					title = m_numExplorations + " / " + GetExplorations()
 				};
-				infoBarDataList.Add(item2);
+				infoBarDataList.Add(explorationsBar);
 			}
 		}
 		// Once all explorations are used, the reward getters would go out of range, so only the
@@ -918,64 +918,64 @@ public class GoodyHutHelper
 			int rewardAmount = GetRewardAmount();
 			float collectTime = GetCollectTime();
 			string subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("goody_hut_reward_label");
-			string text = rewardAmount.ToString();
+			string rewardText = rewardAmount.ToString();
 			if (rewardType == TagEnum.COLLECTIBLE || rewardType == TagEnum.COALITION)
 			{
-				text = text + " " + Main.GetInstance().miscMessagesMgr.GetWithLoc("hud_inventory_title_label");
+				rewardText = rewardText + " " + Main.GetInstance().miscMessagesMgr.GetWithLoc("hud_inventory_title_label");
 			}
 			else
 			{
-				text += UIMarkup.GetResourceTextIcon(rewardType);
+				rewardText += UIMarkup.GetResourceTextIcon(rewardType);
 			}
-			InfoBarData item3 = new InfoBarData
+			InfoBarData rewardBar = new InfoBarData
 			{
 				subtitle = subtitle,
-				title = text
+				title = rewardText
 			};
 			if (rewardType == TagEnum.GOLD)
 			{
-				item3.spriteId = "icon_action_reward_coin";
+				rewardBar.spriteId = "icon_action_reward_coin";
 			}
 			else if (rewardType == TagEnum.FOOD)
 			{
-				item3.spriteId = "icon_action_reward_food";
+				rewardBar.spriteId = "icon_action_reward_food";
 			}
 			else if (rewardType == TagEnum.GEMS)
 			{
-				item3.spriteId = "icon_action_reward_gems";
+				rewardBar.spriteId = "icon_action_reward_gems";
 			}
 			else if (rewardType == TagEnum.COLLECTIBLE)
 			{
-				item3.spriteId = "icon_action_chest";
+				rewardBar.spriteId = "icon_action_chest";
 			}
 			else if (rewardType == TagEnum.COALITION)
 			{
-				item3.spriteId = "icon_action_coalition_trade_good";
+				rewardBar.spriteId = "icon_action_coalition_trade_good";
 			}
 			else if (ec.HasTag(TagEnum.event_shipment))
 			{
-				item3.spriteId = "icon_action_chest";
+				rewardBar.spriteId = "icon_action_chest";
 			}
-			infoBarDataList.Add(item3);
-			string subtitle2 = Main.GetInstance().miscMessagesMgr.GetWithLoc("goody_hut_time_label");
-			InfoBarData item4 = new InfoBarData
+			infoBarDataList.Add(rewardBar);
+			string timeSubtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("goody_hut_time_label");
+			InfoBarData timeBar = new InfoBarData
 			{
-				subtitle = subtitle2,
+				subtitle = timeSubtitle,
 				title = UIMarkup.GetTimeString(collectTime, false),
 				spriteId = "icon_action_time_bonus"
 			};
-			infoBarDataList.Add(item4);
+			infoBarDataList.Add(timeBar);
 		}
 		else if (Config().sellPrice > 0)
 		{
-			string subtitle3 = Main.GetInstance().miscMessagesMgr.GetWithLoc("goody_hut_sell_label");
-			InfoBarData item5 = new InfoBarData
+			string sellSubtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("goody_hut_sell_label");
+			InfoBarData sellBar = new InfoBarData
 			{
-				subtitle = subtitle3,
+				subtitle = sellSubtitle,
 				title = NumericFormatter.ToDelimitedString(Config().sellPrice),
 				spriteId = "icon_action_" + Config().sellResource.ToString()
 			};
-			infoBarDataList.Add(item5);
+			infoBarDataList.Add(sellBar);
 		}
 		// Shipments also get an extra reward summary, shown only while a ramping reward remains
 		// for the current exploration.
@@ -983,56 +983,56 @@ public class GoodyHutHelper
 		{
 			return;
 		}
-		TagEnum rewardType2 = GetRewardType();
-		int rewardAmount2 = GetRewardAmount();
-		string subtitle4 = string.Empty;
-		string text2 = rewardAmount2.ToString();
-		if (rewardType2 == TagEnum.COLLECTIBLE)
+		TagEnum shipmentRewardType = GetRewardType();
+		int shipmentRewardAmount = GetRewardAmount();
+		string shipmentSubtitle = string.Empty;
+		string shipmentRewardText = shipmentRewardAmount.ToString();
+		if (shipmentRewardType == TagEnum.COLLECTIBLE)
 		{
-			subtitle4 = Main.GetInstance().miscMessagesMgr.GetWithLoc("hud_inventory_title_label");
+			shipmentSubtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("hud_inventory_title_label");
 		}
-		else if (rewardType2 == TagEnum.COALITION)
+		else if (shipmentRewardType == TagEnum.COALITION)
 		{
-			subtitle4 = Main.GetInstance().miscMessagesMgr.GetWithLoc("national_trade_goods");
+			shipmentSubtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("national_trade_goods");
 		}
 		else if (ec.HasTag(TagEnum.event_shipment))
 		{
-			subtitle4 = Main.GetInstance().miscMessagesMgr.GetWithLoc("campaign_rewards");
+			shipmentSubtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("campaign_rewards");
 		}
 		else
 		{
-			subtitle4 = Main.GetInstance().miscMessagesMgr.GetWithLoc("inventory_resources");
+			shipmentSubtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("inventory_resources");
 		}
-		InfoBarData item6 = new InfoBarData
+		InfoBarData shipmentRewardBar = new InfoBarData
 		{
-			subtitle = subtitle4,
-			title = text2
+			subtitle = shipmentSubtitle,
+			title = shipmentRewardText
 		};
-		if (rewardType2 == TagEnum.GOLD)
+		if (shipmentRewardType == TagEnum.GOLD)
 		{
-			item6.spriteId = "icon_action_reward_coin";
+			shipmentRewardBar.spriteId = "icon_action_reward_coin";
 		}
-		else if (rewardType2 == TagEnum.FOOD)
+		else if (shipmentRewardType == TagEnum.FOOD)
 		{
-			item6.spriteId = "icon_action_reward_food";
+			shipmentRewardBar.spriteId = "icon_action_reward_food";
 		}
-		else if (rewardType2 == TagEnum.GEMS)
+		else if (shipmentRewardType == TagEnum.GEMS)
 		{
-			item6.spriteId = "icon_action_reward_gems";
+			shipmentRewardBar.spriteId = "icon_action_reward_gems";
 		}
-		else if (rewardType2 == TagEnum.OIL)
+		else if (shipmentRewardType == TagEnum.OIL)
 		{
-			item6.spriteId = "icon_action_oil";
+			shipmentRewardBar.spriteId = "icon_action_oil";
 		}
-		else if (rewardType2 == TagEnum.COLLECTIBLE || ec.HasTag(TagEnum.event_shipment))
+		else if (shipmentRewardType == TagEnum.COLLECTIBLE || ec.HasTag(TagEnum.event_shipment))
 		{
-			item6.spriteId = "icon_action_chest";
+			shipmentRewardBar.spriteId = "icon_action_chest";
 		}
-		else if (rewardType2 == TagEnum.COALITION)
+		else if (shipmentRewardType == TagEnum.COALITION)
 		{
-			item6.spriteId = "icon_action_coalition_trade_good";
+			shipmentRewardBar.spriteId = "icon_action_coalition_trade_good";
 		}
-		infoBarDataList.Add(item6);
+		infoBarDataList.Add(shipmentRewardBar);
 	}
 
 	public bool CanBeSelected()
