@@ -118,12 +118,12 @@ public class ResearchSlotController : MonoBehaviour
             }
             else if (this.m_category == 5)
             {
-                EntityController one = Main.GetInstance().tagQuery.GetOne(TagEnum.embassy);
-                if (one != null)
+                EntityController embassy = Main.GetInstance().tagQuery.GetOne(TagEnum.embassy);
+                if (embassy != null)
                 {
                     // The coalition dialog opens only from this callback, after the embassy has
                     // refreshed its coalition inputs; with no embassy nothing opens.
-                    one.GetAndUpdateCoalitionInputs(delegate
+                    embassy.GetAndUpdateCoalitionInputs(delegate
                         {
                             WinMgr.GetInstance().ShowCoalitionUpgradeWin(this.m_type, this.m_armory, true);
                         });
@@ -195,10 +195,10 @@ public class ResearchSlotController : MonoBehaviour
             GlobalMessage.Add(string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("trainspell_max_level"), entityConfig.GetDisplayName()));
             return;
         }
-        EntityController one = Main.GetInstance().tagQuery.GetOne(TagEnum.embassy);
-        if (one != null)
+        EntityController embassy = Main.GetInstance().tagQuery.GetOne(TagEnum.embassy);
+        if (embassy != null)
         {
-            one.GetAndUpdateCoalitionInputs(delegate
+            embassy.GetAndUpdateCoalitionInputs(delegate
                 {
                     WinMgr.GetInstance().ShowCoalitionUpgradeWin(this.m_type, this.m_armory, false);
                 });
@@ -276,141 +276,135 @@ public class ResearchSlotController : MonoBehaviour
             this.m_percentDiscount = coalitionHelperConfig.GetResearchPercentDiscount(coalitionLevel + 1);
         }
 
-        bool flag = Main.GetInstance().pm.IsTroopUnlocked(this.m_type);
-        bool flag2 = this.m_armory.IsResearching() && this.m_armory.IsItemBeingResearched(this.m_type);
-        int num = 0;
+        bool troopUnlocked = Main.GetInstance().pm.IsTroopUnlocked(this.m_type);
+        bool beingResearched = this.m_armory.IsResearching() && this.m_armory.IsItemBeingResearched(this.m_type);
+        int requiredLevel = 0;
         if (this.CategoryIsTroop())
         {
-            num = Util.GetBlacksmithRequirement(this.m_type);
+            requiredLevel = Util.GetBlacksmithRequirement(this.m_type);
         }
         else if (this.m_category == 1)
         {
-            num = Util.GetTempleRequirement(this.m_type);
+            requiredLevel = Util.GetTempleRequirement(this.m_type);
         }
         else if (this.m_category == 5)
         {
-            num = Util.GetEmbassyRequirement(this.m_type);
+            requiredLevel = Util.GetEmbassyRequirement(this.m_type);
         }
 
         // While this item is being researched no requirement is shown. Otherwise the first
         // matching reason wins, in this order: no building, max level, expedition, spell or
         // coalition max level, locked general, building level too low.
-        if (!flag2)
+        if (!beingResearched)
         {
             // A level below 1 means no building of the needed kind exists; the text asks for level
             // 1 of it.
-            if (this.GetReqBuildingLevel() < 1 && this.CategoryIsTroop() && flag)
+            if (this.GetReqBuildingLevel() < 1 && this.CategoryIsTroop() && troopUnlocked)
             {
-                string text = this.m_armory.GetDisplayName();
+                string buildingName = this.m_armory.GetDisplayName();
                 if (this.m_category == 2)
                 {
-                    text = Main.GetInstance().miscMessagesMgr.GetWithLoc("castle_postfix");
+                    buildingName = Main.GetInstance().miscMessagesMgr.GetWithLoc("castle_postfix");
                 }
                 else if (this.m_category == 3)
                 {
-                    text = Main.GetInstance().miscMessagesMgr.GetWithLoc("factory_postfix");
+                    buildingName = Main.GetInstance().miscMessagesMgr.GetWithLoc("factory_postfix");
                 }
                 else if (this.m_category == 4)
                 {
-                    text = Main.GetInstance().miscMessagesMgr.GetWithLoc("airstrip_postfix");
+                    buildingName = Main.GetInstance().miscMessagesMgr.GetWithLoc("airstrip_postfix");
                 }
-                string text2 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), 1, text);
-                this.reqLabel.text = text2;
+                this.reqLabel.text = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), 1, buildingName);
                 this.reqLabel.gameObject.SetActive(true);
             }
-            else if (this.CategoryIsTroop() && flag && TroopConfig.UnitAtMaxLevel(this.m_type))
+            else if (this.CategoryIsTroop() && troopUnlocked && TroopConfig.UnitAtMaxLevel(this.m_type))
             {
-                string withLoc = Main.GetInstance().miscMessagesMgr.GetWithLoc("research_no_more_upgrades");
-                this.reqLabel.text = withLoc;
+                this.reqLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("research_no_more_upgrades");
                 this.reqLabel.gameObject.SetActive(true);
             }
-            else if (this.CategoryIsTroop() && flag && this.IsOnExpedition())
+            else if (this.CategoryIsTroop() && troopUnlocked && this.IsOnExpedition())
             {
-                string withLoc2 = Main.GetInstance().miscMessagesMgr.GetWithLoc("unavailable_general_expedition");
-                this.reqLabel.text = withLoc2;
+                this.reqLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("unavailable_general_expedition");
                 this.reqLabel.gameObject.SetActive(true);
             }
             else if (this.m_category == 1 && SpellMgr.instance.IsMaxLevel(this.m_type))
             {
-                string withLoc3 = Main.GetInstance().miscMessagesMgr.GetWithLoc("research_no_more_upgrades_spell");
-                this.reqLabel.text = withLoc3;
+                this.reqLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("research_no_more_upgrades_spell");
                 this.reqLabel.gameObject.SetActive(true);
             }
             else if (this.m_category == 5 && this.IsCoalitionMaxLevel())
             {
-                string withLoc4 = Main.GetInstance().miscMessagesMgr.GetWithLoc("research_no_more_upgrades_coalition");
-                this.reqLabel.text = withLoc4;
+                this.reqLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("research_no_more_upgrades_coalition");
                 this.reqLabel.gameObject.SetActive(true);
             }
-            else if (this.m_type == TagEnum.general_hannibal && !flag)
+            else if (this.m_type == TagEnum.general_hannibal && !troopUnlocked)
             {
-                string withLoc5 = Main.GetInstance().miscMessagesMgr.GetWithLoc("unlock_hannibal");
-                this.reqLabel.text = withLoc5;
+                this.reqLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("unlock_hannibal");
                 this.reqLabel.gameObject.SetActive(true);
             }
-            else if (this.GetReqBuildingLevel() < num)
+            else if (this.GetReqBuildingLevel() < requiredLevel)
             {
-                string text3 = this.m_armory.GetDisplayName();
+                string buildingName = this.m_armory.GetDisplayName();
                 // This default text names the armory; the category branches below replace it with
                 // the matching building name.
-                string text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), num, text3);
+                string requirementText = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), requiredLevel, buildingName);
                 if (this.m_category == 1)
                 {
-                    text3 = Main.GetInstance().miscMessagesMgr.GetWithLoc("war_academy_postfix");
+                    buildingName = Main.GetInstance().miscMessagesMgr.GetWithLoc("war_academy_postfix");
                     if (!this.IsSpellUnlocked(this.m_type))
                     {
-                        text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_required"), this.GetSpellUnlockRequirement(this.m_type), text3);
+                        requirementText = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_required"), this.GetSpellUnlockRequirement(this.m_type), buildingName);
                     }
                     else
                     {
-                        text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), num, text3);
+                        requirementText = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), requiredLevel, buildingName);
                     }
                 }
                 else if (this.m_category == 5)
                 {
-                    text3 = Main.GetInstance().miscMessagesMgr.GetWithLoc("embassy_postfix");
+                    buildingName = Main.GetInstance().miscMessagesMgr.GetWithLoc("embassy_postfix");
                     if (!this.IsCoalitionUnlocked(this.m_type))
                     {
-                        int coalitionReq = (Main.GetInstance().tagQuery.GetOne(TagEnum.embassy) == null) ? num : this.GetCoalitionUnlockRequirement(this.m_type);
-                        text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_required"), coalitionReq, text3);
+                        int coalitionReq = (Main.GetInstance().tagQuery.GetOne(TagEnum.embassy) == null) ? requiredLevel : this.GetCoalitionUnlockRequirement(this.m_type);
+                        requirementText = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_required"), coalitionReq, buildingName);
                     }
                     else
                     {
-                        text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), num, text3);
+                        requirementText = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), requiredLevel, buildingName);
                     }
                 }
                 else if (this.m_category == 2)
                 {
-                    text3 = Main.GetInstance().miscMessagesMgr.GetWithLoc("castle_postfix");
-                    text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), num, text3);
+                    buildingName = Main.GetInstance().miscMessagesMgr.GetWithLoc("castle_postfix");
+                    requirementText = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), requiredLevel, buildingName);
                 }
                 else if (this.m_category == 3)
                 {
-                    text3 = Main.GetInstance().miscMessagesMgr.GetWithLoc("factory_postfix");
+                    buildingName = Main.GetInstance().miscMessagesMgr.GetWithLoc("factory_postfix");
                     // For an unlocked troop the text asks for a level; for a locked one it asks
-                    // for the building itself, still passing num.
-                    if (!flag)
+                    // for the building itself, still passing requiredLevel.
+                    if (!troopUnlocked)
                     {
-                        text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_required"), num, text3);
+                        requirementText = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_required"), requiredLevel, buildingName);
                     }
                     else
                     {
-                        text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), num, text3);
+                        requirementText = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), requiredLevel, buildingName);
                     }
                 }
                 else if (this.m_category == 4)
                 {
-                    text3 = Main.GetInstance().miscMessagesMgr.GetWithLoc("airstrip_postfix");
-                    if (!flag)
+                    buildingName = Main.GetInstance().miscMessagesMgr.GetWithLoc("airstrip_postfix");
+                    if (!troopUnlocked)
                     {
-                        text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_required"), num, text3);
+                        requirementText = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_required"), requiredLevel, buildingName);
                     }
                     else
                     {
-                        text4 = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), num, text3);
+                        requirementText = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("global_building_level_required"), requiredLevel, buildingName);
                     }
                 }
-                this.reqLabel.text = text4;
+                this.reqLabel.text = requirementText;
                 this.reqLabel.gameObject.SetActive(true);
             }
             else
@@ -429,7 +423,7 @@ public class ResearchSlotController : MonoBehaviour
         {
             // At max level, or when locked, the plain name is shown because there is no next level
             // to name.
-            if (!flag || TroopConfig.UnitAtMaxLevel(this.m_type))
+            if (!troopUnlocked || TroopConfig.UnitAtMaxLevel(this.m_type))
             {
                 this.nameLabel.text = TroopConfig.GetDisplayName(this.m_type);
             }
@@ -442,14 +436,14 @@ public class ResearchSlotController : MonoBehaviour
         }
         else if (this.m_category == 2)
         {
-            if (!flag || TroopConfig.UnitAtMaxLevel(this.m_type))
+            if (!troopUnlocked || TroopConfig.UnitAtMaxLevel(this.m_type))
             {
                 this.nameLabel.text = TroopConfig.GetDisplayName(this.m_type);
             }
             else
             {
-                int troopLevel2 = TroopConfig.GetUpgradeLevel(this.m_type);
-                this.nameLabel.text = TroopConfig.GetDisplayName(this.m_type, troopLevel2 + 1);
+                int troopLevel = TroopConfig.GetUpgradeLevel(this.m_type);
+                this.nameLabel.text = TroopConfig.GetDisplayName(this.m_type, troopLevel + 1);
             }
             // Shows the next level: GetUpgradeLevel 3 gives "level 4". This runs even at max
             // level, where the name shows no level.
@@ -462,25 +456,25 @@ public class ResearchSlotController : MonoBehaviour
         }
         else if (this.m_category == 5)
         {
-            EntityConfig entityConfig2 = EntityConfig.Get(this.m_type);
-            this.nameLabel.text = entityConfig2.GetDisplayName();
+            EntityConfig entityConfig = EntityConfig.Get(this.m_type);
+            this.nameLabel.text = entityConfig.GetDisplayName();
             this.levelLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_level") + " " + (Main.GetInstance().pm.GetCoalitionLevel(this.m_type) + 1).ToString();
         }
 
-        string text5 = string.Empty;
+        string costText = string.Empty;
         // A disabled slot shows the cost without error colour; the red is only for an enabled slot
         // the player cannot yet afford.
         if (!this.m_enabled)
         {
-            text5 = NumericFormatter.ToDelimitedString(this.m_costAmount) + string.Empty + UIMarkup.GetResourceTextIcon(this.m_costType);
+            costText = NumericFormatter.ToDelimitedString(this.m_costAmount) + string.Empty + UIMarkup.GetResourceTextIcon(this.m_costType);
         }
-        else if (Main.GetInstance().pm.GetTotalStat(this.m_costType) < (double)this.m_costAmount)
+        else if (Main.GetInstance().pm.GetTotalStat(this.m_costType) < this.m_costAmount)
         {
-            text5 = UIMarkup.errorColor + NumericFormatter.ToDelimitedString(this.m_costAmount) + UIMarkup.endMarkup + string.Empty + UIMarkup.GetResourceTextIcon(this.m_costType);
+            costText = UIMarkup.errorColor + NumericFormatter.ToDelimitedString(this.m_costAmount) + UIMarkup.endMarkup + string.Empty + UIMarkup.GetResourceTextIcon(this.m_costType);
         }
         else
         {
-            text5 = NumericFormatter.ToDelimitedString(this.m_costAmount) + string.Empty + UIMarkup.GetResourceTextIcon(this.m_costType);
+            costText = NumericFormatter.ToDelimitedString(this.m_costAmount) + string.Empty + UIMarkup.GetResourceTextIcon(this.m_costType);
         }
         // ShouldShowDiscount is false while this item is being researched or while the locked
         // general is shown; the cost and discount are hidden then, but the cost button sprite
@@ -490,7 +484,7 @@ public class ResearchSlotController : MonoBehaviour
             this.costLabel.gameObject.SetActive(false);
             this.discountInfoContainer.SetActive(false);
         }
-        else if (this.CategoryIsTroop() && flag && TroopConfig.UnitAtMaxLevel(this.m_type))
+        else if (this.CategoryIsTroop() && troopUnlocked && TroopConfig.UnitAtMaxLevel(this.m_type))
         {
             this.costLabel.gameObject.SetActive(false);
             this.costButtonSprite.gameObject.SetActive(false);
@@ -508,7 +502,7 @@ public class ResearchSlotController : MonoBehaviour
             this.costButtonSprite.gameObject.SetActive(false);
             this.discountInfoContainer.SetActive(false);
         }
-        else if (this.GetReqBuildingLevel() >= num)
+        else if (this.GetReqBuildingLevel() >= requiredLevel)
         {
             this.costButtonSprite.gameObject.SetActive(true);
             // With a sale active the cost moves onto the discount button and the plain cost label
@@ -517,14 +511,14 @@ public class ResearchSlotController : MonoBehaviour
             {
                 this.discountInfoContainer.SetActive(true);
                 this.costLabel.gameObject.SetActive(false);
-                this.costDiscountButtonLabel.text = text5;
+                this.costDiscountButtonLabel.text = costText;
                 this.discountInfoLabel.text = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("researchwin_sale_event_discount_label"), NumericFormatter.ToDelimitedString(this.m_percentDiscount)) + " " + UIMarkup.GetResourceTextIcon(this.m_costType);
             }
             else
             {
                 this.discountInfoContainer.SetActive(false);
                 this.costLabel.gameObject.SetActive(true);
-                this.costLabel.text = text5;
+                this.costLabel.text = costText;
             }
         }
         else
@@ -546,22 +540,22 @@ public class ResearchSlotController : MonoBehaviour
         string stringFromID = string.Empty;
         if (this.CategoryIsTroop())
         {
-            int num = Main.GetInstance().pm.GetTroopLevel(this.m_type);
+            int troopLevel = Main.GetInstance().pm.GetTroopLevel(this.m_type);
             if (!Main.GetInstance().pm.IsTroopUnlocked(this.m_type))
             {
-                num = 1;
+                troopLevel = 1;
             }
             else if (!TroopConfig.UnitAtMaxLevel(this.m_type))
             {
-                num++;
+                troopLevel++;
             }
-            stringFromID = Util.GetUnitSpriteName(this.m_type, num, string.Empty);
+            stringFromID = Util.GetUnitSpriteName(this.m_type, troopLevel, string.Empty);
             this.itemSprite.SetUISpriteNameUsingXmlId(stringFromID, false);
         }
         else if (this.m_category == 1)
         {
-            int num2 = Main.GetInstance().pm.GetSpellLevel(this.m_type);
-            stringFromID = Util.GetSpellSpriteName(this.m_type, num2);
+            int spellLevel = Main.GetInstance().pm.GetSpellLevel(this.m_type);
+            stringFromID = Util.GetSpellSpriteName(this.m_type, spellLevel);
             this.itemSprite.SetUISpriteNameUsingXmlId(stringFromID, false);
         }
         else if (this.m_category == 5)
@@ -601,22 +595,22 @@ public class ResearchSlotController : MonoBehaviour
     {
         // Order matters: a full research queue or an expedition disables the slot before
         // availability is checked; if none applies the slot stays disabled.
-        bool flag = false;
+        bool enable = false;
         if (!this.m_armory.HasOpenResearchSlot())
         {
-            flag = false;
+            enable = false;
         }
         else if (this.IsOnExpedition())
         {
-            flag = false;
+            enable = false;
         }
         else if (this.ResearchAvailable())
         {
-            flag = true;
+            enable = true;
         }
         // SetEnabled returns early when the flag is unchanged, so the per-tick call only rebuilds
         // the UI when availability flips.
-        this.SetEnabled(flag);
+        this.SetEnabled(enable);
         // Runs after SetEnabled, whose UpdateUI has just set colours, so the researching and
         // queue-full branches below override those colours for this frame.
         if (this.m_armory != null)
@@ -635,7 +629,7 @@ public class ResearchSlotController : MonoBehaviour
                 // The first argument is a bool: whether this slot's item is the one
                 // GetItemBeingResearched(true) returns, not a time value; the time scale is looked
                 // up per item.
-                this.timeLeftLabel.text = UIMarkup.GetTimeString((double)this.m_armory.GetArmoryResearchTimeLeft(this.m_armory.GetItemBeingResearched(true) == this.m_type), this.m_armory.HasArmoryTimeScale(this.m_type));
+                this.timeLeftLabel.text = UIMarkup.GetTimeString(this.m_armory.GetArmoryResearchTimeLeft(this.m_armory.GetItemBeingResearched(true) == this.m_type), this.m_armory.HasArmoryTimeScale(this.m_type));
                 this.buyButton.SetActive(false);
                 this.backSprite.color = new Color(1f, 0.95f, 0f, 1f);
                 this.nameLabel.color = new Color(1f, 1f, 1f, 1f);
@@ -696,7 +690,7 @@ public class ResearchSlotController : MonoBehaviour
 
     private bool CanAfford()
     {
-        return Main.GetInstance().pm.GetTotalStat(this.m_costType) >= (double)this.m_costAmount;
+        return Main.GetInstance().pm.GetTotalStat(this.m_costType) >= this.m_costAmount;
     }
 
     /// <summary>
@@ -717,25 +711,25 @@ public class ResearchSlotController : MonoBehaviour
         {
             return false;
         }
-        int num = 0;
+        int requiredLevel = 0;
         if (this.CategoryIsTroop())
         {
-            num = Util.GetBlacksmithRequirement(this.m_type);
+            requiredLevel = Util.GetBlacksmithRequirement(this.m_type);
         }
         else if (this.m_category == 1)
         {
-            num = Util.GetTempleRequirement(this.m_type);
+            requiredLevel = Util.GetTempleRequirement(this.m_type);
         }
         else if (this.m_category == 5)
         {
-            num = Util.GetEmbassyRequirement(this.m_type);
+            requiredLevel = Util.GetEmbassyRequirement(this.m_type);
         }
         if (this.m_category == 2 && !Main.GetInstance().pm.IsTroopUnlocked(this.m_type))
         {
             return false;
         }
-        // num stays 0 for an unknown category, so any building level passes.
-        return this.GetReqBuildingLevel() >= num;
+        // requiredLevel stays 0 for an unknown category, so any building level passes.
+        return this.GetReqBuildingLevel() >= requiredLevel;
     }
 
     /// <summary>
@@ -747,15 +741,15 @@ public class ResearchSlotController : MonoBehaviour
         EntityController result = null;
         // Starts at int.MinValue so the first non-event building found is always taken, even at
         // level 0.
-        int num = int.MinValue;
-        foreach (EntityController current in Main.GetInstance().tagQuery.Get(type))
+        int highestLevel = int.MinValue;
+        foreach (EntityController building in Main.GetInstance().tagQuery.Get(type))
         {
-            if (!current.IsEventBuilding())
+            if (!building.IsEventBuilding())
             {
-                if (current.GetLevel() > num)
+                if (building.GetLevel() > highestLevel)
                 {
-                    num = current.GetLevel();
-                    result = current;
+                    highestLevel = building.GetLevel();
+                    result = building;
                 }
             }
         }
@@ -769,33 +763,33 @@ public class ResearchSlotController : MonoBehaviour
     /// </summary>
     private int GetReqBuildingLevel()
     {
-        int num = this.m_armory.GetLevel();
+        int buildingLevel = this.m_armory.GetLevel();
         if (this.m_category == 2)
         {
-            EntityController one = Main.GetInstance().tagQuery.GetOne(TagEnum.castle);
-            num = ((!(one == null)) ? one.GetLevel() : 0);
+            EntityController castle = Main.GetInstance().tagQuery.GetOne(TagEnum.castle);
+            buildingLevel = ((!(castle == null)) ? castle.GetLevel() : 0);
         }
         else if (this.m_category == 1)
         {
-            EntityController one2 = Main.GetInstance().tagQuery.GetOne(TagEnum.war_academy);
-            num = ((!(one2 == null)) ? one2.GetLevel() : 0);
+            EntityController warAcademy = Main.GetInstance().tagQuery.GetOne(TagEnum.war_academy);
+            buildingLevel = ((!(warAcademy == null)) ? warAcademy.GetLevel() : 0);
         }
         else if (this.m_category == 5)
         {
-            EntityController one3 = Main.GetInstance().tagQuery.GetOne(TagEnum.embassy);
-            num = ((!(one3 == null)) ? one3.GetLevel() : 0);
+            EntityController embassy = Main.GetInstance().tagQuery.GetOne(TagEnum.embassy);
+            buildingLevel = ((!(embassy == null)) ? embassy.GetLevel() : 0);
         }
         else if (this.m_category == 3)
         {
-            EntityController highestLevelNonEventBuildingFound = this.GetHighestLevelNonEventBuildingFound(TagEnum.oil_barracks);
-            num = ((!(highestLevelNonEventBuildingFound == null)) ? highestLevelNonEventBuildingFound.GetLevel() : 0);
+            EntityController oilBarracks = this.GetHighestLevelNonEventBuildingFound(TagEnum.oil_barracks);
+            buildingLevel = ((!(oilBarracks == null)) ? oilBarracks.GetLevel() : 0);
         }
         else if (this.m_category == 4)
         {
-            EntityController highestLevelNonEventBuildingFound2 = this.GetHighestLevelNonEventBuildingFound(TagEnum.air_barracks);
-            num = ((!(highestLevelNonEventBuildingFound2 == null)) ? highestLevelNonEventBuildingFound2.GetLevel() : 0);
+            EntityController airBarracks = this.GetHighestLevelNonEventBuildingFound(TagEnum.air_barracks);
+            buildingLevel = ((!(airBarracks == null)) ? airBarracks.GetLevel() : 0);
         }
-        return num;
+        return buildingLevel;
     }
 
     /// <summary>
@@ -805,14 +799,14 @@ public class ResearchSlotController : MonoBehaviour
     /// </summary>
     public int GetSpellUnlockRequirement(TagEnum spellType)
     {
-        TagEnum tagFromString = Tag.GetTagFromString(Tag.GetStringFromTag(spellType) + "_unlocked");
+        TagEnum unlockTag = Tag.GetTagFromString(Tag.GetStringFromTag(spellType) + "_unlocked");
         EntityConfig entityConfig = EntityConfig.Get(TagEnum.spell_factory);
-        foreach (UpgradeConfig current in entityConfig.upgradeHelperConfig.upgradeConfigs)
+        foreach (UpgradeConfig upgradeConfig in entityConfig.upgradeHelperConfig.upgradeConfigs)
         {
-            int level = current.level;
-            foreach (DeltaConfig current2 in current.nonPersistentPlayerDeltas)
+            int level = upgradeConfig.level;
+            foreach (DeltaConfig delta in upgradeConfig.nonPersistentPlayerDeltas)
             {
-                if (current2.tag == tagFromString)
+                if (delta.tag == unlockTag)
                 {
                     return level;
                 }
@@ -826,23 +820,23 @@ public class ResearchSlotController : MonoBehaviour
     /// </summary>
     public int GetCoalitionUnlockRequirement(TagEnum coalition)
     {
-        EntityController one = Main.GetInstance().tagQuery.GetOne(TagEnum.embassy);
+        EntityController embassy = Main.GetInstance().tagQuery.GetOne(TagEnum.embassy);
         string recipeName = Util.GetCoalitionRecipeName(coalition);
-        RecipeConfig recipe = one.GetRecipe(recipeName);
+        RecipeConfig recipe = embassy.GetRecipe(recipeName);
         return recipe.minLevel;
     }
 
     public bool IsSpellUnlocked(TagEnum spellType)
     {
-        EntityController one = Main.GetInstance().tagQuery.GetOne(TagEnum.spell_factory);
+        EntityController spellFactory = Main.GetInstance().tagQuery.GetOne(TagEnum.spell_factory);
         // Without a spell factory every spell counts as locked.
-        return !(one == null) && one.GetLevel() >= this.GetSpellUnlockRequirement(spellType);
+        return !(spellFactory == null) && spellFactory.GetLevel() >= this.GetSpellUnlockRequirement(spellType);
     }
 
     public bool IsCoalitionUnlocked(TagEnum coalition)
     {
-        EntityController one = Main.GetInstance().tagQuery.GetOne(TagEnum.embassy);
-        return !(one == null) && one.GetLevel() >= this.GetCoalitionUnlockRequirement(coalition);
+        EntityController embassy = Main.GetInstance().tagQuery.GetOne(TagEnum.embassy);
+        return !(embassy == null) && embassy.GetLevel() >= this.GetCoalitionUnlockRequirement(coalition);
     }
 
     /// <summary>
