@@ -167,9 +167,9 @@ public class ExpansionHelper
 	{
 		// Elapsed work counts in scaled time, so with a time scale of 2.0, 60 real seconds remove
 		// 120 seconds from the job. The result goes negative once the job has overrun.
-		double num = (Main.getTime() - m_startTime) * m_timeScale;
+		double scaledElapsed = (Main.getTime() - m_startTime) * m_timeScale;
 		double rampingTime = GetRampingTime();
-		return rampingTime - num;
+		return rampingTime - scaledElapsed;
 	}
 
 	public bool HasTimeScale()
@@ -232,17 +232,17 @@ public class ExpansionHelper
 			// started at or before now, this one included, because nextState is already
 			// "state_clearing".
 			m_currentExpansions = FuzzedInt.Create(ref currentCoefficients, ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED));
-			int num = 0;
-			foreach (EntityController item in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
+			int earlierClears = 0;
+			foreach (EntityController expansion in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
 			{
 				// Clears that started at or before this one count toward the snapshot, so parallel
 				// clears each pay and wait for the next step up.
-				if (item.IsBeingCleared() && item.GetJobStartTime() <= ((m_startTime == 0.0) ? Main.getTime() : m_startTime))
+				if (expansion.IsBeingCleared() && expansion.GetJobStartTime() <= ((m_startTime == 0.0) ? Main.getTime() : m_startTime))
 				{
-					num++;
+					earlierClears++;
 				}
 			}
-			m_currentExpansions = FuzzedInt.CreateAndAdd(ref currentCoefficients, m_currentExpansions, num);
+			m_currentExpansions = FuzzedInt.CreateAndAdd(ref currentCoefficients, m_currentExpansions, earlierClears);
 			Main.GetInstance().citizenManager.StartCitizenJob(ec);
 			Main.GetInstance().UpdateEntity(ec);
 		}
@@ -278,15 +278,15 @@ public class ExpansionHelper
 		// Divisor 2 gives a half refund. It drops to 1, a full refund, while less than
 		// FREE_CANCEL_BUFFER of scaled time has passed. Integer division rounds down, so 75 paid
 		// gives back 37 after the buffer.
-		int num = 2;
-		double num2 = GetRampingTime() - GetJobTimeLeft();
-		if (num2 < (double)GlobalVars.FREE_CANCEL_BUFFER)
+		int divisor = 2;
+		double scaledElapsed = GetRampingTime() - GetJobTimeLeft();
+		if (scaledElapsed < GlobalVars.FREE_CANCEL_BUFFER)
 		{
-			num = 1;
+			divisor = 1;
 		}
 		// The refund is based on m_paid, the amount recorded at StartClear, not the current price.
 		// An instant clear never records it, so it refunds 0.
-		return new KeyValuePair<TagEnum, int>(GetRampingCostType(), m_paid.Get(ref paidCoefficients) / num);
+		return new KeyValuePair<TagEnum, int>(GetRampingCostType(), m_paid.Get(ref paidCoefficients) / divisor);
 	}
 
 	public void FinishClear()
@@ -303,10 +303,9 @@ public class ExpansionHelper
 		{
 			// The discount bonus is a percentage of the tier's cost, refunded after the clear. For
 			// example, a cost of 200 with a 10 bonus refunds 20.
-			int num = ExpansionsConfig.GetRampingCost(GetTier()).amount.Get(ref ExpansionCost.amountCoefficients) * expansionCostDiscountBonus / 100;
-			string withLoc = Main.GetInstance().miscMessagesMgr.GetWithLoc("expansion_refund");
-			GlobalMessage.Add(string.Format(withLoc, num, UIMarkup.GetResourceTextIcon(GetRampingCostType())));
-			ec.pm.SimAdd(GetRampingCostType(), num);
+			int discountRefund = ExpansionsConfig.GetRampingCost(GetTier()).amount.Get(ref ExpansionCost.amountCoefficients) * expansionCostDiscountBonus / 100;
+			GlobalMessage.Add(string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("expansion_refund"), discountRefund, UIMarkup.GetResourceTextIcon(GetRampingCostType())));
+			ec.pm.SimAdd(GetRampingCostType(), discountRefund);
 		}
 		// The purchase count rises only here, so prices and tiers for later expansions step up
 		// once the clear is done.
@@ -326,9 +325,9 @@ public class ExpansionHelper
 		// the rewards reach the server together.
 		Main.GetInstance().SavePlayerState();
 		Main.GetInstance().GetServer().FlushAllBatches();
-		foreach (EntityController item in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
+		foreach (EntityController expansion in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
 		{
-			item.HideOuterLayer();
+			expansion.HideOuterLayer();
 		}
 	}
 
@@ -347,51 +346,50 @@ public class ExpansionHelper
 	public void SpawnObjects(Bounds spawnBounds)
 	{
 		int tier = GetTier();
-		List<EntityController> list = new List<EntityController>();
-		List<EntityController> list2 = new List<EntityController>();
+		List<EntityController> spawned = new List<EntityController>();
+		List<EntityController> placed = new List<EntityController>();
 		ExpansionClearConfig expansionClear = Main.gameConfig.expansions.GetExpansionClear(tier);
-		foreach (TagEnum item in expansionClear.objectsSpawned)
+		foreach (TagEnum objectType in expansionClear.objectsSpawned)
 		{
-			EntityController item2 = GameObjectFactory.CreateEntityByConfig(item, ec.pm);
-			list.Add(item2);
+			spawned.Add(GameObjectFactory.CreateEntityByConfig(objectType, ec.pm));
 		}
 		// The comparer puts non-hunters first and larger footprints first within each group, so
 		// the biggest static objects get free space first. It never returns 0, so equal items are
 		// ordered arbitrarily.
-		list.Sort((EntityController ec1, EntityController ec2) => (ec1.CanHunt() && !ec2.CanHunt()) ? 1 : ((!ec1.CanHunt() && ec2.CanHunt()) ? (-1) : ((ec1.GetFootprintSize() <= ec2.GetFootprintSize()) ? 1 : (-1))));
-		foreach (EntityController item3 in list)
+		spawned.Sort((EntityController ec1, EntityController ec2) => (ec1.CanHunt() && !ec2.CanHunt()) ? 1 : ((!ec1.CanHunt() && ec2.CanHunt()) ? (-1) : ((ec1.GetFootprintSize() <= ec2.GetFootprintSize()) ? 1 : (-1))));
+		foreach (EntityController spawnedObject in spawned)
 		{
-			bool flag = false;
-			Vector3 vector = default(Vector3);
-			int num = 0;
+			bool fits = false;
+			Vector3 position = default(Vector3);
+			int tries = 0;
 			// Up to 11 random positions are tried against objects already placed.
 			while (true)
 			{
-				vector = Util.ClampV3(Util.GetRandomInBounds(spawnBounds));
-				item3.ForcePosition(vector);
-				num++;
-				flag = IsValidPosition(item3, list2);
-				if (flag)
+				position = Util.ClampV3(Util.GetRandomInBounds(spawnBounds));
+				spawnedObject.ForcePosition(position);
+				tries++;
+				fits = IsValidPosition(spawnedObject, placed);
+				if (fits)
 				{
-					list2.Add(item3);
+					placed.Add(spawnedObject);
 				}
-				if (flag || num > 10)
+				if (fits || tries > 10)
 				{
 					break;
 				}
 			}
 			// Hunters skip the grid scan, since they are not limited to one spot.
-			if (!flag && !item3.CanHunt())
+			if (!fits && !spawnedObject.CanHunt())
 			{
 				for (int i = (int)spawnBounds.min.x; i < (int)spawnBounds.max.x; i++)
 				{
 					for (int j = (int)spawnBounds.min.y; j < (int)spawnBounds.max.y; j++)
 					{
-						item3.ForcePosition(new Vector3(i, j, 0f));
-						flag = IsValidPosition(item3, list2);
-						if (flag)
+						spawnedObject.ForcePosition(new Vector3(i, j, 0f));
+						fits = IsValidPosition(spawnedObject, placed);
+						if (fits)
 						{
-							list2.Add(item3);
+							placed.Add(spawnedObject);
 							break;
 						}
 					}
@@ -399,16 +397,16 @@ public class ExpansionHelper
 			}
 			// If nothing fit, the object is placed at the last random position even though it
 			// overlaps, so every configured object is still spawned.
-			if (!flag)
+			if (!fits)
 			{
-				item3.ForcePosition(vector);
-				list2.Add(item3);
+				spawnedObject.ForcePosition(position);
+				placed.Add(spawnedObject);
 			}
-			item3.UpdateDisplay(false);
-			Main.GetInstance().AddToSimulation(item3);
+			spawnedObject.UpdateDisplay(false);
+			Main.GetInstance().AddToSimulation(spawnedObject);
 			// Marks the forced position as valid to save, so it is kept on reload.
-			item3.isobody.MarkPositionSafeForPersistence();
-			Main.GetInstance().InsertEntity(item3);
+			spawnedObject.isobody.MarkPositionSafeForPersistence();
+			Main.GetInstance().InsertEntity(spawnedObject);
 		}
 		foreach (DeltaConfig reward in expansionClear.rewards)
 		{
@@ -423,21 +421,21 @@ public class ExpansionHelper
 
 	private int GetTier()
 	{
-		int totalStat = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
+		int purchased = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
 		// Tier is the purchase count capped at 42. Tier 0 is the first clear.
-		if (totalStat == 0)
+		if (purchased == 0)
 		{
 			return 0;
 		}
-		if (totalStat == 1)
+		if (purchased == 1)
 		{
 			return 1;
 		}
-		if (totalStat >= 42)
+		if (purchased >= 42)
 		{
 			return 42;
 		}
-		return totalStat;
+		return purchased;
 	}
 
 	public string GetJobType()
@@ -472,10 +470,10 @@ public class ExpansionHelper
 
 	private void UpdateProgressBar()
 	{
-		double num = (Main.getTime() - m_startTime) * m_timeScale;
+		double scaledElapsed = (Main.getTime() - m_startTime) * m_timeScale;
 		double rampingTime = GetRampingTime();
-		m_overlay.UpdateProgressBarSlider((float)(Math.Min(num, rampingTime) / rampingTime));
-		m_overlay.UpdateProgressBarText(UIMarkup.GetTimeString(Math.Round(rampingTime - num)));
+		m_overlay.UpdateProgressBarSlider((float)(Math.Min(scaledElapsed, rampingTime) / rampingTime));
+		m_overlay.UpdateProgressBarText(UIMarkup.GetTimeString(Math.Round(rampingTime - scaledElapsed)));
 	}
 
 	public void InitOnceOnCreateNew()
@@ -578,11 +576,11 @@ public class ExpansionHelper
 			// button is shown.
 			if (ec.pm.GetTotalStat(TagEnum.STAT_FTUE_INITIAL_FINISHED) > 0 && GlobalVars.InstantToSpeedUpOverride && Util.HasActiveArchive() && jobBuyThroughCost > 0)
 			{
-				ActionIconData actionIconData2 = new ActionIconData();
-				actionIconData2.id = "action_finish";
-				actionIconData2.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_speed_up");
-				actionIconData2.icon = "finish";
-				actionIconData2.action = delegate
+				ActionIconData speedUpAction = new ActionIconData();
+				speedUpAction.id = "action_finish";
+				speedUpAction.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_speed_up");
+				speedUpAction.icon = "finish";
+				speedUpAction.action = delegate
 				{
 					if (m_speedUpInFlight)
 					{
@@ -596,17 +594,17 @@ public class ExpansionHelper
 						WinMgr.GetInstance().ShowSpeedUpUseWin(speedableTarget);
 					}
 				};
-				actionIconDataList.Add(actionIconData2);
+				actionIconDataList.Add(speedUpAction);
 			}
 			else
 			{
-				ActionIconData actionIconData3 = new ActionIconData();
-				actionIconData3.id = "action_finish";
-				actionIconData3.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_finish");
-				actionIconData3.cost = jobBuyThroughCost;
-				actionIconData3.costType = TagEnum.GEMS;
-				actionIconData3.icon = "finish";
-				actionIconData3.action = delegate
+				ActionIconData finishAction = new ActionIconData();
+				finishAction.id = "action_finish";
+				finishAction.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_finish");
+				finishAction.cost = jobBuyThroughCost;
+				finishAction.costType = TagEnum.GEMS;
+				finishAction.icon = "finish";
+				finishAction.action = delegate
 				{
 					if (m_speedUpInFlight)
 					{
@@ -621,16 +619,16 @@ public class ExpansionHelper
 						WinMgr.GetInstance().NotEnoughCrowns();
 					}
 				};
-				actionIconDataList.Add(actionIconData3);
+				actionIconDataList.Add(finishAction);
 			}
 			// Canceling is unavailable while the scripted flow is enabled.
 			if (!RailsMgr.Instance.IsEnabled())
 			{
-				ActionIconData actionIconData4 = new ActionIconData();
-				actionIconData4.id = "action_cancel";
-				actionIconData4.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_cancel");
-				actionIconData4.icon = "cancel";
-				actionIconData4.action = delegate
+				ActionIconData cancelAction = new ActionIconData();
+				cancelAction.id = "action_cancel";
+				cancelAction.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_cancel");
+				cancelAction.icon = "cancel";
+				cancelAction.action = delegate
 				{
 					if (m_speedUpInFlight)
 					{
@@ -639,8 +637,8 @@ public class ExpansionHelper
 					else
 					{
 						string key = "popup_expansion_refund_half";
-						double num = GetRampingTime() - GetJobTimeLeft();
-						if (num < (double)GlobalVars.FREE_CANCEL_BUFFER)
+						double scaledElapsed = GetRampingTime() - GetJobTimeLeft();
+						if (scaledElapsed < GlobalVars.FREE_CANCEL_BUFFER)
 						{
 							key = "popup_expansion_refund_full";
 						}
@@ -658,7 +656,7 @@ public class ExpansionHelper
 						});
 					}
 				};
-				actionIconDataList.Add(actionIconData4);
+				actionIconDataList.Add(cancelAction);
 			}
 		}
 	}
@@ -667,8 +665,8 @@ public class ExpansionHelper
 	{
 		// The resource type is looked up at purchases + 1, while the amount in
 		// GetRampingCostAmount starts at index purchases.
-		int totalStat = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
-		int index = totalStat + 1;
+		int purchased = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
+		int index = purchased + 1;
 		return ExpansionsConfig.GetRampingCost(index).resource;
 	}
 
@@ -678,38 +676,38 @@ public class ExpansionHelper
 		// than this one, or no later than now if this one has not started. With 3 purchased and 2
 		// earlier clears running, entry 5 is used. Past the end of the table, the max entry
 		// applies.
-		int num = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
-		int num2 = 0;
-		foreach (EntityController item in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
+		int priceIndex = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
+		int earlierClears = 0;
+		foreach (EntityController expansion in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
 		{
-			if (item.IsBeingCleared() && item.GetJobStartTime() <= ((m_startTime == 0.0) ? Main.getTime() : m_startTime))
+			if (expansion.IsBeingCleared() && expansion.GetJobStartTime() <= ((m_startTime == 0.0) ? Main.getTime() : m_startTime))
 			{
-				num2++;
+				earlierClears++;
 			}
 		}
-		num += num2;
-		if (ExpansionsConfig.GetNumRampingCosts() > num)
+		priceIndex += earlierClears;
+		if (ExpansionsConfig.GetNumRampingCosts() > priceIndex)
 		{
-			return ExpansionsConfig.GetRampingCost(num).amount.Get(ref ExpansionCost.amountCoefficients);
+			return ExpansionsConfig.GetRampingCost(priceIndex).amount.Get(ref ExpansionCost.amountCoefficients);
 		}
 		return GetRampingCostMaxAmount();
 	}
 
 	public int GetOriginalRampingCostAmount()
 	{
-		int num = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
-		int num2 = 0;
-		foreach (EntityController item in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
+		int priceIndex = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
+		int earlierClears = 0;
+		foreach (EntityController expansion in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
 		{
-			if (item.IsBeingCleared() && item.GetJobStartTime() <= ((m_startTime == 0.0) ? Main.getTime() : m_startTime))
+			if (expansion.IsBeingCleared() && expansion.GetJobStartTime() <= ((m_startTime == 0.0) ? Main.getTime() : m_startTime))
 			{
-				num2++;
+				earlierClears++;
 			}
 		}
-		num += num2;
-		if (ExpansionsConfig.GetNumRampingCosts() > num)
+		priceIndex += earlierClears;
+		if (ExpansionsConfig.GetNumRampingCosts() > priceIndex)
 		{
-			return ExpansionsConfig.GetRampingCost(num).originalAmount;
+			return ExpansionsConfig.GetRampingCost(priceIndex).originalAmount;
 		}
 		return GetOriginalRampingCostMaxAmount();
 	}
@@ -743,85 +741,83 @@ public class ExpansionHelper
 
 	public double GetRampingTime(int rampingOffset = 0)
 	{
-		int num = 0;
+		int expansionCount = 0;
 		// A nonzero m_currentExpansions is the snapshot taken at StartClear, so the duration stays
 		// fixed when other clears start or finish later. Zero means no snapshot, and the count is
 		// recomputed the same way as the price.
 		if (m_currentExpansions.Get(ref currentCoefficients) == 0)
 		{
-			num = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
-			int num2 = 0;
-			foreach (EntityController item in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
+			expansionCount = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
+			int earlierClears = 0;
+			foreach (EntityController expansion in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
 			{
-				if (item.IsBeingCleared() && item.GetJobStartTime() <= ((m_startTime == 0.0) ? Main.getTime() : m_startTime))
+				if (expansion.IsBeingCleared() && expansion.GetJobStartTime() <= ((m_startTime == 0.0) ? Main.getTime() : m_startTime))
 				{
-					num2++;
+					earlierClears++;
 				}
 			}
-			num += num2;
+			expansionCount += earlierClears;
 		}
 		else
 		{
-			num = m_currentExpansions.Get(ref currentCoefficients);
+			expansionCount = m_currentExpansions.Get(ref currentCoefficients);
 		}
-		num += rampingOffset;
-		double num4;
-		if (ExpansionsConfig.GetNumRampingCosts() >= num)
+		expansionCount += rampingOffset;
+		double minutes;
+		if (ExpansionsConfig.GetNumRampingCosts() >= expansionCount)
 		{
-			// Durations are indexed at num - 1 and are configured in minutes. The final * 60
+			// Durations are indexed at expansionCount - 1 and are configured in minutes. The final * 60
 			// converts to seconds. For example, 10 minutes with a 20% tech bonus gives 8 * 60 =
 			// 480 seconds.
-			double num3 = ExpansionsConfig.GetRampingCost(num - 1).time;
-			num4 = num3;
+			minutes = ExpansionsConfig.GetRampingCost(expansionCount - 1).time;
 		}
 		else
 		{
-			num4 = GetRampingTimeMax();
+			minutes = GetRampingTimeMax();
 		}
-		int totalStat = ec.pm.GetTotalStat(TagEnum.TECH_EXPANSION_CLEARING_TIME_BONUS);
+		int timeBonus = ec.pm.GetTotalStat(TagEnum.TECH_EXPANSION_CLEARING_TIME_BONUS);
 		// A bonus of 100 or more makes the time zero or negative, which finishes the job on the
 		// next tick.
-		if (totalStat > 0)
+		if (timeBonus > 0)
 		{
-			num4 *= (double)(100 - totalStat) / 100.0;
+			minutes *= (100 - timeBonus) / 100.0;
 		}
-		return num4 * 60.0;
+		return minutes * 60.0;
 	}
 
 	public int GetNumExpansionsBeingCleared()
 	{
-		int num = 0;
-		foreach (EntityController item in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
+		int count = 0;
+		foreach (EntityController expansion in Main.GetInstance().tagQuery.Get(TagEnum.expansion))
 		{
-			if (item.IsBeingCleared())
+			if (expansion.IsBeingCleared())
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public double GetNextClearTime()
 	{
-		int num = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
-		num += GetNumExpansionsBeingCleared();
-		num++;
-		double num3;
-		if (ExpansionsConfig.GetNumRampingCosts() >= num)
+		int expansionCount = ec.pm.GetTotalStat(TagEnum.EXPANSIONS_PURCHASED);
+		expansionCount += GetNumExpansionsBeingCleared();
+		expansionCount++;
+		double minutes;
+		if (ExpansionsConfig.GetNumRampingCosts() >= expansionCount)
 		{
-			double num2 = ExpansionsConfig.GetRampingCost(num - 1).time;
-			num3 = num2;
+			minutes = ExpansionsConfig.GetRampingCost(expansionCount - 1).time;
 		}
 		else
 		{
-			num3 = GetRampingTimeMax();
+			minutes = GetRampingTimeMax();
 		}
-		int totalStat = ec.pm.GetTotalStat(TagEnum.TECH_EXPANSION_CLEARING_TIME_BONUS);
-		if (totalStat > 0)
+		int timeBonus = ec.pm.GetTotalStat(TagEnum.TECH_EXPANSION_CLEARING_TIME_BONUS);
+		if (timeBonus > 0)
 		{
-			num3 *= (double)(100 - totalStat) / 100.0;
+			minutes *= (100 - timeBonus) / 100.0;
 		}
-		return num3 * 60.0;
+		return minutes * 60.0;
 	}
 
 	private TagEnum GetRampingCostMaxType()
@@ -947,8 +943,8 @@ public class ExpansionHelper
 		if (Main.GetInstance().IsAtPeacefulHome() && m_stateMachine.nextState == "state_clearing")
 		{
 			// The citizen job resumes only if the clear has not already run out while away.
-			bool flag = (Main.getTime() - m_startTime) * m_timeScale >= GetRampingTime();
-			if (!flag)
+			bool finished = (Main.getTime() - m_startTime) * m_timeScale >= GetRampingTime();
+			if (!finished)
 			{
 				Main.GetInstance().citizenManager.ContinueCitizenJob(ec);
 			}
