@@ -90,8 +90,8 @@ public class RailsMgr : MonoBehaviour
             {
                 return false;
             }
-            bool flag = this.m_currentStep.config.tags.Contains(TagEnum.arrow) || this.m_currentStep.config.tags.Contains(TagEnum.talking_head) || this.m_currentStep.config.tags.Contains(TagEnum.talking_head_flip);
-            if (flag)
+            bool showsGuide = this.m_currentStep.config.tags.Contains(TagEnum.arrow) || this.m_currentStep.config.tags.Contains(TagEnum.talking_head) || this.m_currentStep.config.tags.Contains(TagEnum.talking_head_flip);
+            if (showsGuide)
             {
                 return true;
             }
@@ -112,8 +112,8 @@ public class RailsMgr : MonoBehaviour
             {
                 while (enumerator.MoveNext())
                 {
-                    GameObject current = enumerator.Current;
-                    UnityEngine.Object.Destroy(current);
+                    GameObject arrow = enumerator.Current;
+                    UnityEngine.Object.Destroy(arrow);
                 }
             }
             this.m_worldArrows.Clear();
@@ -192,9 +192,9 @@ public class RailsMgr : MonoBehaviour
             }
             this.m_currentStep = null;
             this.m_currentSteps = new List<RailStep>();
-            foreach (RailStepConfig current in RailConfig.GetRailConfig(this.m_railId).railSteps)
+            foreach (RailStepConfig stepConfig in RailConfig.GetRailConfig(this.m_railId).railSteps)
             {
-                this.m_currentSteps.Add(new RailStep(current));
+                this.m_currentSteps.Add(new RailStep(stepConfig));
             }
             // The HUD arrow is built once and reused by every rail. The sprite sits 250 scaled
             // units below its container, and the container is turned -90 degrees. The arrow starts
@@ -315,7 +315,7 @@ public class RailsMgr : MonoBehaviour
     /// Rebuilds HUD visibility after a resume by replaying the UI tags of the saved rail, from step
     /// 0 up to and including the saved "rail_child" index. For example, rail_child "3" applies
     /// steps 0, 1, 2 and 3, because the loop breaks once the counter reaches 4. A rail_child that
-    /// fails to parse leaves num at 0, so only step 0 is replayed. The m_needsUpdating flag limits
+    /// fails to parse leaves savedStep at 0, so only step 0 is replayed. The m_needsUpdating flag limits
     /// this to once; Reset re-arms it when the HUD window exists.
     /// </summary>
     private void FTUEHideUILogic()
@@ -323,17 +323,17 @@ public class RailsMgr : MonoBehaviour
         if (Main.GetInstance().pm.attribs.attribs.ContainsKey("rail") && Main.GetInstance().pm.attribs.attribs["rail"] != null && this.m_needsUpdating)
         {
             this.m_needsUpdating = false;
-            string text = Main.GetInstance().pm.attribs.attribs["rail"];
-            int num = 0;
+            string railId = Main.GetInstance().pm.attribs.attribs["rail"];
+            int savedStep = 0;
             // The TryParse result is ignored. A missing or non-numeric value falls back to 0.
-            int.TryParse(Main.GetInstance().pm.attribs.attribs["rail_child"], out num);
-            int num2 = 0;
-            using (List<RailStepConfig>.Enumerator enumerator = RailConfig.GetRailConfig(text).railSteps.GetEnumerator())
+            int.TryParse(Main.GetInstance().pm.attribs.attribs["rail_child"], out savedStep);
+            int stepsReplayed = 0;
+            using (List<RailStepConfig>.Enumerator enumerator = RailConfig.GetRailConfig(railId).railSteps.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    RailStepConfig current = enumerator.Current;
-                    RailStep railStep = new RailStep(current);
+                    RailStepConfig stepConfig = enumerator.Current;
+                    RailStep railStep = new RailStep(stepConfig);
                     if (railStep.config.tags.Contains(TagEnum.hide_bottom_ui_anchors))
                     {
                         WinMgr.GetInstance().HideBottomRightAndLeftAnchors();
@@ -361,8 +361,8 @@ public class RailsMgr : MonoBehaviour
                     }
                     // Counting after the tag checks ensures the saved step itself is included in
                     // the replay.
-                    num2++;
-                    if (num2 > num)
+                    stepsReplayed++;
+                    if (stepsReplayed > savedStep)
                     {
                         break;
                     }
@@ -423,13 +423,13 @@ public class RailsMgr : MonoBehaviour
                 }
                 if (step.config.tags.Contains(TagEnum.on_ftue_battle_complete))
                 {
-                    IList<EntityController> list = Main.GetInstance().tagQuery.Get(TagEnum.troop_camp);
-                    using (IEnumerator<EntityController> enumerator = list.GetEnumerator())
+                    IList<EntityController> camps = Main.GetInstance().tagQuery.Get(TagEnum.troop_camp);
+                    using (IEnumerator<EntityController> enumerator = camps.GetEnumerator())
                     {
                         while (enumerator.MoveNext())
                         {
-                            EntityController current = enumerator.Current;
-                            current.RemoveAllTroops();
+                            EntityController camp = enumerator.Current;
+                            camp.RemoveAllTroops();
                         }
                     }
                 }
@@ -451,47 +451,46 @@ public class RailsMgr : MonoBehaviour
                     }
                     else
                     {
-                        int num = 0;
-                        float num2 = 0f;
-                        float num3 = 0f;
-                        bool flag = true;
-                        string[] array = attribValue.Split(new char[]
+                        int fieldIndex = 0;
+                        float x = 0f;
+                        float y = 0f;
+                        bool valid = true;
+                        string[] fields = attribValue.Split(new char[]
                         {
                             ','
                         });
-                        string[] array2 = array;
-                        for (int i = 0; i < array2.Length; i++)
+                        for (int i = 0; i < fields.Length; i++)
                         {
-                            string s = array2[i];
-                            float num4;
+                            string field = fields[i];
+                            float value;
                             // Only the first two fields are accepted. A third field, or a field
-                            // that is not a number, clears the flag, so no pan happens at all.
-                            if (num < 2 && float.TryParse(s, out num4))
+                            // that is not a number, clears valid, so no pan happens at all.
+                            if (fieldIndex < 2 && float.TryParse(field, out value))
                             {
-                                if (num == 0)
+                                if (fieldIndex == 0)
                                 {
-                                    num2 = num4;
+                                    x = value;
                                 }
                                 else
                                 {
-                                    if (num == 1)
+                                    if (fieldIndex == 1)
                                     {
-                                        num3 = num4;
+                                        y = value;
                                     }
                                 }
                             }
                             else
                             {
-                                flag = false;
+                                valid = false;
                                 UnityEngine.Debug.LogError(string.Format("CAMERA_POSITION ({0})is not formatted properly,  Must be \"X,Y\"", this.m_currentStep.config.GetAttribValue("CAMERA_POSITION")));
                             }
-                            num++;
+                            fieldIndex++;
                         }
-                        if (flag)
+                        if (valid)
                         {
-                            Vector2 vector = new Vector2(Camera.main.transform.position.x, Camera.main.transform.position.y);
-                            Vector2 vector2 = new Vector2(num2, num3);
-                            Main.GetInstance().GetCameraInputHandler().Pan(vector2 - vector);
+                            Vector2 cameraXY = new Vector2(Camera.main.transform.position.x, Camera.main.transform.position.y);
+                            Vector2 targetXY = new Vector2(x, y);
+                            Main.GetInstance().GetCameraInputHandler().Pan(targetXY - cameraXY);
                         }
                     }
                 }
@@ -557,21 +556,21 @@ public class RailsMgr : MonoBehaviour
                                 // DELAY_AMOUNT is in seconds; for example, "2.5" advances the rail
                                 // 2.5 s later. A missing or non-numeric value makes float.Parse
                                 // throw here.
-                                float num5 = float.Parse(step.config.GetAttribValue("DELAY_AMOUNT"));
-                                Util.WaitSeconds(num5, delegate
+                                float delaySeconds = float.Parse(step.config.GetAttribValue("DELAY_AMOUNT"));
+                                Util.WaitSeconds(delaySeconds, delegate
                                 {
                                     this.NextStep();
                                 }, null);
                             }
                             if (step.config.tags.Contains(TagEnum.force_select))
                             {
-                                TagEnum tagFromString2 = Tag.GetTagFromString(step.config.GetAttribValue("FORCE_SELECT_OBJECT"));
-                                IList<EntityController> list2 = Main.GetInstance().tagQuery.Get(tagFromString2);
+                                TagEnum selectTag = Tag.GetTagFromString(step.config.GetAttribValue("FORCE_SELECT_OBJECT"));
+                                IList<EntityController> selectTargets = Main.GetInstance().tagQuery.Get(selectTag);
                                 // Only the first entity with the tag is selected. If none exists,
                                 // nothing is selected.
-                                if (list2.Count > 0)
+                                if (selectTargets.Count > 0)
                                 {
-                                    Main.GetInstance().inputHandler.DoSelect(list2[0], false);
+                                    Main.GetInstance().inputHandler.DoSelect(selectTargets[0], false);
                                 }
                             }
                             if (step.config.tags.Contains(TagEnum.enable_base_squeeze))
@@ -600,8 +599,8 @@ public class RailsMgr : MonoBehaviour
                                 {
                                     while (enumerator2.MoveNext())
                                     {
-                                        EntityController current2 = enumerator2.Current;
-                                        current2.ForceToBeReady();
+                                        EntityController gatherable = enumerator2.Current;
+                                        gatherable.ForceToBeReady();
                                     }
                                 }
                             }
@@ -668,87 +667,87 @@ public class RailsMgr : MonoBehaviour
                             }
                             if (step.config.tags.Contains(TagEnum.focus_and_zoom_on_object))
                             {
-                                TagEnum tagFromString3 = Tag.GetTagFromString(step.config.GetAttribValue("FOCUS_OBJECT"));
-                                IList<EntityController> list3 = Main.GetInstance().tagQuery.Get(tagFromString3);
-                                if (list3.Count > 0)
+                                TagEnum focusTag = Tag.GetTagFromString(step.config.GetAttribValue("FOCUS_OBJECT"));
+                                IList<EntityController> focusTargets = Main.GetInstance().tagQuery.Get(focusTag);
+                                if (focusTargets.Count > 0)
                                 {
                                     // ZOOM_LEVEL is read only when a target entity exists, so a
                                     // step whose object is missing never parses it.
                                     float zoomLevel = float.Parse(step.config.GetAttribValue("ZOOM_LEVEL"));
-                                    Util.LookAtAndZoom(list3[0], zoomLevel);
+                                    Util.LookAtAndZoom(focusTargets[0], zoomLevel);
                                 }
                             }
                             if (step.config.tags.Contains(TagEnum.give_troop))
                             {
-                                TagEnum tagFromString4 = Tag.GetTagFromString(step.config.GetAttribValue("TROOP_NAME"));
-                                EntityController entityController = GameObjectFactory.CreateEntityByConfig(tagFromString4, Main.GetInstance().pm);
-                                Main.GetInstance().AddToSimulation(entityController);
+                                TagEnum troopType = Tag.GetTagFromString(step.config.GetAttribValue("TROOP_NAME"));
+                                EntityController troop = GameObjectFactory.CreateEntityByConfig(troopType, Main.GetInstance().pm);
+                                Main.GetInstance().AddToSimulation(troop);
                             }
                             // Created only when no entity with that tag exists yet, so replaying
                             // or resuming the step does not duplicate it.
                             if (step.config.tags.Contains(TagEnum.create_object) && Main.GetInstance().tagQuery.Get(Tag.GetTagFromString(step.config.GetAttribValue("CREATE_NAME"))).Count == 0)
                             {
-                                TagEnum tagFromString5 = Tag.GetTagFromString(step.config.GetAttribValue("CREATE_NAME"));
-                                EntityController entityController2 = GameObjectFactory.CreateEntityByConfig(tagFromString5, Main.GetInstance().pm);
-                                Vector3 vector2;
+                                TagEnum createType = Tag.GetTagFromString(step.config.GetAttribValue("CREATE_NAME"));
+                                EntityController created = GameObjectFactory.CreateEntityByConfig(createType, Main.GetInstance().pm);
+                                Vector3 spot;
                                 // Searches for a free placement spot starting at the world origin.
                                 // The spot is then marked safe for persistence, so the new
                                 // building's position is saved.
-                                Util.FindCanPlaceSpot(entityController2, out vector2, UnityEngine.Vector3.zero, 20);
-                                entityController2.ForcePosition(vector2);
-                                entityController2.display.FadeIn();
-                                entityController2.isobody.MarkPositionSafeForPersistence();
-                                Main.GetInstance().AddToSimulation(entityController2);
-                                Main.GetInstance().InsertEntity(entityController2);
+                                Util.FindCanPlaceSpot(created, out spot, UnityEngine.Vector3.zero, 20);
+                                created.ForcePosition(spot);
+                                created.display.FadeIn();
+                                created.isobody.MarkPositionSafeForPersistence();
+                                Main.GetInstance().AddToSimulation(created);
+                                Main.GetInstance().InsertEntity(created);
                             }
                             if (step.config.tags.Contains(TagEnum.give_resource))
                             {
-                                TagEnum tagFromString6 = Tag.GetTagFromString(step.config.GetAttribValue("RESOURCE_NAME"));
+                                TagEnum resource = Tag.GetTagFromString(step.config.GetAttribValue("RESOURCE_NAME"));
                                 // Grants AMOUNT unconditionally, and the grant is reported as an
                                 // earn event with the stat and cap read before the addition.
-                                int num6 = Convert.ToInt32(step.config.GetAttribValue("AMOUNT"));
-                                int totalStat = Main.GetInstance().pm.GetTotalStat(tagFromString6);
-                                int totalMaxStat = Main.GetInstance().pm.GetTotalMaxStat(tagFromString6);
-                                Analytics.Platform.EarnEvent("step", "ftue", string.Empty, tagFromString6, num6, num6, 0, 0, 0, "ftue", 0, 0, 1, totalStat, totalMaxStat);
-                                Main.GetInstance().pm.SimAdd(tagFromString6, num6);
+                                int amount = Convert.ToInt32(step.config.GetAttribValue("AMOUNT"));
+                                int totalStat = Main.GetInstance().pm.GetTotalStat(resource);
+                                int totalMaxStat = Main.GetInstance().pm.GetTotalMaxStat(resource);
+                                Analytics.Platform.EarnEvent("step", "ftue", string.Empty, resource, amount, amount, 0, 0, 0, "ftue", 0, 0, 1, totalStat, totalMaxStat);
+                                Main.GetInstance().pm.SimAdd(resource, amount);
                             }
                             if (step.config.tags.Contains(TagEnum.ensure_free_citizens))
                             {
-                                int attribInt = step.config.GetAttribInt("CITIZENS");
+                                int citizensNeeded = step.config.GetAttribInt("CITIZENS");
                                 int numCitizensAvailable = Main.GetInstance().citizenManager.GetNumCitizensAvailable();
                                 CitizenManager citizenManager = Main.GetInstance().citizenManager;
                                 // Frees only the shortfall. For example, CITIZENS 5 with 2
                                 // available frees 3 workers; 5 or more available frees none.
-                                int num7 = attribInt - numCitizensAvailable;
-                                if (num7 > 0)
+                                int shortfall = citizensNeeded - numCitizensAvailable;
+                                if (shortfall > 0)
                                 {
-                                    List<EntityController> list4;
-                                    citizenManager.GetCostToFreeUpWorkers(num7, out list4);
-                                    using (List<EntityController>.Enumerator enumerator3 = list4.GetEnumerator())
+                                    List<EntityController> workerHolders;
+                                    citizenManager.GetCostToFreeUpWorkers(shortfall, out workerHolders);
+                                    using (List<EntityController>.Enumerator enumerator3 = workerHolders.GetEnumerator())
                                     {
                                         while (enumerator3.MoveNext())
                                         {
-                                            EntityController current3 = enumerator3.Current;
+                                            EntityController holder = enumerator3.Current;
                                             // Each worker-holding entity is finished for free,
                                             // which releases its citizens.
-                                            current3.DoFreeBuyThrough(true);
+                                            holder.DoFreeBuyThrough(true);
                                         }
                                     }
                                 }
                             }
                             if (step.config.tags.Contains(TagEnum.resource_minimum))
                             {
-                                TagEnum tagFromString7 = Tag.GetTagFromString(step.config.GetAttribValue("RESOURCE_NAME"));
-                                int attribInt2 = step.config.GetAttribInt("AMOUNT");
-                                int totalStat2 = Main.GetInstance().pm.GetTotalStat(tagFromString7);
-                                int totalMaxStat2 = Main.GetInstance().pm.GetTotalMaxStat(tagFromString7);
+                                TagEnum resource = Tag.GetTagFromString(step.config.GetAttribValue("RESOURCE_NAME"));
+                                int minimum = step.config.GetAttribInt("AMOUNT");
+                                int totalStat = Main.GetInstance().pm.GetTotalStat(resource);
+                                int totalMaxStat = Main.GetInstance().pm.GetTotalMaxStat(resource);
                                 // Tops the resource up to AMOUNT and never takes any away. For
                                 // example, 30 held with AMOUNT 100 adds 70; 120 held adds nothing.
-                                int num8 = totalStat2 - attribInt2;
-                                if (num8 < 0)
+                                int excess = totalStat - minimum;
+                                if (excess < 0)
                                 {
-                                    Main.GetInstance().pm.SimAdd(tagFromString7, -num8);
-                                    Analytics.Platform.EarnEvent("step", "ftue", string.Empty, tagFromString7, -num8, -num8, 0, 0, 0, string.Empty, 0, 0, 1, totalStat2, totalMaxStat2);
+                                    Main.GetInstance().pm.SimAdd(resource, -excess);
+                                    Analytics.Platform.EarnEvent("step", "ftue", string.Empty, resource, -excess, -excess, 0, 0, 0, string.Empty, 0, 0, 1, totalStat, totalMaxStat);
                                 }
                                 // Market slots show prices against current resources, so they are
                                 // refreshed after a top-up. This happens only if the market window
@@ -760,36 +759,35 @@ public class RailsMgr : MonoBehaviour
                             }
                             if (step.config.tags.Contains(TagEnum.ensure_troops))
                             {
-                                TagEnum tagFromString8 = Tag.GetTagFromString(step.config.GetAttribValue("TROOP_NAME"));
-                                int attribInt3 = step.config.GetAttribInt("AMOUNT");
+                                TagEnum troopType = Tag.GetTagFromString(step.config.GetAttribValue("TROOP_NAME"));
+                                int troopsNeeded = step.config.GetAttribInt("AMOUNT");
                                 // Troops are gathered before counting, so the shortfall uses
                                 // up-to-date numbers.
                                 Main.GetInstance().troopMgr.GatherTroops();
-                                int troopCount = Main.GetInstance().troopMgr.GetTroopCount(tagFromString8);
-                                int num9 = attribInt3 - troopCount;
-                                EntityController one = Main.GetInstance().tagQuery.GetOne(TagEnum.barracks);
+                                int troopCount = Main.GetInstance().troopMgr.GetTroopCount(troopType);
+                                int shortfall = troopsNeeded - troopCount;
+                                EntityController barracks = Main.GetInstance().tagQuery.GetOne(TagEnum.barracks);
                                 // Missing troops are added at the first barracks, snapped into
                                 // formation. With no barracks, nothing is granted.
-                                if (one != null && num9 > 0)
+                                if (barracks != null && shortfall > 0)
                                 {
-                                    for (int i = 0; i < num9; i++)
+                                    for (int i = 0; i < shortfall; i++)
                                     {
-                                        Util.AddTroopToSimulation(one, tagFromString8, TroopCampHelper.MethodToFormation.SNAP, true, null);
+                                        Util.AddTroopToSimulation(barracks, troopType, TroopCampHelper.MethodToFormation.SNAP, true, null);
                                     }
                                 }
                             }
                             if (step.config.tags.Contains(TagEnum.lock_selection))
                             {
-                                TagEnum tagFromString9 = Tag.GetTagFromString(step.config.GetAttribValue("LOCK_OBJECT"));
+                                TagEnum lockTag = Tag.GetTagFromString(step.config.GetAttribValue("LOCK_OBJECT"));
                                 // The lock is applied only when the target is not already
                                 // selected. It always locks onto the first entity with the tag.
-                                if (GameInputArbitrator.currentlySelectedObject == null || !GameInputArbitrator.currentlySelectedObject.GetTagComponent().HasTag(tagFromString9))
+                                if (GameInputArbitrator.currentlySelectedObject == null || !GameInputArbitrator.currentlySelectedObject.GetTagComponent().HasTag(lockTag))
                                 {
-                                    IList<EntityController> list5 = Main.GetInstance().tagQuery.Get(tagFromString9);
-                                    if (list5.Count > 0)
+                                    IList<EntityController> lockTargets = Main.GetInstance().tagQuery.Get(lockTag);
+                                    if (lockTargets.Count > 0)
                                     {
-                                        EntityController obj = list5[0];
-                                        Main.GetInstance().GameInput.FTUELockSelection(obj);
+                                        Main.GetInstance().GameInput.FTUELockSelection(lockTargets[0]);
                                     }
                                 }
                             }
@@ -809,27 +807,27 @@ public class RailsMgr : MonoBehaviour
                             }
                             if (step.config.tags.Contains(TagEnum.replace_entity))
                             {
-                                string attribValue2 = step.config.GetAttribValue("ORIGINAL_ENTITY_NAME");
-                                TagEnum tagFromString10 = Tag.GetTagFromString(step.config.GetAttribValue("REPLACEMENT_ENTITY_NAME"));
-                                IList<EntityController> byString = Main.GetInstance().tagQuery.GetByString(attribValue2);
+                                string originalName = step.config.GetAttribValue("ORIGINAL_ENTITY_NAME");
+                                TagEnum replacementType = Tag.GetTagFromString(step.config.GetAttribValue("REPLACEMENT_ENTITY_NAME"));
+                                IList<EntityController> byString = Main.GetInstance().tagQuery.GetByString(originalName);
                                 // Walks the list from the end, because each replaced entity is
                                 // removed from the simulation and may drop out of the query
                                 // result.
                                 for (int i = byString.Count - 1; i >= 0; i--)
                                 {
-                                    EntityController entityController3 = byString[i];
-                                    EntityController entityController4 = GameObjectFactory.CreateEntityByConfig(tagFromString10, Main.GetInstance().pm);
+                                    EntityController original = byString[i];
+                                    EntityController replacement = GameObjectFactory.CreateEntityByConfig(replacementType, Main.GetInstance().pm);
                                     // The replacement takes the old entity's position, clamped to
                                     // fit its own footprint.
-                                    entityController4.ForcePosition(Util.EntityClamp(entityController3, entityController3.isobody.position));
-                                    Main.GetInstance().AddToSimulation(entityController4);
-                                    Main.GetInstance().DeleteGameObject(entityController3);
-                                    Main.GetInstance().RemoveFromSimulation(entityController3);
-                                    entityController4.isobody.MarkPositionSafeForPersistence();
+                                    replacement.ForcePosition(Util.EntityClamp(original, original.isobody.position));
+                                    Main.GetInstance().AddToSimulation(replacement);
+                                    Main.GetInstance().DeleteGameObject(original);
+                                    Main.GetInstance().RemoveFromSimulation(original);
+                                    replacement.isobody.MarkPositionSafeForPersistence();
                                     // Player state is saved after each swap, so an interruption
                                     // keeps any replacements already made.
                                     Main.GetInstance().SavePlayerState();
-                                    Main.GetInstance().InsertEntity(entityController4);
+                                    Main.GetInstance().InsertEntity(replacement);
                                 }
                             }
                             if (step.config.tags.Contains(TagEnum.replace_name))
@@ -843,75 +841,75 @@ public class RailsMgr : MonoBehaviour
                                     this.m_lastTalkingHeadWasFlipped = false;
                                     playClick = true;
                                 }
-                                string text = LocMgr.instance.Get((LocID)step.config.GetAttribInt("TALKING_HEAD_TEXT_ID"));
+                                string headText = LocMgr.instance.Get((LocID)step.config.GetAttribInt("TALKING_HEAD_TEXT_ID"));
                                 // "{name}" in the localized text is replaced with the player's
                                 // display name.
-                                text = text.Replace("{name}", Util.TotallyUnEscape(Main.GetInstance().pm.id.name));
+                                headText = headText.Replace("{name}", Util.TotallyUnEscape(Main.GetInstance().pm.id.name));
                                 if (step.config.tags.Contains(TagEnum.genghis_talking))
                                 {
-                                    WinMgr.GetInstance().genghisTalkingHeadsWin.Show(text, playClick);
+                                    WinMgr.GetInstance().genghisTalkingHeadsWin.Show(headText, playClick);
                                 }
                                 else
                                 {
                                     if (step.config.tags.Contains(TagEnum.talking_helmet))
                                     {
-                                        WinMgr.GetInstance().talkingHeadsHelmetWin.Show(text, playClick);
+                                        WinMgr.GetInstance().talkingHeadsHelmetWin.Show(headText, playClick);
                                     }
                                     else
                                     {
-                                        WinMgr.GetInstance().talkingHeadsWin.Show(text, playClick);
+                                        WinMgr.GetInstance().talkingHeadsWin.Show(headText, playClick);
                                     }
                                 }
                             }
                             if (step.config.tags.Contains(TagEnum.talking_head))
                             {
-                                bool playClick2 = false;
+                                bool playClick = false;
                                 if (this.m_lastTalkingHeadWasFlipped)
                                 {
                                     this.m_lastTalkingHeadWasFlipped = false;
-                                    playClick2 = true;
+                                    playClick = true;
                                 }
-                                string text2 = LocMgr.instance.Get((LocID)step.config.GetAttribInt("TALKING_HEAD_TEXT_ID"));
+                                string headText = LocMgr.instance.Get((LocID)step.config.GetAttribInt("TALKING_HEAD_TEXT_ID"));
                                 if (step.config.tags.Contains(TagEnum.genghis_talking))
                                 {
-                                    WinMgr.GetInstance().genghisTalkingHeadsWin.Show(text2, playClick2);
+                                    WinMgr.GetInstance().genghisTalkingHeadsWin.Show(headText, playClick);
                                 }
                                 else
                                 {
                                     if (step.config.tags.Contains(TagEnum.talking_helmet))
                                     {
-                                        WinMgr.GetInstance().talkingHeadsHelmetWin.Show(text2, playClick2);
+                                        WinMgr.GetInstance().talkingHeadsHelmetWin.Show(headText, playClick);
                                     }
                                     else
                                     {
-                                        WinMgr.GetInstance().talkingHeadsWin.Show(text2, playClick2);
+                                        WinMgr.GetInstance().talkingHeadsWin.Show(headText, playClick);
                                     }
                                 }
                             }
                             if (step.config.tags.Contains(TagEnum.talking_head_flip))
                             {
-                                bool playClick3 = false;
+                                bool playClick = false;
                                 // The mirror of the rule above: the click plays when a flipped
                                 // head follows a non-flipped one.
                                 if (!this.m_lastTalkingHeadWasFlipped)
                                 {
                                     this.m_lastTalkingHeadWasFlipped = true;
-                                    playClick3 = true;
+                                    playClick = true;
                                 }
-                                string text3 = LocMgr.instance.Get((LocID)step.config.GetAttribInt("TALKING_HEAD_TEXT_ID"));
+                                string headText = LocMgr.instance.Get((LocID)step.config.GetAttribInt("TALKING_HEAD_TEXT_ID"));
                                 if (step.config.tags.Contains(TagEnum.genghis_talking))
                                 {
-                                    WinMgr.GetInstance().genghisTalkingHeadsFlipWin.Show(text3, playClick3);
+                                    WinMgr.GetInstance().genghisTalkingHeadsFlipWin.Show(headText, playClick);
                                 }
                                 else
                                 {
                                     if (step.config.tags.Contains(TagEnum.talking_helmet_flip))
                                     {
-                                        WinMgr.GetInstance().talkingHeadsHelmetFlipWin.Show(text3, playClick3);
+                                        WinMgr.GetInstance().talkingHeadsHelmetFlipWin.Show(headText, playClick);
                                     }
                                     else
                                     {
-                                        WinMgr.GetInstance().talkingHeadsFlipWin.Show(text3, playClick3);
+                                        WinMgr.GetInstance().talkingHeadsFlipWin.Show(headText, playClick);
                                     }
                                 }
                             }
@@ -1051,10 +1049,10 @@ public class RailsMgr : MonoBehaviour
                             }
                             if (step.config.tags.Contains(TagEnum.show_crown_pass_win))
                             {
-                                EntityController one2 = Main.GetInstance().tagQuery.GetOne(TagEnum.crown_dock);
-                                if (one2 != null)
+                                EntityController crownDock = Main.GetInstance().tagQuery.GetOne(TagEnum.crown_dock);
+                                if (crownDock != null)
                                 {
-                                    WinMgr.GetInstance().ShowCrownPassWin(one2, false, false, false, null, false, false);
+                                    WinMgr.GetInstance().ShowCrownPassWin(crownDock, false, false, false, null, false, false);
                                 }
                             }
                             if (step.config.tags.Contains(TagEnum.world_war_max_zoom))
@@ -1069,10 +1067,10 @@ public class RailsMgr : MonoBehaviour
                             // Any other value leaves both references null and does nothing.
                             if (step.config.tags.Contains(TagEnum.focus_war_base))
                             {
-                                string attribValue3 = step.config.GetAttribValue("WAR_BASE_TARGET");
+                                string warBaseTarget = step.config.GetAttribValue("WAR_BASE_TARGET");
                                 WorldWarDotController worldWarDotController = null;
                                 WorldWarDotData worldWarDotData = null;
-                                if (attribValue3 == "self")
+                                if (warBaseTarget == "self")
                                 {
                                     int id = Main.GetInstance().pm.GetPlayerID().id;
                                     worldWarDotData = Main.GetInstance().worldWarMgr.GetGoodGuyDot(id);
@@ -1082,7 +1080,7 @@ public class RailsMgr : MonoBehaviour
                                 {
                                     // "ally" takes the first friendly dot unless that dot is the
                                     // player's own; in that case it takes the second.
-                                    if (attribValue3 == "ally")
+                                    if (warBaseTarget == "ally")
                                     {
                                         worldWarDotData = Main.GetInstance().worldWarMgr.GetGoodGuys()[0];
                                         WorldWarDotData goodGuyDot = Main.GetInstance().worldWarMgr.GetGoodGuyDot(Main.GetInstance().player.id.id);
@@ -1094,14 +1092,14 @@ public class RailsMgr : MonoBehaviour
                                     }
                                     else
                                     {
-                                        if (attribValue3 == "enemy")
+                                        if (warBaseTarget == "enemy")
                                         {
                                             worldWarDotData = Main.GetInstance().worldWarMgr.GetBadGuys()[0];
                                             worldWarDotController = WinMgr.GetInstance().worldWarWin.GetDotController(worldWarDotData);
                                         }
                                         else
                                         {
-                                            if (attribValue3 == "recommended")
+                                            if (warBaseTarget == "recommended")
                                             {
                                                 worldWarDotController = WinMgr.GetInstance().worldWarWin.recommendedDotController;
                                                 if (worldWarDotController != null)
@@ -1222,11 +1220,10 @@ public class RailsMgr : MonoBehaviour
             if (entities.Count > 0)
             {
                 didFindObjects = true;
-                foreach (EntityController current in entities)
+                foreach (EntityController entity in entities)
                 {
-                    GameObject item = Util.BounceArrowOnObject(current);
-                    this.m_worldArrows.Add(item);
-                    cameraCenterEntity = current;
+                    this.m_worldArrows.Add(Util.BounceArrowOnObject(entity));
+                    cameraCenterEntity = entity;
                 }
                 // Delayed arrows do not move the camera. Other world arrows center the camera,
                 // then attach a follow component and lock panning. EndStep removes both.
@@ -1240,9 +1237,7 @@ public class RailsMgr : MonoBehaviour
                 }
                 break;
             }
-            int num;
-            timeOutCounter = (num = timeOutCounter + 1);
-            if (num >= timeOut)
+            if (++timeOutCounter >= timeOut)
             {
                 UnityEngine.Debug.LogWarning(string.Format("Can't find {0}", name));
             }
@@ -1464,10 +1459,10 @@ public class RailsMgr : MonoBehaviour
         }
         if (step.config.tags.Contains(TagEnum.ftue_has_barracks_train_check))
         {
-            EntityController one = Main.GetInstance().tagQuery.GetOne(TagEnum.barracks);
-            if (one != null)
+            EntityController barracks = Main.GetInstance().tagQuery.GetOne(TagEnum.barracks);
+            if (barracks != null)
             {
-                Main.GetInstance().inputHandler.DoSelect(one, false);
+                Main.GetInstance().inputHandler.DoSelect(barracks, false);
                 this.Go("train", true);
             }
         }
@@ -1522,8 +1517,8 @@ public class RailsMgr : MonoBehaviour
         {
             // REGISTER_NOTIFICATIONS_DELAY is in milliseconds, and its sign is ignored; for
             // example, -1500 waits 1.5 s.
-            float num = Mathf.Abs((float)step.config.GetAttribInt("REGISTER_NOTIFICATIONS_DELAY"));
-            float seconds = num / 1000f;
+            float delayMs = Mathf.Abs((float)step.config.GetAttribInt("REGISTER_NOTIFICATIONS_DELAY"));
+            float seconds = delayMs / 1000f;
             Util.WaitSeconds(seconds, delegate
             {
                 NativeServices.RegisterRemoteNotifications();
@@ -1690,15 +1685,15 @@ public class RailsMgr : MonoBehaviour
             Dictionary<string, string> attribs = Main.GetInstance().pm.attribs.attribs;
             if (attribs.ContainsKey("rail") && attribs.ContainsKey("rail_child"))
             {
-                string text = attribs["rail"];
-                int num = int.Parse(attribs["rail_child"]);
-                if (!string.IsNullOrEmpty(text) && num != -1)
+                string railId = attribs["rail"];
+                int stepIndex = int.Parse(attribs["rail_child"]);
+                if (!string.IsNullOrEmpty(railId) && stepIndex != -1)
                 {
-                    DBG.Log(string.Format("Resuming rail {0} at position {1}.", text, num));
+                    DBG.Log(string.Format("Resuming rail {0} at position {1}.", railId, stepIndex));
                     // Go with startNextStep false builds the steps without starting one. The saved
                     // step is then started directly.
-                    this.Go(text, false);
-                    this.m_currentStep = this.m_currentSteps[num];
+                    this.Go(railId, false);
+                    this.m_currentStep = this.m_currentSteps[stepIndex];
                     // Setting the previous step to the resumed step replaces any step left over
                     // from an earlier rail.
                     this.m_previousStep = this.m_currentStep;
@@ -1844,15 +1839,15 @@ public class RailsMgr : MonoBehaviour
         if (this.m_currentStep != null && this.m_currentStep.config.tags.Contains(TagEnum.summon_troops) && (troopName == this.m_currentStep.GetGameObjectTag() || this.m_currentStep.GetGameObjectTag() == TagEnum.troop))
         {
             this.m_currentStep.CurrentAmount += amount;
-            int num = this.m_currentStep.CurrentAmount;
+            int summoned = this.m_currentStep.CurrentAmount;
             // Surplus from an immediately preceding summon step of the same troop counts here. For
             // example, if the previous step wanted 3 and got 5, the extra 2 count towards this
             // step's target.
             if (this.m_previousStep != null && this.m_previousStep.config.tags.Contains(TagEnum.summon_troops) && troopName == this.m_previousStep.GetGameObjectTag())
             {
-                num += this.m_previousStep.CurrentAmount - this.m_previousStep.DesiredAmount;
+                summoned += this.m_previousStep.CurrentAmount - this.m_previousStep.DesiredAmount;
             }
-            if (num >= this.m_currentStep.DesiredAmount)
+            if (summoned >= this.m_currentStep.DesiredAmount)
             {
                 this.NextStep();
             }
@@ -2134,22 +2129,22 @@ public class RailsMgr : MonoBehaviour
         {
             return hits;
         }
-        List<RaycastHit> list = new List<RaycastHit>();
+        List<RaycastHit> checkHits = new List<RaycastHit>();
         if (this.m_currentStep != null && this.m_currentStep.config.tags.Contains(TagEnum.world))
         {
             for (int i = 0; i < hits.Length; i++)
             {
                 if (this.m_currentStep.config.tags.Contains(TagEnum.purchase) && hits[i].transform.name == "check")
                 {
-                    list.Add(hits[i]);
+                    checkHits.Add(hits[i]);
                 }
             }
-            RaycastHit[] array = new RaycastHit[list.Count];
-            for (int j = 0; j < list.Count; j++)
+            RaycastHit[] filtered = new RaycastHit[checkHits.Count];
+            for (int j = 0; j < checkHits.Count; j++)
             {
-                array[j] = list[j];
+                filtered[j] = checkHits[j];
             }
-            return array;
+            return filtered;
         }
         if (this.m_currentStep != null && this.m_currentStep.config.tags.Contains(TagEnum.ui))
         {
@@ -2184,16 +2179,16 @@ public class RailsMgr : MonoBehaviour
             if (this.m_currentStep.config.tags.Contains(TagEnum.ensure_selection))
             {
                 EntityController currentlySelectedObject = GameInputArbitrator.currentlySelectedObject;
-                TagEnum tagFromString = Tag.GetTagFromString(this.m_currentStep.config.GetAttribValue("ENSURE_SELECT_OBJECT"));
+                TagEnum selectTag = Tag.GetTagFromString(this.m_currentStep.config.GetAttribValue("ENSURE_SELECT_OBJECT"));
                 // Re-applied every fixed update, so the step's object stays selected whatever the
                 // player taps.
-                if (currentlySelectedObject == null || !currentlySelectedObject.HasTag(tagFromString))
+                if (currentlySelectedObject == null || !currentlySelectedObject.HasTag(selectTag))
                 {
                     Main.GetInstance().inputHandler.DoUnselect(false);
-                    EntityController one = Main.GetInstance().tagQuery.GetOne(tagFromString);
-                    if (one != null)
+                    EntityController target = Main.GetInstance().tagQuery.GetOne(selectTag);
+                    if (target != null)
                     {
-                        Main.GetInstance().inputHandler.DoSelect(one, false);
+                        Main.GetInstance().inputHandler.DoSelect(target, false);
                     }
                 }
             }
@@ -2219,8 +2214,8 @@ public class RailsMgr : MonoBehaviour
         {
             while (enumerator.MoveNext())
             {
-                RailStep current = enumerator.Current;
-                this.EndStep(current);
+                RailStep railStep = enumerator.Current;
+                this.EndStep(railStep);
             }
         }
         this.m_enabled = false;
