@@ -202,32 +202,32 @@ public class BattleConsumptionHistory
 
 	public void UpdateTradeGoodsLooted(TagEnum key, int amount)
 	{
-		string key2 = key.ToString();
+		string keyName = key.ToString();
 		if (tradeGoodsLooted == null)
 		{
 			tradeGoodsLooted = new Dictionary<string, object>();
 		}
-		if (!tradeGoodsLooted.ContainsKey(key2))
+		if (!tradeGoodsLooted.ContainsKey(keyName))
 		{
-			tradeGoodsLooted[key2] = 0;
+			tradeGoodsLooted[keyName] = 0;
 		}
 		// The (int) cast unboxes, so the stored object must be exactly an int. Any other numeric
 		// type throws InvalidCastException.
-		tradeGoodsLooted[key2] = (int)tradeGoodsLooted[key2] + amount;
+		tradeGoodsLooted[keyName] = (int)tradeGoodsLooted[keyName] + amount;
 	}
 
 	public Dictionary<TagEnum, int> GetTradeGoodsLooted()
 	{
-		Dictionary<TagEnum, int> dictionary = new Dictionary<TagEnum, int>(TagEnumComparer.Instance);
+		Dictionary<TagEnum, int> looted = new Dictionary<TagEnum, int>(TagEnumComparer.Instance);
 		if (tradeGoodsLooted != null)
 		{
-			foreach (KeyValuePair<string, object> item in tradeGoodsLooted)
+			foreach (KeyValuePair<string, object> entry in tradeGoodsLooted)
 			{
-				TagEnum tagFromString = Tag.GetTagFromString(item.Key);
-				dictionary[tagFromString] = (int)item.Value;
+				TagEnum tagFromString = Tag.GetTagFromString(entry.Key);
+				looted[tagFromString] = (int)entry.Value;
 			}
 		}
-		return dictionary;
+		return looted;
 	}
 
 	public void UpdateTroopConsumption(TagEnum troop)
@@ -260,28 +260,28 @@ public class BattleConsumptionHistory
 
 	public Dictionary<TagEnum, int> GetSpellsConsumed()
 	{
-		Dictionary<TagEnum, int> dictionary = new Dictionary<TagEnum, int>(TagEnumComparer.Instance);
-		foreach (KeyValuePair<string, object> item in spellsConsumed)
+		Dictionary<TagEnum, int> spells = new Dictionary<TagEnum, int>(TagEnumComparer.Instance);
+		foreach (KeyValuePair<string, object> entry in spellsConsumed)
 		{
-			TagEnum tagFromString = Tag.GetTagFromString(item.Key);
+			TagEnum tagFromString = Tag.GetTagFromString(entry.Key);
 			// Convert.ToInt32 accepts any numeric type or a numeric string, unlike the unboxing
 			// casts used elsewhere. Add throws if two keys parse to the same tag.
-			dictionary.Add(tagFromString, System.Convert.ToInt32(item.Value));
+			spells.Add(tagFromString, System.Convert.ToInt32(entry.Value));
 		}
-		return dictionary;
+		return spells;
 	}
 
 	public List<TroopModel> GetTroopsConsumed()
 	{
-		List<TroopModel> list = new List<TroopModel>();
-		foreach (KeyValuePair<string, object> item in troopsConsumed)
+		List<TroopModel> troops = new List<TroopModel>();
+		foreach (KeyValuePair<string, object> entry in troopsConsumed)
 		{
 			TroopModel troopModel = new TroopModel();
-			troopModel.troopType = Tag.GetTagFromString(item.Key);
-			troopModel.numTroops = (int)item.Value;
-			list.Add(troopModel);
+			troopModel.troopType = Tag.GetTagFromString(entry.Key);
+			troopModel.numTroops = (int)entry.Value;
+			troops.Add(troopModel);
 		}
-		return list;
+		return troops;
 	}
 
 	public void SetTroopsConsumed(TroopModel model)
@@ -337,9 +337,9 @@ public class BattleConsumptionHistory
 			active_air_units = new Dictionary<TagEnum, object>(TagEnumComparer.Instance);
 		}
 		active_air_units.Clear();
-		foreach (KeyValuePair<TagEnum, int> deadAirUnit in deadAirUnits)
+		foreach (KeyValuePair<TagEnum, int> activeAirUnit in deadAirUnits)
 		{
-			active_air_units[deadAirUnit.Key] = deadAirUnit.Value;
+			active_air_units[activeAirUnit.Key] = activeAirUnit.Value;
 		}
 	}
 
@@ -374,12 +374,12 @@ public class BattleConsumptionHistory
 
 	public Dictionary<TagEnum, int> GetSurvivors()
 	{
-		Dictionary<TagEnum, int> dictionary = new Dictionary<TagEnum, int>(TagEnumComparer.Instance);
+		Dictionary<TagEnum, int> result = new Dictionary<TagEnum, int>(TagEnumComparer.Instance);
 		foreach (KeyValuePair<string, object> survivor in survivors)
 		{
-			dictionary[Tag.GetTagFromString(survivor.Key)] = (int)survivor.Value;
+			result[Tag.GetTagFromString(survivor.Key)] = (int)survivor.Value;
 		}
-		return dictionary;
+		return result;
 	}
 
 	public void ClearSurvivorsByType(TagEnum type)
@@ -389,30 +389,30 @@ public class BattleConsumptionHistory
 
 	public void UpdateLeagueBattleRewards(TagEnum key, int amount)
 	{
-		string key2 = key.ToString();
+		string keyName = key.ToString();
 		if (leagueBattleRewards == null)
 		{
 			leagueBattleRewards = new Dictionary<string, object>();
 		}
-		if (!leagueBattleRewards.ContainsKey(key2))
+		if (!leagueBattleRewards.ContainsKey(keyName))
 		{
-			leagueBattleRewards[key2] = 0;
+			leagueBattleRewards[keyName] = 0;
 		}
-		leagueBattleRewards[key2] = (int)leagueBattleRewards[key2] + amount;
+		leagueBattleRewards[keyName] = (int)leagueBattleRewards[keyName] + amount;
 	}
 
 	public Dictionary<TagEnum, int> GetLeagueBattleRewards()
 	{
-		Dictionary<TagEnum, int> dictionary = new Dictionary<TagEnum, int>(TagEnumComparer.Instance);
+		Dictionary<TagEnum, int> rewards = new Dictionary<TagEnum, int>(TagEnumComparer.Instance);
 		if (leagueBattleRewards != null)
 		{
 			foreach (KeyValuePair<string, object> leagueBattleReward in leagueBattleRewards)
 			{
 				TagEnum tagFromString = Tag.GetTagFromString(leagueBattleReward.Key);
-				dictionary[tagFromString] = (int)leagueBattleReward.Value;
+				rewards[tagFromString] = (int)leagueBattleReward.Value;
 			}
 		}
-		return dictionary;
+		return rewards;
 	}
 
 	/// <summary>
@@ -536,199 +536,199 @@ public class BattleConsumptionHistory
 
 	/// <summary>
 	/// A missing key leaves that field unchanged. If obj is not a string-keyed dictionary,
-	/// dictionary is null and the first ContainsKey throws.
+	/// saved is null and the first ContainsKey throws.
 	/// </summary>
 	public void LoadObject(object obj)
 	{
-		Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
-		if (dictionary.ContainsKey("foodLooted"))
+		Dictionary<string, object> saved = obj as Dictionary<string, object>;
+		if (saved.ContainsKey("foodLooted"))
 		{
-			foodLooted = System.Convert.ToInt32(dictionary["foodLooted"]);
+			foodLooted = System.Convert.ToInt32(saved["foodLooted"]);
 		}
-		if (dictionary.ContainsKey("goldLooted"))
+		if (saved.ContainsKey("goldLooted"))
 		{
-			goldLooted = System.Convert.ToInt32(dictionary["goldLooted"]);
+			goldLooted = System.Convert.ToInt32(saved["goldLooted"]);
 		}
-		if (dictionary.ContainsKey("oilLooted"))
+		if (saved.ContainsKey("oilLooted"))
 		{
-			oilLooted = System.Convert.ToInt32(dictionary["oilLooted"]);
+			oilLooted = System.Convert.ToInt32(saved["oilLooted"]);
 		}
-		if (dictionary.ContainsKey("tradeGoodsLooted"))
+		if (saved.ContainsKey("tradeGoodsLooted"))
 		{
 			if (tradeGoodsLooted == null)
 			{
 				tradeGoodsLooted = new Dictionary<string, object>();
 			}
-			Dictionary<string, object> dictionary2 = dictionary["tradeGoodsLooted"] as Dictionary<string, object>;
-			if (dictionary2 != null)
+			Dictionary<string, object> savedTradeGoods = saved["tradeGoodsLooted"] as Dictionary<string, object>;
+			if (savedTradeGoods != null)
 			{
-				foreach (KeyValuePair<string, object> item in dictionary2)
+				foreach (KeyValuePair<string, object> entry in savedTradeGoods)
 				{
 					// Add throws on a key that is already present, so these maps must be empty,
 					// for example after Reset, before loading. The same holds for every map below.
-					tradeGoodsLooted.Add(item.Key, item.Value);
+					tradeGoodsLooted.Add(entry.Key, entry.Value);
 				}
 			}
 		}
-		if (dictionary.ContainsKey("returningFromBattle"))
+		if (saved.ContainsKey("returningFromBattle"))
 		{
-			returningFromBattle = System.Convert.ToBoolean(dictionary["returningFromBattle"]);
+			returningFromBattle = System.Convert.ToBoolean(saved["returningFromBattle"]);
 		}
-		if (dictionary.ContainsKey("usedBarracksUnit"))
+		if (saved.ContainsKey("usedBarracksUnit"))
 		{
-			usedBarracksUnit = System.Convert.ToBoolean(dictionary["usedBarracksUnit"]);
+			usedBarracksUnit = System.Convert.ToBoolean(saved["usedBarracksUnit"]);
 		}
-		if (dictionary.ContainsKey("usedAirUnit"))
+		if (saved.ContainsKey("usedAirUnit"))
 		{
-			usedAirUnit = System.Convert.ToBoolean(dictionary["usedAirUnit"]);
+			usedAirUnit = System.Convert.ToBoolean(saved["usedAirUnit"]);
 		}
-		if (dictionary.ContainsKey("storedGoldLooted"))
+		if (saved.ContainsKey("storedGoldLooted"))
 		{
-			storedGoldLooted = System.Convert.ToInt32(dictionary["storedGoldLooted"]);
+			storedGoldLooted = System.Convert.ToInt32(saved["storedGoldLooted"]);
 		}
-		if (dictionary.ContainsKey("storedFoodLooted"))
+		if (saved.ContainsKey("storedFoodLooted"))
 		{
-			storedFoodLooted = System.Convert.ToInt32(dictionary["storedFoodLooted"]);
+			storedFoodLooted = System.Convert.ToInt32(saved["storedFoodLooted"]);
 		}
-		if (dictionary.ContainsKey("storedOilLooted"))
+		if (saved.ContainsKey("storedOilLooted"))
 		{
-			storedOilLooted = System.Convert.ToInt32(dictionary["storedOilLooted"]);
+			storedOilLooted = System.Convert.ToInt32(saved["storedOilLooted"]);
 		}
-		if (dictionary.ContainsKey("findNextMatchCost"))
+		if (saved.ContainsKey("findNextMatchCost"))
 		{
-			findNextMatchCost = System.Convert.ToInt32(dictionary["findNextMatchCost"]);
+			findNextMatchCost = System.Convert.ToInt32(saved["findNextMatchCost"]);
 		}
-		if (dictionary.ContainsKey("troopsConsumed"))
+		if (saved.ContainsKey("troopsConsumed"))
 		{
 			if (troopsConsumed == null)
 			{
 				troopsConsumed = new Dictionary<string, object>();
 			}
-			Dictionary<string, object> dictionary3 = dictionary["troopsConsumed"] as Dictionary<string, object>;
-			if (dictionary3 != null)
+			Dictionary<string, object> savedTroops = saved["troopsConsumed"] as Dictionary<string, object>;
+			if (savedTroops != null)
 			{
-				foreach (KeyValuePair<string, object> item2 in dictionary3)
+				foreach (KeyValuePair<string, object> entry in savedTroops)
 				{
-					troopsConsumed.Add(item2.Key, item2.Value);
+					troopsConsumed.Add(entry.Key, entry.Value);
 				}
 			}
 		}
-		if (dictionary.ContainsKey("spellsConsumed"))
+		if (saved.ContainsKey("spellsConsumed"))
 		{
 			if (spellsConsumed == null)
 			{
 				spellsConsumed = new Dictionary<string, object>();
 			}
-			Dictionary<string, object> dictionary4 = dictionary["spellsConsumed"] as Dictionary<string, object>;
-			if (dictionary4 != null)
+			Dictionary<string, object> savedSpells = saved["spellsConsumed"] as Dictionary<string, object>;
+			if (savedSpells != null)
 			{
-				foreach (KeyValuePair<string, object> item3 in dictionary4)
+				foreach (KeyValuePair<string, object> entry in savedSpells)
 				{
-					spellsConsumed.Add(item3.Key, item3.Value);
+					spellsConsumed.Add(entry.Key, entry.Value);
 				}
 			}
 		}
-		if (dictionary.ContainsKey("mercsConsumed"))
+		if (saved.ContainsKey("mercsConsumed"))
 		{
-			mercsConsumed = System.Convert.ToBoolean(dictionary["mercsConsumed"]);
+			mercsConsumed = System.Convert.ToBoolean(saved["mercsConsumed"]);
 		}
-		if (dictionary.ContainsKey("donatedTroopsConsumed"))
+		if (saved.ContainsKey("donatedTroopsConsumed"))
 		{
-			donatedTroopsConsumed = System.Convert.ToBoolean(dictionary["donatedTroopsConsumed"]);
+			donatedTroopsConsumed = System.Convert.ToBoolean(saved["donatedTroopsConsumed"]);
 		}
-		if (dictionary.ContainsKey("defensiveBonus"))
+		if (saved.ContainsKey("defensiveBonus"))
 		{
-			defensiveBonus = System.Convert.ToBoolean(dictionary["defensiveBonus"]);
+			defensiveBonus = System.Convert.ToBoolean(saved["defensiveBonus"]);
 		}
-		if (dictionary.ContainsKey("foodBonus"))
+		if (saved.ContainsKey("foodBonus"))
 		{
-			foodBonus = System.Convert.ToBoolean(dictionary["foodBonus"]);
+			foodBonus = System.Convert.ToBoolean(saved["foodBonus"]);
 		}
-		if (dictionary.ContainsKey("goldBonus"))
+		if (saved.ContainsKey("goldBonus"))
 		{
-			goldBonus = System.Convert.ToBoolean(dictionary["goldBonus"]);
+			goldBonus = System.Convert.ToBoolean(saved["goldBonus"]);
 		}
-		if (dictionary.ContainsKey("oilBonus"))
+		if (saved.ContainsKey("oilBonus"))
 		{
-			oilBonus = System.Convert.ToBoolean(dictionary["oilBonus"]);
+			oilBonus = System.Convert.ToBoolean(saved["oilBonus"]);
 		}
-		if (dictionary.ContainsKey("starRating"))
+		if (saved.ContainsKey("starRating"))
 		{
-			starRating = System.Convert.ToInt32(dictionary["starRating"]);
+			starRating = System.Convert.ToInt32(saved["starRating"]);
 		}
-		if (dictionary.ContainsKey("defenderAge"))
+		if (saved.ContainsKey("defenderAge"))
 		{
-			defenderAge = System.Convert.ToInt32(dictionary["defenderAge"]);
+			defenderAge = System.Convert.ToInt32(saved["defenderAge"]);
 		}
-		if (dictionary.ContainsKey("generalHealthPercent"))
+		if (saved.ContainsKey("generalHealthPercent"))
 		{
-			generalHealthPercent = System.Convert.ToInt32(dictionary["generalHealthPercent"]);
+			generalHealthPercent = System.Convert.ToInt32(saved["generalHealthPercent"]);
 		}
-		if (dictionary.ContainsKey("generalHealthPercents"))
+		if (saved.ContainsKey("generalHealthPercents"))
 		{
 			if (generalHealthPercents == null)
 			{
 				generalHealthPercents = new Dictionary<string, object>();
 			}
-			Dictionary<string, object> dictionary5 = dictionary["generalHealthPercents"] as Dictionary<string, object>;
-			if (dictionary5 != null)
+			Dictionary<string, object> savedHealthPercents = saved["generalHealthPercents"] as Dictionary<string, object>;
+			if (savedHealthPercents != null)
 			{
-				foreach (KeyValuePair<string, object> item4 in dictionary5)
+				foreach (KeyValuePair<string, object> entry in savedHealthPercents)
 				{
-					generalHealthPercents.Add(item4.Key, item4.Value);
+					generalHealthPercents.Add(entry.Key, entry.Value);
 				}
 			}
 		}
-		if (dictionary.ContainsKey("survivors"))
+		if (saved.ContainsKey("survivors"))
 		{
 			if (survivors == null)
 			{
 				survivors = new Dictionary<string, object>();
 			}
-			Dictionary<string, object> dictionary6 = dictionary["survivors"] as Dictionary<string, object>;
-			if (dictionary6 != null)
+			Dictionary<string, object> savedSurvivors = saved["survivors"] as Dictionary<string, object>;
+			if (savedSurvivors != null)
 			{
-				foreach (KeyValuePair<string, object> item5 in dictionary6)
+				foreach (KeyValuePair<string, object> entry in savedSurvivors)
 				{
-					survivors.Add(item5.Key, item5.Value);
+					survivors.Add(entry.Key, entry.Value);
 				}
 			}
 		}
-		if (dictionary.ContainsKey("dead_air_units"))
+		if (saved.ContainsKey("dead_air_units"))
 		{
 			if (dead_air_units == null)
 			{
 				dead_air_units = new Dictionary<TagEnum, object>(TagEnumComparer.Instance);
 			}
-			Dictionary<string, object> dictionary7 = dictionary["dead_air_units"] as Dictionary<string, object>;
-			if (dictionary7 != null)
+			Dictionary<string, object> savedDeadAirUnits = saved["dead_air_units"] as Dictionary<string, object>;
+			if (savedDeadAirUnits != null)
 			{
-				foreach (KeyValuePair<string, object> item6 in dictionary7)
+				foreach (KeyValuePair<string, object> entry in savedDeadAirUnits)
 				{
 					// Saved air-unit keys are strings and are mapped back to tags here, reversing
 					// the conversion made when saving.
-					dead_air_units.Add(Tag.GetTagFromString(item6.Key), item6.Value);
+					dead_air_units.Add(Tag.GetTagFromString(entry.Key), entry.Value);
 				}
 			}
 		}
-		if (dictionary.ContainsKey("active_air_units"))
+		if (saved.ContainsKey("active_air_units"))
 		{
 			if (active_air_units == null)
 			{
 				active_air_units = new Dictionary<TagEnum, object>(TagEnumComparer.Instance);
 			}
-			Dictionary<string, object> dictionary8 = dictionary["active_air_units"] as Dictionary<string, object>;
-			if (dictionary8 != null)
+			Dictionary<string, object> savedActiveAirUnits = saved["active_air_units"] as Dictionary<string, object>;
+			if (savedActiveAirUnits != null)
 			{
-				foreach (KeyValuePair<string, object> item7 in dictionary8)
+				foreach (KeyValuePair<string, object> entry in savedActiveAirUnits)
 				{
-					active_air_units.Add(Tag.GetTagFromString(item7.Key), item7.Value);
+					active_air_units.Add(Tag.GetTagFromString(entry.Key), entry.Value);
 				}
 			}
 		}
 		// Returning early here skips nothing only because this is the last entry. Any field added
 		// after it would go unread when this key is absent.
-		if (!dictionary.ContainsKey("leagueBattleRewards"))
+		if (!saved.ContainsKey("leagueBattleRewards"))
 		{
 			return;
 		}
@@ -736,14 +736,14 @@ public class BattleConsumptionHistory
 		{
 			leagueBattleRewards = new Dictionary<string, object>();
 		}
-		Dictionary<string, object> dictionary9 = dictionary["leagueBattleRewards"] as Dictionary<string, object>;
-		if (dictionary9 == null)
+		Dictionary<string, object> savedRewards = saved["leagueBattleRewards"] as Dictionary<string, object>;
+		if (savedRewards == null)
 		{
 			return;
 		}
-		foreach (KeyValuePair<string, object> item8 in dictionary9)
+		foreach (KeyValuePair<string, object> entry in savedRewards)
 		{
-			leagueBattleRewards.Add(item8.Key, item8.Value);
+			leagueBattleRewards.Add(entry.Key, entry.Value);
 		}
 	}
 }
