@@ -137,8 +137,7 @@ public class DefenderFactoryHelper
 			this.m_initBoost = false;
 			this.CalculateBoostAmount();
 		}
-		bool flag = this.ec.IsDead();
-		if (flag || this.ec.IsUpgrading())
+		if (this.ec.IsDead() || this.ec.IsUpgrading())
 		{
 			// Checking nextState as well stops an already-requested transition from being
 			// requested again every tick.
@@ -190,13 +189,13 @@ public class DefenderFactoryHelper
 
 	private bool IsGroundUnitDeployed()
 	{
-		IList<EntityController> list = Main.GetInstance().tagQuery.Get(TagEnum.player_troop);
-		using (IEnumerator<EntityController> enumerator = list.GetEnumerator())
+		IList<EntityController> troops = Main.GetInstance().tagQuery.Get(TagEnum.player_troop);
+		using (IEnumerator<EntityController> enumerator = troops.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				EntityController entityController = enumerator.Current;
-				if (entityController.HasTag(TagEnum.ground_unit) || entityController.IsAirHoverUnit())
+				EntityController troop = enumerator.Current;
+				if (troop.HasTag(TagEnum.ground_unit) || troop.IsAirHoverUnit())
 				{
 					return true;
 				}
@@ -207,7 +206,7 @@ public class DefenderFactoryHelper
 
 	private void _LookForEnemy()
 	{
-		bool flag = false;
+		bool enemyFound = false;
 		// This flag is held true for the duration of the scan so LookForEnemy cannot start a
 		// second scan. It is cleared again whether or not an enemy is found.
 		this.m_lookingForEnemy = true;
@@ -215,18 +214,18 @@ public class DefenderFactoryHelper
 		{
 			while (enumerator.MoveNext())
 			{
-				EntityController entityController = enumerator.Current;
+				EntityController receiver = enumerator.Current;
 				// A hostile receiver in range only triggers the factory if the player also has at
 				// least one ground or air-hover troop deployed anywhere. Self, defenders and
 				// stealth-tagged entities are ignored.
-				if (!(entityController == this.ec.gameObject) && !entityController.GetTagComponent().HasTag(TagEnum.defender) && !entityController.GetTagComponent().HasTag(TagEnum.defender_factory_stealth) && this.IsGroundUnitDeployed() && !Util.IsDead(entityController))
+				if (!(receiver == this.ec.gameObject) && !receiver.GetTagComponent().HasTag(TagEnum.defender) && !receiver.GetTagComponent().HasTag(TagEnum.defender_factory_stealth) && this.IsGroundUnitDeployed() && !Util.IsDead(receiver))
 				{
-					flag = true;
+					enemyFound = true;
 					break;
 				}
 			}
 		}
-		if (flag)
+		if (enemyFound)
 		{
 			this.m_stateMachine.nextState = STATE_SPAWN_DEFENDER;
 			if (Main.GetInstance().ShouldBattleLogData() || Main.GetInstance().ShouldReplayLogData())
@@ -251,10 +250,10 @@ public class DefenderFactoryHelper
 			overlay.SetProgressBarActive(false, TagEnum.progress_bar_defender);
 			if (overlay.progressBar != null)
 			{
-				UISlider component = overlay.progressBar.GetComponent<UISlider>();
-				if (component != null)
+				UISlider slider = overlay.progressBar.GetComponent<UISlider>();
+				if (slider != null)
 				{
-					component.value = 0f;
+					slider.value = 0f;
 				}
 			}
 		}
@@ -263,8 +262,7 @@ public class DefenderFactoryHelper
 		this.m_stateMachine = new StateMachine();
 		this.m_stateMachine.register("search_for_enemy", StateMachine.ON_TICK, delegate
 		{
-			bool flag = this.ec.IsDead();
-			if (flag || this.ec.IsUpgrading())
+			if (this.ec.IsDead() || this.ec.IsUpgrading())
 			{
 				this.m_stateMachine.nextState = STATE_INACTIVE;
 				return;
@@ -310,15 +308,14 @@ public class DefenderFactoryHelper
 
 	public EntityController GetSpawnedDefender()
 	{
-		EntityController entityController = GameObjectFactory.CreateEntityByConfig(this.GetDefenderType(), this.ec.pm);
-		entityController.SetLevel(this.GetDefenderLevel());
-		return entityController;
+		EntityController defender = GameObjectFactory.CreateEntityByConfig(this.GetDefenderType(), this.ec.pm);
+		defender.SetLevel(this.GetDefenderLevel());
+		return defender;
 	}
 
 	private void SpawnTick()
 	{
-		bool flag = this.ec.IsDead();
-		if (flag || this.ec.IsUpgrading())
+		if (this.ec.IsDead() || this.ec.IsUpgrading())
 		{
 			this.m_stateMachine.nextState = STATE_INACTIVE;
 			return;
@@ -328,61 +325,61 @@ public class DefenderFactoryHelper
 			// The sprite name is cached until Reset. Soldier and bazooka defenders use an offset
 			// level for their icon (+1 and +4), and the soldier fallback for a unique unit also
 			// adds 1.
-			int num = this.GetDefenderLevel();
+			int iconLevel = this.GetDefenderLevel();
 			if (this.GetDefenderType() == TagEnum.defender_soldier)
 			{
-				num++;
+				iconLevel++;
 			}
 			else if (this.GetDefenderType() == TagEnum.defender_bazooka)
 			{
-				num += 4;
+				iconLevel += 4;
 			}
 			if (this.Config().defenderType == TagEnum.defender_unique_unit)
 			{
 				TagEnum nation = this.ec.pm.GetNation();
 				NationConfig nationConfig = NationConfig.Get(nation);
-				TagEnum tagEnum = nationConfig.uniqueUnit;
-				if (tagEnum == TagEnum.NULL)
+				TagEnum unitType = nationConfig.uniqueUnit;
+				if (unitType == TagEnum.NULL)
 				{
-					tagEnum = TagEnum.soldier;
+					unitType = TagEnum.soldier;
 				}
-				if (tagEnum == TagEnum.soldier)
+				if (unitType == TagEnum.soldier)
 				{
-					num++;
+					iconLevel++;
 				}
-				this.m_spriteName = Util.GetUnitSpriteName(tagEnum, num, Tag.GetStringFromTag(this.ec.GetNation()));
+				this.m_spriteName = Util.GetUnitSpriteName(unitType, iconLevel, Tag.GetStringFromTag(this.ec.GetNation()));
 			}
 			else
 			{
-				this.m_spriteName = Util.GetUnitSpriteName(this.GetDefenderType(), num, Tag.GetStringFromTag(this.ec.GetNation()));
+				this.m_spriteName = Util.GetUnitSpriteName(this.GetDefenderType(), iconLevel, Tag.GetStringFromTag(this.ec.GetNation()));
 			}
 		}
-		int num2 = 0;
+		int cooldownMs = 0;
 		// Only the first wave waits for the initial delay. After a continuous factory completes a
 		// wave, m_wavesCreated is above 0 and the spawn interval is used instead.
 		if (this.m_wavesCreated < 1 && this.GetInitialDelay() > 0f)
 		{
-			num2 = (int)(this.GetInitialDelay() * 1000f);
+			cooldownMs = (int)(this.GetInitialDelay() * 1000f);
 		}
 		else
 		{
-			num2 = (int)(this.GetSpawnInterval() * 1000f);
+			cooldownMs = (int)(this.GetSpawnInterval() * 1000f);
 		}
-		if (this.m_spawnCooldownTimeElapsed < num2)
+		if (this.m_spawnCooldownTimeElapsed < cooldownMs)
 		{
-			int num3 = num2 - this.m_spawnCooldownTimeElapsed;
+			int remainingMs = cooldownMs - this.m_spawnCooldownTimeElapsed;
 			if (this.m_overlayInitialized)
 			{
 				Overlay overlayComponent = this.ec.GetOverlayComponent();
 				if (overlayComponent != null && overlayComponent.progressBar != null)
 				{
 					overlayComponent.SetProgressBarIcon(this.m_spriteName, "isSpriteMedium");
-					UISlider component = overlayComponent.progressBar.GetComponent<UISlider>();
-					if (component != null)
+					UISlider slider = overlayComponent.progressBar.GetComponent<UISlider>();
+					if (slider != null)
 					{
 						// Fill is elapsed over total. For example, a 5000 ms cooldown with 3000 ms
 						// remaining shows 0.4.
-						component.value = Mathf.Max(0f, 1f - (float)num3 / (float)num2);
+						slider.value = Mathf.Max(0f, 1f - (float)remainingMs / (float)cooldownMs);
 					}
 				}
 			}
@@ -395,17 +392,17 @@ public class DefenderFactoryHelper
 		}
 		// The strict comparison means the wave ends one tick after the cooldown is exceeded. If
 		// the living cap blocks spawning, the wave stays open until defenders die.
-		if (this.m_spawnCooldownTimeElapsed > num2 && this.m_defendersCreated >= this.DefenderWaveSize())
+		if (this.m_spawnCooldownTimeElapsed > cooldownMs && this.m_defendersCreated >= this.DefenderWaveSize())
 		{
 			// A continuous factory goes back to searching and can trigger again. Any other factory
 			// produces a single wave and then goes inactive.
 			if (this.Config().continous)
 			{
 				this.m_lookingForEnemy = false;
-				Overlay overlayComponent2 = this.ec.GetOverlayComponent();
-				if (overlayComponent2 != null)
+				Overlay overlayComponent = this.ec.GetOverlayComponent();
+				if (overlayComponent != null)
 				{
-					overlayComponent2.SetProgressBarActive(false, TagEnum.progress_bar_defender);
+					overlayComponent.SetProgressBarActive(false, TagEnum.progress_bar_defender);
 				}
 				this.m_stateMachine.nextState = STATE_SEARCH_FOR_ENEMY;
 				this.m_wavesCreated++;
@@ -438,41 +435,41 @@ public class DefenderFactoryHelper
 		{
 			return this.DefenderWaveSize();
 		}
-		int num = this.ec.GetMaxStats().Get(this.GetMaxDefendersTag());
-		int num2 = 0;
+		int maxDefenders = this.ec.GetMaxStats().Get(this.GetMaxDefendersTag());
+		int bunkerBonus = 0;
 		if (this.ec.GetTagComponent().HasTag(TagEnum.defender_tower_soldier))
 		{
-			num += this.ec.pm.GetTotalStat(TagEnum.TECH_GARRISON_DEFENDER_BONUS);
+			maxDefenders += this.ec.pm.GetTotalStat(TagEnum.TECH_GARRISON_DEFENDER_BONUS);
 		}
 		if (this.ec.GetTagComponent().HasTag(TagEnum.defender_tower_cavalry))
 		{
-			num += this.ec.pm.GetTotalStat(TagEnum.TECH_STABLE_DEFENDER_BONUS);
+			maxDefenders += this.ec.pm.GetTotalStat(TagEnum.TECH_STABLE_DEFENDER_BONUS);
 		}
 		if (this.ec.GetTagComponent().HasTag(TagEnum.defender_tower_elite))
 		{
-			num2 += this.ec.pm.GetTotalStat(TagEnum.TECH_BUNKER_DEFENDER_BONUS);
-			num += num2;
+			bunkerBonus += this.ec.pm.GetTotalStat(TagEnum.TECH_BUNKER_DEFENDER_BONUS);
+			maxDefenders += bunkerBonus;
 		}
-		IList<EntityController> list = Main.GetInstance().tagQuery.Get(TagEnum.power_plant);
-		using (IEnumerator<EntityController> enumerator = list.GetEnumerator())
+		IList<EntityController> powerPlants = Main.GetInstance().tagQuery.Get(TagEnum.power_plant);
+		using (IEnumerator<EntityController> enumerator = powerPlants.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				EntityController entityController = enumerator.Current;
-				if (Util.AttackerRangeCheck(this.ec, entityController, entityController.GetRange()))
+				EntityController powerPlant = enumerator.Current;
+				if (Util.AttackerRangeCheck(this.ec, powerPlant, powerPlant.GetRange()))
 				{
-					if (entityController.IsBoosted())
+					if (powerPlant.IsBoosted())
 					{
-						num += entityController.GetPowerPlantBoostedEffect(this.ec.entityId, TagEnum.power_plant_max_defenders_boosted);
+						maxDefenders += powerPlant.GetPowerPlantBoostedEffect(this.ec.entityId, TagEnum.power_plant_max_defenders_boosted);
 					}
 					else
 					{
-						num += entityController.GetPowerPlantBaseEffect(this.ec.entityId, TagEnum.power_plant_max_defenders);
+						maxDefenders += powerPlant.GetPowerPlantBaseEffect(this.ec.entityId, TagEnum.power_plant_max_defenders);
 					}
 				}
 			}
 		}
-		return num;
+		return maxDefenders;
 	}
 
 	/// <summary>
@@ -481,13 +478,13 @@ public class DefenderFactoryHelper
 	/// </summary>
 	private int DefenderWaveSize()
 	{
-		int num = this.ec.GetStats().Get(this.GetNumDefendersTag());
+		int waveSize = this.ec.GetStats().Get(this.GetNumDefendersTag());
 		if (this.ec.GetTagComponent().HasTag(TagEnum.town_hall))
 		{
-			num += this.ec.pm.GetTotalStat(TagEnum.BONUS_DEFENDERS);
-			num += this.ec.pm.GetTotalStat(TagEnum.BONUS_DEFENDERS_PER_AGE) * this.ec.pm.GetAge();
+			waveSize += this.ec.pm.GetTotalStat(TagEnum.BONUS_DEFENDERS);
+			waveSize += this.ec.pm.GetTotalStat(TagEnum.BONUS_DEFENDERS_PER_AGE) * this.ec.pm.GetAge();
 		}
-		return num;
+		return waveSize;
 	}
 
 	private int GetDefenderLevel()
@@ -505,8 +502,7 @@ public class DefenderFactoryHelper
 		}
 		else
 		{
-			int num = this.ec.GetStats().Get(defenderLevelName);
-			return num;
+			return this.ec.GetStats().Get(defenderLevelName);
 		}
 	}
 
@@ -517,30 +513,30 @@ public class DefenderFactoryHelper
 	/// </summary>
 	private float GetInitialDelay()
 	{
-		float num = this.Config().initialDelay;
-		float num2 = 0f;
-		float num3 = 0f;
+		float delay = this.Config().initialDelay;
+		float towerBonus = 0f;
+		float leaderBonus = 0f;
 		if (this.ec.HasTag(TagEnum.defender_tower_cavalry) || this.ec.HasTag(TagEnum.defender_tower_soldier))
 		{
-			num3 = (float)this.ec.pm.GetTotalStat(TagEnum.TECH_LEADER_SALADIN);
+			leaderBonus = this.ec.pm.GetTotalStat(TagEnum.TECH_LEADER_SALADIN);
 		}
 		if (this.ec.HasTag(TagEnum.defender_tower_cavalry))
 		{
-			num2 += (float)this.ec.pm.GetTotalStat(TagEnum.TECH_DEFENDER_TOWER_CAV_INITIAL_INTERVAL_BONUS);
+			towerBonus += this.ec.pm.GetTotalStat(TagEnum.TECH_DEFENDER_TOWER_CAV_INITIAL_INTERVAL_BONUS);
 		}
 		if (this.ec.HasTag(TagEnum.defender_tower_soldier))
 		{
-			num2 += (float)this.ec.pm.GetTotalStat(TagEnum.TECH_DEFENDER_TOWER_SOLDIER_INITIAL_INTERVAL_BONUS);
+			towerBonus += this.ec.pm.GetTotalStat(TagEnum.TECH_DEFENDER_TOWER_SOLDIER_INITIAL_INTERVAL_BONUS);
 		}
-		float num4 = (float)this.ec.pm.GetTotalStat(TagEnum.artifactMod_ReducedSpawnTime_Defenders);
+		float artifactBonus = this.ec.pm.GetTotalStat(TagEnum.artifactMod_ReducedSpawnTime_Defenders);
 		if (!Main.GetInstance().IsAtPeacefulHome())
 		{
-			num4 -= (float)Main.GetInstance().battleMgr.GetAttackerModel().GetTotalStat(TagEnum.artifactMod_IncreaseSpawnTime_Defenders);
+			artifactBonus -= Main.GetInstance().battleMgr.GetAttackerModel().GetTotalStat(TagEnum.artifactMod_IncreaseSpawnTime_Defenders);
 		}
-		float num5 = 100f - (float)this.m_boostAmount - (num3 + num2 + num4);
-		num *= num5 / 100f;
-		num = Mathf.Max((float)GlobalVars.minDefenderFactoryInitialDelay, num);
-		return num;
+		float percent = 100f - (float)this.m_boostAmount - (leaderBonus + towerBonus + artifactBonus);
+		delay *= percent / 100f;
+		delay = Mathf.Max((float)GlobalVars.minDefenderFactoryInitialDelay, delay);
+		return delay;
 	}
 
 	/// <summary>
@@ -549,83 +545,83 @@ public class DefenderFactoryHelper
 	/// </summary>
 	private float GetSpawnInterval()
 	{
-		float num = this.Config().spawnInterval - this.ec.GetStats().Get(this.GetSpawnIntervalTag());
-		float num2 = 0f;
-		float num3 = 0f;
+		float interval = this.Config().spawnInterval - this.ec.GetStats().Get(this.GetSpawnIntervalTag());
+		float leaderBonus = 0f;
+		float wonderBonus = 0f;
 		if (this.ec.HasTag(TagEnum.wonder_colosseum))
 		{
-			num3 = (float)this.ec.pm.GetTotalStat(TagEnum.TECH_WONDER_DEFENDER_INTERVAL_BONUS);
+			wonderBonus = this.ec.pm.GetTotalStat(TagEnum.TECH_WONDER_DEFENDER_INTERVAL_BONUS);
 		}
 		if (this.ec.HasTag(TagEnum.defender_tower_cavalry) || this.ec.HasTag(TagEnum.defender_tower_soldier))
 		{
-			num2 = (float)this.ec.pm.GetTotalStat(TagEnum.TECH_LEADER_SALADIN);
+			leaderBonus = this.ec.pm.GetTotalStat(TagEnum.TECH_LEADER_SALADIN);
 		}
-		float num4 = (float)this.ec.pm.GetTotalStat(TagEnum.artifactMod_ReducedSpawnTime_Defenders);
+		float artifactBonus = this.ec.pm.GetTotalStat(TagEnum.artifactMod_ReducedSpawnTime_Defenders);
 		if (!Main.GetInstance().IsAtPeacefulHome())
 		{
-			num4 -= (float)Main.GetInstance().battleMgr.GetAttackerModel().GetTotalStat(TagEnum.artifactMod_IncreaseSpawnTime_Defenders);
+			artifactBonus -= Main.GetInstance().battleMgr.GetAttackerModel().GetTotalStat(TagEnum.artifactMod_IncreaseSpawnTime_Defenders);
 		}
-		float num5 = 100f - (float)this.m_boostAmount - (num2 + num3 + num4);
-		num *= num5 / 100f;
-		num = Mathf.Max(10f, num);
-		return num;
+		float percent = 100f - (float)this.m_boostAmount - (leaderBonus + wonderBonus + artifactBonus);
+		interval *= percent / 100f;
+		interval = Mathf.Max(10f, interval);
+		return interval;
 	}
 
 	private EntityController SpawnDefender(bool track = true)
 	{
-		EntityController entityController = GameObjectFactory.CreateEntityByConfig(this.GetDefenderType(), this.ec.pm);
+		EntityController defender = GameObjectFactory.CreateEntityByConfig(this.GetDefenderType(), this.ec.pm);
 		Bounds bounds = this.ec.isobody.GetBounds();
 		// A negative Expand shrinks the bounds, so defenders appear on an edge inside the
 		// building's footprint rather than on its outer boundary.
 		bounds.Expand(-1.25f);
-		entityController.ForcePosition(Util.GetRandomOnBoundsEdgeForBattle(bounds, false));
+		defender.ForcePosition(Util.GetRandomOnBoundsEdgeForBattle(bounds, false));
 		// Level, mode and owning factory are set before AddToSimulation, so the defender enters
 		// the simulation fully configured.
-		entityController.SetLevel(this.GetDefenderLevel());
-		entityController.SetAttackMode(true);
-		entityController.SetCreatingFactory(this.ec);
+		defender.SetLevel(this.GetDefenderLevel());
+		defender.SetAttackMode(true);
+		defender.SetCreatingFactory(this.ec);
 		if (Main.GetInstance().ShouldBattleLogData() || Main.GetInstance().ShouldReplayLogData())
 		{
 			Main.GetInstance().replayTester.RecordReplayCall("defender_spawned", string.Concat(new string[]
 			{
-				entityController.entityId.ToString(),
-				entityController.battleId.ToString(),
+				defender.entityId.ToString(),
+				defender.battleId.ToString(),
 				" ",
-				entityController.isobody.position.x.ToString(),
+				defender.isobody.position.x.ToString(),
 				" ",
-				entityController.isobody.position.y.ToString()
+				defender.isobody.position.y.ToString()
 			}));
 		}
-		Main.GetInstance().AddToSimulation(entityController);
+		Main.GetInstance().AddToSimulation(defender);
 		Main.GetInstance().battleMgr.RecordDefenderCreation();
 		// Untracked defenders count neither toward the wave, the living cap nor the damage total.
 		// They also do not charge a battle use.
 		if (track)
 		{
 			this.m_defendersCreated++;
-			this.m_myDefenders.Add(entityController);
+			this.m_myDefenders.Add(defender);
 			if (this.ec.HasActivation())
 			{
 				this.ec.ChargeBattleUse();
 			}
 		}
-		return entityController;
+		return defender;
 	}
 
 	public List<EntityController> SpawnExtraDefenders(int count)
 	{
-		List<EntityController> list = new List<EntityController>();
+		List<EntityController> defenders = new List<EntityController>();
 		// Extra defenders are refused when an activation building's fill level is below 1 or the
 		// entity is locked down, and the caller then receives an empty list.
 		if ((this.ec.HasActivation() && this.ec.GetFillLevel() < 1) || this.ec.IsLockdown())
 		{
-			return list;
+			return defenders;
 		}
 		for (int i = 0; i < count; i++)
 		{
-			list.Add(this.SpawnDefender(false));
+			defenders.Add(this.SpawnDefender(false));
 		}
-		return list;
+		return defenders;
 	}
 
 	/// <summary>
@@ -649,33 +645,33 @@ public class DefenderFactoryHelper
 	/// </summary>
 	private int NumLivingDefenders()
 	{
-		int num = 0;
+		int living = 0;
 		using (List<EntityController>.Enumerator enumerator = this.m_myDefenders.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				EntityController entityController = enumerator.Current;
-				if (!entityController.IsDead() && entityController.GetTagComponent().HasTag(TagEnum.defender))
+				EntityController defender = enumerator.Current;
+				if (!defender.IsDead() && defender.GetTagComponent().HasTag(TagEnum.defender))
 				{
-					num++;
+					living++;
 				}
 			}
 		}
-		return num;
+		return living;
 	}
 
 	public float GetTotalDamageDealt()
 	{
-		float num = 0f;
+		float total = 0f;
 		using (List<EntityController>.Enumerator enumerator = this.m_myDefenders.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				EntityController entityController = enumerator.Current;
-				num += entityController.GetTroopHelper().GetTotalDamageDealt();
+				EntityController defender = enumerator.Current;
+				total += defender.GetTroopHelper().GetTotalDamageDealt();
 			}
 		}
-		return num;
+		return total;
 	}
 
 	public void FillInfoBarDataList(List<InfoBarData> infoBarDataList)
@@ -769,13 +765,13 @@ public class DefenderFactoryHelper
 			spriteId = "icon_action_defender_type"
 		};
 		infoBarDataList.Add(defenderTypeData);
-		int num = this.DefenderWaveSize();
+		int waveSize = this.DefenderWaveSize();
 		int nextLevelAmount2 = this.ec.GetNextLevelAmount(this.GetNumDefendersTag());
 		int maxLevelAmount2 = this.ec.GetMaxLevelAmount(this.GetNumDefendersTag());
 		int nextLevel = this.ec.GetLevel() + 1;
 		InfoBarData waveSizeData = new InfoBarData
 		{
-			current = (float)num,
+			current = (float)waveSize,
 			max = (float)maxLevelAmount2,
 			subtitle = ((this.ec.HasTag(TagEnum.defender_tower_cavalry) && nextLevel >= STABLE_LEVEL_FOR_TANK_DEFENDERS) ? Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_tank_wave_size") : (!this.Config().continous ? Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_single_wave") : Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_wave_size"))),
 			title = this.DefenderWaveSize().ToString(),
@@ -786,18 +782,18 @@ public class DefenderFactoryHelper
 		// instead, for example 5 + (-1) shows 4.
 		if (nextLevelAmount2 < 0)
 		{
-			int num2 = this.DefenderWaveSize() + nextLevelAmount2;
-			waveSizeData.title = UIMarkup.upgradeColor + num2.ToString() + UIMarkup.endMarkup;
+			int upgradedWaveSize = this.DefenderWaveSize() + nextLevelAmount2;
+			waveSizeData.title = UIMarkup.upgradeColor + upgradedWaveSize.ToString() + UIMarkup.endMarkup;
 		}
 		infoBarDataList.Add(waveSizeData);
-		int num3 = this.MaxDefenders();
+		int maxDefenders = this.MaxDefenders();
 		int nextLevelAmount3 = this.ec.GetNextLevelAmount(this.GetMaxDefendersTag());
 		int maxLevelAmount3 = this.ec.GetMaxLevelAmount(this.GetMaxDefendersTag());
 		if (this.Config().continous)
 		{
 			InfoBarData maxDefendersData = new InfoBarData
 			{
-				current = (float)num3,
+				current = (float)maxDefenders,
 				max = (float)maxLevelAmount3,
 				subtitle = ((this.ec.HasTag(TagEnum.defender_tower_cavalry) && nextLevel >= STABLE_LEVEL_FOR_TANK_DEFENDERS) ? Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_max_tank_defenders") : Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_max_defenders")),
 				title = this.MaxDefenders().ToString(),
@@ -806,8 +802,8 @@ public class DefenderFactoryHelper
 			};
 			if (nextLevelAmount3 < 0)
 			{
-				int num4 = this.MaxDefenders() + nextLevelAmount3;
-				maxDefendersData.title = UIMarkup.upgradeColor + num4.ToString() + UIMarkup.endMarkup;
+				int upgradedMaxDefenders = this.MaxDefenders() + nextLevelAmount3;
+				maxDefendersData.title = UIMarkup.upgradeColor + upgradedMaxDefenders.ToString() + UIMarkup.endMarkup;
 			}
 			infoBarDataList.Add(maxDefendersData);
 		}
@@ -824,11 +820,11 @@ public class DefenderFactoryHelper
 		{
 			this.CalculateBoostAmount();
 			int nextLevelAmount4 = this.ec.GetNextLevelAmount(this.GetSpawnIntervalTag());
-			double num5 = (double)(this.Config().spawnInterval + (float)this.ec.GetMaxLevelAmount(this.GetSpawnIntervalTag()));
+			double maxInterval = (double)(this.Config().spawnInterval + (float)this.ec.GetMaxLevelAmount(this.GetSpawnIntervalTag()));
 			InfoBarData creationIntervalData = new InfoBarData
 			{
 				current = this.GetSpawnInterval(),
-				max = (float)num5,
+				max = (float)maxInterval,
 				subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_creation_interval"),
 				title = UIMarkup.GetTimeString(this.GetSpawnInterval(), false),
 				changedAmount = ((nextLevelAmount4 > 0) ? UIMarkup.GetTimeString(nextLevelAmount4, false) : null),
@@ -856,15 +852,15 @@ public class DefenderFactoryHelper
 	private void CalculateBoostAmount()
 	{
 		this.m_boostAmount = 0;
-		IList<EntityController> list = Main.GetInstance().tagQuery.Get(TagEnum.boost);
-		using (IEnumerator<EntityController> enumerator = list.GetEnumerator())
+		IList<EntityController> boosters = Main.GetInstance().tagQuery.Get(TagEnum.boost);
+		using (IEnumerator<EntityController> enumerator = boosters.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				EntityController entityController = enumerator.Current;
-				if (Util.AttackerRangeCheck(this.ec, entityController, entityController.GetRange()))
+				EntityController booster = enumerator.Current;
+				if (Util.AttackerRangeCheck(this.ec, booster, booster.GetRange()))
 				{
-					this.m_boostAmount += entityController.GetBoostAmount(TagEnum.boost_defender_spawn_time, TagEnum.NULL);
+					this.m_boostAmount += booster.GetBoostAmount(TagEnum.boost_defender_spawn_time, TagEnum.NULL);
 				}
 			}
 		}
@@ -879,17 +875,17 @@ public class DefenderFactoryHelper
 		{
 			TagEnum nation = this.ec.pm.GetNation();
 			NationConfig nationConfig = NationConfig.Get(nation);
-			TagEnum tagEnum = nationConfig.uniqueUnit;
-			if (tagEnum == TagEnum.NULL)
+			TagEnum uniqueUnit = nationConfig.uniqueUnit;
+			if (uniqueUnit == TagEnum.NULL)
 			{
-				tagEnum = TagEnum.soldier;
+				uniqueUnit = TagEnum.soldier;
 				if (!this.m_errorSent)
 				{
 					this.m_errorSent = true;
 					DBG.Log("NULL DEFENDER TYPE FOUND REPLACING WITH SOLDIER: Nation is " + Tag.GetStringFromTag(nation), DBG.LogSeverity.SEVERE);
 				}
 			}
-			return Tag.GetTagFromString("defender_unique_" + Tag.GetStringFromTag(tagEnum));
+			return Tag.GetTagFromString("defender_unique_" + Tag.GetStringFromTag(uniqueUnit));
 		}
 		return this.Config().defenderType;
 	}
@@ -900,13 +896,12 @@ public class DefenderFactoryHelper
 		{
 			TagEnum nation = this.ec.pm.GetNation();
 			NationConfig nationConfig = NationConfig.Get(nation);
-			TagEnum tagEnum = nationConfig.uniqueUnit;
-			bool flag = tagEnum == TagEnum.NULL;
-			if (flag)
+			TagEnum uniqueUnit = nationConfig.uniqueUnit;
+			if (uniqueUnit == TagEnum.NULL)
 			{
-				tagEnum = TagEnum.soldier;
+				uniqueUnit = TagEnum.soldier;
 			}
-			return Tag.GetTagFromString("defender_unique_" + Tag.GetStringFromTag(tagEnum) + "_level");
+			return Tag.GetTagFromString("defender_unique_" + Tag.GetStringFromTag(uniqueUnit) + "_level");
 		}
 		// Concatenating the enum with a string uses the member's name, so the level tag must be
 		// named after the defender tag with "_level" appended.
@@ -919,15 +914,14 @@ public class DefenderFactoryHelper
 		{
 			TagEnum nation = this.ec.pm.GetNation();
 			NationConfig nationConfig = NationConfig.Get(nation);
-			TagEnum tagEnum = nationConfig.uniqueUnit;
-			bool flag = tagEnum == TagEnum.NULL;
-			if (flag)
+			TagEnum uniqueUnit = nationConfig.uniqueUnit;
+			if (uniqueUnit == TagEnum.NULL)
 			{
-				tagEnum = TagEnum.soldier;
+				uniqueUnit = TagEnum.soldier;
 			}
 			// Stat tags for unique units are built from the unit tag name in upper case and must
 			// exist in TagEnum under exactly that name.
-			return Tag.GetTagFromString("NUM_UNIQUE_" + Tag.GetStringFromTag(tagEnum).ToUpper() + "_DEFENDERS");
+			return Tag.GetTagFromString("NUM_UNIQUE_" + Tag.GetStringFromTag(uniqueUnit).ToUpper() + "_DEFENDERS");
 		}
 		return TagEnum.NUM_DEFENDERS;
 	}
@@ -938,13 +932,12 @@ public class DefenderFactoryHelper
 		{
 			TagEnum nation = this.ec.pm.GetNation();
 			NationConfig nationConfig = NationConfig.Get(nation);
-			TagEnum tagEnum = nationConfig.uniqueUnit;
-			bool flag = tagEnum == TagEnum.NULL;
-			if (flag)
+			TagEnum uniqueUnit = nationConfig.uniqueUnit;
+			if (uniqueUnit == TagEnum.NULL)
 			{
-				tagEnum = TagEnum.soldier;
+				uniqueUnit = TagEnum.soldier;
 			}
-			return Tag.GetTagFromString("UNIQUE_" + Tag.GetStringFromTag(tagEnum).ToUpper() + "_DEFENDERS");
+			return Tag.GetTagFromString("UNIQUE_" + Tag.GetStringFromTag(uniqueUnit).ToUpper() + "_DEFENDERS");
 		}
 		return TagEnum.DEFENDERS;
 	}
@@ -955,40 +948,39 @@ public class DefenderFactoryHelper
 		{
 			TagEnum nation = this.ec.pm.GetNation();
 			NationConfig nationConfig = NationConfig.Get(nation);
-			TagEnum tagEnum = nationConfig.uniqueUnit;
-			bool flag = tagEnum == TagEnum.NULL;
-			if (flag)
+			TagEnum uniqueUnit = nationConfig.uniqueUnit;
+			if (uniqueUnit == TagEnum.NULL)
 			{
-				tagEnum = TagEnum.soldier;
+				uniqueUnit = TagEnum.soldier;
 			}
-			return Tag.GetTagFromString("UNIQUE_" + Tag.GetStringFromTag(tagEnum).ToUpper() + "_SPAWN_INTERVAL_REDUCTION");
+			return Tag.GetTagFromString("UNIQUE_" + Tag.GetStringFromTag(uniqueUnit).ToUpper() + "_SPAWN_INTERVAL_REDUCTION");
 		}
 		return TagEnum.SPAWN_INTERVAL_REDUCTION;
 	}
 
 	public List<TroopModel> GetUnspawnedDefenders()
 	{
-		List<TroopModel> list = new List<TroopModel>();
-		int num = 0;
+		List<TroopModel> pending = new List<TroopModel>();
+		int cooldownMs = 0;
 		if (this.m_wavesCreated < 1 && this.GetInitialDelay() > 0f)
 		{
-			num = (int)(this.GetInitialDelay() * 1000f);
+			cooldownMs = (int)(this.GetInitialDelay() * 1000f);
 		}
 		else
 		{
-			num = (int)(this.GetSpawnInterval() * 1000f);
+			cooldownMs = (int)(this.GetSpawnInterval() * 1000f);
 		}
 		// A pending wave is reported while the factory is not spawning or its cooldown has not
 		// expired. The count is the room under the cap, limited to the wave size: max 6, 4 living
 		// and wave size 3 give 2.
-		if (this.m_stateMachine.currentState != STATE_SPAWN_DEFENDER || this.m_spawnCooldownTimeElapsed < num)
+		if (this.m_stateMachine.currentState != STATE_SPAWN_DEFENDER || this.m_spawnCooldownTimeElapsed < cooldownMs)
 		{
 			TagEnum defenderType = this.GetDefenderType();
-			int num2 = Math.Min(this.MaxDefenders() - this.NumLivingDefenders(), this.DefenderWaveSize());
+			int count = Math.Min(this.MaxDefenders() - this.NumLivingDefenders(), this.DefenderWaveSize());
 			int defenderLevel = this.GetDefenderLevel();
 			TagEnum nation = this.ec.GetNation();
-			list.Add(new TroopModel(defenderType, defenderLevel, nation, num2, 0, -1));
+			pending.Add(new TroopModel(defenderType, defenderLevel, nation, count, 0, -1));
 		}
-		return list;
+		return pending;
 	}
 }
