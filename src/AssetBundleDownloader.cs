@@ -359,22 +359,22 @@ public static class AssetBundleDownloader
                             }
                         }
                         BXmlDocument bDocument;
-                        Exception exception2;
+                        Exception parseException;
                         AssetBundleDownloader.Error error;
-                        if ((exception2 = AssetBundleXMLParser.ParseIndexMetaData(out bDocument, out error)) != null)
+                        if ((parseException = AssetBundleXMLParser.ParseIndexMetaData(out bDocument, out error)) != null)
                         {
-                            onFailure(error, exception2);
+                            onFailure(error, parseException);
                             return;
                         }
-                        if ((exception2 = AssetBundleXMLParser.GetAssetBundleModelsFromXml(bDocument.Root, out remoteBundles)) != null)
+                        if ((parseException = AssetBundleXMLParser.GetAssetBundleModelsFromXml(bDocument.Root, out remoteBundles)) != null)
                         {
-                            onFailure(AssetBundleDownloader.Error.FAILED_TO_PARSE_REMOTE_XML, exception2);
+                            onFailure(AssetBundleDownloader.Error.FAILED_TO_PARSE_REMOTE_XML, parseException);
                             return;
                         }
-                        Dictionary<AssetBundleModel, string> dictionary = AssetBundleDownloader.DeleteNonIndexedFiles(remoteBundles);
-                        if (dictionary.Count > 0)
+                        Dictionary<AssetBundleModel, string> bundlesToUpgrade = AssetBundleDownloader.DeleteNonIndexedFiles(remoteBundles);
+                        if (bundlesToUpgrade.Count > 0)
                         {
-                            AssetBundleDownloader.UpgradeBundles(dictionary);
+                            AssetBundleDownloader.UpgradeBundles(bundlesToUpgrade);
                         }
                         AssetBundleDownloader.UpdateCacheFormat(remoteBundles);
                         AssetBundleLoader.MapAssetBundleModels(remoteBundles);
@@ -453,22 +453,22 @@ public static class AssetBundleDownloader
                     }
                 }
                 BXmlDocument bDocument;
-                Exception exception2;
+                Exception parseException;
                 AssetBundleDownloader.Error error;
-                if ((exception2 = AssetBundleXMLParser.ParseIndexMetaData(out bDocument, out error)) != null)
+                if ((parseException = AssetBundleXMLParser.ParseIndexMetaData(out bDocument, out error)) != null)
                 {
-                    onFailure(error, exception2);
+                    onFailure(error, parseException);
                     return;
                 }
-                if ((exception2 = AssetBundleXMLParser.GetAssetBundleModelsFromXml(bDocument.Root, out remoteBundles)) != null)
+                if ((parseException = AssetBundleXMLParser.GetAssetBundleModelsFromXml(bDocument.Root, out remoteBundles)) != null)
                 {
-                    onFailure(AssetBundleDownloader.Error.FAILED_TO_PARSE_REMOTE_XML, exception2);
+                    onFailure(AssetBundleDownloader.Error.FAILED_TO_PARSE_REMOTE_XML, parseException);
                     return;
                 }
-                Dictionary<AssetBundleModel, string> dictionary = AssetBundleDownloader.DeleteNonIndexedFiles(remoteBundles);
-                if (dictionary.Count > 0)
+                Dictionary<AssetBundleModel, string> bundlesToUpgrade = AssetBundleDownloader.DeleteNonIndexedFiles(remoteBundles);
+                if (bundlesToUpgrade.Count > 0)
                 {
-                    AssetBundleDownloader.UpgradeBundles(dictionary);
+                    AssetBundleDownloader.UpgradeBundles(bundlesToUpgrade);
                 }
                 AssetBundleDownloader.UpdateCacheFormat(remoteBundles);
                 AssetBundleLoader.MapAssetBundleModels(remoteBundles);
@@ -488,9 +488,9 @@ public static class AssetBundleDownloader
                 });
             }
         }
-        catch (Exception exception3)
+        catch (Exception exception)
         {
-            onFailure(AssetBundleDownloader.Error.UNKNOWN, exception3);
+            onFailure(AssetBundleDownloader.Error.UNKNOWN, exception);
         }
     }
 
@@ -586,15 +586,15 @@ public static class AssetBundleDownloader
 			// Only successful downloads move progress forward, so after a failure progress stays
 			// below Overall.
 			Interlocked.Increment(ref progress);
-			double num = 0.0;
-			double num2 = PrintProfiler.GetTime() - time;
-			if (num2 > 0.0)
+			double kbPerSecond = 0.0;
+			double elapsed = PrintProfiler.GetTime() - time;
+			if (elapsed > 0.0)
 			{
 				// Rate is in KB per second. For example, 2048 bytes in 0.5 s gives 4 K/sec. Zero
 				// elapsed time reports 0.
-				num = ((double)actualBytes / 1024.0) / num2;
+				kbPerSecond = ((double)actualBytes / 1024.0) / elapsed;
 			}
-			DBG.Log(string.Format("GOT {0}/{1}: {2:N0} byte(s) in {3:N3}s [{4:N3} K/sec] for {5}", index, bundleCount, actualBytes, num2, num, bundle.RemotePath));
+			DBG.Log(string.Format("GOT {0}/{1}: {2:N0} byte(s) in {3:N3}s [{4:N3} K/sec] for {5}", index, bundleCount, actualBytes, elapsed, kbPerSecond, bundle.RemotePath));
 			return new DownloadResult
 			{
 				Success = true,
@@ -620,9 +620,9 @@ public static class AssetBundleDownloader
 		// Keep only the low 16 bits of the HRESULT, which hold the Win32 error code. 39 and 112
 		// are the ERROR_HANDLE_DISK_FULL (0x27) and ERROR_DISK_FULL (0x70) values declared above,
 		// so either one maps to OUT_OF_DISK_SPACE.
-		long num3 = (long)(Marshal.GetHRForException(exception) & 65535);
-		bool flag = num3 == 39L || num3 == 112L;
-		onFailure(flag ? Error.OUT_OF_DISK_SPACE : Error.FAILED_TO_DOWNLOAD_ASSET_BUNDLE, exception);
+		long win32Error = (long)(Marshal.GetHRForException(exception) & 65535);
+		bool diskFull = win32Error == 39L || win32Error == 112L;
+		onFailure(diskFull ? Error.OUT_OF_DISK_SPACE : Error.FAILED_TO_DOWNLOAD_ASSET_BUNDLE, exception);
 		return new DownloadResult
 		{
 			Success = false,
@@ -635,15 +635,15 @@ public static class AssetBundleDownloader
 	{
 		starterBundles = new List<AssetBundleModel>();
 		remainingBundles = new List<AssetBundleModel>();
-		foreach (AssetBundleModel item in bundlesToDownload._foreach())
+		foreach (AssetBundleModel bundle in bundlesToDownload._foreach())
 		{
-			if (GlobalVars.StarterAssetBundles.Contains(item.Name))
+			if (GlobalVars.StarterAssetBundles.Contains(bundle.Name))
 			{
-				starterBundles.Add(item);
+				starterBundles.Add(bundle);
 			}
 			else
 			{
-				remainingBundles.Add(item);
+				remainingBundles.Add(bundle);
 			}
 		}
 	}
@@ -719,126 +719,124 @@ public static class AssetBundleDownloader
 	/// </summary>
 	private static Dictionary<AssetBundleModel, string> DeleteNonIndexedFiles(List<AssetBundleModel> remoteBundles)
 	{
-		Dictionary<string, AssetBundleModel> dictionary = new Dictionary<string, AssetBundleModel>();
-		Dictionary<string, AssetBundleModel> dictionary2 = new Dictionary<string, AssetBundleModel>();
+		Dictionary<string, AssetBundleModel> bundlesByLocalPath = new Dictionary<string, AssetBundleModel>();
+		Dictionary<string, AssetBundleModel> bundlesByName = new Dictionary<string, AssetBundleModel>();
 		foreach (AssetBundleModel remoteBundle in remoteBundles._foreach())
 		{
 			// When names or local paths repeat, the last entry wins.
-			dictionary2[remoteBundle.Name] = remoteBundle;
-			dictionary[remoteBundle.LocalPath] = remoteBundle;
+			bundlesByName[remoteBundle.Name] = remoteBundle;
+			bundlesByLocalPath[remoteBundle.LocalPath] = remoteBundle;
 		}
         string[] files = Directory.GetFiles(LOCAL_ASSET_BUNDLE_WITH_BUILD_POOL_PATH, "*.*", SearchOption.AllDirectories);
-		HashSet<string> hashSet = new HashSet<string>(files);
-		string[] array = files;
-		foreach (string text in array)
+		HashSet<string> filesOnDisk = new HashSet<string>(files);
+		foreach (string file in files)
 		{
 			// Only files under the quality folder can be matched to an index name. A file
 			// elsewhere in the build pool folder leaves the path unchanged, and the check below
 			// skips it.
-			string path = text.Replace(LOCAL_ASSET_BUNDLE_WITH_QUALITY_PATH, string.Empty);
+			string path = file.Replace(LOCAL_ASSET_BUNDLE_WITH_QUALITY_PATH, string.Empty);
 			// The index name is the text between the last '-' and the last '.', placed after the
 			// relative folder. For example "Ui/menu-abc.bundle" gives "Ui/abc". The order check
 			// needs the last separator before the '-', and the '-' before the '.'.
-			int num = path.LastIndexOf('-');
-			int num2 = path.LastIndexOf('.');
-			int num3 = path.LastIndexOf(Path.DirectorySeparatorChar);
-			if (path == text || num == -1 || num2 == -1 || num3 == -1 || num3 >= num || num >= num2)
+			int dashIndex = path.LastIndexOf('-');
+			int dotIndex = path.LastIndexOf('.');
+			int separatorIndex = path.LastIndexOf(Path.DirectorySeparatorChar);
+			if (path == file || dashIndex == -1 || dotIndex == -1 || separatorIndex == -1 || separatorIndex >= dashIndex || dashIndex >= dotIndex)
 			{
 				continue;
 			}
-			string item = path.Substring(num + 1, num2 - num - 1);
-			string text2 = path.Substring(0, num3 + 1);
-			string text3 = text2 + item;
+			string baseName = path.Substring(dashIndex + 1, dotIndex - dashIndex - 1);
+			string folder = path.Substring(0, separatorIndex + 1);
+			string indexName = folder + baseName;
 			// Index names use '/', so the separator is converted before looking the name up in the
 			// index.
-			text3 = text3.Replace(Path.DirectorySeparatorChar, '/');
-			if (dictionary2.ContainsKey(text3))
+			indexName = indexName.Replace(Path.DirectorySeparatorChar, '/');
+			if (bundlesByName.ContainsKey(indexName))
 			{
 				continue;
 			}
-			DBG.Log(string.Format("Deleting non-indexed file: {0}", text));
+			DBG.Log(string.Format("Deleting non-indexed file: {0}", file));
 			try
 			{
-				// Removing the path from hashSet lets the cache-record pass below invalidate any
+				// Removing the path from filesOnDisk lets the cache-record pass below invalidate any
 				// record that still points at the deleted file.
-				hashSet.Remove(text);
-				File.Delete(text);
+				filesOnDisk.Remove(file);
+				File.Delete(file);
 			}
-			catch (Exception text3_ex)
+			catch (Exception deleteException)
 			{
-				DBG.Log("Unable to delete " + text + " \n\n" + text3_ex, DBG.LogSeverity.WARN);
+				DBG.Log("Unable to delete " + file + " \n\n" + deleteException, DBG.LogSeverity.WARN);
 			}
 			try
 			{
-				AssetBundleCache.Invalidate(text3, true);
+				AssetBundleCache.Invalidate(indexName, true);
 			}
-			catch (Exception missedDelVal1)
+			catch (Exception invalidateException)
 			{
-				DBG.Log("Unable to delete " + text + " \n\n" + missedDelVal1, DBG.LogSeverity.WARN);
+				DBG.Log("Unable to delete " + file + " \n\n" + invalidateException, DBG.LogSeverity.WARN);
 			}
 		}
-		Dictionary<AssetBundleModel, string> dictionary3 = new Dictionary<AssetBundleModel, string>();
+		Dictionary<AssetBundleModel, string> toUpgrade = new Dictionary<AssetBundleModel, string>();
 		// Second pass over the cache records. A record whose file is gone is invalidated. A record
 		// whose indexed path changed is deleted if the extension changed or StrictDeletion is set;
 		// otherwise the file is renamed to the new local path.
 		foreach (AssetBundleCache.CacheRecord cachedAssetBundleRecord in AssetBundleCache.GetCachedAssetBundleRecords())
 		{
-			string text4 = LOCAL_ASSET_BUNDLE_WITH_QUALITY_PATH + cachedAssetBundleRecord.Path.Replace('/', Path.DirectorySeparatorChar);
-			if (!hashSet.Contains(text4))
+			string recordFile = LOCAL_ASSET_BUNDLE_WITH_QUALITY_PATH + cachedAssetBundleRecord.Path.Replace('/', Path.DirectorySeparatorChar);
+			if (!filesOnDisk.Contains(recordFile))
 			{
 				DBG.Log("Invalidating " + cachedAssetBundleRecord + " because it DNE on disk.");
 				AssetBundleCache.Invalidate(cachedAssetBundleRecord.Name, true);
 				continue;
 			}
-			AssetBundleModel value;
-			if (!dictionary2.TryGetValue(cachedAssetBundleRecord.Name, out value) || value.Path == cachedAssetBundleRecord.Path)
+			AssetBundleModel indexedBundle;
+			if (!bundlesByName.TryGetValue(cachedAssetBundleRecord.Name, out indexedBundle) || indexedBundle.Path == cachedAssetBundleRecord.Path)
 			{
 				continue;
 			}
-			bool flag = Path.GetExtension(value.Path) != Path.GetExtension(cachedAssetBundleRecord.Path);
-			bool flag2 = false;
-			// flag2 is always false here, so nothing is ever added to the upgrade map, and the
+			bool extensionChanged = Path.GetExtension(indexedBundle.Path) != Path.GetExtension(cachedAssetBundleRecord.Path);
+			bool upgradeInPlace = false;
+			// upgradeInPlace is always false here, so nothing is ever added to the upgrade map, and the
 			// returned dictionary is always empty.
-			if (flag2 && !StrictDeletion)
+			if (upgradeInPlace && !StrictDeletion)
 			{
-				dictionary3.Add(value, text4);
+				toUpgrade.Add(indexedBundle, recordFile);
 				continue;
 			}
-			if (StrictDeletion || flag)
+			if (StrictDeletion || extensionChanged)
 			{
 				AssetBundleCache.Invalidate(cachedAssetBundleRecord.Name, true);
 				try
 				{
-					if (File.Exists(text4))
+					if (File.Exists(recordFile))
 					{
-						hashSet.Remove(text4);
-						File.Delete(text4);
+						filesOnDisk.Remove(recordFile);
+						File.Delete(recordFile);
 					}
 				}
 				catch (Exception ex2)
 				{
-					DBG.Log(string.Format("Unable to delete {0}. Exception: {1}", text4, ex2));
+					DBG.Log(string.Format("Unable to delete {0}. Exception: {1}", recordFile, ex2));
 				}
 				continue;
 			}
 			try
 			{
-				string text5 = text4;
-				string localPath = value.LocalPath;
+				string localPath = indexedBundle.LocalPath;
 				// An existing file at the target path is removed first, because File.Move throws
 				// when the destination exists.
 				if (File.Exists(localPath))
 				{
-					hashSet.Remove(localPath);
+					filesOnDisk.Remove(localPath);
 					File.Delete(localPath);
 				}
-				DBG.Log(string.Format("Renaming {0} to {1}", text5, localPath));
-				File.Move(text5, localPath);
-				// hashSet must match the disk after the rename, because later records are checked
+				DBG.Log(string.Format("Renaming {0} to {1}", recordFile, localPath));
+				File.Move(recordFile, localPath);
+				// filesOnDisk must match the disk after the rename, because later records are checked
 				// against it.
-				hashSet.Remove(text5);
-				hashSet.Add(localPath);
-				AssetBundleCache.UpdatePath(value);
+				filesOnDisk.Remove(recordFile);
+				filesOnDisk.Add(localPath);
+				AssetBundleCache.UpdatePath(indexedBundle);
 			}
 			catch (Exception ex3)
 			{
@@ -846,14 +844,14 @@ public static class AssetBundleDownloader
 				// If the rename fails, the cached copy is dropped entirely, so the bundle counts
 				// as not downloaded and is fetched again.
 				AssetBundleCache.Invalidate(cachedAssetBundleRecord.Name, true);
-				if (File.Exists(text4))
+				if (File.Exists(recordFile))
 				{
-					hashSet.Remove(text4);
-					File.Delete(text4);
+					filesOnDisk.Remove(recordFile);
+					File.Delete(recordFile);
 				}
 			}
 		}
-		return dictionary3;
+		return toUpgrade;
 	}
 
 	private static void UpgradeBundles(Dictionary<AssetBundleModel, string> bundlesToUpgrade)
@@ -926,14 +924,14 @@ public static class AssetBundleDownloader
 
     private static void UpdateCacheFormat(List<AssetBundleModel> remoteBundles)
 	{
-		foreach (AssetBundleModel item in remoteBundles._foreach())
+		foreach (AssetBundleModel bundle in remoteBundles._foreach())
 		{
 			// Only downloaded bundles with a stale format are invalidated and then marked valid
 			// again, with no new download.
-			if (AssetBundleCache.IsDownloaded(item) && !AssetBundleCache.IsFormatUpToDate(item))
+			if (AssetBundleCache.IsDownloaded(bundle) && !AssetBundleCache.IsFormatUpToDate(bundle))
 			{
-				AssetBundleCache.Invalidate(item, true);
-				AssetBundleCache.Validate(item);
+				AssetBundleCache.Invalidate(bundle, true);
+				AssetBundleCache.Validate(bundle);
 			}
 		}
 	}
