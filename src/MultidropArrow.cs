@@ -5,7 +5,7 @@ using Holoville.HOTween;
 /// One clickable arrow used when placing several purchased items; clicks are forwarded to the
 /// ItemPurchaser with this arrow.
 /// </summary>
-public class MultidropArrow : MonoBehaviour
+public class MultidropArrow
 {
     public GameObject arrow;
     private ItemPurchaser m_purchaser;
@@ -18,8 +18,8 @@ public class MultidropArrow : MonoBehaviour
     }
 
     /// <summary>
-    /// Builds state through a constructor on a MonoBehaviour, so the sprite, collider and handler
-    /// are set up here, not in Awake.
+    /// A plain object, not a component: the constructor sets up the arrow's sprite, collider and
+    /// click handler.
     /// </summary>
     public MultidropArrow(Direction dir, ItemPurchaser purchaser) 
     {
