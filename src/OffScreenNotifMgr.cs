@@ -86,10 +86,6 @@ public sealed class OffScreenNotifMgr
         if(!m_initialized)
             return;
 
-        // Cleared before deregistering, and Deregister returns early when not initialised. So the
-        // notifs loop below does nothing, and Init must run again before anything registers.
-        m_initialized = false;
-
         List<EntityController> targetsToKill;
         lock(m_syncRoot)
         {
@@ -102,6 +98,10 @@ public sealed class OffScreenNotifMgr
         {
             Deregister(target);
         }
+
+        // Cleared after deregistering, since Deregister returns early when not initialised. Init
+        // must run again before anything registers.
+        m_initialized = false;
     }
 
     /// <summary>
