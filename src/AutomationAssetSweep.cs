@@ -398,10 +398,9 @@ public class AutomationAssetSweep : MonoBehaviour
 					//Troop Animations
 					foreach (TagEnum action in GlobalVars.troopActions)
 					{
-						// Troops without two attack animations get no permutations at all, not
-						// just fewer attack poses. Salute is kept only for troops tagged
-						// saluteanim.
-						if(!hasMultipleAttacks || (action == TagEnum.salute && !hasSaluteAnim) || action == TagEnum.die)
+						// Troops without two attack animations skip the second attack pose.
+						// Salute is kept only for troops tagged saluteanim.
+						if((action == TagEnum.attack2 && !hasMultipleAttacks) || (action == TagEnum.salute && !hasSaluteAnim) || action == TagEnum.die)
 						{
 							continue;
 						}
