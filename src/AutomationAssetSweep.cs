@@ -429,7 +429,7 @@ public class AutomationAssetSweep : MonoBehaviour
 						{
 							
 							// Unlike troop actions, sapper actions do not exclude die.
-							if(!hasMultipleAttacks || (action == TagEnum.salute && !hasSaluteAnim))
+							if((action == TagEnum.attack2 && !hasMultipleAttacks) || (action == TagEnum.salute && !hasSaluteAnim))
 							{
 								continue;
 							}
