@@ -1722,14 +1722,18 @@ public partial class EntityController : MonoBehaviour
    {
       if (this.m_goldMine != null)
       {
-         // This returns the full cooldown time, not the remaining time, for gold mines and goody
-         // huts; goody camps fall through to 0.
+         // A gold mine's cooldown time is already the time left.
          return this.m_goldMine.GetCooldownTime();
       }
 
       if (this.m_goodyHut != null)
       {
-         return this.m_goodyHut.GetCooldownTime();
+         return this.m_goodyHut.GetCooldownTimeLeft();
+      }
+
+      if (this.m_goodyCamp != null)
+      {
+         return this.m_goodyCamp.GetCooldownTimeLeft();
       }
 
       return 0.0;
