@@ -42,8 +42,8 @@ namespace Modifiers {
 					return;
 				}
 
-				// Tracks the highest-age existing modifier so a same-source replacement can evict
-				// it.
+				// Tracks the highest-age existing modifier of the same source so a same-source
+				// replacement can evict it.
 				ModifierDataNode nodeFarthestAge = null;
 				int largestAge = System.Int32.MinValue;
 
@@ -51,17 +51,17 @@ namespace Modifiers {
 				foreach(ModifierDataNode currentNode in Extensions._foreach(mNodesThatModifyMe)) {
 					if(currentNode.Item.HasSource(node.Item.Source, true)) {
 						bFoundSameSource = true;
-					}
 
-					if(currentNode.Item.AgeLevel > largestAge) {
-						largestAge = currentNode.Item.AgeLevel;
-						nodeFarthestAge = currentNode;
+						if(currentNode.Item.AgeLevel > largestAge) {
+							largestAge = currentNode.Item.AgeLevel;
+							nodeFarthestAge = currentNode;
+						}
 					}
 				}
 
 				// With a matching source already present, the new node only goes in if its age is
-				// higher than the highest age present, and it replaces that node, so each source
-				// keeps at most one entry; an equal or lower age is dropped silently.
+				// higher than the highest age of that source present, and it replaces that node, so
+				// each source keeps at most one entry; an equal or lower age is dropped silently.
 				if(bFoundSameSource) {
 					if(node.Item.AgeLevel > nodeFarthestAge.Item.AgeLevel) {
 						// remove what ever is there and attempt to add again
