@@ -261,7 +261,7 @@ namespace Modifiers {
 				case EModConditionalType.tagcheckthem: {
 					for(int i = 0; i < condition.Tags.Length; ++i) {
 						// Here the logic is checked per tag; in OR mode an empty list, or one with
-						// no match, falls through and passes.
+						// no match, fails after the loop, as the us-tag check does.
 						if(condition.Logic == EConditionalLogicType.and) {
 							if(contextEntityThem.HasTag(condition.Tags[i]) != condition.Goal) {
 								return false;
@@ -271,6 +271,9 @@ namespace Modifiers {
 								return true;
 							}					
 						}
+					}
+					if(condition.Logic == EConditionalLogicType.or) {
+						return false;
 					}
 					break;
 				}
