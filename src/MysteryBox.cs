@@ -28,8 +28,8 @@ public class MysteryBox
 	}
 
     /// <summary>
-    /// Uses the current language, else "en-us". The factories that key by current language only
-    /// work while the language stays unchanged, or if it happens to be "en-us".
+    /// Uses the current language, else "en-us", else the only name a factory keyed by the language
+    /// current when it built the box.
     /// </summary>
     public string displayName
     {
@@ -42,7 +42,7 @@ public class MysteryBox
             }
             else
             {
-                return displayNames["en-us"];
+                return displayNames.ContainsKey("en-us") ? displayNames["en-us"] : displayNames.Values.First();
             }
 
         }
@@ -64,7 +64,7 @@ public class MysteryBox
             }
             else
             {
-                return descriptions["en-us"];
+                return descriptions.ContainsKey("en-us") ? descriptions["en-us"] : descriptions.Values.First();
             }
         }
     }
