@@ -150,7 +150,7 @@ public class WorldWarDonateTroopsWinController : MonoBehaviour
     private void InitInfScroller()
     {
         // The scroller and its row children are built only once per controller, while Open
-        // rebuilds the troop slots each time.
+        // rebuilds the troop slots each time and sets the row count from the spells now held.
         if(!m_infScrollerInit)
         {
             m_infScrollerInit = true;
@@ -184,6 +184,7 @@ public class WorldWarDonateTroopsWinController : MonoBehaviour
             // the last one stays empty, while 0 spells still give 1 row.
             strongholdInfScroller.Init(strongholdGrid.gameObject, strongholdRow, bufferSize, (m_donatableTroopSpells.Count / SLOTS_PER_ROW) + 1, "donatableTroopSpells");
         }
+        strongholdInfScroller.SetNumTotalCells((m_donatableTroopSpells.Count / SLOTS_PER_ROW) + 1);
         ActivateSlots();
     }
 
