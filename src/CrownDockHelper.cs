@@ -210,9 +210,8 @@ public class CrownDockHelper
 		if (OnCooldown(true))
 		{
 			m_overlay.UpdateProgressBarText(UIMarkup.GetTimeString(GetTimeUntilNextClaim(), false));
-			// Remaining time divided by the absolute claim time in epoch milliseconds, so the
-			// fraction stays near zero rather than spanning 0 to 1.
-			m_overlay.UpdateProgressBarSlider((float)(GetTimeUntilNextClaim() / GetRegenTime()));
+			// The remaining fraction of the day between claims, falling toward zero.
+			m_overlay.UpdateProgressBarSlider((float)(GetTimeUntilNextClaim() / Main.SECONDS_IN_A_DAY));
 		}
 		else if (m_stateMachine.nextState == STATE_ARRIVING)
 		{
@@ -296,8 +295,8 @@ public class CrownDockHelper
 
 	private double GetRegenTime()
 	{
-		// Converted to epoch milliseconds so it compares directly with Main.getTime().
-		return Main.ConvertToUnixEpochMilliSeconds(ec.pm.sm.GetDailyLoginBonusNextClaimTime());
+		// Converted to epoch seconds so it compares directly with Main.getTime().
+		return Main.ConvertToUnixEpochSeconds(ec.pm.sm.GetDailyLoginBonusNextClaimTime());
 	}
 
 	public void InitOnceOnCreateNew()
