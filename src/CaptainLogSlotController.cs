@@ -50,7 +50,7 @@ public class CaptainLogSlotController : MonoBehaviour
             // currentDay 1 that adds 2 days.
             nextLoginBonusClaimTime = nextLoginBonusClaimTime.Add(new TimeSpan(m_claimDay - m_currentDay, 0, 0, 0));
 
-            double timeSpanInMilliseconds = Main.ConvertToUnixEpochMilliSeconds(nextLoginBonusClaimTime) - Main.getTime();
+            double timeSpanInMilliseconds = Main.ConvertToUnixEpochMilliSeconds(nextLoginBonusClaimTime) - Main.getTime() * 1000.0;
             // Converts milliseconds to days: 86,400,000 ms per day.
             double timeSpanInDays = timeSpanInMilliseconds / (1000 * 60 * 60 * 24);
 
@@ -61,11 +61,11 @@ public class CaptainLogSlotController : MonoBehaviour
             }
             else if (timeSpanInDays <= 1)
             {
-                outcomeLabel.text = String.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("treasure_pass_soon"), UIMarkup.GetTimeString(timeSpanInMilliseconds, false));
+                outcomeLabel.text = String.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("treasure_pass_soon"), UIMarkup.GetTimeString(timeSpanInMilliseconds / 1000.0, false));
             }
             else
             {
-                outcomeLabel.text = String.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("treasure_pass_later"), UIMarkup.GetTimeString(timeSpanInMilliseconds, false));
+                outcomeLabel.text = String.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("treasure_pass_later"), UIMarkup.GetTimeString(timeSpanInMilliseconds / 1000.0, false));
             }
         }
     }
