@@ -175,7 +175,7 @@ public class DefensiveHelicopterTroopAI : TroopAI
 
 	public override void Rally(EntityController target, Action OnTargetFoundDead)
 	{
-		if (m_currentTarget != null && m_currentTarget.IsWall())
+		if (m_currentTarget != null && m_currentTarget.IsWall() && !target.IsDead())
 		{
 			m_currentTarget.wallAttackerCount--;
 		}

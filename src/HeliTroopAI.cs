@@ -227,7 +227,7 @@ public class HeliTroopAI : TroopAI {
   }
 
   public override void Rally (EntityController target, System.Action OnTargetFoundDead) {
-    if (m_currentTarget != null && m_currentTarget.IsWall ()) {
+    if (m_currentTarget != null && m_currentTarget.IsWall () && !target.IsDead ()) {
       m_currentTarget.wallAttackerCount--;
     }
     // A dead rally target turns into a rally to its last position, and the callback is then told

@@ -317,7 +317,7 @@ public class SoldierTroopAI : TroopAI
 		{
 			return;
 		}
-		if (m_currentTarget != null && m_currentTarget.IsWall())
+		if (m_currentTarget != null && m_currentTarget.IsWall() && !target.IsDead())
 		{
 			m_currentTarget.wallAttackerCount--;
 		}

@@ -359,7 +359,7 @@ public class SoldierTroopExtendedAI : TroopAI
 		{
 			return;
 		}
-		if (m_currentTarget != null && m_currentTarget.IsWall())
+		if (m_currentTarget != null && m_currentTarget.IsWall() && !target.IsDead())
 		{
 			m_currentTarget.wallAttackerCount -= 1;
 		}

@@ -225,4 +225,30 @@ public class BattleJobsTests
 		Assert.NotNull(OpenAttackHistory(main));
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void ASoldierRalliedFromAWallOntoADestroyedBuildingLeavesTheWallsOtherAttacker()
+	{
+		List<string> problems = new List<string>();
+		Main main = StartTests.StartAtHome(problems);
+		main.StartPredefinedSingleplayMapAttack_PredefinedTroops("home", false, null);
+		EngineHost.RunFrames(5);
+		DropSoldiers(main, 2, new Vector3(-24f, -20f, 0f));
+		EngineHost.RunFrames(3);
+		List<EntityController> soldiers = main.battleMgr.GetDeployedTroops();
+		EntityController wall = main.tagQuery.GetOne(TagEnum.wall);
+		// What a target tactic does: both soldiers turn on the wall.
+		soldiers[0].ForceAttackTarget(wall);
+		soldiers[1].ForceAttackTarget(wall);
+		Assert.True(RunUntil(() => wall.wallAttackerCount == 2, 10));
+		EntityController gate = main.tagQuery.GetOne(TagEnum.alliance_gate);
+		gate.ApplyAttackDamage(100000f, main.battleMgr.GetAttackerModel());
+		EngineHost.RunFrame();
+		Assert.True(gate.IsDead());
+
+		// What a decoy's pulse does, on a rally target that is already destroyed.
+		soldiers[0].RallyToTarget(gate, delegate { });
+		Assert.Equal(1, wall.wallAttackerCount);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
