@@ -336,7 +336,7 @@ public class SpellMgr {
                 // The missile count stat is read again on every pass of this loop.
                 for (int j = 0; j < Main.GetInstance().battleMgr.GetAttackerModel().GetTotalStat(TagEnum.NUM_MISSILES) ; j++) {
                     
-                    EntityController building = validBuildings[Util.RandomRange(0, validBuildings.Count)];
+                    EntityController building = validBuildings[Util.RandomRangeForBattle(0, validBuildings.Count)];
 
                     bool foundCastLocation = false;
                     using (new ScopeProfiler("SelectMissileTargets.TargetLoop")) {
