@@ -150,11 +150,10 @@ public class TrainSpellsSlotController : MonoBehaviour
 
 	public void SetTroopSpell(string name, EntityController troopSpellContainer)
 	{
-		SetSpell(name, troopSpellContainer);
-		// Setting m_isStrongholdSpell after SetSpell means SetSpell's own UpdateUI ran in
-		// regular-spell mode; this slot is set up correctly only once UpdateUI runs again.
-		amountLabel.text = "[x]" + troopSpellContainer.GetAvailableCountByTroopSpell(m_type);
+		// Set before SetSpell so that SetSpell's own UpdateUI runs in troop-spell mode.
 		m_isStrongholdSpell = true;
+		SetSpell(name, troopSpellContainer);
+		amountLabel.text = "[x]" + troopSpellContainer.GetAvailableCountByTroopSpell(m_type);
 	}
 
 	/// <summary>
